@@ -1,0 +1,11 @@
+using UnityEngine;
+
+
+[System.Flags]
+public enum CharacterFilterFlag
+{
+    None        = 0x00,
+    Striker     = 0x01,
+    Goalkeeper  = 0x02,
+    All         = Striker | Goalkeeper
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+using MyBox;
+
+public class CustomSky : MonoBehaviour
+{
+    public WeatherManager.SkyColorByWeather[] weatherSkyColors;
+    
+
+    private void OnEnable()
+    {
+        WeatherManager.Instance.SetupSkyColors(weatherSkyColors);
+    }
+    
+}

@@ -1,0 +1,7 @@
+[System.Serializable]
+public class CustomizationHandlerSlot
+{
+	public int slotId;
+	public CharacterCustomizationHandler customizationHandler;
+	public bool handlerInitialized;
+}

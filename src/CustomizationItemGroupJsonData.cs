@@ -1,0 +1,7 @@
+public class CustomizationItemGroupJsonData
+{
+    public int id;
+    public string groupTag;
+    public string categoryTag;
+    public int? defaultItemId;
+}

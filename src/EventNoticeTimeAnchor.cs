@@ -1,0 +1,5 @@
+public enum EventNoticeTimeAnchor
+{
+    AfterStart = 0,
+    BeforeEnd = 1
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class McPromoCustomGfxAbstractBehaviour : MonoBehaviour
+{
+    public abstract void SetupCustomGfx();
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable]
+public struct PerfectTouchLengths
+{
+    public float near, med, far;
+}

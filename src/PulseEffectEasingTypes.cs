@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public enum PulseEffectEasingTypes
+{
+	Linear,
+	Quad,
+	Cubic,
+	Quartic,
+	Quintic
+}

@@ -1,0 +1,8 @@
+public enum Rate
+{
+	None = 0,
+	LowRate,
+	MedRate,
+	HighRate,
+	Always
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+[System.Serializable]
+public enum RevealEffectsTypes
+{
+	Premium,
+	Vip,
+	Random
+}

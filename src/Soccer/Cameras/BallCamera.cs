@@ -1,0 +1,10 @@
+using Soccer;
+using UnityEngine;
+
+namespace Soccer.Cameras
+{
+    [AddComponentMenu("Soccer/Cameras/BallCamera")]
+    public class BallCamera : MonoBehaviour
+    {
+    }
+}

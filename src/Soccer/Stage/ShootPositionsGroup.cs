@@ -1,0 +1,15 @@
+using Soccer.Player;
+using UnityEngine;
+using Log;
+
+namespace Soccer.Stage
+{
+    [AddComponentMenu("Soccer/Stage/ShootPositionsGroup")]
+    public class ShootPositionsGroup : MonoBehaviour
+    {
+        public PlayerShots.Distance distance;
+        public GameplayManager.GameType gameType;
+        public ShootPosition head;
+        public ShootPosition tail;
+    }
+}

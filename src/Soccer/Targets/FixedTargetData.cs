@@ -1,0 +1,9 @@
+namespace Soccer.Targets
+{
+    public struct FixedTargetData
+	{
+		public int id;
+		public float spawnTime;
+		public TargetType targetType;
+	}
+}

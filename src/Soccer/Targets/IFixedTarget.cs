@@ -1,0 +1,7 @@
+namespace Soccer.Targets
+{
+	public interface IFixedTarget
+	{
+		void Setup(FixedTargetData data);
+	}
+}

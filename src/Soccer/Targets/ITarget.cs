@@ -1,0 +1,9 @@
+namespace Soccer.Targets
+{
+	public interface ITarget
+	{
+		TargetType targetType { get;}
+
+		TargetTypeData targetTypeData { get;}
+	}
+}

@@ -1,0 +1,8 @@
+namespace Soccer.Targets
+{
+    internal struct TargetsSpawnGroup
+    {
+		public TargetType[] types;
+		public short percentage;
+    }
+}

@@ -1,0 +1,6 @@
+namespace SoccerAnalytics.EventsData
+{
+    public class PromotionData
+    {
+    }
+}

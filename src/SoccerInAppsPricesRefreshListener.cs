@@ -1,0 +1,4 @@
+public interface SoccerInAppsPricesRefreshListener
+{
+	void RefreshPrices();
+}

@@ -1,0 +1,11 @@
+namespace SoccerNotification
+{
+	public enum NotificationType
+	{
+		Achievement = 0,
+		FriendChallange = 1,
+		FriendOnline = 2,
+		ChallangeSent = 3,
+		SpecialEvent = 4
+	}
+}

@@ -1,0 +1,8 @@
+[System.Serializable]
+public enum SpecialEventCup
+{
+    None = 0,
+    Bronze,
+    Silver,
+    Gold
+}

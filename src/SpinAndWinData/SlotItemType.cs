@@ -1,0 +1,8 @@
+namespace SpinAndWinData
+{
+
+    public enum SlotItemType : int
+    {
+        ITEM_1 = 1
+    }
+}

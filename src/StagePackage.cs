@@ -1,0 +1,7 @@
+public enum StagePackage
+{
+    Local = 0,
+    External,
+    ExternalAutoDownloadWifi,
+    ExternalAutoDownloadAlways
+}
