@@ -1,6 +1,4 @@
 using System;
-using Soccer.TOB;
-using Soccer.Shop;
 using UnityEngine;
 using System.Linq;
 using UnityEngine.UI;

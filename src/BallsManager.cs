@@ -1,7 +1,5 @@
 using Soccer.Cameras;
 using Soccer;
-using GameDataEncryption;
-using GameScreens.PlayerProfile;
 using System;
 using System.Collections.Generic;
 using System.Linq;

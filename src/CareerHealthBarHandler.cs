@@ -1,5 +1,4 @@
 using System;
-using GoalControl;
 using soccer;
 using UnityEngine;
 using UnityEngine.UI;

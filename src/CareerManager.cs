@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using DALTETEC.Core;
-using NativeUtility;
 using soccer;
 
 public class CareerManager : MonoBehaviour {

@@ -10,7 +10,6 @@ using UnityEngine.Rendering;
 
 //performance test
 using System.Diagnostics;
-using TinyTeam.UI;
 using System.Linq;
 using DALTETEC.General.DataStructures;
 

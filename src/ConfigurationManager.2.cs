@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using Soccer;
 using GameDTO;
 using System;
-using LitJson;
 using Soccer.Targets;
-using Phy;
 using UnityEngine.Networking;
 
 public partial class ConfigurationManager : MonoBehaviour

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using App.Utility;
 
 public partial class ConfigurationManager : MonoBehaviour
 {

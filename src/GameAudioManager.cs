@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
-using Rewind.UI;
-using Rewind.UI.FrontEnd;
 using Soccer.Targets;
 using Soccer;
 

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using DALTETEC.Core;
 using DALTETEC.Math;
-using Briraren.UI;
-using Welletor.Analytics;
 using System.Linq;
 using GameDTO;
 

@@ -1,6 +1,4 @@
 using UnityEngine;
-using ClientModels;
-using ClientManagement;
 
 public class SpecialEventActivable : MonoBehaviour
 {

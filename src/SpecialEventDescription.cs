@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using StringExtensionsUnity = Unity.Utils.StringExtensions;
 using ListExtensionsUnity = Unity.Utils.ListExtensions;
 
 public class SpecialEventDescription {

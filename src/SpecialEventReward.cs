@@ -1,4 +1,3 @@
-using GameSave;
 using UnityEngine;
 
 public class SpecialEventReward {

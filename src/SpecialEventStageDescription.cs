@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Text;
-using StringExtensionsUnity = Unity.Utils.StringExtensions;
 
 public class SpecialEventStageDescription : System.IComparable {
 

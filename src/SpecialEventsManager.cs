@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using GameDTO;
 using System.Linq;
 using SoccerNotification;
-using StoryEvents;
 using UnityEngine;
 
 internal class SpecialEventsManager : Manager<SpecialEventsManager> {

@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using Soccer;
-using DTO.Profiles;
 public class UIBallItem : MonoBehaviour
 {
 	[SerializeField] public CanvasGroup upgradeGO;

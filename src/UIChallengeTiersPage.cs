@@ -1,7 +1,6 @@
 using UnityEngine;
 using soccer;
 using System.Collections.Generic;
-using Soccer.Assets.Scripts.Text;
 
 /// <summary>
 /// UIChallengeTiersPage class

@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using soccer;
-using Soccer.Assets.Scripts.Text;
 using DALTETEC.Core;
 
 /// <summary>

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using soccer.ui;
-using soccer.lib.application;
 
 public class UICurrencyItem : MonoBehaviour
 {

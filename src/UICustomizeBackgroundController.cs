@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using Object = UnityEngine.Object;
-using soccer.ui;
 
 public class UICustomizeBackgroundController : MonoBehaviour
 {

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using Object = UnityEngine.Object;
-using soccer.ui;
-using soccer.lib.application;
 
 public class UICustomizeBackgroundElement : MonoBehaviour
 {

@@ -1,6 +1,4 @@
 using UnityEngine;
-using soccer.ui;
-using soccer.lib.application;
 
 public class UICustomizeBagButton : MonoBehaviour
 {

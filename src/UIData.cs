@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using GameDTO;
 using GamePB;
-using SimpleDebugFramework.Core;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;

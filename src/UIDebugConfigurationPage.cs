@@ -3,7 +3,6 @@ using GameDTO;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
-using StringUtilities = SimpleDebugFramework.Core.StringUtilities;
 
 
 public class UIDebugConfigurationPage : MonoBehaviour

@@ -1,7 +1,5 @@
 using GameDTO;
-using I2.Loc;
 using soccer;
-using strange.extensions.pool.api;
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -9,7 +7,6 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
 using System;
-using strange.extensions.signal.impl;
 
 public class UILeaderboardLastResults : MonoBehaviour
 {

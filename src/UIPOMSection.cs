@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using GameDTO;
 using UnityEngine.EventSystems;
-using Briraren.UI;
 
 public class UIPOMSection : UIScrollableArea
 {

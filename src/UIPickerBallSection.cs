@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using veldebex;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using veldebex;
 using UnityEngine;
 
 public class UIPickerGenericSection : UIScrollableUpdateableArea

@@ -1,14 +1,11 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
-using I2.Loc;
 using System.Collections.Generic;
 using System.Linq;
 using System;
 using soccer;
-using Rewards;
 using Mit_Facebook.Utils;
-using ServerCommunication;
 
 public class UIPlayWithFriendsPage : MonoBehaviour, FooterHandlerInterface {
     public enum Sections {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Mit;
 using Soccer;
 using DALTETEC.Core;
 

@@ -1,9 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using GameDTO;
-using Welletor.Analytics;
 using System.Collections;
-using Briraren.UI;
 
 public class UIShopBallItem : MonoBehaviour
 {

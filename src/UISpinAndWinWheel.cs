@@ -1,5 +1,4 @@
 using UnityEngine;
-using Hedgehog.Json;
 using DALTETEC.Core;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using VP_Pages_UI.ValueSystem;
 
 public class UITicketInfoPopup : MonoBehaviour
 {

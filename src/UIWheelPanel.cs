@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using fastJSON;
 using GamePB;
 using DALTETEC.Analytics;
 using DALTETEC.Core;

@@ -2,7 +2,6 @@ using SmartScrollerNamepace = UI.SmartScroller;
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using DG.Tweening;
 using soccer;
 
 public class WclTopContributorsPopup : MonoBehaviour {

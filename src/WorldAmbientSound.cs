@@ -1,7 +1,4 @@
 using UnityEngine;
-using Rewind.UI;
-using Rewind.UI.FrontEnd;
-using Soccer.UI;
 
 public class WorldAmbientSound : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using SoccerVoucher;
 
 namespace SoccerNotification
 {
