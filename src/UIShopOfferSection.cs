@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 
 using CyveNix.Carousel;
-using CyveNix.Carousel.MiscFlow;
 using DTO;
 
 public class UIShopOfferSection : UIScrollableArea
