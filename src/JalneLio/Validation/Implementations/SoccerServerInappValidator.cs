@@ -4,7 +4,6 @@ using UnityEngine;
 using JalneLio;
 using JalneLio.Utils;
 using JalneLio.Validation;
-using JalneLio.Network.MessageTypes;
 using JalneLio.Validation.Implementations;
 using Dalvitix_ServicesUtils;
 
