@@ -1,0 +1,179 @@
+// Stand-in for the Unity engine: assets (ScriptableObject, TextAsset, textures, sprites, materials, fonts, shaders, meshes).
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace UnityEngine
+{
+    public class ScriptableObject : Object
+    {
+        internal static readonly List<ScriptableObject> live = new List<ScriptableObject>();
+
+        public ScriptableObject() { live.Add(this); }
+
+        public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
+        public static ScriptableObject CreateInstance(Type type)
+        {
+            var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            so.Message("Awake");
+            so.Message("OnEnable");
+            return so;
+        }
+        internal void Message(string name)
+        {
+            for (Type t = GetType(); t != null && t != typeof(ScriptableObject); t = t.BaseType)
+            {
+                var m = t.GetMethod(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                if (m != null) { m.Invoke(this, null); return; }
+            }
+        }
+        internal override void OnDestroyObject()
+        {
+            Message("OnDisable");
+            Message("OnDestroy");
+            live.Remove(this);
+            base.OnDestroyObject();
+        }
+    }
+
+    public class TextAsset : Object
+    {
+        readonly byte[] data;
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text); }
+        internal TextAsset(byte[] bytes) { data = bytes; }
+        public string text { get { return Encoding.UTF8.GetString(data); } }
+        public byte[] bytes { get { return data; } }
+        public override string ToString() { return text; }
+    }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; set; }
+        public virtual int height { get; set; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; }
+    }
+
+    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+    public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
+    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14 }
+
+    public class Texture2D : Texture
+    {
+        Color32[] pixels;
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain)
+        {
+            this.width = width;
+            this.height = height;
+            this.format = format;
+            pixels = new Color32[width * height];
+        }
+        public TextureFormat format { get; private set; }
+
+        public bool LoadImage(byte[] data)
+        {
+            if (data == null || data.Length < 24) return false;
+            if (data[0] == 0x89 && data[1] == 0x50 && data[2] == 0x4E && data[3] == 0x47)
+            {
+                width = data[16] << 24 | data[17] << 16 | data[18] << 8 | data[19];
+                height = data[20] << 24 | data[21] << 16 | data[22] << 8 | data[23];
+            }
+            else if (data[0] == 0xFF && data[1] == 0xD8)
+            {
+                for (int i = 2; i + 9 < data.Length;)
+                {
+                    if (data[i] != 0xFF) return false;
+                    byte marker = data[i + 1];
+                    int len = data[i + 2] << 8 | data[i + 3];
+                    if (marker >= 0xC0 && marker <= 0xC3)
+                    {
+                        height = data[i + 5] << 8 | data[i + 6];
+                        width = data[i + 7] << 8 | data[i + 8];
+                        break;
+                    }
+                    i += 2 + len;
+                }
+            }
+            else return false;
+            pixels = new Color32[width * height];
+            return true;
+        }
+        public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
+        public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color; }
+        public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
+        public void SetPixels32(Color32[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
+        public void Apply() { }
+        public void Apply(bool updateMipmaps) { }
+    }
+
+    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, RGB565 = 4, ARGB4444 = 5 }
+
+    public class RenderTexture : Texture
+    {
+        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; this.depth = depth; this.format = format; }
+        public int depth { get; set; }
+        public RenderTextureFormat format { get; set; }
+        public static RenderTexture active { get; set; }
+        public bool Create() { return true; }
+        public void Release() { }
+        public bool IsCreated() { return true; }
+    }
+
+    public sealed class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Vector2 pivot { get; private set; }
+        public float pixelsPerUnit { get; private set; } = 100f;
+        public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f)); } }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f); }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
+        {
+            return new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
+        }
+    }
+
+    public sealed class Shader : Object
+    {
+        public static int globalMaximumLOD { get; set; } = int.MaxValue;
+        public static Shader Find(string name) { return new Shader { name = name }; }
+        public static int PropertyToID(string name) { return name.GetHashCode(); }
+    }
+
+    public class Material : Object
+    {
+        readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+        public Material(Shader shader) { this.shader = shader; }
+        public Material(Material source)
+        {
+            shader = source.shader;
+            foreach (var p in source.properties) properties[p.Key] = p.Value;
+            name = source.name;
+        }
+        public Shader shader { get; set; }
+        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+        public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+
+        T Get<T>(string key) { return properties.TryGetValue(key, out var v) && v is T t ? t : default(T); }
+        public bool HasProperty(string name) { return properties.ContainsKey(name); }
+        public Color GetColor(string name) { return properties.TryGetValue(name, out var v) ? (Color)v : Color.white; }
+        public void SetColor(string name, Color value) { properties[name] = value; }
+        public float GetFloat(string name) { return Get<float>(name); }
+        public void SetFloat(string name, float value) { properties[name] = value; }
+        public int GetInt(string name) { return Get<int>(name); }
+        public void SetInt(string name, int value) { properties[name] = value; }
+        public Texture GetTexture(string name) { return Get<Texture>(name); }
+        public void SetTexture(string name, Texture value) { properties[name] = value; }
+        public Vector4 GetVector(string name) { return Get<Vector4>(name); }
+        public void SetVector(string name, Vector4 value) { properties[name] = value; }
+    }
+
+    public sealed class Font : Object
+    {
+        public Material material { get; set; }
+    }
+}

@@ -1,0 +1,158 @@
+// Stand-in for the Unity engine: cameras, renderers, lights and meshes, which hold state and draw nothing.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+
+    public sealed class Camera : Behaviour
+    {
+        public static Camera main
+        {
+            get { foreach (var o in Engine.FindObjects(typeof(Camera))) if (((Camera)o).enabled && o.CompareTagOf("MainCamera")) return (Camera)o; return null; }
+        }
+        public float fieldOfView { get; set; } = 60f;
+        public float nearClipPlane { get; set; } = 0.3f;
+        public float farClipPlane { get; set; } = 1000f;
+        public bool orthographic { get; set; }
+        public float orthographicSize { get; set; } = 5f;
+        public float depth { get; set; }
+        public int cullingMask { get; set; } = -1;
+        public Color backgroundColor { get; set; }
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public RenderTexture targetTexture { get; set; }
+        public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
+        public float aspect { get { return pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f; } }
+        public int pixelWidth { get { return (int)(Screen.width * rect.width); } }
+        public int pixelHeight { get { return (int)(Screen.height * rect.height); } }
+        public Rect pixelRect { get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, pixelWidth, pixelHeight); } }
+
+        public Matrix4x4 worldToCameraMatrix { get { return Matrix4x4.Scale(new Vector3(1, 1, -1)) * transform.worldToLocalMatrix; } }
+        public Matrix4x4 projectionMatrix
+        {
+            get
+            {
+                var m = new Matrix4x4();
+                float n = nearClipPlane, f = farClipPlane;
+                if (orthographic)
+                {
+                    m.m00 = 1f / (orthographicSize * aspect); m.m11 = 1f / orthographicSize;
+                    m.m22 = -2f / (f - n); m.m23 = -(f + n) / (f - n); m.m33 = 1f;
+                }
+                else
+                {
+                    float c = 1f / Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
+                    m.m00 = c / aspect; m.m11 = c;
+                    m.m22 = -(f + n) / (f - n); m.m23 = -2f * f * n / (f - n); m.m32 = -1f;
+                }
+                return m;
+            }
+        }
+
+        public Vector3 WorldToViewportPoint(Vector3 p)
+        {
+            Vector3 v = worldToCameraMatrix.MultiplyPoint3x4(p);
+            Vector4 c = projectionMatrix * new Vector4(v.x, v.y, v.z, 1f);
+            float w = c.w == 0f ? 1f : c.w;
+            return new Vector3((c.x / w + 1f) * 0.5f, (c.y / w + 1f) * 0.5f, -v.z);
+        }
+        public Vector3 WorldToScreenPoint(Vector3 p)
+        {
+            Vector3 v = WorldToViewportPoint(p);
+            Rect r = pixelRect;
+            return new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, v.z);
+        }
+        public Vector3 ViewportToWorldPoint(Vector3 p)
+        {
+            Matrix4x4 inv = (projectionMatrix * worldToCameraMatrix).inverse;
+            Vector3 ndc = new Vector3(p.x * 2f - 1f, p.y * 2f - 1f, 0f);
+            Vector3 near = inv.MultiplyPoint(new Vector3(ndc.x, ndc.y, -1f)), far = inv.MultiplyPoint(new Vector3(ndc.x, ndc.y, 1f));
+            Vector3 dir = (far - near).normalized;
+            Vector3 camPos = transform.position;
+            float along = Vector3.Dot(dir, transform.forward);
+            return orthographic ? near + dir * (p.z - nearClipPlane) : camPos + dir * (along != 0f ? p.z / along : p.z);
+        }
+        public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(ScreenToViewportPoint(p)); }
+        public Vector3 ScreenToViewportPoint(Vector3 p) { Rect r = pixelRect; return new Vector3((p.x - r.x) / r.width, (p.y - r.y) / r.height, p.z); }
+        public Vector3 ViewportToScreenPoint(Vector3 p) { Rect r = pixelRect; return new Vector3(r.x + p.x * r.width, r.y + p.y * r.height, p.z); }
+        public Ray ViewportPointToRay(Vector3 p)
+        {
+            Vector3 a = ViewportToWorldPoint(new Vector3(p.x, p.y, nearClipPlane)), b = ViewportToWorldPoint(new Vector3(p.x, p.y, farClipPlane));
+            return new Ray(a, b - a);
+        }
+        public Ray ScreenPointToRay(Vector3 p) { return ViewportPointToRay(ScreenToViewportPoint(p)); }
+        public void Render() { }
+    }
+
+    internal static class ObjectTags
+    {
+        internal static bool CompareTagOf(this Object o, string tag) { return o is Component c && c.CompareTag(tag); }
+    }
+
+    public class Renderer : Component
+    {
+        Material[] materials_ = new Material[0];
+        bool enabledValue = true;
+        public bool enabled { get { return enabledValue; } set { enabledValue = value; } }
+        public bool isVisible { get { return enabledValue && gameObject.activeInHierarchy; } }
+        public Material sharedMaterial { get { return materials_.Length > 0 ? materials_[0] : null; } set { materials_ = new[] { value }; } }
+        public Material material
+        {
+            get
+            {
+                if (materials_.Length > 0 && materials_[0] != null && !instanced) { materials_[0] = new Material(materials_[0]); instanced = true; }
+                return sharedMaterial;
+            }
+            set { sharedMaterial = value; instanced = true; }
+        }
+        bool instanced;
+        public Material[] sharedMaterials { get { return (Material[])materials_.Clone(); } set { materials_ = (Material[])value.Clone(); } }
+        public Material[] materials
+        {
+            get
+            {
+                if (!instanced) { for (int i = 0; i < materials_.Length; i++) if (materials_[i] != null) materials_[i] = new Material(materials_[i]); instanced = true; }
+                return (Material[])materials_.Clone();
+            }
+            set { materials_ = (Material[])value.Clone(); instanced = true; }
+        }
+        public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+        public int sortingOrder { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public int sortingLayerID { get; set; }
+        public bool receiveShadows { get; set; } = true;
+        public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
+    }
+
+    public class MeshRenderer : Renderer { }
+
+    public class Mesh : Object
+    {
+        public Vector3[] vertices { get; set; } = new Vector3[0];
+        public int[] triangles { get; set; } = new int[0];
+        public Vector2[] uv { get; set; } = new Vector2[0];
+        public Color[] colors { get; set; } = new Color[0];
+        public Bounds bounds { get; set; }
+        public void RecalculateBounds()
+        {
+            if (vertices.Length == 0) { bounds = new Bounds(); return; }
+            var b = new Bounds(vertices[0], Vector3.zero);
+            foreach (var v in vertices) b.Encapsulate(v);
+            bounds = b;
+        }
+        public void RecalculateNormals() { }
+        public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; colors = new Color[0]; }
+    }
+
+    public sealed class MeshFilter : Component
+    {
+        public Mesh mesh { get; set; }
+        public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
+    }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+}

@@ -1,0 +1,68 @@
+// Stand-in for the Unity engine: scene loading by name (the host registers what each scene builds).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single = 0, Additive = 1 }
+
+    public struct Scene
+    {
+        internal string sceneName;
+        internal int index;
+        public string name { get { return sceneName; } }
+        public int buildIndex { get { return index; } }
+        public bool isLoaded { get { return sceneName != null; } }
+        public bool IsValid() { return sceneName != null; }
+    }
+
+    public static class SceneManager
+    {
+        internal static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
+        static Scene active = new Scene { sceneName = "", index = 0 };
+
+        public static event Action<Scene, LoadSceneMode> sceneLoaded;
+        public static event Action<Scene> sceneUnloaded;
+
+        internal static void Reset() { active = new Scene { sceneName = "", index = 0 }; sceneLoaded = null; sceneUnloaded = null; }
+
+        public static Scene GetActiveScene() { return active; }
+        public static int sceneCount { get { return 1; } }
+
+        public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
+        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            if (!scenes.TryGetValue(sceneName, out var build))
+            {
+                Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings");
+                return;
+            }
+            if (mode == LoadSceneMode.Single)
+            {
+                var old = active;
+                Engine.DestroyAll(false);
+                sceneUnloaded?.Invoke(old);
+                active = new Scene { sceneName = sceneName, index = new List<string>(scenes.Keys).IndexOf(sceneName) };
+                Time.levelLoadTime = Time.time;
+            }
+            build();
+            sceneLoaded?.Invoke(new Scene { sceneName = sceneName, index = new List<string>(scenes.Keys).IndexOf(sceneName) }, mode);
+        }
+        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            var op = new AsyncOperation();
+            bool loaded = false;
+            op.doneCheck = () => loaded;
+            Engine.AfterFrame(() =>
+            {
+                if (!op.allowSceneActivation) return false;
+                LoadScene(sceneName, mode);
+                loaded = true;
+                return true;
+            });
+            op.progressCheck = () => loaded ? 1f : 0.9f;
+            return op;
+        }
+    }
+}
