@@ -84,7 +84,7 @@ namespace UnityEngine
             var key = (type, name);
             if (messages.TryGetValue(key, out var m) && (m == null || Accepts(m, arg))) return m;
             m = null;
-            for (Type t = type; t != null && t != typeof(MonoBehaviour) && m == null; t = t.BaseType)
+            for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && m == null; t = t.BaseType)
                 foreach (var c in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (c.Name == name && !c.IsGenericMethodDefinition && Accepts(c, arg)) { m = c; break; }
             messages[key] = m;
@@ -101,7 +101,6 @@ namespace UnityEngine
 
         internal static object CallMessage(Behaviour b, string name, object arg = null)
         {
-            if (!(b is MonoBehaviour)) return null;
             var m = FindMessage(b.GetType(), name, arg);
             if (m == null) return null;
             try { return m.Invoke(b, m.GetParameters().Length == 0 ? null : new[] { arg }); }

@@ -1,0 +1,31 @@
+// Stand-in for the Unity engine: audio components, which keep their state and sound nothing.
+namespace UnityEngine
+{
+    public sealed class AudioClip : Object
+    {
+        public float length { get; set; }
+    }
+
+    public sealed class AudioSource : Behaviour
+    {
+        public AudioClip clip { get; set; }
+        public bool isPlaying { get; private set; }
+        public float volume { get; set; } = 1f;
+        public float pitch { get; set; } = 1f;
+        public bool loop { get; set; }
+        public bool mute { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public float time { get; set; }
+        public void Play() { isPlaying = true; time = 0f; }
+        public void Stop() { isPlaying = false; }
+        public void Pause() { isPlaying = false; }
+        public void PlayOneShot(AudioClip clip) { }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+    }
+
+    public sealed class AudioListener : Behaviour
+    {
+        public static float volume { get; set; } = 1f;
+        public static bool pause { get; set; }
+    }
+}

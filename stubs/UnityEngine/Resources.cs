@@ -1,0 +1,88 @@
+// Stand-in for the Unity engine: Resources (a folder "Resources" next to the running assembly) and AssetBundle.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+
+        static string Root { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
+
+        static string FindFile(string path)
+        {
+            string full = Path.Combine(Root, path.Replace('/', Path.DirectorySeparatorChar));
+            string dir = Path.GetDirectoryName(full);
+            if (!Directory.Exists(dir)) return null;
+            string name = Path.GetFileName(full);
+            return Directory.GetFiles(dir).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name);
+        }
+
+        static Object FromFile(string file, Type type)
+        {
+            if (file == null) return null;
+            if (loaded.TryGetValue(file, out var o) && o) return type.IsInstanceOfType(o) ? o : null;
+            byte[] bytes = File.ReadAllBytes(file);
+            if (type.IsAssignableFrom(typeof(TextAsset))) o = new TextAsset(bytes);
+            else if (type.IsAssignableFrom(typeof(Texture2D)))
+            {
+                var t = new Texture2D(2, 2);
+                if (!t.LoadImage(bytes)) return null;
+                o = t;
+            }
+            else return null;
+            o.name = Path.GetFileNameWithoutExtension(file);
+            loaded[file] = o;
+            return o;
+        }
+
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
+        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+        public static Object Load(string path, Type systemTypeInstance) { return FromFile(FindFile(path), systemTypeInstance); }
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            string dir = Path.Combine(Root, path.Replace('/', Path.DirectorySeparatorChar));
+            if (!Directory.Exists(dir)) return new T[0];
+            return Directory.GetFiles(dir).Select(f => FromFile(f, typeof(T))).OfType<T>().ToArray();
+        }
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object { return new ResourceRequest { asset = Load<T>(path) }; }
+        public static void UnloadAsset(Object assetToUnload) { foreach (var k in loaded.Where(p => p.Value == assetToUnload).Select(p => p.Key).ToList()) loaded.Remove(k); }
+        public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
+    }
+
+    public class ResourceRequest : AsyncOperation
+    {
+        public Object asset { get; internal set; }
+    }
+
+    public class AssetBundleRequest : AsyncOperation
+    {
+        public Object asset { get { return allAssets.FirstOrDefault(); } }
+        public Object[] allAssets { get; internal set; } = new Object[0];
+    }
+
+    public sealed class AssetBundle : Object
+    {
+        readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
+
+        public static AssetBundle LoadFromFile(string path)
+        {
+            if (!File.Exists(path)) return null;
+            var b = new AssetBundle { name = Path.GetFileName(path) };
+            return b;
+        }
+        public Object LoadAsset(string name, Type type) { return assets.TryGetValue(name, out var o) && type.IsInstanceOfType(o) ? o : null; }
+        public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
+        public Object[] LoadAllAssets() { return assets.Values.ToArray(); }
+        public AssetBundleRequest LoadAllAssetsAsync() { return new AssetBundleRequest { allAssets = LoadAllAssets() }; }
+        public string[] GetAllAssetNames() { return assets.Keys.ToArray(); }
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            if (unloadAllLoadedObjects) foreach (var o in assets.Values) Engine.DestroyNow(o);
+            Engine.DestroyNow(this);
+        }
+    }
+}
