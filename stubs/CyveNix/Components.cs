@@ -1,7 +1,7 @@
 // Stand-in for the CyveNix promo system: the promo system and the delegates through which it reaches the game.
 using System;
 using System.Collections.Generic;
-using CyveNix.FoundationData.PromoDefinition;
+using CyveNix.FoundationData;
 
 namespace CyveNix.Components
 {
@@ -20,6 +20,7 @@ namespace CyveNix.Components
 		internal abstract float GetRemainingTime(string promoId);
 		internal abstract string GetBundleId(string promoId);
 		internal abstract string GetProductId(string promoId);
+		internal abstract string GetButtonProductId(string promoId, int buttonIndex);
 		internal abstract bool HasPopup(string promoId);
 		internal abstract bool HasCustomGfx(string promoId);
 		internal abstract bool PopupPending(string promoId);
@@ -56,10 +57,10 @@ namespace CyveNix.Components
 			ACTION_CLOSE_ME
 		}
 
-		protected abstract ActionResult PerformAction(PopupAction action);
+		protected abstract ActionResult PerformAction(PromoDefinition.PopupAction action);
 		protected abstract void OnPromoPurchaseFinished(string promoId, string productId, bool success);
 
-		internal ActionResult Perform(PopupAction action)
+		internal ActionResult Perform(PromoDefinition.PopupAction action)
 		{
 			return PerformAction(action);
 		}
@@ -74,9 +75,9 @@ namespace CyveNix.Components
 	{
 		public abstract void PersistState(string stateStr);
 		public abstract string RetrieveSavedState();
-		public abstract void PersistAction(PopupAction promoAction);
-		public abstract List<PopupAction> RetrieveActions();
-		public abstract void EraseAction(PopupAction action);
+		public abstract void PersistAction(PromoDefinition.PopupAction promoAction);
+		public abstract List<PromoDefinition.PopupAction> RetrieveActions();
+		public abstract void EraseAction(PromoDefinition.PopupAction action);
 		protected abstract void ClearAll();
 
 		internal void Clear()
@@ -96,38 +97,41 @@ namespace CyveNix.Components
 	}
 }
 
-namespace CyveNix.FoundationData.PromoDefinition
+namespace CyveNix.FoundationData
 {
-	public class PopupAction
+	public static class PromoDefinition
 	{
-		readonly Func<string> typeGetter;
-		readonly Func<string> parameterGetter;
-		Func<List<string>> successEventsGetter = () => new List<string>();
-		Func<List<string>> failureEventsGetter = () => new List<string>();
-
-		public string PromoId { get; private set; }
-		public string Id { get; private set; }
-		public string Type { get { return typeGetter(); } }
-		public string Parameter { get { return parameterGetter(); } }
-		public List<string> SuccessEvents { get { return successEventsGetter(); } }
-		public List<string> FailureEvents { get { return failureEventsGetter(); } }
-
-		public PopupAction(string promoId, string id, Func<string> typeGetter, Func<string> parameterGetter)
+		public class PopupAction
 		{
-			PromoId = promoId;
-			Id = id;
-			this.typeGetter = typeGetter;
-			this.parameterGetter = parameterGetter;
-		}
+			readonly Func<string> typeGetter;
+			readonly Func<string> parameterGetter;
+			Func<List<string>> successEventsGetter = () => new List<string>();
+			Func<List<string>> failureEventsGetter = () => new List<string>();
 
-		public void SetSuccessEventsGetter(Func<List<string>> getter)
-		{
-			successEventsGetter = getter;
-		}
+			public string PromoId { get; private set; }
+			public string Id { get; private set; }
+			public string Type { get { return typeGetter(); } }
+			public string Parameter { get { return parameterGetter(); } }
+			public List<string> SuccessEvents { get { return successEventsGetter(); } }
+			public List<string> FailureEvents { get { return failureEventsGetter(); } }
 
-		public void SetFailureEventsGetter(Func<List<string>> getter)
-		{
-			failureEventsGetter = getter;
+			public PopupAction(string promoId, string id, Func<string> typeGetter, Func<string> parameterGetter)
+			{
+				PromoId = promoId;
+				Id = id;
+				this.typeGetter = typeGetter;
+				this.parameterGetter = parameterGetter;
+			}
+
+			public void SetSuccessEventsGetter(Func<List<string>> getter)
+			{
+				successEventsGetter = getter;
+			}
+
+			public void SetFailureEventsGetter(Func<List<string>> getter)
+			{
+				failureEventsGetter = getter;
+			}
 		}
 	}
 }

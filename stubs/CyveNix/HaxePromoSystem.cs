@@ -2,7 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
-using CyveNix.FoundationData.PromoDefinition;
+using static CyveNix.FoundationData.PromoDefinition;
 using UnityEngine;
 
 namespace CyveNix.Components.HaxeImplementation
@@ -270,6 +270,16 @@ namespace CyveNix.Components.HaxeImplementation
 		{
 			Definition d = Get(promoId);
 			return d != null ? d.product : string.Empty;
+		}
+
+		internal override string GetButtonProductId(string promoId, int buttonIndex)
+		{
+			Definition d = Get(promoId);
+			if (d == null || buttonIndex < 0 || buttonIndex >= d.actions.Count || d.actions[buttonIndex][0] != "in_app_purchase")
+			{
+				return string.Empty;
+			}
+			return d.actions[buttonIndex][1];
 		}
 
 		internal override bool HasPopup(string promoId)

@@ -158,6 +158,11 @@ namespace CyveNix
 			return promoSystem.GetProductId(promoId);
 		}
 
+		internal string GetButtonProductId(string promoId, int buttonIndex)
+		{
+			return promoSystem.GetButtonProductId(promoId, buttonIndex);
+		}
+
 		internal bool HasPopup(string promoId)
 		{
 			return promoSystem.HasPopup(promoId);

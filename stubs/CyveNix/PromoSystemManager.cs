@@ -136,7 +136,12 @@ namespace CyveNix
 		public void DeferPromotionEventsToInitializationEnd()
 		{
 			deferEvents = true;
-			restartRequested = true;
+		}
+
+		public void OnSessionStateReceived(bool firstLogged)
+		{
+			Debug.Log("Promo system: session started" + (firstLogged ? ", first login" : ", user changed"));
+			restartRequested = initialized;
 		}
 
 		public void LockUpdates()
@@ -210,6 +215,12 @@ namespace CyveNix
 		{
 			PromoSystemContainer container = FindContainer(promoId);
 			return container != null ? container.GetProductId(promoId) : string.Empty;
+		}
+
+		public string GetInappProductIdForPromo(string promoSystemId, string promoId, int buttonIndex)
+		{
+			PromoSystemContainer container;
+			return containers.TryGetValue(promoSystemId, out container) ? container.GetButtonProductId(promoId, buttonIndex) : string.Empty;
 		}
 
 		public bool PromoHasVisibilePopup(string promoSystemId, string promoId)
