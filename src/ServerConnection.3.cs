@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using SoccerTeam;
 using GameDTO;
 using soccer;
 using soccer.Localization;

@@ -6,7 +6,6 @@ using Soccer.Targets;
 
 using Random = UnityEngine.Random;
 using System.Collections.Generic;
-using SoccerTycoon.Meta.Achievements;
 
 
 namespace Soccer.Ball
