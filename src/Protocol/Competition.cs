@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace soccer
 {
     [ProtoContract]
-    public class leaderboard_entry
+    public partial class leaderboard_entry
     {
         [ProtoMember(1)]
         public string user_id { get; set; }
@@ -30,7 +30,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class leaderboard_result
+    public partial class leaderboard_result
     {
         public enum result_type
         {
@@ -60,7 +60,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class leaderboard_award
+    public partial class leaderboard_award
     {
         public enum result_type
         {
@@ -77,7 +77,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class leaderboard_country_entry
+    public partial class leaderboard_country_entry
     {
         [ProtoMember(1)]
         public string country_code { get; set; }
@@ -90,7 +90,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class seasonal_leaderboard_response
+    public partial class seasonal_leaderboard_response
     {
         [ProtoMember(1)]
         public List<leaderboard_country_entry> country_leaderboard { get; set; } = new List<leaderboard_country_entry>();
@@ -100,26 +100,31 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class seasonal_leaderboard_result
+    public partial class seasonal_leaderboard_result
     {
         [ProtoMember(1)]
         public leaderboard_award award { get; set; }
     }
 
     [ProtoContract]
-    public class seasonal_leaderboard_country_result
+    public partial class seasonal_leaderboard_country_result
     {
+        [ProtoMember(1)]
+        public string country_code { get; set; }
+
+        [ProtoMember(2)]
+        public List<leaderboard_entry> top_contributors { get; set; } = new List<leaderboard_entry>();
     }
 
     [ProtoContract]
-    public class seasonal_leaderboard_registration
+    public partial class seasonal_leaderboard_registration
     {
         [ProtoMember(1)]
         public string seasonal_leaderboard_id { get; set; }
     }
 
     [ProtoContract]
-    public class career_status_data
+    public partial class career_status_data
     {
         [ProtoMember(1)]
         public int lives { get; set; }
@@ -138,7 +143,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class career_stage
+    public partial class career_stage
     {
         [ProtoMember(1)]
         public int id { get; set; }
@@ -148,21 +153,21 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class career_reward
+    public partial class career_reward
     {
         [ProtoMember(1)]
         public List<user_info_update> prize { get; set; } = new List<user_info_update>();
     }
 
     [ProtoContract]
-    public class career_friends_progress
+    public partial class career_friends_progress
     {
         [ProtoMember(1)]
         public List<friend_progress> progress { get; set; } = new List<friend_progress>();
     }
 
     [ProtoContract]
-    public class cup_event_status_data
+    public partial class cup_event_status_data
     {
         [ProtoMember(1)]
         public int current_chapter_id { get; set; }
@@ -223,7 +228,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class cup_event_visibility
+    public partial class cup_event_visibility
     {
         [ProtoMember(1)]
         public int visible_chapter_id { get; set; }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace soccer
 {
     [ProtoContract]
-    public class envelope
+    public partial class envelope
     {
         public enum compression_type_enum
         {
@@ -27,7 +27,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class req
+    public partial class req
     {
         public enum type_enum
         {
@@ -368,7 +368,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class ping
+    public partial class ping
     {
         [ProtoMember(1)]
         public int id { get; set; }

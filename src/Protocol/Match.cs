@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace soccer
 {
     [ProtoContract]
-    public class enter_game_queue_request
+    public partial class enter_game_queue_request
     {
         public enum game_type_enum
         {
@@ -45,7 +45,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class enter_game_queue_result
+    public partial class enter_game_queue_result
     {
         public enum result_enum
         {
@@ -57,7 +57,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class game_starting
+    public partial class game_starting
     {
         [ProtoMember(1)]
         public string match_id { get; set; }
@@ -100,7 +100,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class game_metadata
+    public partial class game_metadata
     {
         [ProtoMember(1)]
         public int tier_id { get; set; }
@@ -116,7 +116,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class game_started
+    public partial class game_started
     {
         [ProtoMember(1)]
         public ulong server_timestamp { get; set; }
@@ -137,11 +137,11 @@ namespace soccer
         public double opponent_rtt { get; set; }
 
         [ProtoMember(7)]
-        public List<wall> walls { get; set; } = new List<wall>();
+        public wall walls { get; set; }
     }
 
     [ProtoContract]
-    public class game_ended
+    public partial class game_ended
     {
         public enum type_enum
         {
@@ -158,7 +158,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class timed_bag_info
+    public partial class timed_bag_info
     {
         [ProtoMember(1)]
         public bool would_have_won_timed_bag { get; set; }
@@ -168,7 +168,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class turn_start
+    public partial class turn_start
     {
         [ProtoMember(1)]
         public bool swap_roles { get; set; }
@@ -189,11 +189,30 @@ namespace soccer
         public List<int> opponent_shots_list { get; set; } = new List<int>();
 
         [ProtoMember(7)]
-        public List<wall> walls { get; set; } = new List<wall>();
+        public wall walls { get; set; }
     }
 
     [ProtoContract]
-    public class turn_end
+    public partial class wall
+    {
+        [ProtoMember(1)]
+        public float spawn_time { get; set; }
+
+        [ProtoMember(2)]
+        public int position { get; set; }
+
+        [ProtoMember(3)]
+        public int configuration { get; set; }
+
+        [ProtoMember(4)]
+        public double speed { get; set; }
+
+        [ProtoMember(5)]
+        public double displacement { get; set; }
+    }
+
+    [ProtoContract]
+    public partial class turn_end
     {
         public enum turn_end_type
         {
@@ -214,29 +233,29 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class turn_timeout
+    public partial class turn_timeout
     {
     }
 
     [ProtoContract]
-    public class extra_time
+    public partial class extra_time
     {
     }
 
     [ProtoContract]
-    public class time_out
+    public partial class time_out
     {
     }
 
     [ProtoContract]
-    public class lucky_ball
+    public partial class lucky_ball
     {
         [ProtoMember(1)]
         public bool is_player { get; set; }
     }
 
     [ProtoContract]
-    public class vector
+    public partial class vector
     {
         [ProtoMember(1)]
         public double x { get; set; }
@@ -249,7 +268,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class position
+    public partial class position
     {
         [ProtoMember(1)]
         public double x { get; set; }
@@ -259,7 +278,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class shot_taken
+    public partial class shot_taken
     {
         [ProtoMember(1)]
         public string player_id { get; set; }
@@ -368,7 +387,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class shot_outcome
+    public partial class shot_outcome
     {
         public enum type_enum
         {
@@ -412,7 +431,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class goalkeeper_outcome
+    public partial class goalkeeper_outcome
     {
         [ProtoMember(1)]
         public int animation_id { get; set; }
@@ -440,7 +459,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class target
+    public partial class target
     {
         public enum class_enum
         {
@@ -481,7 +500,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class referee_request
+    public partial class referee_request
     {
         [ProtoMember(1)]
         public int animation_id { get; set; }
@@ -551,7 +570,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class referee_request_goalkeeper
+    public partial class referee_request_goalkeeper
     {
         [ProtoMember(1)]
         public vector start_pos { get; set; }
@@ -606,7 +625,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class bot_match_start
+    public partial class bot_match_start
     {
         [ProtoMember(1)]
         public string match_id { get; set; }
@@ -625,7 +644,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class bot_match_end
+    public partial class bot_match_end
     {
         [ProtoMember(1)]
         public string match_id { get; set; }
@@ -662,7 +681,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class bot_match_reward
+    public partial class bot_match_reward
     {
         [ProtoMember(1)]
         public timed_bag_info timed_bag_info { get; set; }

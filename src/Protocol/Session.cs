@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace soccer
 {
     [ProtoContract]
-    public class create_session
+    public partial class create_session
     {
         public enum realm_enum
         {
@@ -64,7 +64,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class locale_info
+    public partial class locale_info
     {
         [ProtoMember(1)]
         public string language_code { get; set; }
@@ -74,7 +74,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class login_context
+    public partial class login_context
     {
         public enum type_entry
         {
@@ -99,7 +99,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class session_state
+    public partial class session_state
     {
         public enum daily_bonus_enum
         {
@@ -205,7 +205,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class setting
+    public partial class setting
     {
         public enum setting_enum
         {
@@ -221,14 +221,14 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class setting_value
+    public partial class setting_value
     {
         [ProtoMember(1)]
         public bool bool_value { get; set; }
     }
 
     [ProtoContract]
-    public class tutorial_status
+    public partial class tutorial_status
     {
         [ProtoMember(1)]
         public int index { get; set; }
@@ -238,7 +238,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class abtest_registration
+    public partial class abtest_registration
     {
         [ProtoMember(1)]
         public string test_id { get; set; }
@@ -248,26 +248,26 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class free_coins_bonus
+    public partial class free_coins_bonus
     {
     }
 
     [ProtoContract]
-    public class configuration_changed
+    public partial class configuration_changed
     {
         [ProtoMember(1)]
         public int new_configuration_version { get; set; }
     }
 
     [ProtoContract]
-    public class minimize_game
+    public partial class minimize_game
     {
         [ProtoMember(1)]
         public bool pause { get; set; }
     }
 
     [ProtoContract]
-    public class disconnect
+    public partial class disconnect
     {
         public enum reason_enum
         {
@@ -285,18 +285,19 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class upgrade_guest
+    public partial class upgrade_guest
     {
         [ProtoMember(1)]
         public string facebook_token { get; set; }
     }
 
     [ProtoContract]
-    public class upgrade_guest_result
+    public partial class upgrade_guest_result
     {
         public enum result_enum
         {
-            RESULT_OK = 0
+            RESULT_FAIL = 0,
+            RESULT_OK = 1
         }
 
         [ProtoMember(1)]
@@ -304,7 +305,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class user_data
+    public partial class user_data
     {
         [ProtoMember(1)]
         public string user_id { get; set; }
@@ -368,7 +369,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class user_info_update
+    public partial class user_info_update
     {
         public enum type_enum
         {
@@ -401,7 +402,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class customization_info
+    public partial class customization_info
     {
         [ProtoMember(1)]
         public int slot_id { get; set; }
@@ -411,14 +412,14 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class player_customization
+    public partial class player_customization
     {
         [ProtoMember(1)]
         public List<customization_info> equipped_items { get; set; } = new List<customization_info>();
     }
 
     [ProtoContract]
-    public class product_info
+    public partial class product_info
     {
         [ProtoMember(1)]
         public int id { get; set; }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace soccer
 {
     [ProtoContract]
-    public class purchase_product_result
+    public partial class purchase_product_result
     {
         [ProtoMember(1)]
         public string purchase_id { get; set; }
@@ -15,7 +15,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class purchase_other_result
+    public partial class purchase_other_result
     {
         public enum result_enum
         {
@@ -31,7 +31,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class validate_transaction
+    public partial class validate_transaction
     {
         public enum payment_plaform_enum
         {
@@ -62,7 +62,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class validate_transaction_result
+    public partial class validate_transaction_result
     {
         public enum result_enum
         {
@@ -88,7 +88,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class bag_request
+    public partial class bag_request
     {
         public enum bag_type
         {
@@ -106,7 +106,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class bag_response
+    public partial class bag_response
     {
         [ProtoMember(1)]
         public List<item_won> items_won { get; set; } = new List<item_won>();
@@ -116,7 +116,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class item_won
+    public partial class item_won
     {
         [ProtoMember(1)]
         public int items_id { get; set; }
@@ -126,7 +126,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class spin_result
+    public partial class spin_result
     {
         public enum result_enum
         {
@@ -157,7 +157,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class shop_cards
+    public partial class shop_cards
     {
         [ProtoMember(1)]
         public int seconds_remaining { get; set; }
@@ -167,7 +167,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class shop_card
+    public partial class shop_card
     {
         [ProtoMember(1)]
         public int id { get; set; }
@@ -189,7 +189,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class user_timed_bag
+    public partial class user_timed_bag
     {
         public enum status_enum
         {
@@ -213,7 +213,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class start_timed_bag_for_slot_response
+    public partial class start_timed_bag_for_slot_response
     {
         public enum result_enum
         {
@@ -228,12 +228,12 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class new_achievement_result
+    public partial class new_achievement_result
     {
     }
 
     [ProtoContract]
-    public class achievement_reward_result
+    public partial class achievement_reward_result
     {
     }
 }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace soccer
 {
     [ProtoContract]
-    public class friend_info
+    public partial class friend_info
     {
         [ProtoMember(1)]
         public string user_id { get; set; }
@@ -33,7 +33,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class friend_online
+    public partial class friend_online
     {
         [ProtoMember(1)]
         public string user_id { get; set; }
@@ -43,14 +43,14 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class friends_activity
+    public partial class friends_activity
     {
         [ProtoMember(1)]
         public List<friend_online> friend_online_activity_data { get; set; } = new List<friend_online>();
     }
 
     [ProtoContract]
-    public class friend_progress
+    public partial class friend_progress
     {
         [ProtoMember(1)]
         public string user_id { get; set; }
@@ -60,7 +60,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class request_match
+    public partial class request_match
     {
         [ProtoMember(1)]
         public string opponent_id { get; set; }
@@ -73,7 +73,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class match_request
+    public partial class match_request
     {
         [ProtoMember(1)]
         public string opponent_id { get; set; }
@@ -92,7 +92,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class decline_match_request
+    public partial class decline_match_request
     {
         [ProtoMember(1)]
         public string opponent_id { get; set; }
@@ -102,7 +102,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class match_request_declined
+    public partial class match_request_declined
     {
         [ProtoMember(1)]
         public string opponent_id { get; set; }
@@ -112,7 +112,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class chat_message
+    public partial class chat_message
     {
         [ProtoMember(1)]
         public string user_id_to { get; set; }
@@ -125,7 +125,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class chat_message_notification
+    public partial class chat_message_notification
     {
         [ProtoMember(1)]
         public int message_category { get; set; }
@@ -135,7 +135,7 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class gifting_exchange_party
+    public partial class gifting_exchange_party
     {
         [ProtoMember(1)]
         public string user_id { get; set; }
@@ -145,17 +145,17 @@ namespace soccer
     }
 
     [ProtoContract]
-    public class gift_action
+    public partial class gift_action
     {
     }
 
     [ProtoContract]
-    public class gift_action_result
+    public partial class gift_action_result
     {
     }
 
     [ProtoContract]
-    public class referral_reward_info
+    public partial class referral_reward_info
     {
         [ProtoMember(1)]
         public int coins { get; set; }
