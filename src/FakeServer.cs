@@ -1,0 +1,178 @@
+using System;
+using System.Collections;
+using UnityEngine;
+using soccer;
+using Random = UnityEngine.Random;
+
+public class FakeServer : MonoBehaviour
+{
+    public static FakeServer Instance;
+
+    private const float kStartDelay = 1f;
+
+    private const int kCountdown = 3000;
+
+    private const float kBotSecondsPerPoint = 6f;
+
+    public BotData botData = new BotData();
+
+    [NonSerialized]
+    public bool firstMatchAfterTutorial;
+
+    [NonSerialized]
+    public bool isExtraTime;
+
+    private bool botActive;
+
+    private int weatherCondition;
+
+    private int positioningType;
+
+    private int playerShotsScored;
+
+    private string botId = string.Empty;
+
+    private int turnTimeout;
+
+    private void Awake()
+    {
+        Instance = this;
+    }
+
+    private void Reset()
+    {
+        StopAllCoroutines();
+        botActive = false;
+        isExtraTime = false;
+        playerShotsScored = 0;
+        botId = string.Empty;
+    }
+
+    public void ActivateBot(bool active)
+    {
+        botActive = active;
+        if (!active)
+            StopAllCoroutines();
+    }
+
+    public void SetWeatherCondition(int weather)
+    {
+        weatherCondition = weather;
+    }
+
+    public void SetPositioningType(int positioning)
+    {
+        positioningType = positioning;
+    }
+
+    public int GetPlayerShotsScored()
+    {
+        return playerShotsScored;
+    }
+
+    public static int GetRandomBotLevel(bool nearPlayerLevel, int minLevel)
+    {
+        int level = nearPlayerLevel ? PlayerData.Instance.userData.level + Random.Range(-2, 3) : minLevel + Random.Range(0, 10);
+        return Mathf.Max(minLevel, level);
+    }
+
+    public void BotRandomPointsForMinimize(float secondsPassed)
+    {
+        if (secondsPassed <= 0f || GameManager.Instance.CurrentGameplay != GameManager.GameplayTypes.TargetRace)
+            return;
+        int points = Random.Range(0, Mathf.FloorToInt(secondsPassed / kBotSecondsPerPoint) + 1);
+        UIRoot.Instance.IngamePage.OpponentHits += points;
+        UIRoot.Instance.IngamePage.UpdateTexts();
+    }
+
+    public void ReceiveMessages(req r, bool isBot)
+    {
+        switch (r.type)
+        {
+            case req.type_enum.ENTER_GAME_QUEUE:
+                ActivateBot(true);
+                StartCoroutine(StartBotMatch(r.enter_game_queue_request_data));
+                break;
+            case req.type_enum.END_TURN:
+                if (botActive || ServerConnection.Instance.CurrentState == ClientState.Playing)
+                    EndTurn(r.turn_end_data, isBot);
+                break;
+            default:
+                break;
+        }
+    }
+
+    private IEnumerator StartBotMatch(enter_game_queue_request request)
+    {
+        TierData tier = ConfigurationManager.Instance.tiersData[GameManager.Instance.CurrentTierId] as TierData;
+        turnTimeout = tier != null ? tier.turnTimeout : 0;
+        botId = Guid.NewGuid().ToString();
+        playerShotsScored = 0;
+        isExtraTime = false;
+
+        game_starting starting = new game_starting();
+        starting.match_id = Guid.NewGuid().ToString();
+        starting.user_id = 0;
+        starting.opponent_id = botId;
+        starting.opponent_display_name = botData.name;
+        starting.opponent_level = GetRandomBotLevel(true, 1);
+        starting.opponent_client_version = ServerConnection.CLIENT_VERSION.ToString();
+        starting.opponent_customization = botData.aspect != null ? botData.aspect : new player_customization();
+        starting.opponent_back_writing = botData.writing != null ? botData.writing : new player_customization();
+        starting.position_pattern = positioningType;
+        starting.random_seed = Random.Range(0, int.MaxValue);
+        starting.match_duration = tier != null ? tier.matchDuration : 0;
+        starting.game_metadata = new game_metadata { tier_id = request != null ? request.tier_id : -1, weather_condition = weatherCondition, eligible_for_leaderboard_winnings = true };
+        ServerConnection.Instance.GameStartingReceived(starting);
+
+        yield return new WaitForSeconds(kStartDelay);
+
+        game_started started = new game_started();
+        started.starting_player_id = PlayerData.Instance.userData.id;
+        started.turn_timeout = turnTimeout;
+        started.countdown = kCountdown;
+        ServerConnection.Instance.GameStartedReceived(started);
+    }
+
+    private void EndTurn(turn_end data, bool isBot)
+    {
+        bool scored = data != null && data.type == turn_end.turn_end_type.SCORE;
+        if (GameManager.Instance.CurrentGameplay == GameManager.GameplayTypes.TargetRace)
+        {
+            if (isBot)
+                ServerConnection.Instance.AITurnEnded = false;
+            else if (scored)
+                playerShotsScored++;
+            return;
+        }
+        if (scored && GameManager.Instance.PlayerAttackerDefenderRole == GameManager.AttackerDefenderRoleType.Attacker)
+            playerShotsScored++;
+        turn_start start = new turn_start();
+        start.swap_roles = true;
+        start.turn_timeout = turnTimeout;
+        ServerConnection.Instance.StartTurnReceived(start, 0f, isBot);
+    }
+
+    public void EndMatch()
+    {
+        int playerPoints = UIRoot.Instance.IngamePage.PlayerHits;
+        int botPoints = UIRoot.Instance.IngamePage.OpponentHits;
+
+        shot_outcome outcome = new shot_outcome();
+        outcome.final_player_points = playerPoints;
+        outcome.final_opponent_points = botPoints;
+        if (playerPoints == botPoints && !isExtraTime)
+        {
+            isExtraTime = true;
+            outcome.type = shot_outcome.type_enum.EXTRA_TIME_WINDOW;
+            outcome.extra_time_start = (long)PlayerData.Instance.currentServerUnixTimestamp + kCountdown;
+            ServerConnection.Instance.OpponentShotOutcome(outcome, 0f);
+            return;
+        }
+        outcome.type = shot_outcome.type_enum.MATCH_ENDED;
+        outcome.winner_id = playerPoints > botPoints ? PlayerData.Instance.userData.id : playerPoints < botPoints ? botId : "draw";
+        ServerConnection.Instance.OpponentShotOutcome(outcome, 0f);
+        ServerConnection.Instance.GameEndedReceived(new game_ended { type = game_ended.type_enum.NORMAL });
+        ActivateBot(false);
+    }
+}
