@@ -21,6 +21,10 @@ namespace GameServer
 
         public User User;
 
+        public int ClientVersion;
+
+        public Match Match;
+
         public ClientSession(ServerState state, TcpClient client, X509Certificate2 certificate)
         {
             this.state = state;

@@ -34,6 +34,8 @@ namespace GameServer
         private readonly Dictionary<string, User> usersById = new Dictionary<string, User>();
         private readonly Dictionary<string, ClientSession> online = new Dictionary<string, ClientSession>();
         private readonly Dictionary<string, int> botMatchTier = new Dictionary<string, int>();
+        private readonly Dictionary<string, ClientSession> waiting = new Dictionary<string, ClientSession>();
+        private readonly Dictionary<ClientSession, enter_game_queue_request> queued = new Dictionary<ClientSession, enter_game_queue_request>();
         private readonly HashSet<ulong> paidTransactions = new HashSet<ulong>();
         private readonly Random random = new Random();
         private readonly int configVersion;
@@ -53,6 +55,8 @@ namespace GameServer
         {
             lock (gate)
             {
+                LeaveQueue(session);
+                QuitMatch(session);
                 if (session.User != null && online.TryGetValue(session.User.Id, out ClientSession current) && current == session)
                     online.Remove(session.User.Id);
             }
@@ -115,13 +119,34 @@ namespace GameServer
                     case req.type_enum.DECLINE_MATCH_REQUEST:
                         DeclineMatch(session, request.decline_match_request_data);
                         break;
+                    case req.type_enum.SHOT_TAKEN:
+                        if (session.Match != null)
+                            session.Match.ShotTaken(session, request);
+                        break;
+                    case req.type_enum.END_TURN:
+                        if (session.Match != null && session.Match.TurnEnded(session, request.turn_end_data, request.rtt_data))
+                            EndMatch(session.Match);
+                        break;
+                    case req.type_enum.CHAT_MESSAGE:
+                        if (session.Match != null && request.chat_message_data != null)
+                            session.Match.Opponent(session).Send(new req { type = req.type_enum.CHAT_MESSAGE_OUTSIDE_GAME, chat_message_notification_data = new chat_message_notification { message_category = request.chat_message_data.message_category, message_type = request.chat_message_data.message_type } });
+                        break;
+                    case req.type_enum.REQ_MINIMIZE_GAME:
+                        if (session.Match != null && request.minimize_game_data != null)
+                            session.Match.Opponent(session).Send(new req { type = req.type_enum.SERVER_MINIMIZED, minimize_game_data = new minimize_game { pause = request.minimize_game_data.pause } });
+                        break;
+                    case req.type_enum.REQ_QUIT_MATCH:
+                    case req.type_enum.GAME_ABORT:
+                        LeaveQueue(session);
+                        QuitMatch(session);
+                        break;
                     default:
                         break;
                 }
             }
         }
 
-        private static ulong Now()
+        public static ulong Now()
         {
             return (ulong)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
         }
@@ -154,6 +179,7 @@ namespace GameServer
                 previous.Send(new req { type = req.type_enum.CLIENT_DISCONNECT, disconnect_data = new disconnect { reason = disconnect.reason_enum.SECONDARY_CONN_KILLS_FIRST } });
             online[user.Id] = session;
             session.User = user;
+            session.ClientVersion = data.client_version;
 
             session_state state = new session_state
             {
@@ -280,7 +306,84 @@ namespace GameServer
             else
             {
                 session.Send(new req { type = req.type_enum.ENTER_GAME_QUEUE_RESPONSE, enter_game_queue_response_data = new enter_game_queue_result { result = enter_game_queue_result.result_enum.SUCCESS } });
+                LeaveQueue(session);
+                string key = data.is_challenge && data.opponent_id != null
+                    ? string.Join("|", new[] { session.User.Id, data.opponent_id }.OrderBy(id => id, StringComparer.Ordinal))
+                    : "tier " + data.tier_id;
+                if (waiting.TryGetValue(key, out ClientSession other) && other.User != session.User)
+                {
+                    enter_game_queue_request otherRequest = queued[other];
+                    LeaveQueue(other);
+                    Match match = new Match(other, otherRequest, session, data);
+                    other.Match = match;
+                    session.Match = match;
+                    match.Start(random, TimeUp);
+                }
+                else
+                {
+                    waiting[key] = session;
+                    queued[session] = data;
+                }
             }
+        }
+
+        private void LeaveQueue(ClientSession session)
+        {
+            if (!queued.Remove(session))
+                return;
+            foreach (KeyValuePair<string, ClientSession> entry in waiting.Where(w => w.Value == session).ToList())
+                waiting.Remove(entry.Key);
+        }
+
+        private void TimeUp(Match match)
+        {
+            lock (gate)
+            {
+                if (!match.Over && match.TargetRace)
+                    EndMatch(match);
+            }
+        }
+
+        private void QuitMatch(ClientSession session)
+        {
+            Match match = session.Match;
+            if (match == null)
+                return;
+            if (!match.Over)
+            {
+                match.End(session);
+                Record(match.Opponent(session).User, true, 0);
+                Record(session.User, false, 0);
+            }
+            match.Players[0].Match = null;
+            match.Players[1].Match = null;
+        }
+
+        private void EndMatch(Match match)
+        {
+            match.End(null);
+            for (int i = 0; i < 2; i++)
+            {
+                Record(match.Players[i].User, match.Points[i] > match.Points[1 - i], match.Points[i]);
+                match.Players[i].Match = null;
+            }
+        }
+
+        private static void Record(User user, bool won, int goals)
+        {
+            user.GamesPlayed++;
+            user.GoalsScored += goals;
+            if (won)
+            {
+                user.GamesWon++;
+                user.WinStreak++;
+                user.BestWinStreak = Math.Max(user.BestWinStreak, user.WinStreak);
+            }
+            else
+            {
+                user.WinStreak = 0;
+            }
+            user.Level = 1 + user.GamesWon / 5;
         }
 
         private void BotMatchEnd(ClientSession session, bot_match_end data)
@@ -288,25 +391,17 @@ namespace GameServer
             if (data == null || data.match_id == null || !botMatchTier.Remove(data.match_id))
                 return;
             User user = session.User;
-            user.GamesPlayed++;
-            user.GoalsScored += data.player_shots;
+            bool victory = !data.quit_requested && data.player_wins > 0;
+            Record(user, victory, data.player_shots);
             int won = 0;
-            if (!data.quit_requested && data.player_wins > 0)
+            if (victory)
             {
-                user.GamesWon++;
-                user.WinStreak++;
-                user.BestWinStreak = Math.Max(user.BestWinStreak, user.WinStreak);
                 won = Math.Max(0, data.pot);
                 user.Soft += won;
                 user.TotalWinnings += (ulong)won;
                 if (data.career_stage > -1)
                     user.CareerStars[data.career_stage] = Math.Max(user.CareerStars.TryGetValue(data.career_stage, out int stars) ? stars : 0, 1);
             }
-            else
-            {
-                user.WinStreak = 0;
-            }
-            user.Level = 1 + user.GamesWon / 5;
             session.Send(new req { type = req.type_enum.BOT_MATCH_REWARD_RESPONSE, bot_match_reward_data = new bot_match_reward() });
             SendWallet(session, user, won, 0);
             if (data.career_stage > -1)

@@ -1,0 +1,143 @@
+using soccer;
+using System;
+using System.Threading;
+
+namespace GameServer
+{
+    // An online match between two connected players: the server relays shots and keeps turns, points and the clock.
+    public class Match
+    {
+        public const int TurnTimeout = 10000;
+        public const int Countdown = 3000;
+        public const int Duration = 60000;
+        private const int PenaltyTurnsEach = 5;
+        private const int MaxTurns = 20;
+        private const int TargetsGameType = 0;
+
+        public readonly string Id = Guid.NewGuid().ToString();
+        public readonly ClientSession[] Players = new ClientSession[2];
+        public readonly enter_game_queue_request[] Requests = new enter_game_queue_request[2];
+        public readonly int[] Points = new int[2];
+        public bool TargetRace;
+        private readonly bool[] turnEnded = new bool[2];
+        private int turn;
+        private int attacker;
+        private Timer clock;
+        public bool Over;
+
+        public Match(ClientSession first, enter_game_queue_request firstRequest, ClientSession second, enter_game_queue_request secondRequest)
+        {
+            Players[0] = first;
+            Players[1] = second;
+            Requests[0] = firstRequest;
+            Requests[1] = secondRequest;
+        }
+
+        public int IndexOf(ClientSession session)
+        {
+            return Players[0] == session ? 0 : 1;
+        }
+
+        public ClientSession Opponent(ClientSession session)
+        {
+            return Players[1 - IndexOf(session)];
+        }
+
+        public void Start(Random random, Action<Match> timeUp)
+        {
+            int seed = random.Next();
+            int positionPattern = random.Next(0, 2);
+            for (int i = 0; i < 2; i++)
+            {
+                User opponent = Players[1 - i].User;
+                game_starting starting = new game_starting
+                {
+                    match_id = Id,
+                    user_id = i,
+                    opponent_id = opponent.Id,
+                    opponent_display_name = opponent.DisplayName,
+                    opponent_level = opponent.Level,
+                    opponent_client_version = Players[1 - i].ClientVersion.ToString(),
+                    opponent_customization = Requests[1 - i].player_customization ?? new player_customization(),
+                    opponent_back_writing = Requests[1 - i].player_back_writing ?? new player_customization(),
+                    position_pattern = positionPattern,
+                    random_seed = seed,
+                    match_duration = Duration,
+                    game_metadata = new game_metadata { tier_id = Requests[i].tier_id, eligible_for_leaderboard_winnings = true }
+                };
+                Players[i].Send(new req { type = req.type_enum.GAME_STARTING, game_starting_data = starting });
+            }
+            for (int i = 0; i < 2; i++)
+            {
+                game_started started = new game_started { server_timestamp = ServerState.Now(), starting_player_id = Players[0].User.Id, turn_timeout = TurnTimeout, countdown = Countdown };
+                Players[i].Send(new req { type = req.type_enum.GAME_STARTED, game_started_data = started });
+            }
+            clock = new Timer(s => timeUp(this), null, Duration + Countdown, Timeout.Infinite);
+        }
+
+        public void ShotTaken(ClientSession session, req request)
+        {
+            if (request.shot_taken_data != null)
+                TargetRace = request.shot_taken_data.game_type == TargetsGameType;
+            Opponent(session).Send(new req { type = req.type_enum.SHOT_TAKEN, shot_taken_data = request.shot_taken_data, rtt_data = request.rtt_data });
+        }
+
+        // Returns true when the match is decided.
+        public bool TurnEnded(ClientSession session, turn_end data, float rtt)
+        {
+            int player = IndexOf(session);
+            bool scored = data != null && data.type == turn_end.turn_end_type.SCORE;
+            if (TargetRace)
+            {
+                if (scored)
+                    Points[player]++;
+                Opponent(session).Send(new req { type = req.type_enum.SHOT_OUTCOME, rtt_data = rtt, shot_outcome_data = new shot_outcome { type = shot_outcome.type_enum.SHOT_RESOLVED, scoring_player_id = scored ? "1" : "0", total_points = Points[player], shot_points = scored ? 1 : 0 } });
+                session.Send(new req { type = req.type_enum.TURN_START, rtt_data = rtt, turn_start_data = TurnStart(player, false) });
+                return false;
+            }
+            if (turnEnded[player])
+                return false;
+            turnEnded[player] = true;
+            if (player == attacker)
+            {
+                if (scored)
+                    Points[player]++;
+                Opponent(session).Send(new req { type = req.type_enum.SHOT_OUTCOME, rtt_data = rtt, shot_outcome_data = new shot_outcome { type = shot_outcome.type_enum.SHOT_RESOLVED, scoring_player_id = scored ? "1" : "0", total_points = Points[player], shot_points = scored ? 1 : 0 } });
+            }
+            if (!turnEnded[1 - player])
+                return false;
+            turnEnded[0] = turnEnded[1] = false;
+            turn++;
+            attacker = 1 - attacker;
+            bool bothShotEqually = turn % 2 == 0;
+            if (turn >= MaxTurns || (bothShotEqually && turn >= 2 * PenaltyTurnsEach && Points[0] != Points[1]))
+                return true;
+            for (int i = 0; i < 2; i++)
+                Players[i].Send(new req { type = req.type_enum.TURN_START, turn_start_data = TurnStart(i, true) });
+            return false;
+        }
+
+        private turn_start TurnStart(int player, bool swapRoles)
+        {
+            return new turn_start { swap_roles = swapRoles, turn_timeout = TurnTimeout, player_points = Points[player], opponent_points = Points[1 - player] };
+        }
+
+        public void End(ClientSession leaver)
+        {
+            Over = true;
+            if (clock != null)
+                clock.Dispose();
+            if (leaver != null)
+            {
+                Opponent(leaver).Send(new req { type = req.type_enum.GAME_ENDED, game_ended_data = new game_ended { type = game_ended.type_enum.FORFAIT } });
+                return;
+            }
+            string winner = Points[0] > Points[1] ? Players[0].User.Id : Points[1] > Points[0] ? Players[1].User.Id : "draw";
+            for (int i = 0; i < 2; i++)
+            {
+                Players[i].Send(new req { type = req.type_enum.SHOT_OUTCOME, shot_outcome_data = new shot_outcome { type = shot_outcome.type_enum.MATCH_ENDED, winner_id = winner, final_player_points = Points[i], final_opponent_points = Points[1 - i] } });
+                Players[i].Send(new req { type = req.type_enum.GAME_ENDED, game_ended_data = new game_ended { type = game_ended.type_enum.NORMAL } });
+            }
+        }
+    }
+}
