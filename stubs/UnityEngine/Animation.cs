@@ -8,7 +8,7 @@ namespace UnityEngine
     public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
     public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
     public enum AvatarIKGoal { LeftFoot = 0, RightFoot = 1, LeftHand = 2, RightHand = 3 }
-    public enum HumanBodyBones { Hips = 0, LeftUpperLeg = 1, RightUpperLeg = 2, Head = 10, LeftHand = 17, RightHand = 18 }
+    public enum HumanBodyBones { Hips = 0, LeftUpperLeg = 1, RightUpperLeg = 2, LeftFoot = 5, RightFoot = 6, Head = 10, LeftHand = 17, RightHand = 18 }
 
     public sealed class AnimationEvent
     {
@@ -111,6 +111,7 @@ namespace UnityEngine
         internal int nameHash;
         internal float normalized, stateLength;
         public bool IsName(string name) { return Animator.StringToHash(name) == nameHash; }
+        public bool IsTag(string tag) { return false; }
         public int shortNameHash { get { return nameHash; } }
         public int fullPathHash { get { return nameHash; } }
         public float normalizedTime { get { return normalized; } }
@@ -165,8 +166,10 @@ namespace UnityEngine
         }
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) { layers[Math.Max(layer, 0)] = (stateNameHash, Time.time - normalizedTime); }
         public void CrossFade(string stateName, float transitionDuration) { Play(stateName); }
+        public void CrossFade(int stateHashName, float transitionDuration) { Play(stateHashName); }
         public void CrossFade(string stateName, float transitionDuration, int layer) { Play(stateName, layer); }
         public void CrossFade(string stateName, float transitionDuration, int layer, float normalizedTime) { Play(stateName, layer, normalizedTime); }
+        public void StopPlayback() { }
         public void Rebind() { parameters.Clear(); layers.Clear(); }
         public void Update(float deltaTime) { }
 

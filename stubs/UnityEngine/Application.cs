@@ -47,6 +47,10 @@ namespace UnityEngine
         public static event LogCallback logMessageReceived;
         internal static void Notify(string text, LogType type) { logMessageReceived?.Invoke(text, "", type); }
 
+        public static string loadedLevelName { get { return SceneManagement.SceneManager.GetActiveScene().name; } }
+        public static void LoadLevelAdditive(int index) { SceneManagement.SceneManager.LoadScene(index, SceneManagement.LoadSceneMode.Additive); }
+        public static AsyncOperation LoadLevelAdditiveAsync(string levelName) { return SceneManagement.SceneManager.LoadSceneAsync(levelName, SceneManagement.LoadSceneMode.Additive); }
+
         public static void OpenURL(string url) { Debug.Log("Application.OpenURL " + url); }
         public static void Quit()
         {
@@ -66,7 +70,22 @@ namespace UnityEngine
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static int sleepTimeout { get; set; }
         public static bool fullScreen { get; set; } = true;
+        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+        public static void SetResolution(int width, int height, bool fullscreen) { SetResolution(width, height, fullscreen, 0); }
+        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
+        {
+            Screen.width = width;
+            Screen.height = height;
+            fullScreen = fullscreen;
+        }
         public static Rect safeArea { get { return new Rect(0, 0, width, height); } }
+    }
+
+    public struct Resolution
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+        public int refreshRate { get; set; }
     }
 
     public static class SleepTimeout
@@ -84,6 +103,7 @@ namespace UnityEngine
         public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes >> 20); } }
         public static int graphicsMemorySize { get { return 1024; } }
         public static int processorCount { get { return Environment.ProcessorCount; } }
+        public static string processorType { get { return "Headless CPU @ 2.00GHz"; } }
         public static string graphicsDeviceName { get { return "Headless"; } }
     }
 }

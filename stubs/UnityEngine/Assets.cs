@@ -53,6 +53,8 @@ namespace UnityEngine
         public virtual int height { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
+        public float mipMapBias { get; set; }
+        public int anisoLevel { get; set; } = 1;
     }
 
     public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
@@ -115,6 +117,10 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; this.depth = depth; this.format = format; }
         public int depth { get; set; }
+        public bool useMipMap { get; set; }
+        public bool autoGenerateMips { get; set; } = true;
+        public int antiAliasing { get; set; } = 1;
+        public void DiscardContents() { }
         public RenderTextureFormat format { get; set; }
         public static RenderTexture active { get; set; }
         public bool Create() { return true; }
@@ -175,5 +181,10 @@ namespace UnityEngine
     public sealed class Font : Object
     {
         public Material material { get; set; }
+        public bool GetCharacterInfo(char ch, out CharacterInfo info, int size)
+        {
+            info = new CharacterInfo { index = ch, width = Mathf.Round((size > 0 ? size : 14) * (char.IsWhiteSpace(ch) ? 0.3f : 0.55f)) };
+            return true;
+        }
     }
 }

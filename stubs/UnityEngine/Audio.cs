@@ -16,7 +16,12 @@ namespace UnityEngine
         public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float time { get; set; }
+        public float spatialBlend { get; set; }
+        public float panStereo { get; set; }
+        public float minDistance { get; set; } = 1f;
+        public float maxDistance { get; set; } = 500f;
         public void Play() { isPlaying = true; time = 0f; }
+        public void PlayDelayed(float delay) { Play(); }
         public void Stop() { isPlaying = false; }
         public void Pause() { isPlaying = false; }
         public void PlayOneShot(AudioClip clip) { }

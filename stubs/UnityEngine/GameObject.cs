@@ -201,6 +201,19 @@ namespace UnityEngine
             }
             return Engine.LiveGameObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            go.AddComponent<MeshFilter>().mesh = new Mesh { name = type.ToString() };
+            go.AddComponent<MeshRenderer>();
+            switch (type)
+            {
+                case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
+                case PrimitiveType.Capsule: go.AddComponent<CapsuleCollider>(); break;
+                default: go.AddComponent<BoxCollider>(); break;
+            }
+            return go;
+        }
         public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
         public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.LiveGameObjects().Where(g => g.tagValue == tag && g.activeInHierarchy).ToArray(); }

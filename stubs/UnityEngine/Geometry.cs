@@ -29,6 +29,10 @@ namespace UnityEngine
         public float xMax { get { return m_XMin + m_Width; } set { m_Width = value - m_XMin; } }
         public float yMax { get { return m_YMin + m_Height; } set { m_Height = value - m_YMin; } }
 
+        public static Vector2 PointToNormalized(Rect r, Vector2 p)
+        {
+            return new Vector2(Mathf.InverseLerp(r.x, r.xMax, p.x), Mathf.InverseLerp(r.y, r.yMax, p.y));
+        }
         public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) { return new Rect(xmin, ymin, xmax - xmin, ymax - ymin); }
         public bool Contains(Vector2 p) { return p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax; }
         public bool Contains(Vector3 p) { return Contains((Vector2)p); }

@@ -22,5 +22,6 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) { return false; }
         public static bool GetMouseButtonUp(int button) { return false; }
         public static bool GetKeyDown(KeyCode key) { return false; }
+        public static bool GetKeyDown(string name) { return false; }
     }
 }

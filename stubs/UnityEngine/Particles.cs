@@ -29,10 +29,11 @@ namespace UnityEngine
         internal sealed class Settings
         {
             public float duration = 5f, simulationSpeed = 1f, startDelay;
-            public bool loop = true, playOnAwake = true, emissionEnabled = true;
+            public bool loop = true, playOnAwake = true, emissionEnabled = true, shapeEnabled = true;
             public int maxParticles = 1000;
             public MinMaxCurve startSize = 1f, startLifetime = 5f, startSpeed = 5f, rateOverTime = 10f;
             public MinMaxGradient startColor = Color.white;
+            public bool enabled { get { return s.shapeEnabled; } set { s.shapeEnabled = value; } }
             public ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone;
             public MeshRenderer meshRenderer;
         }

@@ -37,7 +37,7 @@ namespace UnityEngine
         public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
         public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = new RaycastHit(); return false; }
-        public Vector3 ClosestPoint(Vector3 position) { return transform.position; }
+        public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
     }
 
     public class SphereCollider : Collider
@@ -130,6 +130,7 @@ namespace UnityEngine
             hitInfo = new RaycastHit();
             return false;
         }
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { return new RaycastHit[0]; }
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { return new Collider[0]; }
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = -1, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) { return 0; }
     }

@@ -221,6 +221,14 @@ namespace UnityEngine
                 m03 = pos.x, m13 = pos.y, m23 = pos.z, m33 = 1f
             };
         }
+        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
+        {
+            var m = identity;
+            m.m00 = 2f / (right - left); m.m03 = -(right + left) / (right - left);
+            m.m11 = 2f / (top - bottom); m.m13 = -(top + bottom) / (top - bottom);
+            m.m22 = -2f / (zFar - zNear); m.m23 = -(zFar + zNear) / (zFar - zNear);
+            return m;
+        }
         public static Matrix4x4 Translate(Vector3 v) { return TRS(v, Quaternion.identity, Vector3.one); }
         public static Matrix4x4 Rotate(Quaternion q) { return TRS(Vector3.zero, q, Vector3.one); }
         public static Matrix4x4 Scale(Vector3 v) { return TRS(Vector3.zero, Quaternion.identity, v); }

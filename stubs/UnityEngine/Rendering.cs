@@ -83,6 +83,13 @@ namespace UnityEngine
         }
         public Ray ScreenPointToRay(Vector3 p) { return ViewportPointToRay(ScreenToViewportPoint(p)); }
         public void Render() { }
+
+        public delegate void CameraCallback(Camera cam);
+        public static CameraCallback onPreRender;
+        public static CameraCallback onPostRender;
+        readonly List<(Rendering.CameraEvent evt, Rendering.CommandBuffer buffer)> commandBuffers = new List<(Rendering.CameraEvent, Rendering.CommandBuffer)>();
+        public void AddCommandBuffer(Rendering.CameraEvent evt, Rendering.CommandBuffer buffer) { commandBuffers.Add((evt, buffer)); }
+        public void RemoveCommandBuffer(Rendering.CameraEvent evt, Rendering.CommandBuffer buffer) { commandBuffers.Remove((evt, buffer)); }
     }
 
     internal static class ObjectTags
@@ -122,6 +129,9 @@ namespace UnityEngine
         public string sortingLayerName { get; set; } = "Default";
         public int sortingLayerID { get; set; }
         public bool receiveShadows { get; set; } = true;
+        MaterialPropertyBlock block;
+        public void SetPropertyBlock(MaterialPropertyBlock properties) { block = properties; }
+        public void GetPropertyBlock(MaterialPropertyBlock dest) { dest.CopyFrom(block); }
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
     }
 
@@ -142,6 +152,11 @@ namespace UnityEngine
             bounds = b;
         }
         public void RecalculateNormals() { }
+        public int vertexCount { get { return vertices.Length; } }
+        public int subMeshCount { get; set; } = 1;
+        public void SetTriangles(int[] triangles, int submesh) { this.triangles = (int[])triangles.Clone(); }
+        public void MarkDynamic() { }
+        public void UploadMeshData(bool markNoLongerReadable) { }
         public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; colors = new Color[0]; }
     }
 

@@ -35,6 +35,7 @@ namespace UnityEngine
         public Color endColor { get; set; } = Color.white;
         public void SetPosition(int index, Vector3 position) { points[index] = position; }
         public Vector3 GetPosition(int index) { return points[index]; }
+        public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
         public void SetPositions(Vector3[] positions) { points = (Vector3[])positions.Clone(); }
         public int GetPositions(Vector3[] positions) { Array.Copy(points, positions, Math.Min(points.Length, positions.Length)); return points.Length; }
     }
@@ -54,6 +55,7 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
+        public Vector2 size { get; set; } = Vector2.one;
         public bool flipX { get; set; }
         public bool flipY { get; set; }
     }
@@ -73,6 +75,9 @@ namespace UnityEngine
         public int fontSize { get; set; }
         public FontStyle fontStyle { get; set; }
         public float characterSize { get; set; } = 1f;
+        public float tabSize { get; set; } = 4f;
+        public float lineSpacing { get; set; } = 1f;
+        public bool richText { get; set; } = true;
         public TextAnchor anchor { get; set; }
         public TextAlignment alignment { get; set; }
     }
@@ -87,6 +92,11 @@ namespace UnityEngine
         public Color GetColor(string name) { return values.TryGetValue(name, out var v) ? (Color)v : Color.clear; }
         public float GetFloat(string name) { return values.TryGetValue(name, out var v) ? (float)v : 0f; }
         public void Clear() { values.Clear(); }
+        internal void CopyFrom(MaterialPropertyBlock other)
+        {
+            values.Clear();
+            if (other != null) foreach (var p in other.values) values[p.Key] = p.Value;
+        }
         public bool isEmpty { get { return values.Count == 0; } }
     }
 
@@ -165,9 +175,7 @@ namespace UnityEngine
     public struct CharacterInfo
     {
         public int index;
-        public int advance { get; set; }
-        public int glyphWidth { get; set; }
-        public int glyphHeight { get; set; }
+        public float width;
     }
 
     public static class RectTransformUtility
@@ -188,6 +196,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
+    using System.Collections.Generic;
     public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
     public enum DefaultReflectionMode { Skybox = 0, Custom = 1 }
     public enum CameraEvent { BeforeDepthTexture = 0, AfterEverything = 21 }
@@ -211,8 +220,12 @@ namespace UnityEngine.Rendering
 
     public class CommandBuffer
     {
+        readonly List<string> commands = new List<string>();
         public string name { get; set; }
-        public void Blit(RenderTargetIdentifier source, RenderTargetIdentifier dest) { }
-        public void Clear() { }
+        public void Clear() { commands.Clear(); }
+        public void SetViewProjectionMatrices(Matrix4x4 view, Matrix4x4 proj) { commands.Add("SetViewProjectionMatrices"); }
+        public void SetRenderTarget(RenderTargetIdentifier rt) { commands.Add("SetRenderTarget"); }
+        public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor) { commands.Add("ClearRenderTarget"); }
+        public void DrawRenderer(Renderer renderer, Material material) { commands.Add("DrawRenderer " + renderer.name); }
     }
 }

@@ -48,6 +48,12 @@ namespace UnityEngine.SceneManagement
             build();
             sceneLoaded?.Invoke(new Scene { sceneName = sceneName, index = new List<string>(scenes.Keys).IndexOf(sceneName) }, mode);
         }
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
+        {
+            var names = new List<string>(scenes.Keys);
+            if (sceneBuildIndex < 0 || sceneBuildIndex >= names.Count) { Debug.LogError("Scene with build index " + sceneBuildIndex + " couldn't be loaded"); return; }
+            LoadScene(names[sceneBuildIndex], mode);
+        }
         public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
