@@ -33,7 +33,6 @@ namespace UnityEngine
             public int maxParticles = 1000;
             public MinMaxCurve startSize = 1f, startLifetime = 5f, startSpeed = 5f, rateOverTime = 10f;
             public MinMaxGradient startColor = Color.white;
-            public bool enabled { get { return s.shapeEnabled; } set { s.shapeEnabled = value; } }
             public ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone;
             public MeshRenderer meshRenderer;
         }
@@ -63,6 +62,7 @@ namespace UnityEngine
         public struct ShapeModule
         {
             internal Settings s;
+            public bool enabled { get { return s.shapeEnabled; } set { s.shapeEnabled = value; } }
             public ParticleSystemShapeType shapeType { get { return s.shapeType; } set { s.shapeType = value; } }
             public MeshRenderer meshRenderer { get { return s.meshRenderer; } set { s.meshRenderer = value; } }
         }
