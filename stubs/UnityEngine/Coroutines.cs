@@ -16,6 +16,7 @@ namespace UnityEngine
         internal object waitingOn;
         internal float waitUntil;
         internal bool done;
+        int yieldFrame = -1;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
@@ -40,7 +41,7 @@ namespace UnityEngine
                 case WaitForEndOfFrame _: return phase == Phase.EndOfFrame;
                 case WaitForFixedUpdate _: return phase == Phase.Fixed;
             }
-            if (phase != Phase.Update) return false;
+            if (phase != Phase.Update || Time.frameCount <= yieldFrame) return false;
             switch (waitingOn)
             {
                 case WaitForSeconds _: return Time.time >= waitUntil;
@@ -74,6 +75,7 @@ namespace UnityEngine
                 }
                 object y = top.Current;
                 waitingOn = y;
+                yieldFrame = Time.frameCount;
                 switch (y)
                 {
                     case WaitForSeconds w: waitUntil = Time.time + w.seconds; return;

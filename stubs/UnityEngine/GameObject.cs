@@ -307,7 +307,11 @@ namespace UnityEngine
             }
             if (enabledValue && !onEnableCalled) Enable();
         }
-        internal void OnDeactivated() { if (onEnableCalled) Disable(); }
+        internal void OnDeactivated()
+        {
+            if (onEnableCalled) Disable();
+            (this as MonoBehaviour)?.StopAllCoroutines();
+        }
         void Enable()
         {
             onEnableCalled = true;
@@ -316,7 +320,6 @@ namespace UnityEngine
         void Disable()
         {
             onEnableCalled = false;
-            (this as MonoBehaviour)?.StopOnDisable();
             Engine.CallMessage(this, "OnDisable");
         }
         internal void OnRemoved(bool wasActive)

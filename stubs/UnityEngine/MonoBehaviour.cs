@@ -16,7 +16,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
-            if (!isActiveAndEnabled && !(awoken && !onEnableCalled && enabledValue && gameObjectValue.activeInHierarchy))
+            if (destroyed || gameObjectValue == null || !gameObjectValue.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 return null;
@@ -49,10 +49,6 @@ namespace UnityEngine
         public void StopAllCoroutines()
         {
             foreach (var c in coroutines.ToArray()) c.Stop();
-        }
-        internal void StopOnDisable()
-        {
-            StopAllCoroutines();
         }
 
         public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, -1f); }

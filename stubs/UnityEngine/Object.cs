@@ -4,13 +4,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
     public class Object
     {
         static int nextId;
-        readonly int instanceId = ++nextId;
+        int instanceId = ++nextId;
         internal bool destroyed;
         string objectName = "";
 
@@ -69,9 +70,15 @@ namespace UnityEngine
             GameObject sourceGo = original as GameObject ?? (original as Component)?.gameObject;
             if (sourceGo == null)
             {
-                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                var map0 = new Dictionary<object, object>();
-                CopyFields(original, copy, map0);
+                Object copy;
+                if (original is Material material) copy = new Material(material);
+                else
+                {
+                    copy = (Object)RuntimeHelpers.GetUninitializedObject(original.GetType());
+                    copy.instanceId = ++nextId;
+                    if (copy is ScriptableObject so) ScriptableObject.live.Add(so);
+                    CopyFields(original, copy, new Dictionary<object, object> { { original, copy } });
+                }
                 copy.name = original.name + "(Clone)";
                 return copy;
             }
@@ -93,7 +100,7 @@ namespace UnityEngine
             }
             place?.Invoke(dst);
             foreach (var go in created) go.registered = true;
-            clone.transform.root.gameObject.ActivateTree();
+            clone.ActivateTree();
             return original is GameObject ? clone : (Object)map[original];
         }
 
@@ -138,7 +145,7 @@ namespace UnityEngine
                         list.Add(f);
             for (Type k = g; k != null && k.Assembly == typeof(Object).Assembly && !Engine.IsCoreType(k); k = k.BaseType)
                 foreach (var f in k.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsNotSerialized && !f.IsInitOnly) list.Add(f);
+                    if (!f.IsNotSerialized) list.Add(f);
             return serializedFields[t] = list.ToArray();
         }
 
@@ -171,9 +178,17 @@ namespace UnityEngine
                 foreach (var e in (IList)v) nl.Add(Unskip(CopyValue(e, map)));
                 return nl;
             }
+            if (t.Assembly == typeof(Object).Assembly)
+            {
+                if (t.IsValueType) return v;
+                object n = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
+                CopyFields(v, n, map);
+                return n;
+            }
+            if (t.Assembly == typeof(object).Assembly) return Skip;
             if (t.IsValueType)
             {
-                if (t.Assembly == typeof(Object).Assembly || t.IsPrimitive) return v;
                 object boxed = Activator.CreateInstance(t);
                 CopyFields(v, boxed, map);
                 return boxed;

@@ -24,13 +24,17 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
 
-        internal static void Reset() { active = new Scene { sceneName = "", index = 0 }; sceneLoaded = null; sceneUnloaded = null; }
+        internal static void Reset() { active = new Scene { sceneName = "", index = 0 }; }
 
         public static Scene GetActiveScene() { return active; }
         public static int sceneCount { get { return 1; } }
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            Engine.AfterFrame(() => { LoadNow(sceneName, mode); return true; });
+        }
+        static void LoadNow(string sceneName, LoadSceneMode mode)
         {
             if (!scenes.TryGetValue(sceneName, out var build))
             {
@@ -63,7 +67,7 @@ namespace UnityEngine.SceneManagement
             Engine.AfterFrame(() =>
             {
                 if (!op.allowSceneActivation) return false;
-                LoadScene(sceneName, mode);
+                LoadNow(sceneName, mode);
                 loaded = true;
                 return true;
             });

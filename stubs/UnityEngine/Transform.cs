@@ -41,7 +41,7 @@ namespace UnityEngine
         public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
         {
-            if (p == this || p == parentValue && p != null) { if (p == parentValue) return; }
+            if (p == parentValue) return;
             for (var a = p; a != null; a = a.parentValue) if (a == this) return;
             Vector3 pos = position, scale = lossyScale;
             Quaternion rot = rotation;
@@ -245,6 +245,12 @@ namespace UnityEngine
         {
             get
             {
+                var canvas = GetComponent<Canvas>();
+                if (canvas != null && canvas.renderMode != RenderMode.WorldSpace && canvas.isRootCanvas)
+                {
+                    Vector2 screen = new Vector2(Screen.width, Screen.height) / canvas.scaleFactor;
+                    return new Rect(-Vector2.Scale(pivotValue, screen), screen);
+                }
                 Vector2 size = sizeDeltaValue + Vector2.Scale(anchorMaxValue - anchorMinValue, ParentSize());
                 return new Rect(-Vector2.Scale(pivotValue, size), size);
             }

@@ -44,6 +44,10 @@ namespace UnityEngine
         internal static bool quitting;
 
         internal static void AfterFrame(Func<bool> task) { frameEndTasks.Add(task); }
+        static void RunFrameTasks()
+        {
+            foreach (var task in frameEndTasks.ToArray()) if (task()) frameEndTasks.Remove(task);
+        }
 
         internal class PendingInvoke
         {
@@ -166,7 +170,7 @@ namespace UnityEngine
                 foreach (var inv in mb.invokes.ToArray())
                 {
                     if (Time.time < inv.due || !mb.invokes.Contains(inv)) continue;
-                    if (!mb.isActiveAndEnabled && inv.repeat < 0) continue;
+                    if (!mb.gameObject.activeInHierarchy) continue;
                     if (inv.repeat > 0) inv.due += inv.repeat; else mb.invokes.Remove(inv);
                     var m = FindMessage(mb.GetType(), inv.method, null);
                     if (m == null) { Debug.LogError("Trying to Invoke method: " + mb.GetType().Name + "." + inv.method + " couldn't be called."); continue; }
@@ -180,6 +184,7 @@ namespace UnityEngine
         internal static void Frame(float deltaTime)
         {
             Time.Advance(deltaTime);
+            RunFrameTasks();
             RunStarts();
             while (Time.fixedTime + Time.fixedDeltaTime <= Time.time)
             {
@@ -193,8 +198,8 @@ namespace UnityEngine
             RunCoroutines(Coroutine.Phase.Update);
             Broadcast("LateUpdate");
             RunCoroutines(Coroutine.Phase.EndOfFrame);
-            foreach (var task in frameEndTasks.ToArray()) if (task()) frameEndTasks.Remove(task);
             RunDestroys();
+            RunFrameTasks();
             behaviours.RemoveAll(b => b.destroyed);
             gameObjects.RemoveAll(g => g.destroyed);
         }
