@@ -2,6 +2,14 @@
 using System.Text.RegularExpressions;
 using UnityEngine.EventSystems;
 
+namespace UnityEngine
+{
+    public sealed class TextGenerator
+    {
+        public int fontSizeUsedForBestFit { get; internal set; }
+    }
+}
+
 namespace UnityEngine.UI
 {
     public abstract class Graphic : UIBehaviour
