@@ -96,7 +96,7 @@ namespace UnityEngine.UI
         [SerializeField] bool m_BestFit;
         [SerializeField] int m_MinSize = 10;
         [SerializeField] int m_MaxSize = 40;
-        TextGenerator m_Generator;
+        [System.NonSerialized] TextGenerator m_Generator;
 
         public virtual string text
         {

@@ -99,7 +99,7 @@ namespace UnityEngine.UI
     public class InputField : Selectable
     {
         [SerializeField] string m_Text = string.Empty;
-        bool m_Focused;
+        [NonSerialized] bool m_Focused;
 
         public string text
         {
@@ -126,7 +126,7 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
         [SerializeField] bool m_Vertical = true;
-        Vector2 m_Velocity;
+        [NonSerialized] Vector2 m_Velocity;
 
         public bool vertical
         {
