@@ -29,7 +29,7 @@ namespace UnityEngine
         internal sealed class Settings
         {
             public float duration = 5f, simulationSpeed = 1f, startDelay;
-            public bool loop = true, playOnAwake = true, emissionEnabled = true;
+            public bool loop = true, playOnAwake = true, emissionEnabled = true, shapeEnabled = true;
             public int maxParticles = 1000;
             public MinMaxCurve startSize = 1f, startLifetime = 5f, startSpeed = 5f, rateOverTime = 10f;
             public MinMaxGradient startColor = Color.white;
@@ -62,6 +62,7 @@ namespace UnityEngine
         public struct ShapeModule
         {
             internal Settings s;
+            public bool enabled { get { return s.shapeEnabled; } set { s.shapeEnabled = value; } }
             public ParticleSystemShapeType shapeType { get { return s.shapeType; } set { s.shapeType = value; } }
             public MeshRenderer meshRenderer { get { return s.meshRenderer; } set { s.meshRenderer = value; } }
         }
