@@ -5,8 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
-    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
     public enum AvatarIKGoal { LeftFoot = 0, RightFoot = 1, LeftHand = 2, RightHand = 3 }
     public enum HumanBodyBones { Hips = 0, LeftUpperLeg = 1, RightUpperLeg = 2, LeftFoot = 5, RightFoot = 6, Head = 10, LeftHand = 17, RightHand = 18 }
 
@@ -14,18 +12,12 @@ namespace UnityEngine
     {
         public string functionName { get; set; }
         public float time { get; set; }
-        public int intParameter { get; set; }
-        public float floatParameter { get; set; }
-        public string stringParameter { get; set; }
     }
 
     public sealed class AnimationClip : Object
     {
         readonly List<AnimationEvent> eventList = new List<AnimationEvent>();
         public float length { get; set; }
-        public float frameRate { get; set; } = 60f;
-        public WrapMode wrapMode { get; set; }
-        public bool legacy { get; set; }
         public AnimationEvent[] events { get { return eventList.ToArray(); } set { eventList.Clear(); eventList.AddRange(value); } }
         public void AddEvent(AnimationEvent evt) { eventList.Add(evt); }
     }
@@ -39,24 +31,17 @@ namespace UnityEngine
         public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }
         public float speed { get; set; } = 1f;
         public float length { get { return clip != null ? clip.length : 0f; } }
-        public float weight { get; set; }
         public bool enabled { get; set; }
-        public WrapMode wrapMode { get; set; }
-        public int layer { get; set; }
     }
 
     public sealed class Animation : Behaviour, IEnumerable
     {
         readonly List<AnimationState> states = new List<AnimationState>();
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
-        public WrapMode wrapMode { get; set; }
         public bool isPlaying { get { foreach (var s in states) if (s.enabled) return true; return false; } }
 
         public AnimationState this[string name] { get { return states.Find(s => s.name == name); } }
         public IEnumerator GetEnumerator() { return states.ToArray().GetEnumerator(); }
-        public int GetClipCount() { return states.Count; }
-        public AnimationClip GetClip(string name) { return this[name]?.clip; }
         public void AddClip(AnimationClip clip, string newName)
         {
             RemoveClip(newName);
@@ -71,20 +56,17 @@ namespace UnityEngine
             return s;
         }
         public bool Play() { return clip != null && Play(clip.name); }
-        public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
-        public bool Play(string animation, PlayMode mode)
+        public bool Play(string animation)
         {
             var s = Find(animation);
             if (s == null) return false;
             foreach (var o in states) if (o != s) o.enabled = false;
             s.enabled = true;
             s.time = 0f;
-            s.weight = 1f;
             return true;
         }
         public void CrossFade(string animation) { Play(animation); }
         public void CrossFade(string animation, float fadeLength) { Play(animation); }
-        public AnimationState PlayQueued(string animation) { var s = Find(animation); if (s != null && !isPlaying) Play(animation); return s; }
         public void Stop() { foreach (var s in states) { s.enabled = false; s.time = 0f; } }
         public void Stop(string name) { var s = this[name]; if (s != null) { s.enabled = false; s.time = 0f; } }
         public bool IsPlaying(string name) { var s = this[name]; return s != null && s.enabled; }
@@ -98,13 +80,10 @@ namespace UnityEngine
             {
                 if (!s.enabled) continue;
                 s.time += Time.deltaTime * s.speed;
-                var mode = s.wrapMode != WrapMode.Default ? s.wrapMode : wrapMode;
-                if (s.time >= s.length && mode != WrapMode.Loop && mode != WrapMode.PingPong && mode != WrapMode.ClampForever) s.enabled = false;
+                if (s.time >= s.length) s.enabled = false;
             }
         }
     }
-
-    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
 
     public struct AnimatorStateInfo
     {
@@ -135,27 +114,17 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
         public bool isInitialized { get { return gameObject.activeInHierarchy; } }
-        public int layerCount { get { return 1; } }
 
         public static int StringToHash(string name) { return name.GetHashCode(); }
 
         T Get<T>(int id) { return parameters.TryGetValue(id, out var v) && v is T t ? t : default(T); }
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); played.Add("trigger:" + name); }
         public void SetTrigger(int id) { parameters[id] = true; }
-        public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
-        public void ResetTrigger(int id) { parameters[id] = false; }
         public void SetBool(string name, bool value) { parameters[StringToHash(name)] = value; }
         public void SetBool(int id, bool value) { parameters[id] = value; }
         public bool GetBool(string name) { return Get<bool>(StringToHash(name)); }
         public bool GetBool(int id) { return Get<bool>(id); }
         public void SetFloat(string name, float value) { parameters[StringToHash(name)] = value; }
-        public void SetFloat(int id, float value) { parameters[id] = value; }
-        public float GetFloat(string name) { return Get<float>(StringToHash(name)); }
-        public float GetFloat(int id) { return Get<float>(id); }
-        public void SetInteger(string name, int value) { parameters[StringToHash(name)] = value; }
-        public void SetInteger(int id, int value) { parameters[id] = value; }
-        public int GetInteger(string name) { return Get<int>(StringToHash(name)); }
-        public int GetInteger(int id) { return Get<int>(id); }
 
         public void Play(string stateName) { Play(stateName, -1, 0f); }
         public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
@@ -170,7 +139,6 @@ namespace UnityEngine
         public void CrossFade(string stateName, float transitionDuration, int layer) { Play(stateName, layer); }
         public void CrossFade(string stateName, float transitionDuration, int layer, float normalizedTime) { Play(stateName, layer, normalizedTime); }
         public void StopPlayback() { }
-        public void Rebind() { parameters.Clear(); layers.Clear(); }
         public void Update(float deltaTime) { }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
@@ -179,14 +147,10 @@ namespace UnityEngine
             return new AnimatorStateInfo { nameHash = s.state, normalized = Time.time - s.start, stateLength = 1f };
         }
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
-        public bool IsInTransition(int layerIndex) { return false; }
-        public void SetLayerWeight(int layerIndex, float weight) { }
-        public float GetLayerWeight(int layerIndex) { return 1f; }
 
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) { }
-        public void SetIKRotationWeight(AvatarIKGoal goal, float value) { }
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { }
-        public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { }
+        public void SetIKRotationWeight(AvatarIKGoal goal, float value) { }
         public void SetLookAtWeight(float weight) { }
         public void SetLookAtPosition(Vector3 lookAtPosition) { }
         public Transform GetBoneTransform(HumanBodyBones humanBoneId) { return null; }

@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
     public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
-    public enum SystemLanguage { English = 10, Unknown = 42 }
 
     public static class Application
     {
@@ -25,27 +24,13 @@ namespace UnityEngine
             }
             set { persistentPath = value; Directory.CreateDirectory(value); }
         }
-        public static string temporaryCachePath { get { return persistentDataPath; } }
-        public static string dataPath { get { return AppContext.BaseDirectory; } }
-        public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
         public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isFocused { get; internal set; } = true;
         public static string version { get; set; } = "1.0";
-        public static string identifier { get; set; } = "com.program.game";
-        public static string productName { get; set; } = "Program";
-        public static string companyName { get; set; } = "Program";
-        public static string unityVersion { get { return "headless"; } }
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-        public static event LogCallback logMessageReceived;
-        internal static void Notify(string text, LogType type) { logMessageReceived?.Invoke(text, "", type); }
 
         public static string loadedLevelName { get { return SceneManagement.SceneManager.GetActiveScene().name; } }
         public static void LoadLevelAdditive(int index) { SceneManagement.SceneManager.LoadScene(index, SceneManagement.LoadSceneMode.Additive); }
@@ -60,17 +45,15 @@ namespace UnityEngine
         }
     }
 
-    public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
 
     public static class Screen
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
         public static float dpi { get; set; } = 326f;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static int sleepTimeout { get; set; }
         public static bool fullScreen { get; set; } = true;
-        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+        public static Resolution currentResolution { get { return new Resolution { width = width, height = height }; } }
         public static void SetResolution(int width, int height, bool fullscreen) { SetResolution(width, height, fullscreen, 0); }
         public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
         {
@@ -78,32 +61,25 @@ namespace UnityEngine
             Screen.height = height;
             fullScreen = fullscreen;
         }
-        public static Rect safeArea { get { return new Rect(0, 0, width, height); } }
     }
 
     public struct Resolution
     {
         public int width { get; set; }
         public int height { get; set; }
-        public int refreshRate { get; set; }
     }
 
     public static class SleepTimeout
     {
         public const int NeverSleep = -1;
-        public const int SystemSetting = -2;
     }
 
     public static class SystemInfo
     {
-        public static string deviceUniqueIdentifier { get; set; } = "headless-device";
         public static string deviceModel { get { return "Headless"; } }
-        public static string deviceName { get { return Environment.MachineName; } }
         public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
         public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes >> 20); } }
-        public static int graphicsMemorySize { get { return 1024; } }
         public static int processorCount { get { return Environment.ProcessorCount; } }
         public static string processorType { get { return "Headless CPU @ 2.00GHz"; } }
-        public static string graphicsDeviceName { get { return "Headless"; } }
     }
 }

@@ -59,20 +59,14 @@ namespace UnityEngine
 
     public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
     public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14 }
 
     public class Texture2D : Texture
     {
-        Color32[] pixels;
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain)
+        public Texture2D(int width, int height)
         {
             this.width = width;
             this.height = height;
-            this.format = format;
-            pixels = new Color32[width * height];
         }
-        public TextureFormat format { get; private set; }
 
         public bool LoadImage(byte[] data)
         {
@@ -99,13 +93,8 @@ namespace UnityEngine
                 }
             }
             else return false;
-            pixels = new Color32[width * height];
             return true;
         }
-        public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
-        public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color; }
-        public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
-        public void SetPixels32(Color32[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
     }
@@ -147,7 +136,6 @@ namespace UnityEngine
     {
         public static int globalMaximumLOD { get; set; } = int.MaxValue;
         public static Shader Find(string name) { return new Shader { name = name }; }
-        public static int PropertyToID(string name) { return name.GetHashCode(); }
     }
 
     public class Material : Object
@@ -168,14 +156,11 @@ namespace UnityEngine
         public bool HasProperty(string name) { return properties.ContainsKey(name); }
         public Color GetColor(string name) { return properties.TryGetValue(name, out var v) ? (Color)v : Color.white; }
         public void SetColor(string name, Color value) { properties[name] = value; }
-        public float GetFloat(string name) { return Get<float>(name); }
         public void SetFloat(string name, float value) { properties[name] = value; }
         public int GetInt(string name) { return Get<int>(name); }
         public void SetInt(string name, int value) { properties[name] = value; }
         public Texture GetTexture(string name) { return Get<Texture>(name); }
         public void SetTexture(string name, Texture value) { properties[name] = value; }
-        public Vector4 GetVector(string name) { return Get<Vector4>(name); }
-        public void SetVector(string name, Vector4 value) { properties[name] = value; }
     }
 
     public sealed class Font : Object

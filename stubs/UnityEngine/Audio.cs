@@ -24,13 +24,10 @@ namespace UnityEngine
         public void PlayDelayed(float delay) { Play(); }
         public void Stop() { isPlaying = false; }
         public void Pause() { isPlaying = false; }
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 
     public sealed class AudioListener : Behaviour
     {
         public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 }

@@ -3,11 +3,10 @@ using System;
 
 namespace UnityEngine
 {
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+    internal enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
 
     public static class Debug
     {
-        public static bool isDebugBuild { get { return true; } }
 
         static void Write(LogType type, object message, Object context)
         {
@@ -15,7 +14,6 @@ namespace UnityEngine
             string prefix = type == LogType.Log ? "" : "[" + type + "] ";
             if (type == LogType.Log) Console.WriteLine(prefix + text);
             else Console.Error.WriteLine(prefix + text);
-            Application.Notify(text, type);
         }
 
         public static void Log(object message) { Write(LogType.Log, message, null); }
@@ -23,10 +21,8 @@ namespace UnityEngine
         public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null); }
         public static void LogWarning(object message) { Write(LogType.Warning, message, null); }
         public static void LogWarning(object message, Object context) { Write(LogType.Warning, message, context); }
-        public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args), null); }
         public static void LogError(object message) { Write(LogType.Error, message, null); }
         public static void LogError(object message, Object context) { Write(LogType.Error, message, context); }
-        public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args), null); }
         public static void LogException(Exception exception) { Write(LogType.Exception, exception, null); }
         public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception, context); }
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
@@ -37,6 +33,5 @@ namespace UnityEngine
         public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void Break() { }
     }
 }

@@ -11,7 +11,6 @@ namespace UnityEngine
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal readonly List<Engine.PendingInvoke> invokes = new List<Engine.PendingInvoke>();
 
-        public bool useGUILayout { get; set; }
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -62,7 +61,6 @@ namespace UnityEngine
         public bool IsInvoking() { return invokes.Count > 0; }
         public bool IsInvoking(string methodName) { return invokes.Any(i => i.method == methodName); }
 
-        public static void print(object message) { Debug.Log(message); }
 
         internal override void OnDestroyObject()
         {

@@ -63,35 +63,25 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        readonly Dictionary<string, string> headers = new Dictionary<string, string>();
-        readonly byte[] body;
         HttpFetch fetch;
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
-        UnityWebRequest(string url, string method, byte[] body) : this(url, method) { this.body = body; }
 
         public string url { get; set; }
         public string method { get; set; }
-        public int timeout { get; set; }
         public DownloadHandler downloadHandler { get; set; } = new DownloadHandler();
         public bool isDone { get { return fetch != null && fetch.done; } }
-        public bool isNetworkError { get { return isDone && fetch.error != null && fetch.status == 0; } }
-        public bool isHttpError { get { return isDone && fetch.status >= 400; } }
         public string error { get { return isDone ? fetch.error : null; } }
         public long responseCode { get { return isDone ? fetch.status : 0; } }
-        public float downloadProgress { get { return isDone ? 1f : 0f; } }
 
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET"); }
-        public static UnityWebRequest Post(string uri, string postData) { return new UnityWebRequest(uri, "POST", Encoding.UTF8.GetBytes(postData)); }
-        public void SetRequestHeader(string name, string value) { headers[name] = value; }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            fetch = new HttpFetch(url, body, headers);
+            fetch = new HttpFetch(url, null, null);
             downloadHandler.fetch = fetch;
             return new UnityWebRequestAsyncOperation { webRequest = this, doneCheck = () => isDone };
         }
-        public void Abort() { if (fetch != null) { fetch.aborted = true; fetch.error = "Request aborted"; } }
         public void Dispose() { }
     }
 }

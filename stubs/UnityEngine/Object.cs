@@ -16,9 +16,7 @@ namespace UnityEngine
         string objectName = "";
 
         public virtual string name { get { return objectName; } set { objectName = value ?? ""; } }
-        public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() { return instanceId; }
         public override int GetHashCode() { return instanceId; }
         public override bool Equals(object other) { return other is Object o ? this == o : other == null && destroyed; }
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
@@ -141,11 +139,11 @@ namespace UnityEngine
             Type g = t;
             for (; g != null && g.Assembly != typeof(Object).Assembly && g != typeof(object); g = g.BaseType)
                 foreach (var f in g.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)))
+                    if (!f.Attributes.HasFlag(FieldAttributes.NotSerialized) && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)))
                         list.Add(f);
             for (Type k = g; k != null && k.Assembly == typeof(Object).Assembly && !Engine.IsCoreType(k); k = k.BaseType)
                 foreach (var f in k.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsNotSerialized) list.Add(f);
+                    if (!f.Attributes.HasFlag(FieldAttributes.NotSerialized)) list.Add(f);
             return serializedFields[t] = list.ToArray();
         }
 
@@ -208,7 +206,4 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object { return Engine.FindObjects(typeof(T)).Cast<T>().ToArray(); }
         public static Object[] FindObjectsOfType(Type type) { return Engine.FindObjects(type).ToArray(); }
     }
-
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 }

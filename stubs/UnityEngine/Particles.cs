@@ -6,32 +6,18 @@ namespace UnityEngine
 
     public sealed class ParticleSystem : Component
     {
-        public struct MinMaxCurve
-        {
-            public float constant { get; set; }
-            public float constantMin { get; set; }
-            public float constantMax { get; set; }
-            public MinMaxCurve(float constant) : this() { this.constant = constantMin = constantMax = constant; }
-            public MinMaxCurve(float min, float max) : this() { constant = max; constantMin = min; constantMax = max; }
-            public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
-        }
-
         public struct MinMaxGradient
         {
             public Color color { get; set; }
-            public Color colorMin { get; set; }
-            public Color colorMax { get; set; }
-            public MinMaxGradient(Color color) : this() { this.color = colorMin = colorMax = color; }
-            public MinMaxGradient(Color min, Color max) : this() { color = max; colorMin = min; colorMax = max; }
+            public MinMaxGradient(Color color) : this() { this.color = color; }
             public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
         }
 
         internal sealed class Settings
         {
-            public float duration = 5f, simulationSpeed = 1f, startDelay;
+            public float duration = 5f;
             public bool loop = true, playOnAwake = true, emissionEnabled = true, shapeEnabled = true;
             public int maxParticles = 1000;
-            public MinMaxCurve startSize = 1f, startLifetime = 5f, startSpeed = 5f, rateOverTime = 10f;
             public MinMaxGradient startColor = Color.white;
             public ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone;
             public MeshRenderer meshRenderer;
@@ -44,11 +30,6 @@ namespace UnityEngine
             public bool loop { get { return s.loop; } set { s.loop = value; } }
             public bool playOnAwake { get { return s.playOnAwake; } set { s.playOnAwake = value; } }
             public int maxParticles { get { return s.maxParticles; } set { s.maxParticles = value; } }
-            public float simulationSpeed { get { return s.simulationSpeed; } set { s.simulationSpeed = value; } }
-            public MinMaxCurve startDelay { get { return s.startDelay; } set { s.startDelay = value.constant; } }
-            public MinMaxCurve startSize { get { return s.startSize; } set { s.startSize = value; } }
-            public MinMaxCurve startLifetime { get { return s.startLifetime; } set { s.startLifetime = value; } }
-            public MinMaxCurve startSpeed { get { return s.startSpeed; } set { s.startSpeed = value; } }
             public MinMaxGradient startColor { get { return s.startColor; } set { s.startColor = value; } }
         }
 
@@ -56,7 +37,6 @@ namespace UnityEngine
         {
             internal Settings s;
             public bool enabled { get { return s.emissionEnabled; } set { s.emissionEnabled = value; } }
-            public MinMaxCurve rateOverTime { get { return s.rateOverTime; } set { s.rateOverTime = value; } }
         }
 
         public struct ShapeModule
@@ -75,10 +55,6 @@ namespace UnityEngine
         public ShapeModule shape { get { return new ShapeModule { s = settings }; } }
 
         public bool isPlaying { get { return playing && !paused; } }
-        public bool isPaused { get { return paused; } }
-        public bool isStopped { get { return !playing; } }
-        public bool isEmitting { get { return playing && !paused && settings.emissionEnabled; } }
-        public int particleCount { get { return 0; } }
         public float time { get; set; }
         public Color startColor { get { return settings.startColor.color; } set { settings.startColor = value; } }
 
@@ -91,16 +67,10 @@ namespace UnityEngine
         public void Stop() { Stop(true); }
         public void Stop(bool withChildren) { Stop(withChildren, ParticleSystemStopBehavior.StopEmitting); }
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) { foreach (var p in Systems(withChildren)) { p.playing = false; p.paused = false; } }
+        public void Emit(int count) { }
         public void Pause() { Pause(true); }
         public void Pause(bool withChildren) { foreach (var p in Systems(withChildren)) p.paused = true; }
         public void Clear() { Clear(true); }
         public void Clear(bool withChildren) { }
-        public void Simulate(float t) { Simulate(t, true, true); }
-        public void Simulate(float t, bool withChildren, bool restart) { foreach (var p in Systems(withChildren)) { p.time = restart ? t : p.time + t; p.playing = false; p.paused = true; } }
-        public void Emit(int count) { }
-        public bool IsAlive() { return IsAlive(true); }
-        public bool IsAlive(bool withChildren) { foreach (var p in Systems(withChildren)) if (p.playing) return true; return false; }
     }
-
-    public sealed class ParticleSystemRenderer : Renderer { }
 }

@@ -6,14 +6,11 @@ namespace UnityEngine
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
     public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
     public enum PhysicMaterialCombine { Average = 0, Minimum = 2, Multiply = 1, Maximum = 3 }
-    public enum RigidbodyInterpolation { None = 0, Interpolate = 1, Extrapolate = 2 }
-    public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2, ContinuousSpeculative = 3 }
 
     public class PhysicMaterial : Object
     {
         public float bounciness { get; set; }
         public float dynamicFriction { get; set; }
-        public float staticFriction { get; set; }
         public PhysicMaterialCombine frictionCombine { get; set; }
         public PhysicMaterialCombine bounceCombine { get; set; }
     }
@@ -25,7 +22,6 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider { get; set; }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
     }
 
     public class Collider : Component
@@ -34,7 +30,6 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         public PhysicMaterial material { get; set; }
         public PhysicMaterial sharedMaterial { get { return material; } set { material = value; } }
-        public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
         public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = new RaycastHit(); return false; }
         public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
@@ -70,18 +65,8 @@ namespace UnityEngine
     {
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
-        public float mass { get; set; } = 1f;
-        public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
-        public bool useGravity { get; set; } = true;
+        const float mass = 1f;
         public bool isKinematic { get; set; }
-        public bool detectCollisions { get; set; } = true;
-        public float maxAngularVelocity { get; set; } = 7f;
-        public RigidbodyInterpolation interpolation { get; set; }
-        public CollisionDetectionMode collisionDetectionMode { get; set; }
-        public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-        public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-        public bool sleeping { get; private set; }
 
         public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
         public void AddForce(Vector3 force, ForceMode mode)
@@ -98,17 +83,12 @@ namespace UnityEngine
         {
             angularVelocity += mode == ForceMode.Impulse || mode == ForceMode.VelocityChange ? torque : torque * Time.fixedDeltaTime;
         }
-        public void MovePosition(Vector3 p) { transform.position = p; }
-        public void MoveRotation(Quaternion r) { transform.rotation = r; }
-        public void Sleep() { sleeping = true; velocity = Vector3.zero; angularVelocity = Vector3.zero; }
-        public void WakeUp() { sleeping = false; }
-        public bool IsSleeping() { return sleeping; }
     }
 
     public static class Physics
     {
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public const int DefaultRaycastLayers = -5;
+        const int DefaultRaycastLayers = -5;
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         {

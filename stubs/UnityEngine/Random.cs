@@ -10,14 +10,6 @@ namespace UnityEngine
         public static float value { get { return (float)rng.NextDouble(); } }
         public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
         public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(value);
-                return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r);
-            }
-        }
         public static Vector3 onUnitSphere
         {
             get
@@ -26,8 +18,6 @@ namespace UnityEngine
                 return new Vector3(r * Mathf.Cos(a), r * Mathf.Sin(a), z);
             }
         }
-        public static Vector3 insideUnitSphere { get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); } }
         public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
-        public static Color ColorHSV() { return Color.HSVToRGB(value, value, value); }
     }
 }

@@ -18,7 +18,6 @@ namespace UnityEngine
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
         public Color backgroundColor { get; set; }
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public RenderTexture targetTexture { get; set; }
@@ -75,7 +74,6 @@ namespace UnityEngine
         }
         public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(ScreenToViewportPoint(p)); }
         public Vector3 ScreenToViewportPoint(Vector3 p) { Rect r = pixelRect; return new Vector3((p.x - r.x) / r.width, (p.y - r.y) / r.height, p.z); }
-        public Vector3 ViewportToScreenPoint(Vector3 p) { Rect r = pixelRect; return new Vector3(r.x + p.x * r.width, r.y + p.y * r.height, p.z); }
         public Ray ViewportPointToRay(Vector3 p)
         {
             Vector3 a = ViewportToWorldPoint(new Vector3(p.x, p.y, nearClipPlane)), b = ViewportToWorldPoint(new Vector3(p.x, p.y, farClipPlane));
@@ -127,12 +125,9 @@ namespace UnityEngine
         public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-        public bool receiveShadows { get; set; } = true;
         MaterialPropertyBlock block;
         public void SetPropertyBlock(MaterialPropertyBlock properties) { block = properties; }
         public void GetPropertyBlock(MaterialPropertyBlock dest) { dest.CopyFrom(block); }
-        public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
     }
 
     public class MeshRenderer : Renderer { }
@@ -144,13 +139,6 @@ namespace UnityEngine
         public Vector2[] uv { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
         public Bounds bounds { get; set; }
-        public void RecalculateBounds()
-        {
-            if (vertices.Length == 0) { bounds = new Bounds(); return; }
-            var b = new Bounds(vertices[0], Vector3.zero);
-            foreach (var v in vertices) b.Encapsulate(v);
-            bounds = b;
-        }
         public void RecalculateNormals() { }
         public int vertexCount { get { return vertices.Length; } }
         public int subMeshCount { get; set; } = 1;
@@ -165,9 +153,4 @@ namespace UnityEngine
         public Mesh mesh { get; set; }
         public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
     }
-}
-
-namespace UnityEngine.Rendering
-{
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
 }

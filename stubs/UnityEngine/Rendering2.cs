@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
     public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
     public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
     public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
@@ -14,21 +13,16 @@ namespace UnityEngine
 
     public sealed class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Directional;
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
         public LightShadows shadows { get; set; }
         public float shadowStrength { get; set; } = 1f;
-        public int cullingMask { get; set; } = -1;
     }
 
     public sealed class LineRenderer : Renderer
     {
         Vector3[] points = new Vector3[0];
         public int positionCount { get { return points.Length; } set { Array.Resize(ref points, value); } }
-        public bool useWorldSpace { get; set; } = true;
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
@@ -36,17 +30,11 @@ namespace UnityEngine
         public void SetPosition(int index, Vector3 position) { points[index] = position; }
         public Vector3 GetPosition(int index) { return points[index]; }
         public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
-        public void SetPositions(Vector3[] positions) { points = (Vector3[])positions.Clone(); }
-        public int GetPositions(Vector3[] positions) { Array.Copy(points, positions, Math.Min(points.Length, positions.Length)); return points.Length; }
     }
 
     public sealed class TrailRenderer : Renderer
     {
         public float time { get; set; } = 5f;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
         public bool emitting { get; set; } = true;
         public void Clear() { }
     }
@@ -56,15 +44,11 @@ namespace UnityEngine
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public Vector2 size { get; set; } = Vector2.one;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
     }
 
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
-        public Transform rootBone { get; set; }
     }
 
     public sealed class TextMesh : Component
@@ -88,16 +72,12 @@ namespace UnityEngine
         public void SetColor(string name, Color value) { values[name] = value; }
         public void SetFloat(string name, float value) { values[name] = value; }
         public void SetTexture(string name, Texture value) { values[name] = value; }
-        public void SetVector(string name, Vector4 value) { values[name] = value; }
-        public Color GetColor(string name) { return values.TryGetValue(name, out var v) ? (Color)v : Color.clear; }
-        public float GetFloat(string name) { return values.TryGetValue(name, out var v) ? (float)v : 0f; }
         public void Clear() { values.Clear(); }
         internal void CopyFrom(MaterialPropertyBlock other)
         {
             values.Clear();
             if (other != null) foreach (var p in other.values) values[p.Key] = p.Value;
         }
-        public bool isEmpty { get { return values.Count == 0; } }
     }
 
     public sealed class Cubemap : Texture { }
@@ -115,7 +95,7 @@ namespace UnityEngine
         public static Rendering.DefaultReflectionMode defaultReflectionMode { get; set; }
         public static float reflectionIntensity { get; set; } = 1f;
         public static bool fog { get; set; }
-        public static Color fogColor { get; set; } = Color.gray;
+        public static Color fogColor { get; set; } = Color.grey;
         public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
         public static float fogStartDistance { get; set; }
         public static float fogEndDistance { get; set; } = 300f;
@@ -124,8 +104,6 @@ namespace UnityEngine
 
     public sealed class LightmapData
     {
-        public Texture2D lightmapColor { get; set; }
-        public Texture2D lightmapDir { get; set; }
     }
 
     public static class LightmapSettings
@@ -150,16 +128,6 @@ namespace UnityEngine
         static string Hex(float v) { return ((byte)Mathf.Round(Mathf.Clamp01(v) * 255f)).ToString("X2"); }
         public static string ToHtmlStringRGB(Color c) { return Hex(c.r) + Hex(c.g) + Hex(c.b); }
         public static string ToHtmlStringRGBA(Color c) { return Hex(c.r) + Hex(c.g) + Hex(c.b) + Hex(c.a); }
-        public static bool TryParseHtmlString(string s, out Color color)
-        {
-            color = Color.white;
-            if (string.IsNullOrEmpty(s)) return false;
-            string h = s.TrimStart('#');
-            if ((h.Length != 6 && h.Length != 8) || !uint.TryParse(h, System.Globalization.NumberStyles.HexNumber, null, out uint v)) return false;
-            if (h.Length == 6) v = v << 8 | 0xFF;
-            color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
-            return true;
-        }
     }
 
     public struct UIVertex

@@ -49,7 +49,6 @@ namespace UnityEngine
             return Directory.GetFiles(dir).Select(f => FromFile(f, typeof(T))).OfType<T>().ToArray();
         }
         public static ResourceRequest LoadAsync<T>(string path) where T : Object { return new ResourceRequest { asset = Load<T>(path) }; }
-        public static void UnloadAsset(Object assetToUnload) { foreach (var k in loaded.Where(p => p.Value == assetToUnload).Select(p => p.Key).ToList()) loaded.Remove(k); }
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
     }
 
@@ -78,7 +77,6 @@ namespace UnityEngine
         public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
         public Object[] LoadAllAssets() { return assets.Values.ToArray(); }
         public AssetBundleRequest LoadAllAssetsAsync() { return new AssetBundleRequest { allAssets = LoadAllAssets() }; }
-        public string[] GetAllAssetNames() { return assets.Keys.ToArray(); }
         public void Unload(bool unloadAllLoadedObjects)
         {
             if (unloadAllLoadedObjects) foreach (var o in assets.Values) Engine.DestroyNow(o);

@@ -9,25 +9,18 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         internal string sceneName;
-        internal int index;
         public string name { get { return sceneName; } }
-        public int buildIndex { get { return index; } }
-        public bool isLoaded { get { return sceneName != null; } }
-        public bool IsValid() { return sceneName != null; }
     }
 
     public static class SceneManager
     {
         internal static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-        static Scene active = new Scene { sceneName = "", index = 0 };
+        static Scene active = new Scene { sceneName = "" };
 
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
 
-        internal static void Reset() { active = new Scene { sceneName = "", index = 0 }; }
+        internal static void Reset() { active = new Scene { sceneName = "" }; }
 
         public static Scene GetActiveScene() { return active; }
-        public static int sceneCount { get { return 1; } }
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode)
@@ -43,14 +36,10 @@ namespace UnityEngine.SceneManagement
             }
             if (mode == LoadSceneMode.Single)
             {
-                var old = active;
                 Engine.DestroyAll(false);
-                sceneUnloaded?.Invoke(old);
-                active = new Scene { sceneName = sceneName, index = new List<string>(scenes.Keys).IndexOf(sceneName) };
-                Time.levelLoadTime = Time.time;
+                active = new Scene { sceneName = sceneName };
             }
             build();
-            sceneLoaded?.Invoke(new Scene { sceneName = sceneName, index = new List<string>(scenes.Keys).IndexOf(sceneName) }, mode);
         }
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
         {

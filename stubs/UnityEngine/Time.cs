@@ -7,15 +7,12 @@ namespace UnityEngine
         static bool inFixedStep;
 
         public static float time { get { return inFixedStep ? fixedTimeValue : scaledTime; } }
-        public static float timeSinceLevelLoad { get { return scaledTime - levelLoadTime; } }
-        internal static float levelLoadTime;
         public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : frameDelta; } }
-        public static float unscaledTime { get { return realTime; } }
         public static float unscaledDeltaTime { get { return unscaledFrameDelta; } }
         public static float smoothDeltaTime { get { return frameDelta; } }
         public static float fixedTime { get { return fixedTimeValue; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
+        const float maximumDeltaTime = 0.3333333f;
         public static float realtimeSinceStartup { get { return realTime; } }
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
@@ -32,7 +29,7 @@ namespace UnityEngine
         internal static void EndFixedStep() { inFixedStep = false; }
         internal static void Reset()
         {
-            scaledTime = realTime = fixedTimeValue = frameDelta = unscaledFrameDelta = levelLoadTime = 0f;
+            scaledTime = realTime = fixedTimeValue = frameDelta = unscaledFrameDelta = 0f;
             frameCount = 0;
             timeScale = 1f;
             fixedDeltaTime = 0.02f;

@@ -76,11 +76,6 @@ namespace UnityEngine
         {
             foreach (var c in children.ToArray()) c.SetParent(null);
         }
-        public bool IsChildOf(Transform p)
-        {
-            for (var t = this; t != null; t = t.parentValue) if (t == p) return true;
-            return false;
-        }
 
         public Transform Find(string n)
         {
@@ -95,7 +90,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string n) { return Find(n); }
 
         public int GetSiblingIndex() { return parentValue != null ? parentValue.children.IndexOf(this) : 0; }
         public void SetSiblingIndex(int index)
@@ -140,14 +134,13 @@ namespace UnityEngine
         }
 
         public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
-        public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.FromToRotation(Vector3.right, value); } }
-        public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.FromToRotation(Vector3.up, value); } }
+        public Vector3 right { get { return rotation * Vector3.right; } }
+        public Vector3 up { get { return rotation * Vector3.up; } }
 
         public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
         public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
         public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
         public Vector3 TransformVector(Vector3 v) { return localToWorldMatrix.MultiplyVector(v); }
         public Vector3 InverseTransformVector(Vector3 v) { return worldToLocalMatrix.MultiplyVector(v); }
 
@@ -177,12 +170,6 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = localRotationValue * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
 
         public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
         public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
@@ -193,9 +180,7 @@ namespace UnityEngine
             if (d.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(d, worldUp);
         }
 
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
 
-        public bool hasChanged { get; set; } = true;
     }
 
     public sealed class RectTransform : Transform
@@ -234,11 +219,6 @@ namespace UnityEngine
         {
             get { Vector3 lp = localPosition; return new Vector2(lp.x, lp.y) - AnchorReference(); }
             set { Vector2 p = value + AnchorReference(); localPosition = new Vector3(p.x, p.y, localPosition.z); }
-        }
-        public Vector3 anchoredPosition3D
-        {
-            get { Vector2 a = anchoredPosition; return new Vector3(a.x, a.y, localPosition.z); }
-            set { anchoredPosition = value; localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
         }
 
         public Rect rect
