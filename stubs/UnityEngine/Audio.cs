@@ -9,7 +9,12 @@ namespace UnityEngine
     public sealed class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
-        public bool isPlaying { get; private set; }
+        bool playing;
+        float playStart;
+        public bool isPlaying
+        {
+            get { return playing && (loop || clip == null || clip.length <= 0f || (Time.realtimeSinceStartup - playStart) * pitch < clip.length); }
+        }
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
@@ -20,10 +25,10 @@ namespace UnityEngine
         public float panStereo { get; set; }
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
-        public void Play() { isPlaying = true; time = 0f; }
+        public void Play() { playing = true; playStart = Time.realtimeSinceStartup; time = 0f; }
         public void PlayDelayed(float delay) { Play(); }
-        public void Stop() { isPlaying = false; }
-        public void Pause() { isPlaying = false; }
+        public void Stop() { playing = false; }
+        public void Pause() { playing = false; }
     }
 
     public sealed class AudioListener : Behaviour

@@ -10,10 +10,7 @@ namespace UnityEngine
         public float scaleFactor { get; set; } = 1f;
         public bool overrideSorting { get; set; }
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public float planeDistance { get; set; } = 100f;
-        public bool pixelPerfect { get; set; }
         public bool isRootCanvas { get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; } }
         public Canvas rootCanvas
         {

@@ -170,8 +170,12 @@ namespace UnityEngine
                 if (m == null) continue;
                 any = true;
                 var ps = m.GetParameters();
-                var result = m.Invoke(c, ps.Length == 0 ? null : new[] { value });
-                if (result is System.Collections.IEnumerator e) ((MonoBehaviour)c).StartCoroutine(e);
+                try
+                {
+                    var result = m.Invoke(c, ps.Length == 0 ? null : new[] { value });
+                    if (result is System.Collections.IEnumerator e) ((MonoBehaviour)c).StartCoroutine(e);
+                }
+                catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex); }
             }
             return any;
         }

@@ -49,12 +49,13 @@ namespace UnityEngine
 
         readonly Settings settings = new Settings();
         bool playing, paused;
+        float playStart;
 
         public MainModule main { get { return new MainModule { s = settings }; } }
         public EmissionModule emission { get { return new EmissionModule { s = settings }; } }
         public ShapeModule shape { get { return new ShapeModule { s = settings }; } }
 
-        public bool isPlaying { get { return playing && !paused; } }
+        public bool isPlaying { get { return playing && !paused && (settings.loop || Time.time - playStart < settings.duration); } }
         public float time { get; set; }
         public Color startColor { get { return settings.startColor.color; } set { settings.startColor = value; } }
 
@@ -63,7 +64,7 @@ namespace UnityEngine
             return withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
         }
         public void Play() { Play(true); }
-        public void Play(bool withChildren) { foreach (var p in Systems(withChildren)) { p.playing = true; p.paused = false; p.time = 0f; } }
+        public void Play(bool withChildren) { foreach (var p in Systems(withChildren)) { p.playing = true; p.paused = false; p.time = 0f; p.playStart = Time.time; } }
         public void Stop() { Stop(true); }
         public void Stop(bool withChildren) { Stop(withChildren, ParticleSystemStopBehavior.StopEmitting); }
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) { foreach (var p in Systems(withChildren)) { p.playing = false; p.paused = false; } }

@@ -23,8 +23,6 @@ namespace UnityEngine
     {
         Vector3[] points = new Vector3[0];
         public int positionCount { get { return points.Length; } set { Array.Resize(ref points, value); } }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public void SetPosition(int index, Vector3 position) { points[index] = position; }
@@ -35,7 +33,6 @@ namespace UnityEngine
     public sealed class TrailRenderer : Renderer
     {
         public float time { get; set; } = 5f;
-        public bool emitting { get; set; } = true;
         public void Clear() { }
     }
 
@@ -169,15 +166,7 @@ namespace UnityEngine.Rendering
     public enum DefaultReflectionMode { Skybox = 0, Custom = 1 }
     public enum CameraEvent { BeforeDepthTexture = 0, AfterEverything = 21 }
 
-    public struct SphericalHarmonicsL2
-    {
-        float[] coefficients;
-        public float this[int rgb, int coefficient]
-        {
-            get { return coefficients == null ? 0f : coefficients[rgb * 9 + coefficient]; }
-            set { (coefficients ??= new float[27])[rgb * 9 + coefficient] = value; }
-        }
-    }
+    public struct SphericalHarmonicsL2 { }
 
     public struct RenderTargetIdentifier
     {
