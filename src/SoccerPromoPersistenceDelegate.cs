@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CyveNix.FoundationData;
 using DALTETEC.Core;
-using CyveNix.FoundationData.PromoDefinition;
+using static CyveNix.FoundationData.PromoDefinition;
 
 public class SoccerPromoPersistenceDelegate : CyveNix.Components.PromoPersistenceDelegate
 {
