@@ -47,7 +47,7 @@ namespace UnityEngine
             RemoveClip(newName);
             states.Add(new AnimationState(newName, clip));
         }
-        public void RemoveClip(string clipName) { states.RemoveAll(s => s.name == clipName); }
+        void RemoveClip(string clipName) { states.RemoveAll(s => s.name == clipName); }
 
         AnimationState Find(string name)
         {

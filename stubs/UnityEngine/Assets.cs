@@ -95,8 +95,6 @@ namespace UnityEngine
             else return false;
             return true;
         }
-        public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
     }
 
     public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, RGB565 = 4, ARGB4444 = 5 }
@@ -111,10 +109,7 @@ namespace UnityEngine
         public int antiAliasing { get; set; } = 1;
         public void DiscardContents() { }
         public RenderTextureFormat format { get; set; }
-        public static RenderTexture active { get; set; }
-        public bool Create() { return true; }
         public void Release() { }
-        public bool IsCreated() { return true; }
     }
 
     public sealed class Sprite : Object
@@ -135,20 +130,16 @@ namespace UnityEngine
     public sealed class Shader : Object
     {
         public static int globalMaximumLOD { get; set; } = int.MaxValue;
-        public static Shader Find(string name) { return new Shader { name = name }; }
     }
 
     public class Material : Object
     {
         readonly Dictionary<string, object> properties = new Dictionary<string, object>();
-        public Material(Shader shader) { this.shader = shader; }
         public Material(Material source)
         {
-            shader = source.shader;
             foreach (var p in source.properties) properties[p.Key] = p.Value;
             name = source.name;
         }
-        public Shader shader { get; set; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 

@@ -69,9 +69,7 @@ namespace UnityEngine
         public void Stop(bool withChildren) { Stop(withChildren, ParticleSystemStopBehavior.StopEmitting); }
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) { foreach (var p in Systems(withChildren)) { p.playing = false; p.paused = false; } }
         public void Emit(int count) { }
-        public void Pause() { Pause(true); }
-        public void Pause(bool withChildren) { foreach (var p in Systems(withChildren)) p.paused = true; }
-        public void Clear() { Clear(true); }
-        public void Clear(bool withChildren) { }
+        public void Pause() { foreach (var p in Systems(true)) p.paused = true; }
+        public void Clear() { }
     }
 }

@@ -29,7 +29,6 @@ namespace UnityEngine
                         switch (parts[0])
                         {
                             case "i": values[key] = int.Parse(raw, CultureInfo.InvariantCulture); break;
-                            case "f": values[key] = float.Parse(raw, CultureInfo.InvariantCulture); break;
                             default: values[key] = raw; break;
                         }
                     }
@@ -53,23 +52,19 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { Values[key] = value; }
         public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { return Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue; }
-        public static void SetFloat(string key, float value) { Values[key] = value; }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue) { return Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue; }
         public static void SetString(string key, string value) { Values[key] = value ?? ""; }
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); }
 
         public static void Save()
         {
             var sb = new StringBuilder();
             foreach (var p in Values)
             {
-                string type = p.Value is int ? "i" : p.Value is float ? "f" : "s";
-                string raw = p.Value is float f ? f.ToString("R", CultureInfo.InvariantCulture) : p.Value is int i ? i.ToString(CultureInfo.InvariantCulture) : (string)p.Value;
+                string type = p.Value is int ? "i" : "s";
+                string raw = p.Value is int i ? i.ToString(CultureInfo.InvariantCulture) : (string)p.Value;
                 sb.Append(type).Append('\t').Append(Escape(p.Key)).Append('\t').Append(Escape(raw)).Append('\n');
             }
             File.WriteAllText(FilePath, sb.ToString());

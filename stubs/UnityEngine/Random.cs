@@ -6,7 +6,6 @@ namespace UnityEngine
         static System.Random rng = new System.Random(0);
 
         public static void InitState(int seed) { rng = new System.Random(seed); }
-        public static int seed { set { InitState(value); } }
         public static float value { get { return (float)rng.NextDouble(); } }
         public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
         public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
@@ -18,6 +17,5 @@ namespace UnityEngine
                 return new Vector3(r * Mathf.Cos(a), r * Mathf.Sin(a), z);
             }
         }
-        public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: cameras, renderers, lights and meshes, which hold state and draw nothing.
+// Stand-in for the Unity engine: cameras, renderers and meshes, which hold state and draw nothing.
 using System;
 using System.Collections.Generic;
 
@@ -8,10 +8,6 @@ namespace UnityEngine
 
     public sealed class Camera : Behaviour
     {
-        public static Camera main
-        {
-            get { foreach (var o in Engine.FindObjects(typeof(Camera))) if (((Camera)o).enabled && o.CompareTagOf("MainCamera")) return (Camera)o; return null; }
-        }
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
@@ -90,17 +86,11 @@ namespace UnityEngine
         public void RemoveCommandBuffer(Rendering.CameraEvent evt, Rendering.CommandBuffer buffer) { commandBuffers.Remove((evt, buffer)); }
     }
 
-    internal static class ObjectTags
-    {
-        internal static bool CompareTagOf(this Object o, string tag) { return o is Component c && c.CompareTag(tag); }
-    }
-
     public class Renderer : Component
     {
         Material[] materials_ = new Material[0];
         bool enabledValue = true;
         public bool enabled { get { return enabledValue; } set { enabledValue = value; } }
-        public bool isVisible { get { return enabledValue && gameObject.activeInHierarchy; } }
         public Material sharedMaterial { get { return materials_.Length > 0 ? materials_[0] : null; } set { materials_ = new[] { value }; } }
         public Material material
         {

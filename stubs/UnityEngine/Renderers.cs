@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: lights, line/trail/sprite renderers, text meshes, render settings and gizmos, which hold state and draw nothing.
+// Stand-in for the Unity engine: lights, line/trail/sprite renderers, text meshes, render settings, gizmos and UI geometry helpers, which hold state and draw nothing.
 using System;
 using System.Collections.Generic;
 
