@@ -72,9 +72,8 @@ namespace UnityEngine
                 if (original is Material material) copy = new Material(material);
                 else
                 {
-                    copy = (Object)RuntimeHelpers.GetUninitializedObject(original.GetType());
-                    copy.instanceId = ++nextId;
-                    if (copy is ScriptableObject so) ScriptableObject.live.Add(so);
+                    copy = (Object)NewInstance(original.GetType());
+                    if (copy.instanceId == 0) copy.instanceId = ++nextId;
                     CopyFields(original, copy, new Dictionary<object, object> { { original, copy } });
                 }
                 copy.name = original.name + "(Clone)";
@@ -156,6 +155,12 @@ namespace UnityEngine
             }
         }
 
+        static object NewInstance(Type t)
+        {
+            return t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
+        }
+
         static readonly object Skip = new object();
         static object CopyValue(object v, Dictionary<object, object> map)
         {
@@ -179,8 +184,7 @@ namespace UnityEngine
             if (t.Assembly == typeof(Object).Assembly)
             {
                 if (t.IsValueType) return v;
-                object n = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-                    ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
+                object n = NewInstance(t);
                 CopyFields(v, n, map);
                 return n;
             }
