@@ -83,14 +83,14 @@ namespace UnityEngine
                 .Cast<Object>().ToList();
         }
 
-        internal static MethodInfo FindMessage(Type type, string name, object arg)
+        internal static MethodInfo FindMessage(Type type, string name, object arg, bool noArgs = false)
         {
-            var key = (type, name);
+            var key = (type, noArgs ? name : name + "(arg)");
             if (messages.TryGetValue(key, out var m) && (m == null || Accepts(m, arg))) return m;
             m = null;
             for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && m == null; t = t.BaseType)
                 foreach (var c in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (c.Name == name && !c.IsGenericMethodDefinition && Accepts(c, arg)) { m = c; break; }
+                    if (c.Name == name && !c.IsGenericMethodDefinition && (noArgs ? c.GetParameters().Length == 0 : Accepts(c, arg))) { m = c; break; }
             messages[key] = m;
             return m;
         }
@@ -105,7 +105,7 @@ namespace UnityEngine
 
         internal static object CallMessage(Behaviour b, string name, object arg = null)
         {
-            var m = FindMessage(b.GetType(), name, arg);
+            var m = FindMessage(b.GetType(), name, arg, arg == null);
             if (m == null) return null;
             try { return m.Invoke(b, m.GetParameters().Length == 0 ? null : new[] { arg }); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); return null; }
@@ -128,11 +128,6 @@ namespace UnityEngine
                         any = true;
                         var r = CallMessage(b, "Start");
                         if (r is System.Collections.IEnumerator e && b is MonoBehaviour mb && !mb.destroyed) mb.StartCoroutine(e);
-                        if (Running(b))
-                        {
-                            CallMessage(b, "OnApplicationFocus", true);
-                            CallMessage(b, "OnApplicationPause", false);
-                        }
                     }
             }
         }
@@ -172,7 +167,7 @@ namespace UnityEngine
                     if (Time.time < inv.due || !mb.invokes.Contains(inv)) continue;
                     if (!mb.gameObject.activeInHierarchy) continue;
                     if (inv.repeat > 0) inv.due += inv.repeat; else mb.invokes.Remove(inv);
-                    var m = FindMessage(mb.GetType(), inv.method, null);
+                    var m = FindMessage(mb.GetType(), inv.method, null, true);
                     if (m == null) { Debug.LogError("Trying to Invoke method: " + mb.GetType().Name + "." + inv.method + " couldn't be called."); continue; }
                     try { m.Invoke(mb, null); }
                     catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
@@ -186,6 +181,11 @@ namespace UnityEngine
             Time.Advance(deltaTime);
             RunFrameTasks();
             RunStarts();
+            if (Time.frameCount == 1)
+            {
+                SendApplicationMessage("OnApplicationFocus", true);
+                SendApplicationMessage("OnApplicationPause", false);
+            }
             while (Time.fixedTime + Time.fixedDeltaTime <= Time.time)
             {
                 Time.BeginFixedStep();
