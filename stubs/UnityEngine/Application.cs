@@ -31,7 +31,6 @@ namespace UnityEngine
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate { get; set; } = -1;
 
-
         public static string loadedLevelName { get { return SceneManagement.SceneManager.GetActiveScene().name; } }
         public static void LoadLevelAdditive(int index) { SceneManagement.SceneManager.LoadScene(index, SceneManagement.LoadSceneMode.Additive); }
         public static AsyncOperation LoadLevelAdditiveAsync(string levelName) { return SceneManagement.SceneManager.LoadSceneAsync(levelName, SceneManagement.LoadSceneMode.Additive); }
@@ -44,7 +43,6 @@ namespace UnityEngine
             Engine.SendApplicationMessage("OnApplicationQuit", null);
         }
     }
-
 
     public static class Screen
     {

@@ -89,6 +89,7 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type componentType)
         {
+            if (componentType.IsInstanceOfType(transformValue)) return transformValue;
             foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
                     if (t != null && GetComponent(t) == null && !t.IsAbstract) AddComponent(t);

@@ -11,7 +11,6 @@ namespace UnityEngine
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal readonly List<Engine.PendingInvoke> invokes = new List<Engine.PendingInvoke>();
 
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
@@ -60,7 +59,6 @@ namespace UnityEngine
         public void CancelInvoke(string methodName) { invokes.RemoveAll(i => i.method == methodName); }
         public bool IsInvoking() { return invokes.Count > 0; }
         public bool IsInvoking(string methodName) { return invokes.Any(i => i.method == methodName); }
-
 
         internal override void OnDestroyObject()
         {

@@ -161,7 +161,6 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    using System.Collections.Generic;
     public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
     public enum DefaultReflectionMode { Skybox = 0, Custom = 1 }
     public enum CameraEvent { BeforeDepthTexture = 0, AfterEverything = 21 }

@@ -17,7 +17,6 @@ namespace UnityEngine.SceneManagement
         internal static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         static Scene active = new Scene { sceneName = "" };
 
-
         internal static void Reset() { active = new Scene { sceneName = "" }; }
 
         public static Scene GetActiveScene() { return active; }

@@ -180,7 +180,6 @@ namespace UnityEngine
             if (d.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(d, worldUp);
         }
 
-
     }
 
     public sealed class RectTransform : Transform
