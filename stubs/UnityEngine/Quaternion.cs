@@ -42,21 +42,22 @@ namespace UnityEngine
             get
             {
                 var q = Normalize(this);
-                float sinX = 2f * (q.w * q.x - q.y * q.z);
-                float ex, ey, ez;
-                if (Mathf.Abs(sinX) > 0.9999f)
+                double x = q.x, y = q.y, z = q.z, w = q.w;
+                double sinX = 2.0 * (w * x - y * z);
+                double ex, ey, ez;
+                if (Math.Abs(sinX) > 0.999999)
                 {
-                    ex = Mathf.Sign(sinX) * 90f;
-                    ey = Mathf.Atan2(-2f * (q.x * q.z - q.w * q.y), 1f - 2f * (q.y * q.y + q.z * q.z)) * Mathf.Rad2Deg;
-                    ez = 0f;
+                    ex = Math.Sign(sinX) * Math.PI / 2;
+                    ey = Math.Atan2(-2.0 * (x * z - w * y), 1.0 - 2.0 * (y * y + z * z));
+                    ez = 0.0;
                 }
                 else
                 {
-                    ex = Mathf.Asin(sinX) * Mathf.Rad2Deg;
-                    ey = Mathf.Atan2(2f * (q.x * q.z + q.w * q.y), 1f - 2f * (q.x * q.x + q.y * q.y)) * Mathf.Rad2Deg;
-                    ez = Mathf.Atan2(2f * (q.x * q.y + q.w * q.z), 1f - 2f * (q.x * q.x + q.z * q.z)) * Mathf.Rad2Deg;
+                    ex = Math.Asin(sinX);
+                    ey = Math.Atan2(2.0 * (x * z + w * y), 1.0 - 2.0 * (x * x + y * y));
+                    ez = Math.Atan2(2.0 * (x * y + w * z), 1.0 - 2.0 * (x * x + z * z));
                 }
-                return new Vector3(Mathf.Repeat(ex, 360f), Mathf.Repeat(ey, 360f), Mathf.Repeat(ez, 360f));
+                return new Vector3(Mathf.Repeat((float)(ex * 180.0 / Math.PI), 360f), Mathf.Repeat((float)(ey * 180.0 / Math.PI), 360f), Mathf.Repeat((float)(ez * 180.0 / Math.PI), 360f));
             }
             set { this = Euler(value); }
         }
