@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Animator and Animation, which keep parameters and record what is played.
+// Stand-in for the Unity engine: Animator and Animation, which keep their parameters and the state last played and animate nothing.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -87,12 +87,12 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        internal int nameHash;
+        internal int nameHash, pathHash;
         internal float normalized, stateLength;
-        public bool IsName(string name) { return Animator.StringToHash(name) == nameHash; }
+        public bool IsName(string name) { int h = Animator.StringToHash(name); return h == nameHash || h == pathHash; }
         public bool IsTag(string tag) { return false; }
         public int shortNameHash { get { return nameHash; } }
-        public int fullPathHash { get { return nameHash; } }
+        public int fullPathHash { get { return pathHash; } }
         public float normalizedTime { get { return normalized; } }
         public float length { get { return stateLength; } }
         public float speed { get { return 1f; } }
@@ -107,18 +107,26 @@ namespace UnityEngine
     public sealed class Animator : Behaviour
     {
         readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
-        readonly Dictionary<int, (int state, float start)> layers = new Dictionary<int, (int, float)>();
-        internal readonly List<string> played = new List<string>();
+        readonly Dictionary<int, (int name, int path, float start)> layers = new Dictionary<int, (int, int, float)>();
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
         public bool isInitialized { get { return gameObject.activeInHierarchy; } }
 
-        public static int StringToHash(string name) { return name.GetHashCode(); }
+        public static int StringToHash(string name)
+        {
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in System.Text.Encoding.UTF8.GetBytes(name))
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xEDB88320u & (uint)-(int)(crc & 1));
+            }
+            return (int)~crc;
+        }
 
         T Get<T>(int id) { return parameters.TryGetValue(id, out var v) && v is T t ? t : default(T); }
-        public void SetTrigger(string name) { SetTrigger(StringToHash(name)); played.Add("trigger:" + name); }
+        public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
         public void SetTrigger(int id) { parameters[id] = true; }
         public void SetBool(string name, bool value) { parameters[StringToHash(name)] = value; }
         public void SetBool(int id, bool value) { parameters[id] = value; }
@@ -130,10 +138,11 @@ namespace UnityEngine
         public void Play(string stateName, int layer) { Play(stateName, layer, 0f); }
         public void Play(string stateName, int layer, float normalizedTime)
         {
-            played.Add(stateName);
-            layers[Math.Max(layer, 0)] = (StringToHash(stateName), Time.time - normalizedTime);
+            string shortName = stateName.Substring(stateName.LastIndexOf('.') + 1);
+            string path = stateName.Contains(".") ? stateName : "Base Layer." + stateName;
+            layers[Math.Max(layer, 0)] = (StringToHash(shortName), StringToHash(path), Time.time - normalizedTime);
         }
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) { layers[Math.Max(layer, 0)] = (stateNameHash, Time.time - normalizedTime); }
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) { layers[Math.Max(layer, 0)] = (stateNameHash, stateNameHash, Time.time - normalizedTime); }
         public void CrossFade(string stateName, float transitionDuration) { Play(stateName); }
         public void CrossFade(int stateHashName, float transitionDuration) { Play(stateHashName); }
         public void CrossFade(string stateName, float transitionDuration, int layer) { Play(stateName, layer); }
@@ -144,7 +153,7 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             layers.TryGetValue(layerIndex, out var s);
-            return new AnimatorStateInfo { nameHash = s.state, normalized = Time.time - s.start, stateLength = 1f };
+            return new AnimatorStateInfo { nameHash = s.name, pathHash = s.path, normalized = Time.time - s.start, stateLength = 1f };
         }
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
 
