@@ -12,7 +12,6 @@ using UnityEngine.Rendering;
 using System.Diagnostics;
 using TinyTeam.UI;
 using System.Linq;
-using DALTETEC.General.DataStructures;
 
 [System.Serializable]
 public class CharacterCustomizationHandler : MonoBehaviour

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using DALTETEC.Core;
-using DALTETEC.UI;
 
 public class UIWheelInfoPrizeItem : MonoBehaviour {
     public Image            icon;

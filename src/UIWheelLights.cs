@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using DALTETEC.Core;
-using DALTETEC.UI;
 
 public class UIWheelLights : MonoBehaviour {
 	public enum EffectType {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using fastJSON;
 using GamePB;
-using DALTETEC.Analytics;
 using DALTETEC.Core;
 using UnityEngine;
 using UnityEngine.UI;

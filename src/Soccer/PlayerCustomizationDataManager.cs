@@ -2,7 +2,6 @@ namespace soccer
 {
 	using System.Collections.Generic;
 	using DALTETEC.Core;
-	using DALTETEC.Debug;
 	using soccer;
 	using UnityEngine;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using Soccer.GameData;
 using DALTETEC.Data;
-using DALTETEC.Data.AssetBundle;
 using Soccer.Ball;
 using Soccer.Goalkeeper;
 using Soccer.Player;
