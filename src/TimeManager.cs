@@ -60,7 +60,7 @@ public class TimeSource
 		sloMoEasing = null;
 	}
 
-	private void Sync()
+	internal void Sync()
 	{
 		if (frame == Time.frameCount)
 			return;
@@ -106,6 +106,11 @@ public class TimeManager : MonoBehaviour
 	void Awake()
 	{
 		Instance = this;
+	}
+
+	void Update()
+	{
+		MasterSource.Sync();
 	}
 
 	void OnApplicationPause(bool paused)

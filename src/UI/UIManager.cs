@@ -51,6 +51,11 @@ public class UIManager : Manager<UIManager>
 		get { return popups.Count > 0 ? popups[popups.Count - 1] : null; }
 	}
 
+	void Update()
+	{
+		uiTimeSource.Sync();
+	}
+
 	public UIPage GetPage(string pageName)
 	{
 		foreach (UIPage page in GetComponentsInChildren<UIPage>(true))
