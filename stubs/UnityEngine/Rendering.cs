@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: cameras, renderers, lights and meshes, which hold state and draw nothing.
+// Stand-in for the Unity engine: cameras, renderers and meshes, which hold state and draw nothing.
 using System;
 using System.Collections.Generic;
 
@@ -8,17 +8,12 @@ namespace UnityEngine
 
     public sealed class Camera : Behaviour
     {
-        public static Camera main
-        {
-            get { foreach (var o in Engine.FindObjects(typeof(Camera))) if (((Camera)o).enabled && o.CompareTagOf("MainCamera")) return (Camera)o; return null; }
-        }
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
         public Color backgroundColor { get; set; }
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public RenderTexture targetTexture { get; set; }
@@ -75,7 +70,6 @@ namespace UnityEngine
         }
         public Vector3 ScreenToWorldPoint(Vector3 p) { return ViewportToWorldPoint(ScreenToViewportPoint(p)); }
         public Vector3 ScreenToViewportPoint(Vector3 p) { Rect r = pixelRect; return new Vector3((p.x - r.x) / r.width, (p.y - r.y) / r.height, p.z); }
-        public Vector3 ViewportToScreenPoint(Vector3 p) { Rect r = pixelRect; return new Vector3(r.x + p.x * r.width, r.y + p.y * r.height, p.z); }
         public Ray ViewportPointToRay(Vector3 p)
         {
             Vector3 a = ViewportToWorldPoint(new Vector3(p.x, p.y, nearClipPlane)), b = ViewportToWorldPoint(new Vector3(p.x, p.y, farClipPlane));
@@ -92,17 +86,11 @@ namespace UnityEngine
         public void RemoveCommandBuffer(Rendering.CameraEvent evt, Rendering.CommandBuffer buffer) { commandBuffers.Remove((evt, buffer)); }
     }
 
-    internal static class ObjectTags
-    {
-        internal static bool CompareTagOf(this Object o, string tag) { return o is Component c && c.CompareTag(tag); }
-    }
-
     public class Renderer : Component
     {
         Material[] materials_ = new Material[0];
         bool enabledValue = true;
         public bool enabled { get { return enabledValue; } set { enabledValue = value; } }
-        public bool isVisible { get { return enabledValue && gameObject.activeInHierarchy; } }
         public Material sharedMaterial { get { return materials_.Length > 0 ? materials_[0] : null; } set { materials_ = new[] { value }; } }
         public Material material
         {
@@ -127,12 +115,9 @@ namespace UnityEngine
         public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
-        public bool receiveShadows { get; set; } = true;
         MaterialPropertyBlock block;
         public void SetPropertyBlock(MaterialPropertyBlock properties) { block = properties; }
         public void GetPropertyBlock(MaterialPropertyBlock dest) { dest.CopyFrom(block); }
-        public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
     }
 
     public class MeshRenderer : Renderer { }
@@ -144,13 +129,6 @@ namespace UnityEngine
         public Vector2[] uv { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
         public Bounds bounds { get; set; }
-        public void RecalculateBounds()
-        {
-            if (vertices.Length == 0) { bounds = new Bounds(); return; }
-            var b = new Bounds(vertices[0], Vector3.zero);
-            foreach (var v in vertices) b.Encapsulate(v);
-            bounds = b;
-        }
         public void RecalculateNormals() { }
         public int vertexCount { get { return vertices.Length; } }
         public int subMeshCount { get; set; } = 1;
@@ -165,9 +143,4 @@ namespace UnityEngine
         public Mesh mesh { get; set; }
         public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
     }
-}
-
-namespace UnityEngine.Rendering
-{
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
 }
