@@ -1,4 +1,4 @@
-// Rates the device from 0 to 1 by the frame rate it holds while evaluation is on (during matches); the mark is kept in PlayerPrefs.
+// Rates the device from 0 to 1 by the frame rate it holds while evaluation is on (during matches); the mark is kept in PlayerPrefs (in thousandths).
 using UnityEngine;
 
 public class DevicePerformanceEvaluator : Manager<DevicePerformanceEvaluator>
@@ -12,14 +12,14 @@ public class DevicePerformanceEvaluator : Manager<DevicePerformanceEvaluator>
 
 	public float GetPerformanceMark()
 	{
-		return PlayerPrefs.GetFloat(MarkKey, 1f);
+		return PlayerPrefs.GetInt(MarkKey, 1000) / 1000f;
 	}
 
 	public void SetEvaluation(bool enabled)
 	{
 		if (evaluating && !enabled && evaluatedFrames > 0 && evaluatedTime > 0f)
 		{
-			PlayerPrefs.SetFloat(MarkKey, Mathf.Clamp01(TargetFrameTime * evaluatedFrames / evaluatedTime));
+			PlayerPrefs.SetInt(MarkKey, Mathf.RoundToInt(1000f * Mathf.Clamp01(TargetFrameTime * evaluatedFrames / evaluatedTime)));
 			PlayerPrefs.Save();
 		}
 		if (enabled && !evaluating)

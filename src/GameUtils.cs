@@ -1,4 +1,4 @@
-// The game's general helpers: hierarchy search and cleanup, animations, canvases, pointer over UI, dates and unix time, md5, random picks.
+// The game's general helpers: hierarchy search and cleanup, animations, canvases, pointer over a UI control, dates and unix time, md5, random picks.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 public static class GameUtils
 {
@@ -80,11 +81,16 @@ public static class GameUtils
 	{
 		if (EventSystem.current == null)
 			return false;
-		PointerEventData eventData = new PointerEventData(EventSystem.current);
-		eventData.position = position;
-		List<RaycastResult> results = new List<RaycastResult>();
-		EventSystem.current.RaycastAll(eventData, results);
-		return results.Count > 0;
+		foreach (Selectable selectable in UnityEngine.Object.FindObjectsOfType<Selectable>())
+		{
+			RectTransform rect = selectable.transform as RectTransform;
+			if (rect == null || !selectable.isActiveAndEnabled)
+				continue;
+			Canvas canvas = GetCanvas(rect);
+			if (RectTransformUtility.RectangleContainsScreenPoint(rect, position, canvas != null ? canvas.worldCamera : null))
+				return true;
+		}
+		return false;
 	}
 
 	public static string GetSubstringBeforeLastOcurrenceOf(string text, string token)

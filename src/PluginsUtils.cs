@@ -1,11 +1,14 @@
 // The game's bridge to the device's native side (clock, locale, ids, version, push notifications), answered by this machine.
 using System;
+using System.Diagnostics;
 using System.Globalization;
+using System.Reflection;
 using UnityEngine;
 
 public static class PluginsUtils
 {
 	private const string UserIdKey = "plugins_user_id";
+	private const string BundleIdentifier = "com.norronor.footballstrike";
 
 	public static float GetNativeRealtimeSinceStartup()
 	{
@@ -32,7 +35,8 @@ public static class PluginsUtils
 
 	public static bool IsDevelopmentBuild()
 	{
-		return Debug.isDebugBuild;
+		DebuggableAttribute debuggable = typeof(PluginsUtils).Assembly.GetCustomAttribute<DebuggableAttribute>();
+		return debuggable != null && debuggable.IsJITOptimizerDisabled;
 	}
 
 	public static string GetVersionString()
@@ -53,7 +57,7 @@ public static class PluginsUtils
 
 	public static string GetBundleIdentifier()
 	{
-		return Application.identifier;
+		return BundleIdentifier;
 	}
 
 	public static string GetRemoteNotificationToken()
