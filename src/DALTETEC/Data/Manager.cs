@@ -1,4 +1,4 @@
-// DALTETEC singleton base: one live component of each manager type, reached with Get().
+// DALTETEC singleton base: one live component of each manager type, reached with Get() (GetOrCreate() makes it when there is none).
 using UnityEngine;
 
 namespace DALTETEC.Data
@@ -9,6 +9,15 @@ namespace DALTETEC.Data
 
 		public static T Get()
 		{
+			return instance;
+		}
+
+		public static T GetOrCreate()
+		{
+			if (instance == null)
+				instance = FindObjectOfType<T>();
+			if (instance == null)
+				instance = new GameObject(typeof(T).Name).AddComponent<T>();
 			return instance;
 		}
 
