@@ -41,7 +41,7 @@ public class TimeSource
 	public bool IsPaused
 	{
 		get { return isPaused; }
-		set { Sync(); isPaused = value; }
+		internal set { Sync(); isPaused = value; }
 	}
 
 	public void PlaySloMo(float from, float to, float duration, EasingFunction easing)
