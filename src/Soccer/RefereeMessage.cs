@@ -5,9 +5,9 @@ using UnityEngine;
 using Soccer;
 using Soccer.Cameras;
 using Soccer.Player;
-using Soccer.Player.PlayerInputs;
-using Soccer.Player.PlayerShots;
-using Soccer.Goalkeeper.GoalkeeperInputs;
+using static Soccer.Player.PlayerInputs;
+using static Soccer.Player.PlayerShots;
+using static Soccer.Goalkeeper.GoalkeeperInputs;
 
 namespace Soccer
 {
