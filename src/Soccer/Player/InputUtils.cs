@@ -13,7 +13,7 @@ namespace Soccer.Player
 
 		static float dpi
 		{
-			get { return Screen.dpi > 0f ? Screen.dpi : screenDiagonal / baseScreenInches; }
+			get { return Screen.dpi > 0f ? Screen.dpi : Mathf.Max(1f, screenDiagonal / baseScreenInches); }
 		}
 
 		public static float screenInches
