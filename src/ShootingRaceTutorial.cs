@@ -6,13 +6,9 @@ using soccer;
 using Soccer;
 using Soccer.Player;
 using Soccer.Targets;
-using Soccer.Data;
-using Soccer.StateMachine;
 using Soccer.Ball;
 using Soccer.Cameras;
 using Soccer.Lighting;
-using Soccer.Walls;
-using Soccer.Particles;
 
 
 public class ShootingRaceTutorial : InGameTutorial

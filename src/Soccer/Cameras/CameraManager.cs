@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Soccer.GameData;
 using DALTETEC.Data;
 using DALTETEC.Data.AssetBundle;
 using Soccer.Ball;

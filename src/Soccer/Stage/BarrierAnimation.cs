@@ -1,6 +1,4 @@
-using Fabric;
 using Soccer.Ball;
-using Soccer.Sound;
 using UnityEngine;
 
 namespace Soccer.Stage

@@ -3,7 +3,6 @@ using Soccer.Cameras;
 using UnityEngine;
 using UnityEngine.Rendering;
 
-using Logger = Log.Logger;
 
 namespace Soccer.Stage
 {

@@ -1,6 +1,5 @@
 using Soccer.Player;
 using UnityEngine;
-using Log;
 
 namespace Soccer.Stage
 {
