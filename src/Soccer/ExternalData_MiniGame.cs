@@ -77,6 +77,10 @@ namespace Soccer {
 	/// configuracao de cada fase dos mini games
 	/// </summary>
 	public struct MiniGameData {
+		public static class Type {
+			public const GameplayManager.MiniGameType WreckingBall = (GameplayManager.MiniGameType)(-1);
+		}
+
 		public GameplayManager.MiniGameType minigameType;
 
 		public bool useTimeLimit;
