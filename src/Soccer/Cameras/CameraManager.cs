@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using DALTETEC.Data;
-using DALTETEC.Data.AssetBundle;
 using Soccer.Ball;
 using Soccer.Goalkeeper;
 using Soccer.Player;
