@@ -1,8 +1,9 @@
+using DALTETEC.Pool;
 using UnityEngine;
 
 namespace Soccer.Targets
 {
-	public class BrokenTarget : MonoBehaviour
+	public class BrokenTarget : PooledObject<BrokenTarget>
 	{
 		public Transform container;
 		public Material[] materials;

@@ -1,8 +1,9 @@
+using DALTETEC.Pool;
 using UnityEngine;
 
 namespace Soccer.Targets
 {
-	public abstract class TargetBase : MonoBehaviour, ITarget
+	public abstract class TargetBase : PooledObject<TargetBase>, ITarget
 	{
 		const byte kAllColumns = (1 << (int)TargetsSpawnLogic.Column.Count) - 1;
 		const byte kAllRows = (1 << (int)TargetsSpawnLogic.Row.Count) - 1;
@@ -44,6 +45,8 @@ namespace Soccer.Targets
 		public int moveYDistance;
 
 		int takenBy;
+
+		public bool IsUsed { get { return poolActiveList != null; } }
 
 		public TargetType targetType { get { return type; } }
 
