@@ -4,5 +4,6 @@ public enum Rate
 	LowRate,
 	MedRate,
 	HighRate,
-	Always
+	Always,
+	Never = None
 }

@@ -499,13 +499,21 @@ namespace Soccer {
 		public enum GameType {
 			Targets,
 			PenaltyKicks,
-			MiniGame
+			MiniGame,
+			SimpleGame,
+			CoinsAndDiamonds,
+			Freekick2,
+			Instantshot,
+			Championship
 		}
 
 		public enum MiniGameType {
 			TargetShoting,
 			Crossbar,
-			Goalkeeper
+			Goalkeeper,
+			AddTargets,
+			ZodiacRace,
+			Zigzag
 		};
 
 		public enum GameTier {

@@ -346,7 +346,7 @@ namespace Soccer
 				strength = 1f - Mathf.InverseLerp (correctionMultiplier, shotType, flyingTime),
 				directShot = directShot,
 				finalTarget = mid,
-				speed = normal_shotFlyAngle_forced,
+				speed = (int)normal_shotFlyAngle_forced,
 				ballInterpolationOffset = Vector3.zero,
 				isSpecial = animationId > 1
 			};

@@ -14,6 +14,7 @@ namespace Soccer.Ball
     [AddComponentMenu("Soccer/Ball/BallPhysics")]
     public class BallPhysics : MonoBehaviour
     {
+        public const float BALL_RADIUS = 0.126f;
 
         #region properties
 

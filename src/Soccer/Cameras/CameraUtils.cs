@@ -78,5 +78,18 @@ namespace Soccer.Cameras {
             omega = 2.0f*Mathf.PI*f;
             zeta = Mathf.Log(1.0f - Mathf.Clamp01(pd))/(-omega*Mathf.Max(0.001f, td));
         }
+
+        public static void GetBallOffsetAndTarget(float distance, float ballScreenY, float angle, float fov, out Vector3 camOffset, out Vector3 camTarget) {
+            float pitch = angle*Mathf.Deg2Rad;
+            camOffset = new Vector3(0.0f, Mathf.Sin(pitch)*distance, -Mathf.Cos(pitch)*distance);
+            float viewPitch = pitch - Mathf.Atan(ballScreenY*Mathf.Tan(fov*0.5f*Mathf.Deg2Rad));
+            camTarget = camOffset + new Vector3(0.0f, -Mathf.Sin(viewPitch), Mathf.Cos(viewPitch))*distance;
+        }
+
+        public static void GetRandomReplayConfig(out Vector3 posOffset, out Vector3 localTargetOffset) {
+            float side = Random.Range(0, 2) == 0 ? -1.0f : 1.0f;
+            posOffset = new Vector3(side*Random.Range(1.0f, 2.5f), Random.Range(0.6f, 1.6f), Random.Range(-3.5f, -1.5f));
+            localTargetOffset = new Vector3(0.0f, Random.Range(0.3f, 0.8f), Random.Range(6.0f, 12.0f));
+        }
     }
 }

@@ -1467,7 +1467,7 @@ namespace Soccer.Goalkeeper
 				return Vector3.zero;
             }
 
-            int animatorFrame = scanAnim.GetFrame(animSelected.hitboxes[hitboxId].frame, false);
+            Frame animatorFrame = scanAnim.GetFrame(animSelected.hitboxes[hitboxId].frame, false);
             scanAnim.GetBestHitBoxDisplace(animatorFrame, animator, perfectPlungeTargetInPlane, out finalPos);           
 
             if (animSelected.minYMovment == 0) //Reduce the float over the ground.

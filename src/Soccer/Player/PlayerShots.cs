@@ -21,7 +21,8 @@ namespace Soccer.Player
 			Near,
 			Mid,
 			Far,
-			Count
+			Count,
+			NUM = Count
 		}
 
 		public enum PositioningType

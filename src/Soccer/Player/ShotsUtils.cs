@@ -1,4 +1,5 @@
 using UnityEngine;
+using Soccer.Ball;
 using Soccer.Cameras;
 
 namespace Soccer.Player
@@ -6,7 +7,7 @@ namespace Soccer.Player
 	public static class ShotsUtils
 	{
 		const float kPerfectTouchSpeed = 6f;
-		const float kBallRadius = 0.11f;
+		const float kBallRadius = BallPhysics.BALL_RADIUS;
 
 		static void GetBaseFlyingTimes(GameplayManager.GameType gameType, PlayerShots.Distance distance, out float timeMin, out float timeMax, out float goalDistance)
 		{

@@ -18,6 +18,7 @@ namespace Soccer.Targets
 			ServerSide = 0,
 			ClientSideMaster = 1,
 			ClientSideSlave = 2,
+			Client = ClientSideMaster,
 		}
 
 		private PoolCollection<TargetBase> targetsPool;

@@ -1,0 +1,10 @@
+namespace Soccer
+{
+	public static class MiniGameManager
+	{
+		public static class MiniGameType
+		{
+			public const GameplayManager.MiniGameType Flags = (GameplayManager.MiniGameType)(-1);
+		}
+	}
+}
