@@ -101,6 +101,7 @@ public class UVTileSequencerControllable : MonoBehaviour
         Sequence sequence = sequences[sequenceIndex];
         int tile = sequence.firstTile + Mathf.Clamp((int)frame, 0, sequence.tileCount - 1);
         Vector2 size = new Vector2(1f / columns, 1f / rows);
-        tileRenderer.material.SetVector("_MainTex_ST", new Vector4(size.x, size.y, (tile % columns) * size.x, 1f - size.y - (tile / columns) * size.y));
+        tileRenderer.material.SetTextureScale("_MainTex", size);
+        tileRenderer.material.SetTextureOffset("_MainTex", new Vector2((tile % columns) * size.x, 1f - size.y - (tile / columns) * size.y));
     }
 }

@@ -43,9 +43,9 @@ namespace Soccer.Targets
 				Vector3 start = worldStartPosition;
 				Vector3 end = worldEndPosition;
 				MovementRail.position = (start + end) * 0.5f;
-				MovementRail.rotation = Quaternion.FromToRotation(Vector3.right, end - start);
+				MovementRail.rotation = Quaternion.LookRotation(end - start);
 				Vector3 scale = MovementRail.localScale;
-				scale.x = (end - start).magnitude;
+				scale.z = (end - start).magnitude;
 				MovementRail.localScale = scale;
 			}
 		}
@@ -61,7 +61,8 @@ namespace Soccer.Targets
 				time = pausedAt;
 			}
 			float leg = (worldEndPosition - worldStartPosition).magnitude;
-			float t = Mathf.PingPong(Mathf.Max(0f, time - spawnTime) * speed, leg) / leg;
+			float travelled = Mathf.Repeat(Mathf.Max(0f, time - spawnTime) * speed, 2f * leg);
+			float t = (leg - Mathf.Abs(travelled - leg)) / leg;
 			return Vector3.Lerp(worldStartPosition, worldEndPosition, t);
 		}
 
