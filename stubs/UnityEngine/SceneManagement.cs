@@ -24,13 +24,17 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
 
-        internal static void Reset() { active = new Scene { sceneName = "", index = 0 }; sceneLoaded = null; sceneUnloaded = null; }
+        internal static void Reset() { active = new Scene { sceneName = "", index = 0 }; }
 
         public static Scene GetActiveScene() { return active; }
         public static int sceneCount { get { return 1; } }
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            Engine.AfterFrame(() => { LoadNow(sceneName, mode); return true; });
+        }
+        static void LoadNow(string sceneName, LoadSceneMode mode)
         {
             if (!scenes.TryGetValue(sceneName, out var build))
             {
@@ -48,6 +52,12 @@ namespace UnityEngine.SceneManagement
             build();
             sceneLoaded?.Invoke(new Scene { sceneName = sceneName, index = new List<string>(scenes.Keys).IndexOf(sceneName) }, mode);
         }
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
+        {
+            var names = new List<string>(scenes.Keys);
+            if (sceneBuildIndex < 0 || sceneBuildIndex >= names.Count) { Debug.LogError("Scene with build index " + sceneBuildIndex + " couldn't be loaded"); return; }
+            LoadScene(names[sceneBuildIndex], mode);
+        }
         public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
@@ -57,7 +67,7 @@ namespace UnityEngine.SceneManagement
             Engine.AfterFrame(() =>
             {
                 if (!op.allowSceneActivation) return false;
-                LoadScene(sceneName, mode);
+                LoadNow(sceneName, mode);
                 loaded = true;
                 return true;
             });

@@ -44,6 +44,10 @@ namespace UnityEngine
         internal static bool quitting;
 
         internal static void AfterFrame(Func<bool> task) { frameEndTasks.Add(task); }
+        static void RunFrameTasks()
+        {
+            foreach (var task in frameEndTasks.ToArray()) if (task()) frameEndTasks.Remove(task);
+        }
 
         internal class PendingInvoke
         {
@@ -84,7 +88,7 @@ namespace UnityEngine
             var key = (type, name);
             if (messages.TryGetValue(key, out var m) && (m == null || Accepts(m, arg))) return m;
             m = null;
-            for (Type t = type; t != null && t != typeof(MonoBehaviour) && m == null; t = t.BaseType)
+            for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && m == null; t = t.BaseType)
                 foreach (var c in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (c.Name == name && !c.IsGenericMethodDefinition && Accepts(c, arg)) { m = c; break; }
             messages[key] = m;
@@ -101,7 +105,6 @@ namespace UnityEngine
 
         internal static object CallMessage(Behaviour b, string name, object arg = null)
         {
-            if (!(b is MonoBehaviour)) return null;
             var m = FindMessage(b.GetType(), name, arg);
             if (m == null) return null;
             try { return m.Invoke(b, m.GetParameters().Length == 0 ? null : new[] { arg }); }
@@ -167,7 +170,7 @@ namespace UnityEngine
                 foreach (var inv in mb.invokes.ToArray())
                 {
                     if (Time.time < inv.due || !mb.invokes.Contains(inv)) continue;
-                    if (!mb.isActiveAndEnabled && inv.repeat < 0) continue;
+                    if (!mb.gameObject.activeInHierarchy) continue;
                     if (inv.repeat > 0) inv.due += inv.repeat; else mb.invokes.Remove(inv);
                     var m = FindMessage(mb.GetType(), inv.method, null);
                     if (m == null) { Debug.LogError("Trying to Invoke method: " + mb.GetType().Name + "." + inv.method + " couldn't be called."); continue; }
@@ -181,6 +184,7 @@ namespace UnityEngine
         internal static void Frame(float deltaTime)
         {
             Time.Advance(deltaTime);
+            RunFrameTasks();
             RunStarts();
             while (Time.fixedTime + Time.fixedDeltaTime <= Time.time)
             {
@@ -194,8 +198,8 @@ namespace UnityEngine
             RunCoroutines(Coroutine.Phase.Update);
             Broadcast("LateUpdate");
             RunCoroutines(Coroutine.Phase.EndOfFrame);
-            foreach (var task in frameEndTasks.ToArray()) if (task()) frameEndTasks.Remove(task);
             RunDestroys();
+            RunFrameTasks();
             behaviours.RemoveAll(b => b.destroyed);
             gameObjects.RemoveAll(g => g.destroyed);
         }
