@@ -281,7 +281,7 @@ public class GameManager : MonoBehaviour
 		}
 	}
 
-	public void SetupForOffgame(bool offgame)
+	public void SetupForOffgame(bool offgame = false)
 	{
 		isOffgame = offgame;
 
@@ -323,7 +323,6 @@ public class GameManager : MonoBehaviour
 			flags |= GameplayManager.GameStartFlags.Practice;
 		}
 
-		SetupForOffgame(false);
 		Manager<GameplayManager>.Get().StartGame(gameType, flags, tierData);
 		GoToIngamePage();
 	}
@@ -343,7 +342,6 @@ public class GameManager : MonoBehaviour
 		TurnManager.Instance.SwapLogic = gameplay == GameplayTypes.TargetRace ? TurnManager.TurnSwapLogic.Together : TurnManager.TurnSwapLogic.AttackerDefender;
 		TurnManager.Instance.StartTurn();
 
-		SetupForOffgame(false);
 		Manager<GameplayManager>.Get().StartGame(gameType, flags, CurrentTierData);
 		GoToIngamePage();
 	}

@@ -115,6 +115,7 @@ public class PlayerData
 
 		dataPlayerReady = true;
 
+		ServerConnection.Instance.GetUserInfo();
 		RequestAvatar();
 	}
 
