@@ -276,22 +276,23 @@ public class PlayerData
 		if (productId <= 0)
 			return;
 
-		switch (type)
-		{
-			case user_info_update.type_enum.BALL:
-				AddProductQuantity(productId, amount);
-				if (Manager<BallsManager>.Get() != null && Manager<BallsManager>.Get().IsBallQuantityId(productId))
-					Manager<BallsManager>.Get().UpdateBallQuantityByQuantityId(productId, products[productId.ToString()].quantity);
-				break;
-			case user_info_update.type_enum.BAG:
-			case user_info_update.type_enum.TIMED_BAG:
-			case user_info_update.type_enum.InventoryName:
-				AddProductQuantity(productId, amount);
-				break;
-			default:
-				SetProductQuantity(productId, amount);
-				break;
-		}
+		bool isDelta = type == user_info_update.type_enum.BAG || type == user_info_update.type_enum.TIMED_BAG
+			|| type == user_info_update.type_enum.InventoryName || type == user_info_update.type_enum.BALL || ProductIsBallQuantity(productId);
+
+		if (isDelta)
+			AddProductQuantity(productId, amount);
+		else
+			SetProductQuantity(productId, amount);
+
+		int quantity = GetProductInfo(productId).quantity;
+
+		if (ProductIsBallQuantity(productId))
+			Manager<BallsManager>.Get().UpdateBallQuantityByQuantityId(productId, quantity);
+
+		if (ProductIsSkillQuantity(productId))
+			Soccer.SkillsManager.Instance.UpdateSkillQuantityByQuantityId(productId, quantity);
+		else if (ProductIsSkill(productId))
+			Soccer.SkillsManager.Instance.UpdateSkillQuantity(productId, quantity);
 	}
 
 	private int ResolveProductId(string id)
