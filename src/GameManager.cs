@@ -286,7 +286,15 @@ public class GameManager : MonoBehaviour
 		isOffgame = offgame;
 
 		if (offgame)
+		{
 			IsInCutScene = false;
+
+			if (GameAudioManager.Instance != null)
+				GameAudioManager.Instance.PlayOffgameMusic();
+		}
+
+		if (GraphicPerformanceManager.Instance != null)
+			GraphicPerformanceManager.Instance.OnSetupForOffGame(offgame);
 
 		if (Manager<GameplayManager>.Get() != null && Manager<GameplayManager>.Get().GetStateData() != null && Manager<GameplayManager>.Get().GetStateData().goalNet != null)
 			Manager<GameplayManager>.Get().IngameElementsHandling(!offgame);
@@ -342,6 +350,9 @@ public class GameManager : MonoBehaviour
 		TurnManager.Instance.SwapLogic = gameplay == GameplayTypes.TargetRace ? TurnManager.TurnSwapLogic.Together : TurnManager.TurnSwapLogic.AttackerDefender;
 		TurnManager.Instance.StartTurn();
 
+		if (Manager<CrowdManager>.Get() != null)
+			Manager<CrowdManager>.Get().OnGameStarted();
+
 		Manager<GameplayManager>.Get().StartGame(gameType, flags, CurrentTierData);
 		GoToIngamePage();
 	}
@@ -387,12 +398,8 @@ public class GameManager : MonoBehaviour
 
 	public void EndGameplay(bool showRewards)
 	{
-		if (BotEnabled && ServerConnection.Instance.CurrentState == ClientState.Playing)
-		{
-			ServerConnection.Instance.SendBotMatchEnded(0, UIRoot.Instance.IngamePage.PlayerHits, UIRoot.Instance.IngamePage.OpponentHits,
-				UIRoot.Instance.IngamePage.PlayerHits, UIRoot.Instance.IngamePage.OpponentHits, true, CurrentTierId,
-				isInCareerMode && CurrentCareerStageData != null ? CurrentCareerStageData.ID : -1);
-		}
+		if (ServerConnection.Instance.CurrentState == ClientState.Playing)
+			ServerConnection.Instance.EndGame();
 
 		if (Manager<GameplayManager>.Get().IsGameStarted())
 			Manager<GameplayManager>.Get().QuitGame(!showRewards);
@@ -449,7 +456,14 @@ public class GameManager : MonoBehaviour
 
 	public IEnumerator Reward()
 	{
-		SetupForOffgame(true);
+		IsInCutScene = true;
+
+		if (Manager<CrowdManager>.Get() != null)
+			Manager<CrowdManager>.Get().OnGameEnded(ServerConnection.Instance.CurrentEndGameStatus.GetGameWon());
+
+		GameplayManager gameplayManager = Manager<GameplayManager>.Get();
+		if (gameplayManager != null && gameplayManager.GetStateData() != null && gameplayManager.GetStateData().cameraManager != null)
+			gameplayManager.GetStateData().cameraManager.SetState(Soccer.Cameras.CamStates.FinishGameCutscene);
 
 		if (isInCareerMode)
 		{
@@ -457,13 +471,9 @@ public class GameManager : MonoBehaviour
 			while (CareerManager.Instance.WaitingUpdateStatus && Time.realtimeSinceStartup - waitStart < ConfigurationManager.Instance.GetMaxWaitingForMatching())
 				yield return null;
 		}
-		else if (CurrentGameplay != GameplayTypes.Practice && CurrentGameplay != GameplayTypes.Tutorial && ServerConnection.Instance.CurrentEndGameStatus.GetGameWon())
-		{
-			TierData tierData = CurrentTierData;
-			if (tierData != null)
-				PlayerData.Instance.AddSoftCurrency(tierData.GetTierPrizeWithTaxes());
-		}
 
+		IsInCutScene = false;
+		SetupForOffgame(true);
 		CheckUserInfoUpdateDataDelayed();
 	}
 
