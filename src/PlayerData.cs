@@ -134,11 +134,7 @@ public class PlayerData
 	public void OnClientDisconnectReceived(disconnect disconnectData)
 	{
 		dataPlayerReady = false;
-
-		if (disconnectData.reason == disconnect.reason_enum.LOGIN_PROBLEM || disconnectData.reason == disconnect.reason_enum.USER_BANNED)
-		{
-			loginData.authentication_token = string.Empty;
-		}
+		Debug.Log("Session closed by the server: " + disconnectData.reason);
 	}
 
 	private void RequestAvatar()
