@@ -115,6 +115,9 @@ public class PlayerData
 
 		dataPlayerReady = true;
 
+		if (LoginManager.Instance != null)
+			LoginManager.Instance.OnLogin();
+
 		ServerConnection.Instance.GetUserInfo();
 		RequestAvatar();
 	}
