@@ -1,0 +1,8 @@
+namespace SoccerAnalytics.EventsData
+{
+    public class FacebookDetailsData
+    {
+        public int friendsCount;
+        public int invitableCount;
+    }
+}

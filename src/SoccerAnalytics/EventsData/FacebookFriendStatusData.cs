@@ -1,0 +1,8 @@
+namespace SoccerAnalytics.EventsData
+{
+    public class FacebookFriendStatusData
+    {
+        public bool fromNotification;
+        public string action;
+    }
+}

@@ -1,0 +1,9 @@
+namespace SoccerAnalytics.EventsData
+{
+    public class IncentivizationData
+    {
+        public string placement;
+        public bool isClicked;
+        public string type;
+    }
+}
