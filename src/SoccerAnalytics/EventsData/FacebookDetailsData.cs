@@ -1,8 +1,0 @@
-namespace SoccerAnalytics.EventsData
-{
-    public class FacebookDetailsData
-    {
-        public int friendsCount;
-        public int invitableCount;
-    }
-}

@@ -1,8 +1,0 @@
-namespace SoccerAnalytics.EventsData
-{
-    public class FacebookFriendStatusData
-    {
-        public bool fromNotification;
-        public string action;
-    }
-}
