@@ -5,9 +5,9 @@ using UnityEngine;
 using Soccer;
 using Soccer.Cameras;
 using Soccer.Player;
-using Soccer.Player.PlayerInputs;
-using Soccer.Player.PlayerShots;
-using Soccer.Goalkeeper.GoalkeeperInputs;
+using static Soccer.Player.PlayerInputs;
+using static Soccer.Player.PlayerShots;
+using static Soccer.Goalkeeper.GoalkeeperInputs;
 
 namespace Soccer
 {
@@ -346,7 +346,7 @@ namespace Soccer
 				strength = 1f - Mathf.InverseLerp (correctionMultiplier, shotType, flyingTime),
 				directShot = directShot,
 				finalTarget = mid,
-				speed = normal_shotFlyAngle_forced,
+				speed = (int)normal_shotFlyAngle_forced,
 				ballInterpolationOffset = Vector3.zero,
 				isSpecial = animationId > 1
 			};

@@ -89,6 +89,7 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type componentType)
         {
+            if (componentType.IsInstanceOfType(transformValue)) return transformValue;
             foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
                     if (t != null && GetComponent(t) == null && !t.IsAbstract) AddComponent(t);
@@ -170,8 +171,12 @@ namespace UnityEngine
                 if (m == null) continue;
                 any = true;
                 var ps = m.GetParameters();
-                var result = m.Invoke(c, ps.Length == 0 ? null : new[] { value });
-                if (result is System.Collections.IEnumerator e) ((MonoBehaviour)c).StartCoroutine(e);
+                try
+                {
+                    var result = m.Invoke(c, ps.Length == 0 ? null : new[] { value });
+                    if (result is System.Collections.IEnumerator e) ((MonoBehaviour)c).StartCoroutine(e);
+                }
+                catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex); }
             }
             return any;
         }
