@@ -20,9 +20,9 @@ public class PromoManager : MonoBehaviour
 
     public string GetConfigData(string promoId, string key)
     {
-        Dictionary<string, object> data;
-        if (promoId == null || ConfigurationManager.Instance.promoDictionary == null
-            || !ConfigurationManager.Instance.promoDictionary.TryGetValue(promoId, out data))
+        Dictionary<string, Dictionary<string, object>> promos = ConfigurationManager.Instance.promoDictionary;
+        Dictionary<string, object> data = null;
+        if (promoId == null || promos == null || !promos.TryGetValue(promoId, out data))
         {
             return string.Empty;
         }
