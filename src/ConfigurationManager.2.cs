@@ -650,7 +650,7 @@ public partial class ConfigurationManager : MonoBehaviour
                         IncrementalPriceData ipd = new IncrementalPriceData();
                         ipd.bracket = (uint)System.Convert.ToInt32(ExtractValue("bracket", data));
                         ipd.price = (uint)System.Convert.ToInt32(price.Value);
-                        ipd.currency = ((ExtractValue("currency", data) as string) == "cash") ? CostData.CurrencyType.CASH : CostData.CurrencyType.COINS;
+                        ipd.currency = ((ExtractValue("currency", data) as string) == "cash") ? CostData.CurrencyType.HardCurrency : CostData.CurrencyType.SoftCurrency;
 
                         if (previousPrice != null && (previousPrice["name"] as string).EndsWith("incremental_price-bag_common")
                             && previousPrice.ContainsKey(price.Key))

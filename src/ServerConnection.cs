@@ -660,7 +660,7 @@ public partial class ServerConnection : MonoBehaviour
                                     {
                                         if (CurrentState == ClientState.Playing)
                                         {
-                                            task = new Task(() => StartTurnReceived(request.turn_start_data, request.rtt_data));
+                                            task = new Task(() => StartTurnReceived(request.turn_start_data, request.rtt_data, false));
                                         }
                                         break;
                                     }

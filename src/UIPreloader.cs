@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using BuildConfigurationHandling;
+using static BuildConfigurationHandling;
 using LorreLio;
 using AssetBundles2;
 

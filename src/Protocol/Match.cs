@@ -689,6 +689,9 @@ namespace soccer
 
     public enum end_game_status
     {
-        none = 0
+        none = 0,
+        won = 1,
+        lost = 2,
+        draw = 3
     }
 }

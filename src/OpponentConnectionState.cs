@@ -1,0 +1,5 @@
+public enum OpponentConnectionState
+{
+    Connected,
+    Waiting
+}
