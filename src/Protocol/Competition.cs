@@ -57,6 +57,22 @@ namespace soccer
 
         [ProtoMember(4)]
         public string country { get; set; }
+
+        [ProtoMember(5)]
+        public leaderboard_award award { get; set; }
+
+        [ProtoMember(6)]
+        public List<leaderboard_entry> entries { get; set; } = new List<leaderboard_entry>();
+    }
+
+    [ProtoContract]
+    public partial class leaderboard_results
+    {
+        [ProtoMember(1)]
+        public List<leaderboard_result> leaderboards { get; set; } = new List<leaderboard_result>();
+
+        [ProtoMember(2)]
+        public ulong winnings { get; set; }
     }
 
     [ProtoContract]

@@ -195,7 +195,7 @@ namespace soccer
         public int seconds_to_competition_end { get; set; }
 
         [ProtoMember(30)]
-        public List<leaderboard_result> leaderboard_result_data { get; set; } = new List<leaderboard_result>();
+        public leaderboard_results leaderboard_result_data { get; set; }
 
         [ProtoMember(31)]
         public seasonal_leaderboard_registration seasonal_leaderboard_registration_data { get; set; }
@@ -250,6 +250,8 @@ namespace soccer
     [ProtoContract]
     public partial class free_coins_bonus
     {
+        [ProtoMember(1)]
+        public int secs_until_next_bonus { get; set; }
     }
 
     [ProtoContract]
@@ -365,7 +367,7 @@ namespace soccer
         public List<product_info> cups { get; set; } = new List<product_info>();
 
         [ProtoMember(20)]
-        public string achievements_data { get; set; }
+        public List<int> achievements_data { get; set; } = new List<int>();
     }
 
     [ProtoContract]

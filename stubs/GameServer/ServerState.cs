@@ -242,7 +242,6 @@ namespace GameServer
                 best_shots = string.Empty,
                 career_stage = user.CareerStars.Count > 0 ? user.CareerStars.Keys.Max() : 0,
                 career_stars = user.CareerStars.Values.Sum(),
-                achievements_data = string.Empty
             };
             foreach (KeyValuePair<int, string> item in user.Equipped)
                 data.equipped_items.Add(new customization_info { slot_id = item.Key, equipped_items = item.Value });
