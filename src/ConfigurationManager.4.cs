@@ -140,7 +140,7 @@ public partial class ConfigurationManager : MonoBehaviour
 
 	public bool TimedBagsInCareer()
 	{
-		return ParseABTest ("timedBagsInCareer", generalDictionary);
+		return ParseABTest ("timedBagsInCareer", generalDictionary, false);
 	}
 	public int TimedBagsFrequencyPerVictory()
 	{

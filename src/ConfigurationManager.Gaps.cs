@@ -5,6 +5,7 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.Networking;
 using DALTETEC.JSON;
+using Soccer;
 using Soccer.Targets;
 
 public partial class ConfigurationManager : MonoBehaviour
@@ -445,6 +446,16 @@ public partial class ConfigurationManager : MonoBehaviour
 		ProductData data;
 		if (productsDictionary != null && productsDictionary.TryGetValue(productId, out data))
 			return data;
+		return null;
+	}
+
+	public ProductData GetProductInfo(int productId)
+	{
+		foreach (ProductData data in productsDictionary.Values)
+		{
+			if (data.productId == productId)
+				return data;
+		}
 		return null;
 	}
 

@@ -143,10 +143,10 @@ namespace soccer
     public partial class career_status_data
     {
         [ProtoMember(1)]
-        public int lives { get; set; }
+        public uint lives { get; set; }
 
         [ProtoMember(2)]
-        public int max_lives { get; set; }
+        public uint max_lives { get; set; }
 
         [ProtoMember(3)]
         public int secs_to_next_free_life { get; set; }
@@ -195,7 +195,7 @@ namespace soccer
         public int current_stage_id { get; set; }
 
         [ProtoMember(4)]
-        public int lives { get; set; }
+        public uint lives { get; set; }
 
         [ProtoMember(5)]
         public long secs_to_coming_soon { get; set; }

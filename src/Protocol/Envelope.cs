@@ -123,7 +123,26 @@ namespace soccer
             USER_INFO_UPDATE = 89,
             VALIDATE_TRANSACTION_RESPONSE = 90,
             game_hide = 91,
-            start_game = 92
+            start_game = 92,
+            LEAVE_GAME_QUEUE = 93,
+            SPIN = 94,
+            PURCHASE_PRODUCT = 95,
+            PURCHASE_OTHER = 96,
+            TUTORIAL_SHOWN = 97,
+            CAREER_STATUS = 98,
+            CAREER_SP_ENDED = 99,
+            CAREER_INFINITE_MATCHES = 100,
+            CAREER_FRIENDS_PROGRESS_REQUEST = 101,
+            UPDATE_USER_INFO = 102,
+            START_TIMED_BAG_FOR_SLOT = 103,
+            OPEN_TIMED_BAG_FOR_PRODUCT = 104,
+            ASK_TIMED_BAG = 105,
+            REFEREE_RESPONSE = 106,
+            REFEREE_GOALKEEPER_RESPONSE = 107,
+            CLIENT_STATE = 108,
+            BUNDLE_STATUS = 109,
+            COLLECT_DAILY_BONUS = 110,
+            COLLECT_FREE_COINS = 111
         }
 
         [ProtoMember(1)]

@@ -202,7 +202,7 @@ namespace soccer
         public int position { get; set; }
 
         [ProtoMember(3)]
-        public int configuration { get; set; }
+        public List<int> configuration { get; set; } = new List<int>();
 
         [ProtoMember(4)]
         public double speed { get; set; }
