@@ -24,7 +24,7 @@ public class FakeServer : MonoBehaviour
 
     private bool botActive;
 
-    private int weatherCondition;
+    private string weatherCondition;
 
     private int positioningType;
 
@@ -55,7 +55,7 @@ public class FakeServer : MonoBehaviour
             StopAllCoroutines();
     }
 
-    public void SetWeatherCondition(int weather)
+    public void SetWeatherCondition(string weather)
     {
         weatherCondition = weather;
     }

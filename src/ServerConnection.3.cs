@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using GameDTO;
 using soccer;
-using soccer.Localization;
 using SoccerNotification;
 
 public partial class ServerConnection : MonoBehaviour

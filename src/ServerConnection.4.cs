@@ -302,7 +302,7 @@ public partial class ServerConnection : MonoBehaviour
 	{
 		Manager<GameplayManager>.Get().OnOpponentShot(data);
 
-		Manager<GameplayManager>.Get().GetStateData().otherBallBonus.SetThunderBonus(data.fireball_active);
+		Manager<GameplayManager>.Get().GetStateData().otherBallBonus.SetThunderBonus(data.fireball_active, false);
 		Manager<GameplayManager>.Get().GetStateData().otherBallBonus.SetGoldBonus(data.luckyball_active);
 	}
 	

@@ -106,7 +106,7 @@ namespace soccer
         public int tier_id { get; set; }
 
         [ProtoMember(2)]
-        public int weather_condition { get; set; }
+        public string weather_condition { get; set; }
 
         [ProtoMember(3)]
         public double fireball_decrease_multiplier { get; set; }
@@ -634,7 +634,7 @@ namespace soccer
         public string type { get; set; }
 
         [ProtoMember(3)]
-        public int weather_condition { get; set; }
+        public string weather_condition { get; set; }
 
         [ProtoMember(4)]
         public int position_pattern { get; set; }

@@ -299,7 +299,7 @@ namespace GameServer
                 User user = session.User;
                 float winRate = user.GamesPlayed > 0 ? (float)user.GamesWon / user.GamesPlayed : 0.5f;
                 string difficulty = winRate > 0.75f ? "hard" : winRate < 0.25f ? "easy" : "medium";
-                bot_match_start start = new bot_match_start { match_id = matchId, type = difficulty, weather_condition = 0, position_pattern = random.Next(0, 2), motivation = "queue" };
+                bot_match_start start = new bot_match_start { match_id = matchId, type = difficulty, weather_condition = "sunny", position_pattern = random.Next(0, 2), motivation = "queue" };
                 session.Send(new req { type = req.type_enum.BOT_MATCH_START_RESPONSE, bot_match_start_data = start, stat_data = random.Next(100000, 999999).ToString() });
             }
             else
