@@ -521,14 +521,33 @@ public partial class ServerConnection : MonoBehaviour
     {
         if (data == null)
             return;
-        if (UIRoot.Instance != null && UIRoot.Instance.userDataPanel.activeSelf)
+        if (data.user_id == PlayerData.Instance.userData.id)
+        {
+            PlayerData.UserData userData = PlayerData.Instance.userData;
+            userData.diplay_name = data.display_name;
+            userData.country_code = data.country_code;
+            userData.level = data.level;
+            userData.total_winnings = data.total_winnings;
+            userData.gamesPlayed = data.games_played;
+            userData.goals_scored = data.goals_scored;
+            userData.best_win_streak = data.best_win_streak;
+            userData.best_result_shooting = data.best_shots;
+            userData.best_rank_global = data.best_rank_global;
+            userData.best_rank_country = data.best_rank_country;
+            playerDataHasBeenReceived = true;
+            UIManager.Instance.BroadcastMessage("OnPlayerDataReceived", SendMessageOptions.DontRequireReceiver);
+        }
+        else if (UIRoot.Instance != null && UIRoot.Instance.userDataPanel.activeSelf)
+        {
             UIRoot.Instance.userDataPanel.GetComponent<UIUserDataPanel>().OnDataReceived(data, data.equipped_ball);
+        }
     }
 
     private void LeaderboardReceived(List<leaderboard_entry> entries)
     {
-        if (UIRoot.Instance != null && UIRoot.Instance.leaderboardPopup != null)
-            UIRoot.Instance.leaderboardPopup.OnLeaderboardReceived(entries);
+        UIPopup frontPopup = UIManager.Instance.FrontPopup;
+        if (frontPopup != null && frontPopup == UIManager.Instance.GetPopup("LeaderboardPopup"))
+            frontPopup.SendMessage("OnLeaderboardReceived", entries, SendMessageOptions.DontRequireReceiver);
     }
 
     public void SendCareerStatusRequest()
@@ -648,11 +667,20 @@ public partial class ServerConnection : MonoBehaviour
 
     private void UpdateStateReceived(session_state data)
     {
-        PlayerData.Instance.Initialize(data);
+        if (data.server_timestamp > 0)
+            PlayerData.Instance.SyncClientAndServerTime(data.server_timestamp);
+        if (data.free_coins_bonus != null)
+            ReceiveFreeCoinsResponse(data.free_coins_bonus);
+        if (data.shop_card_data != null)
+            Manager<DealsManager>.Get().SetupDeals(data.shop_card_data);
+        if (data.career_status != null)
+            CareerManager.Instance.CareerStatusUpdateReceived(data.career_status);
+        if (data.user_timed_bags.Count > 0)
+            Manager<TimedBagManager>.Get().Initialize(data.user_timed_bags);
     }
 
     private void UpdateClientStateReceived(session_state data)
     {
-        PlayerData.Instance.Initialize(data);
+        UpdateStateReceived(data);
     }
 }
