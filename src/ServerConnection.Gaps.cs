@@ -80,11 +80,6 @@ public partial class ServerConnection : MonoBehaviour
         pingResponseNotArrived = 0;
         lastRTT_Raw = (float)(DateTime.Now.Ticks * 0.0001 - data.timestamp);
         lastRTT_LERP = lastRTT_LERP <= 0f ? lastRTT_Raw : Mathf.Lerp(lastRTT_LERP, lastRTT_Raw, lerpRTTFactor);
-        if (data.player_rtt > 0f)
-        {
-            lastOpponentRTT_Raw = data.player_rtt;
-            lastOpponentRTT_LERP = lastOpponentRTT_LERP < 0f ? data.player_rtt : Mathf.Lerp(lastOpponentRTT_LERP, data.player_rtt, lerpRTTFactor);
-        }
     }
 
     public float GetRTT()
@@ -242,12 +237,9 @@ public partial class ServerConnection : MonoBehaviour
     {
         networkThread = null;
         connectedToServer = false;
-        if (!threadLooping)
-        {
-            threadLooping = true;
-            if (!isLoggingOut)
-                StartServer();
-        }
+        threadLooping = true;
+        if (CurrentState == ClientState.Connecting && !isLoggingOut)
+            StartServer();
     }
 
     private void UpdateTurnTimer()
