@@ -29,7 +29,8 @@ public class BagData {
         timedCommon,
         timedPremium,
         timedVip,
-        tutorial
+        tutorial,
+        bronze = common
     }
 
 

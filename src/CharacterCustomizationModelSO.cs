@@ -400,7 +400,8 @@ public class CharacterCustomizationModelSO : ScriptableObject
     {
         style,
         outfit,
-        addon
+        addon,
+        appereance = style
     }
 
     public enum EquipmentUIGroups

@@ -16,7 +16,8 @@ public class ChatManager : Manager<ChatManager> {
     public enum ChatCategories {
         chat_fk = 11,
         chat_sr = 22,
-        emoticon = 33
+        emoticon = 33,
+        penalty_chat = chat_fk, freekick_chat = chat_sr
     }
 
     public enum ChatIDs {

@@ -9,5 +9,6 @@ public enum ClientState
     Matching,           // If starts new game, haven't done yet
     Playing,            // Start the game if it's done
     Rematching,         // If restart, back to matching state
-    Offgame             // In a game, do whatever you want
+    Offgame,            // In a game, do whatever you want
+    Init = Connecting
 }

@@ -15,7 +15,8 @@ public class CostData
     {
         SoftCurrency,
         HardCurrency,
-        Matrix
+        Matrix,
+        COINS = SoftCurrency, CASH = HardCurrency
     }
 
     public CurrencyType currencyType

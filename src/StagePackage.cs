@@ -3,5 +3,6 @@ public enum StagePackage
     Local = 0,
     External,
     ExternalAutoDownloadWifi,
-    ExternalAutoDownloadAlways
+    ExternalAutoDownloadAlways,
+    Bundled = Local
 }

@@ -18,7 +18,8 @@ public class TurnManager : MonoBehaviour
 		OnlyPlayer = 0,
 		Alternate,
 		Together,
-		AttackerDefender
+		AttackerDefender,
+		Unalternate = OnlyPlayer, None = OnlyPlayer
 	}
 
 	private TurnSwapLogic turnSwapLogic = TurnSwapLogic.Together;

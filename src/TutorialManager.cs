@@ -757,4 +757,6 @@ public class TutorialManager : Manager<TutorialManager>, IConnectionStateListene
             this.EndAllUIAnimations();
         }
     }
+
+    public enum FreeKicksState { FreeKicksMain }
 }

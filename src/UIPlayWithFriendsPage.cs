@@ -11,7 +11,8 @@ public class UIPlayWithFriendsPage : MonoBehaviour, FooterHandlerInterface {
     public enum Sections {
         playSection,
         sendGiftSection,
-        inboxSection
+        inboxSection,
+        inviteSection = sendGiftSection, giftSection = inboxSection
     }
 
 	#region public vars

@@ -504,7 +504,8 @@ namespace Soccer {
 			CoinsAndDiamonds,
 			Freekick2,
 			Instantshot,
-			Championship
+			Championship,
+			Soccer = PenaltyKicks, ShootingRace = Targets
 		}
 
 		public enum MiniGameType {

@@ -365,5 +365,7 @@ namespace soccer
 		{
 			Manager<PlayerCustomizationDataHolder>.Get().SendPlayerDataToServer();
 		}
+
+		public static class ProfileEditElementType { public const int KIT = 2, GK_KIT = 3; }
 	}
 }

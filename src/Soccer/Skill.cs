@@ -184,7 +184,7 @@ namespace Soccer{
             get
             {
                 string _costType = SkillData.productData.currencyList[Mathf.Clamp( Level - 1, 0, SkillData.productData.currencyList.Length - 1 )];
-                Soccer.CostData.CurrencyType _type = _costType == "cash" ? Soccer.CostData.CurrencyType.HardCurrency : Soccer.CostData.CurrencyType.SoftCurrency;
+                global::CostData.CurrencyType _type = _costType == "cash" ? global::CostData.CurrencyType.HardCurrency : global::CostData.CurrencyType.SoftCurrency;
                 return _type;
             }
         }

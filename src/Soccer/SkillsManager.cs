@@ -275,11 +275,11 @@ namespace Soccer
             {
                 Skill _skilldata = GetSkill( int.Parse( data.purchase_id ) );
 
-                if( _skilldata.CostType == Soccer.CostData.CurrencyType.SoftCurrency )
+                if( _skilldata.CostType == global::CostData.CurrencyType.SoftCurrency )
                 {
                     PlayerData.Instance.SpendSoftCurrency( _skilldata.UpgradeCost );
                 }
-                else if( _skilldata.CostType == Soccer.CostData.CurrencyType.HardCurrency )
+                else if( _skilldata.CostType == global::CostData.CurrencyType.HardCurrency )
                 {
                     PlayerData.Instance.SpendHardCurrency( _skilldata.UpgradeCost );
                 }
@@ -325,7 +325,7 @@ namespace Soccer
             list.Add( "glovesUpgradeCount", GetSkillByType( SkillTypes.GLOVES ).Level -1  );
             list.Add( "totalStatUpgradeCount", GetSkillByType(SkillTypes.GLOVES).Level - 1 + GetSkillByType(SkillTypes.ACCURACY).Level - 1 + Instance.GetSkillByType(SkillTypes.CURVE).Level - 1 + GetSkillByType(SkillTypes.POWER).Level - 1);
 
-            Soccer.AchievementsManager.Instance.AchievementEvent<stat_upgrade>( list );
+            global::AchievementsManager.Instance.AchievementEvent<stat_upgrade>( list );
 
         }
 

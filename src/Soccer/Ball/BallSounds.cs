@@ -315,7 +315,7 @@ namespace Soccer.Ball
                     case BallPhysics.ColliderType.Target:
                         if (physics.isPlayerBall)
                         {
-                            if (lastHit.targetType == Soccer.Targets.TargetType.AnimatedBullseye)
+                            if (lastHit.targetType == global::Soccer.Targets.TargetType.AnimatedBullseye)
                                 clip = (lastHit.targetPart == Target.TargetPart.Center) ? targetNoBrokeCenter : targetNoBroke;
                             else
                                 clip = (lastHit.targetPart == Target.TargetPart.Center) ? targetBorder : targetCenter;

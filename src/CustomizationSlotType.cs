@@ -1,0 +1,7 @@
+public enum CustomizationSlotType
+{
+    Ball = 1,
+    Stadium,
+    Gloves,
+    Outfit
+}

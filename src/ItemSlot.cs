@@ -1,0 +1,4 @@
+public static class ItemSlot
+{
+    public const int OUTFIT = 2;
+}
