@@ -9,7 +9,7 @@ using soccer;
 using Soccer;
 using Soccer.Player;
 using Soccer.Targets;
-using Soccer.Wall;
+using static Soccer.Wall;
 using Random = UnityEngine.Random;
 
 public partial class ServerConnection : MonoBehaviour

@@ -1,7 +1,7 @@
 using DALTETEC.Math;
 using Soccer;
 using SoccerNotification;
-using StadiumPersonalization;
+using static StadiumPersonalization;
 using System;
 using System.Collections;
 using System.Collections.Generic;

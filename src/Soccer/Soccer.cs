@@ -175,7 +175,7 @@ namespace Soccer
 			return p.z > 0f && p.x >= 0f && p.x <= 1f && p.y >= 0f && p.y <= 1f;
 		}
 
-		public static void ToggleCanvasGroup(CanvasGroup group, bool visible, bool interactable = true)
+		public static void ToggleCanvasGroup(this CanvasGroup group, bool visible, bool interactable = true)
 		{
 			if (group == null)
 			{

@@ -139,7 +139,9 @@ namespace UnityEngine
         {
             foreach (var p in source.properties) properties[p.Key] = p.Value;
             name = source.name;
+            shader = source.shader;
         }
+        public Shader shader { get; set; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
@@ -147,11 +149,14 @@ namespace UnityEngine
         public bool HasProperty(string name) { return properties.ContainsKey(name); }
         public Color GetColor(string name) { return properties.TryGetValue(name, out var v) ? (Color)v : Color.white; }
         public void SetColor(string name, Color value) { properties[name] = value; }
+        public float GetFloat(string name) { return Get<float>(name); }
         public void SetFloat(string name, float value) { properties[name] = value; }
         public int GetInt(string name) { return Get<int>(name); }
         public void SetInt(string name, int value) { properties[name] = value; }
         public Texture GetTexture(string name) { return Get<Texture>(name); }
         public void SetTexture(string name, Texture value) { properties[name] = value; }
+        public void SetTextureScale(string name, Vector2 value) { properties[name + "_ST.scale"] = value; }
+        public void SetTextureOffset(string name, Vector2 value) { properties[name + "_ST.offset"] = value; }
     }
 
     public sealed class Font : Object

@@ -28,4 +28,11 @@ namespace Soccer.Targets
         AnimatedBullseye,
         MovableBullseye
     }
+
+    public class TargetData
+    {
+        public TargetType type;
+        public int innerPoints;
+        public int outerPoints;
+    }
 }

@@ -1,0 +1,4 @@
+public static class AcquisitionFeedbackType
+{
+    public const int PurchaseCompleted = 0;
+}

@@ -1,0 +1,5 @@
+public static class AntiTimeCheatService
+{
+    public static bool isActive;
+    public static bool canChangeTimeScale;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class PickerItemData
+{
+    public int id;
+    public GameObject prefab;
+    public int xValue;
+}

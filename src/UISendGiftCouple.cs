@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class UISendGiftCouple : MonoBehaviour
+{
+    public UISendGiftItem SendGiftItem1;
+    public UISendGiftItem SendGiftItem2;
+}
