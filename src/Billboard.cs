@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class Billboard : MonoBehaviour
 {
-    public new Camera camera;
+    public new GameObject camera;
 
     void LateUpdate()
     {
