@@ -11,7 +11,6 @@ using UnityEngine.Rendering;
 //performance test
 using System.Diagnostics;
 using System.Linq;
-using DALTETEC.General.DataStructures;
 
 [System.Serializable]
 public class CharacterCustomizationHandler : MonoBehaviour

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using GamePB;
-using DALTETEC.Analytics;
 using DALTETEC.Core;
 using UnityEngine;
 using UnityEngine.UI;
