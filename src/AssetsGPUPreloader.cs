@@ -1,9 +1,22 @@
-// Warms up an object's assets on the GPU before it is first shown; headless there is no GPU, so nothing is uploaded.
+using System.Collections.Generic;
 using UnityEngine;
 
 public static class AssetsGPUPreloader
 {
-	public static void PreloadObject(GameObject go)
-	{
-	}
+    private static readonly HashSet<Object> preloaded = new HashSet<Object>();
+
+    public static void PreloadObject(GameObject go)
+    {
+        foreach (Renderer renderer in go.GetComponentsInChildren<Renderer>(true))
+        {
+            foreach (Material material in renderer.sharedMaterials)
+            {
+                if (material == null || !preloaded.Add(material))
+                    continue;
+
+                if (material.mainTexture != null)
+                    preloaded.Add(material.mainTexture);
+            }
+        }
+    }
 }

@@ -9,7 +9,6 @@ using Soccer.Targets;
 using Soccer.Ball;
 using Soccer.Cameras;
 using Soccer.Lighting;
-using Soccer.Walls;
 
 
 public class ShootingRaceTutorial : InGameTutorial
