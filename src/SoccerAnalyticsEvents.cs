@@ -45,7 +45,7 @@ public class SoccerAnalyticsEvents : Manager<SoccerAnalyticsEvents>
 		if (holder == null)
 			return string.Empty;
 
-		List<int> items = holder.GetDataList(0);
+		List<int> items = holder.GetDataList((int)(striker ? UICustomizePage.SlotEnum.striker : UICustomizePage.SlotEnum.goalkeaper));
 		return items == null ? string.Empty : string.Join("-", items);
 	}
 
