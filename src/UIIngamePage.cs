@@ -6,7 +6,7 @@ using Soccer.Targets;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class UIIngamePage : UIPage
+public class UIIngamePage : MonoBehaviour
 {
 	public enum GeneralNoticeTypes
 	{

@@ -1,0 +1,11 @@
+// The root of a downloaded POM promo bundle: the header, the prize and, for each promo item, its icon and its content.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class POMBundleContainer : MonoBehaviour
+{
+	public GameObject header;
+	public GameObject prize;
+	public List<Sprite> itemsUIData;
+	public List<GameObject> itemsCotent;
+}
