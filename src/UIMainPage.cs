@@ -1,0 +1,149 @@
+// The main page: play buttons (free kicks, shooting race, career, friends), customization, the timed bags bar and the special event badge.
+using UnityEngine;
+
+public class UIMainPage : MonoBehaviour
+{
+	public UITimedBagsBar timedBagsBar;
+	public UISpecialEventBadgeBase specialEventBadge;
+	public GameObject loadingGo;
+	public GameObject facebookLoginButtonGo;
+	public GameObject currencyBarPrefab;
+	public RectTransform currencyBarPlaceholder;
+
+	[HideInInspector]
+	public bool exiting;
+
+	private UICurrencyBar currencyBar;
+
+	void OnEnable()
+	{
+		exiting = false;
+
+		if (currencyBar == null)
+		{
+			GameObject go = Instantiate(currencyBarPrefab);
+			go.GetComponent<RectTransform>().SetParent(currencyBarPlaceholder, false);
+			currencyBar = go.GetComponent<UICurrencyBar>();
+		}
+
+		timedBagsBar.OnShow();
+		SetupElements();
+		ConfigureSpecialEventBadge(false);
+		RefreshButtons();
+	}
+
+	public void SetupElements()
+	{
+		currencyBar.UpdateCurrencyBar(false);
+		ToggleLoading(false);
+	}
+
+	public void ToggleLoading(bool loading)
+	{
+		loadingGo.SetActive(loading);
+	}
+
+	public void ConfigureSpecialEventBadge(bool animate)
+	{
+		SpecialEventsManager events = Manager<SpecialEventsManager>.Get();
+		bool show = events.HasActiveEvent() || events.HasVisibleEvent();
+		specialEventBadge.gameObject.SetActive(show);
+		if (show)
+			specialEventBadge.OnShow();
+	}
+
+	public void RefreshButtons()
+	{
+		facebookLoginButtonGo.SetActive(!SoccerFacebook.Instance.IsLoggedIn);
+	}
+
+	public void PlayMultiplayerFreeKicks()
+	{
+		if (!CanLeave())
+			return;
+
+		GameManager.Instance.GameplayTypeForOffgame = GameManager.GameplayTypes.Penaltykick;
+		GoToPageInternal("TiersPage");
+	}
+
+	public void PlayMultiplayerShootingRace()
+	{
+		if (!CanLeave())
+			return;
+
+		GameManager.Instance.GameplayTypeForOffgame = GameManager.GameplayTypes.TargetRace;
+		GoToPageInternal("TiersPage");
+	}
+
+	public void PlayMultiplayer1VS1Click()
+	{
+		if (!CanLeave())
+			return;
+
+		GoToPageInternal("TiersPage");
+	}
+
+	public void PlayCareerClick()
+	{
+		if (!CanLeave())
+			return;
+
+		GoToPageInternal("Career3DPage");
+	}
+
+	public void PlayWithFriendsClick()
+	{
+		if (!CanLeave())
+			return;
+
+		if (PlayerData.Instance.loginData.realm != soccer.create_session.realm_enum.facebook)
+		{
+			UIRoot.Instance.ShowFacebookInviteLoginPanel();
+			return;
+		}
+
+		if (UIUserPanel.goingToGiftingPage)
+		{
+			UIPlayWithFriendsPage.requestedSection = GiftingManager.Instance.GetInboxGiftsBadgeCount() > 0 ? UIPlayWithFriendsPage.Sections.giftSection : UIPlayWithFriendsPage.Sections.inviteSection;
+			UIUserPanel.goingToGiftingPage = false;
+		}
+		else
+		{
+			UIPlayWithFriendsPage.requestedSection = UIPlayWithFriendsPage.Sections.playSection;
+		}
+
+		GoToPageInternal("PlayWithFriendsPage");
+	}
+
+	public void Signal_OnCustomizeRelease()
+	{
+		if (!CanLeave())
+			return;
+
+		UICustomizePage.prevPage = "MainPage";
+		GoToPageInternal("HubPage");
+	}
+
+	public void GoToOpenBagPage(TimedBag bag)
+	{
+		UIShopPopup.SelectedBagCategory = bag.data.Category;
+		UIOpenBagPage.prevPage = "MainPage";
+		ServerConnection.Instance.SendOpenReadyTimedBag(bag.slotId + 1);
+		GoToPageInternal("OpenBagPage");
+	}
+
+	bool CanLeave()
+	{
+		if (exiting || !UIRoot.IsInputValid)
+			return false;
+
+		GameAudioManager.Instance.PlaySound("click", false);
+		return true;
+	}
+
+	void GoToPageInternal(string pageName)
+	{
+		GameManager.Instance.OnChangingToPage(pageName);
+		UIManager.Instance.GoToPage(pageName);
+	}
+}

@@ -1,0 +1,100 @@
+// The match result page: scores and result, the opponent's chat and rematch requests, the timed bags bar, and the way back to the menus.
+using UnityEngine;
+using UnityEngine.UI;
+
+public class UIRewardPage : MonoBehaviour
+{
+	public Text tfPlayerScore;
+	public Text tfOpponentScore;
+	public GameObject wonGo;
+	public GameObject lostGo;
+	public UIChatMenu chatMenu;
+	public UITimedBagsBar timedBagsBar;
+	public GameObject loadingGo;
+	public GameObject rematchRequestedGo;
+	public GameObject rematchRefusedGo;
+	public Button btContinue;
+	public GameObject currencyBarPrefab;
+	public RectTransform currencyBarPlaceholder;
+
+	private UICurrencyBar currencyBar;
+
+	void OnEnable()
+	{
+		if (currencyBar == null)
+		{
+			GameObject go = Instantiate(currencyBarPrefab);
+			go.GetComponent<RectTransform>().SetParent(currencyBarPlaceholder, false);
+			currencyBar = go.GetComponent<UICurrencyBar>();
+		}
+
+		tfPlayerScore.text = UIRoot.Instance.IngamePage.PlayerHits.ToString();
+		tfOpponentScore.text = UIRoot.Instance.IngamePage.OpponentHits.ToString();
+		bool won = ServerConnection.Instance.CurrentEndGameStatus.GetGameWon();
+		wonGo.SetActive(won);
+		lostGo.SetActive(!won);
+		rematchRequestedGo.SetActive(false);
+		rematchRefusedGo.SetActive(false);
+		btContinue.interactable = true;
+		ResetComingBackFromShop();
+	}
+
+	public void SetupElements(bool animate)
+	{
+		timedBagsBar.OnShow();
+		ToggleLoading(false);
+	}
+
+	public void ToggleLoading(bool loading)
+	{
+		loadingGo.SetActive(loading);
+	}
+
+	public void ResetComingBackFromShop()
+	{
+		currencyBar.UpdateCurrencyBar(false);
+		SetupElements(false);
+	}
+
+	public void OnLevelUpCompleted()
+	{
+		btContinue.interactable = true;
+		currencyBar.UpdateCurrencyBar(true);
+	}
+
+	public void OnRematchOpponentRequested()
+	{
+		rematchRequestedGo.SetActive(true);
+	}
+
+	public void OnRematchOpponentRefused()
+	{
+		rematchRequestedGo.SetActive(false);
+		rematchRefusedGo.SetActive(true);
+	}
+
+	public void GoToOpenBagPage(TimedBag bag)
+	{
+		UIShopPopup.SelectedBagCategory = bag.data.Category;
+		UIOpenBagPage.prevPage = "RewardPage";
+		ServerConnection.Instance.SendOpenReadyTimedBag(bag.slotId + 1);
+		GameManager.Instance.OnChangingToPage("OpenBagPage");
+		UIManager.Instance.GoToPage("OpenBagPage");
+	}
+
+	public void Signal_OnContinueRelease()
+	{
+		if (!UIRoot.IsInputValid || !btContinue.interactable)
+			return;
+
+		GameAudioManager.Instance.PlaySound("click");
+		ForceClose();
+	}
+
+	public void ForceClose()
+	{
+		string pageName = GameManager.isInCareerMode ? "Career3DPage" : "MainPage";
+		GameManager.Instance.OnChangingToPage(pageName);
+		UIManager.Instance.GoToPage(pageName);
+	}
+}
