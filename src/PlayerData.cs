@@ -115,6 +115,10 @@ public class PlayerData
 
 		dataPlayerReady = true;
 
+		if (LoginManager.Instance != null)
+			LoginManager.Instance.OnLogin();
+
+		ServerConnection.Instance.GetUserInfo();
 		RequestAvatar();
 	}
 
@@ -133,11 +137,7 @@ public class PlayerData
 	public void OnClientDisconnectReceived(disconnect disconnectData)
 	{
 		dataPlayerReady = false;
-
-		if (disconnectData.reason == disconnect.reason_enum.LOGIN_PROBLEM || disconnectData.reason == disconnect.reason_enum.USER_BANNED)
-		{
-			loginData.authentication_token = string.Empty;
-		}
+		Debug.Log("Session closed by the server: " + disconnectData.reason);
 	}
 
 	private void RequestAvatar()
@@ -275,22 +275,23 @@ public class PlayerData
 		if (productId <= 0)
 			return;
 
-		switch (type)
-		{
-			case user_info_update.type_enum.BALL:
-				AddProductQuantity(productId, amount);
-				if (Manager<BallsManager>.Get() != null && Manager<BallsManager>.Get().IsBallQuantityId(productId))
-					Manager<BallsManager>.Get().UpdateBallQuantityByQuantityId(productId, products[productId.ToString()].quantity);
-				break;
-			case user_info_update.type_enum.BAG:
-			case user_info_update.type_enum.TIMED_BAG:
-			case user_info_update.type_enum.InventoryName:
-				AddProductQuantity(productId, amount);
-				break;
-			default:
-				SetProductQuantity(productId, amount);
-				break;
-		}
+		bool isDelta = type == user_info_update.type_enum.BAG || type == user_info_update.type_enum.TIMED_BAG
+			|| type == user_info_update.type_enum.InventoryName || type == user_info_update.type_enum.BALL || ProductIsBallQuantity(productId);
+
+		if (isDelta)
+			AddProductQuantity(productId, amount);
+		else
+			SetProductQuantity(productId, amount);
+
+		int quantity = GetProductInfo(productId).quantity;
+
+		if (ProductIsBallQuantity(productId))
+			Manager<BallsManager>.Get().UpdateBallQuantityByQuantityId(productId, quantity);
+
+		if (ProductIsSkillQuantity(productId))
+			Soccer.SkillsManager.Instance.UpdateSkillQuantityByQuantityId(productId, quantity);
+		else if (ProductIsSkill(productId))
+			Soccer.SkillsManager.Instance.UpdateSkillQuantity(productId, quantity);
 	}
 
 	private int ResolveProductId(string id)

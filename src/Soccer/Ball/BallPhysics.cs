@@ -6,7 +6,6 @@ using Soccer.Targets;
 
 using Random = UnityEngine.Random;
 using System.Collections.Generic;
-using SoccerTycoon.Meta.Achievements;
 
 
 namespace Soccer.Ball
@@ -14,6 +13,7 @@ namespace Soccer.Ball
     [AddComponentMenu("Soccer/Ball/BallPhysics")]
     public class BallPhysics : MonoBehaviour
     {
+        public const float BALL_RADIUS = 0.126f;
 
         #region properties
 
