@@ -1,5 +1,6 @@
 // An entry of the friends' inbox: a gift or a gift request from a friend, accepted with its button, then leaving the list.
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -32,12 +33,44 @@ public class UIGiftRequestItem : MonoBehaviour
 		btAccept.interactable = false;
 		GameAudioManager.Instance.PlaySound("click");
 
-		GiftingManager.Instance.OnAccept(giftToken);
+		Accept();
 
 		UIPlayWithFriendsInboxSection inbox = GetComponentInParent<UIPlayWithFriendsInboxSection>();
 		if (giftToken.giftType == GiftToken.GiftType.GIFT_TYPE_GIFT)
 			inbox.StartGiftAcceptedAnim(this);
 		inbox.StartGiftRequestExitAnim(this);
+	}
+
+	void Accept()
+	{
+		GiftingManager gifting = GiftingManager.Instance;
+		if (giftToken.giftType == GiftToken.GiftType.GIFT_TYPE_REQUEST)
+		{
+			Dictionary<string, soccer.gifting_exchange_party> parties = new Dictionary<string, soccer.gifting_exchange_party>();
+			parties[giftToken.facebookId] = giftToken.GetOtherParty();
+			gifting.SendGiftToFriends(new List<string> { giftToken.facebookId }, parties, null);
+			Remove(gifting.GetGiftRequests());
+		}
+		else
+		{
+			PlayerData.Instance.AddSoftCurrency((int)giftToken.amount);
+			Remove(gifting.GetGifts());
+			Remove(gifting.GetGiftSuggestions());
+		}
+
+		GameManager.Instance.UpdateUIForGifts();
+	}
+
+	void Remove(Dictionary<string, GiftToken> tokens)
+	{
+		foreach (KeyValuePair<string, GiftToken> pair in tokens)
+		{
+			if (pair.Value == giftToken)
+			{
+				tokens.Remove(pair.Key);
+				return;
+			}
+		}
 	}
 
 	public void StartExitAnim()
