@@ -41,7 +41,7 @@ public class SoccerAnalyticsEvents : Manager<SoccerAnalyticsEvents>
 
 	public string GetEquippedSkin(bool striker)
 	{
-		PlayerCustomizationDataHolder holder = Manager<PlayerCustomizationDataHolder>.Get();
+		soccer.PlayerCustomizationDataHolder holder = Manager<soccer.PlayerCustomizationDataHolder>.Get();
 		if (holder == null)
 			return string.Empty;
 
@@ -244,7 +244,7 @@ public class SoccerAnalyticsEvents : Manager<SoccerAnalyticsEvents>
 
 	public void OnTutorialStateDone()
 	{
-		tutorialData.State = TutorialManager.Instance.GetTutorialStateType().Name;
+		tutorialData.State = Manager<TutorialManager>.Get().GetTutorialStateType().Name;
 		Track(EventsIds.Tutorial, ParametersBuilder.Tutorial(tutorialData));
 		tutorialData.Clear();
 	}

@@ -104,7 +104,7 @@ public class UIMainPage : MonoBehaviour
 
 		if (UIUserPanel.goingToGiftingPage)
 		{
-			UIPlayWithFriendsPage.requestedSection = GiftingManager.Instance.GetInboxGiftsBadgeCount() > 0 ? UIPlayWithFriendsPage.Sections.giftSection : UIPlayWithFriendsPage.Sections.inviteSection;
+			UIPlayWithFriendsPage.requestedSection = GiftingManager.Instance.GetInboxGiftsBadgeCount() > 0 ? UIPlayWithFriendsPage.Sections.inboxSection : UIPlayWithFriendsPage.Sections.sendGiftSection;
 			UIUserPanel.goingToGiftingPage = false;
 		}
 		else
