@@ -1,4 +1,4 @@
-// The root of a downloaded POM promo bundle: the header, the prize and, for each promo item, its icon and its content.
+// The root of a downloaded POM promo bundle: the header, the prize, the dividers' colours and, for each promo item, its icon and its content.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -8,4 +8,6 @@ public class POMBundleContainer : MonoBehaviour
 	public GameObject prize;
 	public List<Sprite> itemsUIData;
 	public List<GameObject> itemsCotent;
+	public Color divider1Color;
+	public Color divider2Color;
 }
