@@ -111,9 +111,7 @@ public class UIOpenBagPage : MonoBehaviour
 		{
 			GameObject token = Instantiate(tokenPrefab, tokensParent, false);
 			token.name = item.type + "_" + item.id;
-			Text tfQuantity = token.GetComponentInChildren<Text>();
-			if (tfQuantity != null)
-				tfQuantity.text = "x" + item.quantity;
+			token.GetComponent<EquipToken>().Setup(item);
 			token.SetActive(true);
 			tokens.Add(token);
 			GameAudioManager.Instance.PlaySound("click", false);
