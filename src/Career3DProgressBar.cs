@@ -1,71 +1,66 @@
-// The career map's progress bar: a mark per stadium, the reached part filled, a cursor at the position dragged to; shown while dragging, faded out after.
-using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
 public class Career3DProgressBar : MonoBehaviour
 {
-	public CanvasGroup canvasGroup;
-	public RectTransform bar;
-	public RectTransform cursor;
-	public Image fill;
-	public RectTransform pointPrefab;
-	public float hideDelay = 1f;
-	public float fadeDuration = 0.3f;
+    public CanvasGroup canvasGroup;
+    public RectTransform pointsRoot;
+    public RectTransform pointPrefab;
+    public RectTransform handle;
+    public Image fill;
+    public float fadeSpeed = 4f;
+    public float hideDelay = 1f;
 
-	readonly List<RectTransform> points = new List<RectTransform>();
-	Coroutine fade;
+    private readonly List<RectTransform> points = new List<RectTransform>();
+    private float targetAlpha;
+    private float hideTime = -1f;
 
-	public void SetupPoints(List<float> normalizedPositions)
-	{
-		while (points.Count < normalizedPositions.Count)
-			points.Add(Instantiate(pointPrefab, bar, false));
+    public void SetupPoints(List<float> positions)
+    {
+        for (int i = 0; i < points.Count; i++)
+            Destroy(points[i].gameObject);
+        points.Clear();
 
-		for (int i = 0; i < points.Count; i++)
-		{
-			bool used = i < normalizedPositions.Count;
-			points[i].gameObject.SetActive(used);
-			if (used)
-				points[i].anchoredPosition = new Vector2(normalizedPositions[i] * bar.rect.width, 0f);
-		}
-	}
+        for (int i = 0; i < positions.Count; i++)
+        {
+            RectTransform point = Instantiate(pointPrefab, pointsRoot);
+            point.gameObject.SetActive(true);
+            point.anchorMin = point.anchorMax = new Vector2(Mathf.Clamp01(positions[i]), 0.5f);
+            point.anchoredPosition = Vector2.zero;
+            points.Add(point);
+        }
+    }
 
-	public void SetNormalizedPosition(float normalizedPosition)
-	{
-		cursor.anchoredPosition = new Vector2(Mathf.Clamp01(normalizedPosition) * bar.rect.width, cursor.anchoredPosition.y);
-	}
+    public void Show()
+    {
+        hideTime = -1f;
+        targetAlpha = 1f;
+    }
 
-	public void SetFillPercentage(float normalizedFill)
-	{
-		fill.fillAmount = Mathf.Clamp01(normalizedFill);
-	}
+    public void Hide()
+    {
+        hideTime = TimeManager.time + hideDelay;
+    }
 
-	public void Show()
-	{
-		if (fade != null)
-			StopCoroutine(fade);
-		fade = null;
-		canvasGroup.alpha = 1f;
-	}
+    public void SetNormalizedPosition(float position)
+    {
+        handle.anchorMin = handle.anchorMax = new Vector2(Mathf.Clamp01(position), handle.anchorMin.y);
+    }
 
-	public void Hide()
-	{
-		if (fade != null)
-			StopCoroutine(fade);
-		fade = StartCoroutine(FadeOut());
-	}
+    public void SetFillPercentage(float percentage)
+    {
+        fill.fillAmount = Mathf.Clamp01(percentage);
+    }
 
-	IEnumerator FadeOut()
-	{
-		yield return new WaitForSeconds(hideDelay);
-		float start = canvasGroup.alpha;
-		for (float t = 0f; t < fadeDuration; t += TimeManager.deltaTime)
-		{
-			canvasGroup.alpha = Mathf.Lerp(start, 0f, t / fadeDuration);
-			yield return null;
-		}
-		canvasGroup.alpha = 0f;
-		fade = null;
-	}
+    void Update()
+    {
+        if (hideTime >= 0f && TimeManager.time >= hideTime)
+        {
+            hideTime = -1f;
+            targetAlpha = 0f;
+        }
+
+        canvasGroup.alpha = Mathf.MoveTowards(canvasGroup.alpha, targetAlpha, fadeSpeed * TimeManager.deltaTime);
+    }
 }

@@ -1,77 +1,53 @@
-// Animates the career's stage-completed texts: a scale-in that stays then fades, or an entry from the side that stays then leaves the other way.
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
 public class CareerTextAnimator : MonoBehaviour
 {
-	public Text text;
-	public RectTransform target;
-	public float lateralDistance = 800f;
+    public Text text;
+    public float lateralDistance = 1500f;
 
-	public void AnimateStageCompletedText(string value, float scaleDuration, float stayDuration, float fadeDuration)
-	{
-		StopAllCoroutines();
-		StartCoroutine(ScaleInAndFade(value, scaleDuration, stayDuration, fadeDuration));
-	}
+    public void AnimateStageCompletedText(string value, float enterDuration, float exitDelay, float exitDuration)
+    {
+        StopAllCoroutines();
+        StartCoroutine(AnimateCoroutine(value, enterDuration, exitDelay, exitDuration));
+    }
 
-	public void AnimateLateralExit(string value, float moveDuration, float stayDuration)
-	{
-		StopAllCoroutines();
-		StartCoroutine(LateralInAndOut(value, moveDuration, stayDuration));
-	}
+    public void AnimateLateralExit(string value, float exitDuration, float exitDelay)
+    {
+        StopAllCoroutines();
+        StartCoroutine(AnimateCoroutine(value, 0f, exitDelay, exitDuration));
+    }
 
-	IEnumerator ScaleInAndFade(string value, float scaleDuration, float stayDuration, float fadeDuration)
-	{
-		Begin(value);
-		for (float t = 0f; t < scaleDuration; t += TimeManager.deltaTime)
-		{
-			target.localScale = Vector3.one * Mathf.Lerp(0f, 1f, t / scaleDuration);
-			yield return null;
-		}
-		target.localScale = Vector3.one;
-		yield return new WaitForSeconds(stayDuration);
+    IEnumerator AnimateCoroutine(string value, float enterDuration, float exitDelay, float exitDuration)
+    {
+        RectTransform rect = text.rectTransform;
+        Vector2 startPosition = rect.anchoredPosition;
 
-		Color color = text.color;
-		for (float t = 0f; t < fadeDuration; t += TimeManager.deltaTime)
-		{
-			text.color = new Color(color.r, color.g, color.b, Mathf.Lerp(1f, 0f, t / fadeDuration));
-			yield return null;
-		}
-		End();
-	}
+        text.text = value;
+        text.gameObject.SetActive(true);
 
-	IEnumerator LateralInAndOut(string value, float moveDuration, float stayDuration)
-	{
-		Begin(value);
-		Vector2 center = Vector2.zero;
-		yield return Move(center + Vector2.left * lateralDistance, center, moveDuration);
-		yield return new WaitForSeconds(stayDuration);
-		yield return Move(center, center + Vector2.right * lateralDistance, moveDuration);
-		End();
-	}
+        float t = 0f;
+        while (t < enterDuration)
+        {
+            rect.localScale = Vector3.one * DALTETEC.Math.DALTETECEasing.EaseOutBack(t, 0f, 1f, enterDuration);
+            yield return null;
+            t += TimeManager.deltaTime;
+        }
+        rect.localScale = Vector3.one;
 
-	IEnumerator Move(Vector2 from, Vector2 to, float duration)
-	{
-		for (float t = 0f; t < duration; t += TimeManager.deltaTime)
-		{
-			target.anchoredPosition = Vector2.Lerp(from, to, t / duration);
-			yield return null;
-		}
-		target.anchoredPosition = to;
-	}
+        if (exitDelay > t)
+            yield return new WaitForSeconds(exitDelay - t);
 
-	void Begin(string value)
-	{
-		text.text = value;
-		text.color = new Color(text.color.r, text.color.g, text.color.b, 1f);
-		target.localScale = Vector3.one;
-		target.anchoredPosition = Vector2.zero;
-		target.gameObject.SetActive(true);
-	}
+        t = 0f;
+        while (t < exitDuration)
+        {
+            rect.anchoredPosition = startPosition + Vector2.left * DALTETEC.Math.DALTETECEasing.EaseInQuint(t, 0f, lateralDistance, exitDuration);
+            yield return null;
+            t += TimeManager.deltaTime;
+        }
 
-	void End()
-	{
-		target.gameObject.SetActive(false);
-	}
+        text.gameObject.SetActive(false);
+        rect.anchoredPosition = startPosition;
+    }
 }

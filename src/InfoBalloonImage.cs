@@ -1,41 +1,39 @@
-// An info balloon: a text in a bubble, kept within a maximum width, hidden after a delay; tells its listeners when it goes away.
 using System;
-using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 
 public class InfoBalloonImage : MonoBehaviour
 {
-	public Text text;
-	public RectTransform bubble;
-	public LayoutElement layout;
+    public Text label;
 
-	public event Action<InfoBalloonImage> onDisable;
+    public event Action<InfoBalloonImage> onDisable;
 
-	public void SetMaxWidth(float maxWidth)
-	{
-		if (maxWidth > 0f)
-			layout.preferredWidth = Mathf.Min(text.preferredWidth, maxWidth);
-	}
+    public void Setup(string text, bool isUpsideDown)
+    {
+        if (label != null)
+            label.text = text;
+        transform.localScale = new Vector3(1f, isUpsideDown ? -1f : 1f, 1f);
+        if (label != null)
+            label.transform.localScale = transform.localScale;
+    }
 
-	public void Hide(float delay)
-	{
-		StopAllCoroutines();
-		if (delay <= 0f)
-			gameObject.SetActive(false);
-		else
-			StartCoroutine(HideDelayed(delay));
-	}
+    public void SetMaxWidth(float maxWidth)
+    {
+        if (maxWidth <= 0f)
+            return;
+        RectTransform rect = GetComponent<RectTransform>();
+        if (rect != null && rect.sizeDelta.x > maxWidth)
+            rect.sizeDelta = new Vector2(maxWidth, rect.sizeDelta.y);
+    }
 
-	IEnumerator HideDelayed(float delay)
-	{
-		yield return new WaitForSeconds(delay);
-		gameObject.SetActive(false);
-	}
+    public void Hide(float delay)
+    {
+        Destroy(gameObject, delay);
+    }
 
-	void OnDisable()
-	{
-		if (onDisable != null)
-			onDisable(this);
-	}
+    void OnDisable()
+    {
+        if (onDisable != null)
+            onDisable(this);
+    }
 }

@@ -1,32 +1,21 @@
-// Shows info balloons: one balloon from a prefab, placed next to an anchor (above it, or below when upside down).
 using UnityEngine;
 
 public class InfoBalloonShower : Manager<InfoBalloonShower>
 {
-	public InfoBalloonImage balloonPrefab;
-	public InfoBalloonImage balloonUpsideDownPrefab;
+    public InfoBalloonImage balloonPrefab;
 
-	private InfoBalloonImage balloon;
-	private InfoBalloonImage balloonUpsideDown;
-
-	public InfoBalloonImage ShowUiInfoBalloon(string text, RectTransform anchor, Transform parent, Vector2 pivot, Vector2 offset, bool isUpsideDown)
-	{
-		InfoBalloonImage shown = isUpsideDown ? balloonUpsideDown : balloon;
-		if (shown == null)
-		{
-			shown = Instantiate(isUpsideDown ? balloonUpsideDownPrefab : balloonPrefab);
-			if (isUpsideDown)
-				balloonUpsideDown = shown;
-			else
-				balloon = shown;
-		}
-
-		shown.transform.SetParent(parent, false);
-		shown.text.text = text;
-		shown.bubble.pivot = pivot;
-		shown.bubble.position = anchor.position;
-		shown.bubble.anchoredPosition += offset;
-		shown.gameObject.SetActive(true);
-		return shown;
-	}
+    public InfoBalloonImage ShowUiInfoBalloon(string text, RectTransform anchor, Transform parent, Vector2 pivot, Vector2 offset, bool isUpsideDown)
+    {
+        InfoBalloonImage balloon = Instantiate(balloonPrefab, parent);
+        RectTransform rect = balloon.GetComponent<RectTransform>();
+        if (rect != null)
+        {
+            rect.pivot = pivot;
+            rect.position = anchor.position;
+            rect.anchoredPosition += offset;
+        }
+        balloon.gameObject.SetActive(true);
+        balloon.Setup(text, isUpsideDown);
+        return balloon;
+    }
 }

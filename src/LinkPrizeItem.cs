@@ -1,34 +1,28 @@
-// The prize shown at a career stage; when the stage's medals are won it is taken: it grows and fades away.
 using System.Collections;
 using UnityEngine;
 
 public class LinkPrizeItem : MonoBehaviour
 {
-	public SpriteRenderer[] renderers;
-	public float takenScale = 1.5f;
+    public void AnimateTaking(float duration)
+    {
+        if (!gameObject.activeInHierarchy)
+            return;
 
-	public void AnimateTaking(float duration)
-	{
-		StopAllCoroutines();
-		StartCoroutine(Taking(duration));
-	}
+        StartCoroutine(AnimateTakingCoroutine(duration));
+    }
 
-	IEnumerator Taking(float duration)
-	{
-		Vector3 startScale = transform.localScale;
-		for (float t = 0f; t < duration; t += TimeManager.deltaTime)
-		{
-			float k = t / duration;
-			transform.localScale = startScale * Mathf.Lerp(1f, takenScale, k);
-			foreach (SpriteRenderer spriteRenderer in renderers)
-			{
-				Color color = spriteRenderer.color;
-				spriteRenderer.color = new Color(color.r, color.g, color.b, 1f - k);
-			}
-			yield return null;
-		}
+    IEnumerator AnimateTakingCoroutine(float duration)
+    {
+        Vector3 startScale = transform.localScale;
+        float t = 0f;
+        while (t < duration)
+        {
+            t += TimeManager.deltaTime;
+            transform.localScale = Vector3.Lerp(startScale, Vector3.zero, t / duration);
+            yield return null;
+        }
 
-		transform.localScale = startScale;
-		gameObject.SetActive(false);
-	}
+        gameObject.SetActive(false);
+        transform.localScale = startScale;
+    }
 }

@@ -1,9 +1,8 @@
-// An item offered in a reward picker section: its id, the prefab that shows it and its amount.
 using UnityEngine;
 
 public class PickerItemData
 {
-	public int id;
-	public GameObject prefab;
-	public int xValue;
+    public int id;
+    public GameObject prefab;
+    public int xValue;
 }

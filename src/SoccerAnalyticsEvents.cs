@@ -26,6 +26,7 @@ public class SoccerAnalyticsEvents : Manager<SoccerAnalyticsEvents>
 	readonly GiftingData giftingData = new GiftingData();
 
 	bool isPayingCustomer;
+	float customizationEnterTime;
 	string freeCoinsPlacement = string.Empty;
 
 	public static SoccerAnalyticsEvents Instance
@@ -398,12 +399,15 @@ public class SoccerAnalyticsEvents : Manager<SoccerAnalyticsEvents>
 
 	public void OnUICustomizationEnter(string placement)
 	{
-		customizationData.OnEnter(placement);
+		customizationData.placement = placement;
+		customizationData.category = string.Empty;
+		customizationEnterTime = PluginsUtils.GetNativeRealtimeSinceStartup();
 	}
 
 	public void OnUICustomizationExit()
 	{
-		customizationData.OnExit(UIManager.Instance.ActivePageName);
+		customizationData.category = UIManager.Instance.ActivePageName;
+		customizationData.duration = PluginsUtils.GetNativeRealtimeSinceStartup() - customizationEnterTime;
 		Track(EventsIds.Customization, ParametersBuilder.Customization(customizationData));
 	}
 

@@ -1,49 +1,44 @@
-// An outline for a TextMesh: copies of its text in the outline colour, offset around it by the outline size, behind it.
-using System.Collections.Generic;
 using UnityEngine;
 
+[RequireComponent(typeof(TextMesh))]
 public class TextMeshOutline : MonoBehaviour
 {
-	static readonly Vector2[] directions =
-	{
-		new Vector2(-1f, -1f), new Vector2(0f, -1f), new Vector2(1f, -1f), new Vector2(-1f, 0f),
-		new Vector2(1f, 0f), new Vector2(-1f, 1f), new Vector2(0f, 1f), new Vector2(1f, 1f)
-	};
+    public float pixelSize = 1f;
+    public Color outlineColor = Color.black;
 
-	public float pixelSize = 1f;
-	public Color outlineColor = Color.black;
-	public float pixelsPerUnit = 100f;
+    private TextMesh[] outlines;
 
-	readonly List<TextMesh> copies = new List<TextMesh>();
+    public void Setup(bool show)
+    {
+        TextMesh source = GetComponent<TextMesh>();
+        if (outlines == null)
+        {
+            outlines = new TextMesh[8];
+            for (int i = 0; i < outlines.Length; i++)
+            {
+                GameObject outline = new GameObject("outline");
+                outline.transform.SetParent(transform, false);
+                outlines[i] = outline.AddComponent<TextMesh>();
+            }
+        }
 
-	public void Setup(bool show)
-	{
-		TextMesh source = GetComponent<TextMesh>();
-		while (copies.Count < directions.Length)
-		{
-			GameObject copy = new GameObject("outline");
-			copy.transform.SetParent(transform, false);
-			copies.Add(copy.AddComponent<TextMesh>());
-		}
+        for (int i = 0; i < outlines.Length; i++)
+        {
+            outlines[i].gameObject.SetActive(show);
+            if (!show)
+                continue;
 
-		for (int i = 0; i < copies.Count; i++)
-		{
-			TextMesh copy = copies[i];
-			copy.gameObject.SetActive(show);
-			if (!show)
-				continue;
+            outlines[i].text = source.text;
+            outlines[i].font = source.font;
+            outlines[i].fontSize = source.fontSize;
+            outlines[i].fontStyle = source.fontStyle;
+            outlines[i].characterSize = source.characterSize;
+            outlines[i].anchor = source.anchor;
+            outlines[i].alignment = source.alignment;
+            outlines[i].color = outlineColor;
 
-			copy.text = source.text;
-			copy.font = source.font;
-			copy.fontSize = source.fontSize;
-			copy.fontStyle = source.fontStyle;
-			copy.characterSize = source.characterSize;
-			copy.lineSpacing = source.lineSpacing;
-			copy.anchor = source.anchor;
-			copy.alignment = source.alignment;
-			copy.color = outlineColor;
-			float offset = pixelSize / pixelsPerUnit;
-			copy.transform.localPosition = new Vector3(directions[i].x * offset, directions[i].y * offset, 0.01f);
-		}
-	}
+            float angle = i * Mathf.PI / 4f;
+            outlines[i].transform.localPosition = new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0.01f) * (pixelSize * 0.01f);
+        }
+    }
 }

@@ -1,36 +1,30 @@
-// A Facebook friend in the invite list: name and a check that tells the panel whether to invite them.
 using Mit_Facebook.Utils;
 using UnityEngine;
 using UnityEngine.UI;
 
 public class UIFriendInviteItem : MonoBehaviour
 {
-	public Text tfName;
-	public GameObject checkGo;
+    public Text tfUserName;
+    public Toggle check;
 
-	private FacebookUser facebookUser;
-	private bool checkActive;
+    private FacebookUser fbUser;
 
-	public void Setup(FacebookUser user, bool isChecked)
-	{
-		facebookUser = user;
-		tfName.text = user.Name;
-		SetCheckActive(isChecked);
-	}
+    public void Setup(FacebookUser fbUser, bool checkActive)
+    {
+        this.fbUser = fbUser;
+        if (tfUserName != null)
+            tfUserName.text = fbUser.Name;
+        SetCheckActive(checkActive);
+    }
 
-	public void SetCheckActive(bool value)
-	{
-		checkActive = value;
-		checkGo.SetActive(value);
-	}
+    public void SetCheckActive(bool active)
+    {
+        check.isOn = active;
+    }
 
-	public void Signal_OnCheckRelease()
-	{
-		if (!UIRoot.IsInputValid)
-			return;
-
-		GameAudioManager.Instance.PlaySound("click");
-		SetCheckActive(!checkActive);
-		GetComponentInParent<UIFriendsInvitePanel>().OnFriendCheckChanged(facebookUser, checkActive);
-	}
+    public void Signal_OnCheckRelease()
+    {
+        check.isOn = !check.isOn;
+        GetComponentInParent<UIFriendsInvitePanel>().OnFriendCheckChanged(fbUser, check.isOn);
+    }
 }

@@ -111,7 +111,9 @@ public class UIOpenBagPage : MonoBehaviour
 		{
 			GameObject token = Instantiate(tokenPrefab, tokensParent, false);
 			token.name = item.type + "_" + item.id;
-			token.GetComponent<EquipToken>().Setup(item);
+			Text tfQuantity = token.GetComponentInChildren<Text>();
+			if (tfQuantity != null)
+				tfQuantity.text = "x" + item.quantity;
 			token.SetActive(true);
 			tokens.Add(token);
 			GameAudioManager.Instance.PlaySound("click", false);

@@ -1,37 +1,30 @@
-// A friend in the send-gifts list: name and a check that tells the panel whether to send them a gift.
 using UnityEngine;
 using UnityEngine.UI;
 
 public class UISendGiftItem : MonoBehaviour
 {
-	public Text tfName;
-	public GameObject checkGo;
+    public Text tfUserName;
+    public Toggle check;
 
-	[HideInInspector]
-	public FriendsData.UIFriendData friendData;
+    [System.NonSerialized]
+    public FriendsData.UIFriendData friendData;
 
-	private bool checkActive;
+    public void Setup(FriendsData.UIFriendData friendData, bool checkActive)
+    {
+        this.friendData = friendData;
+        if (tfUserName != null)
+            tfUserName.text = friendData.friendInfo != null ? friendData.friendInfo.display_name : friendData.facebookUser.Name;
+        SetCheckActive(checkActive);
+    }
 
-	public void Setup(FriendsData.UIFriendData data, bool isChecked)
-	{
-		friendData = data;
-		tfName.text = data.friendInfo != null ? data.friendInfo.display_name : data.facebookUser.Name;
-		SetCheckActive(isChecked);
-	}
+    public void SetCheckActive(bool active)
+    {
+        check.isOn = active;
+    }
 
-	public void SetCheckActive(bool value)
-	{
-		checkActive = value;
-		checkGo.SetActive(value);
-	}
-
-	public void Signal_OnCheckRelease()
-	{
-		if (!UIRoot.IsInputValid)
-			return;
-
-		GameAudioManager.Instance.PlaySound("click");
-		SetCheckActive(!checkActive);
-		GetComponentInParent<UISendGiftsPanel>().OnFriendCheckChanged(friendData, checkActive);
-	}
+    public void Signal_OnCheckRelease()
+    {
+        check.isOn = !check.isOn;
+        GetComponentInParent<UISendGiftsPanel>().OnFriendCheckChanged(friendData, check.isOn);
+    }
 }
