@@ -5,8 +5,8 @@ public class UICustomizePage : MonoBehaviour
 {
 	public enum SlotEnum
 	{
-		striker = 0,
-		goalkeaper = 2
+		striker = (int)CustomizationSlotType.Outfit,
+		goalkeaper = (int)CustomizationSlotType.Gloves
 	}
 
 	public static string prevPage = "MainPage";
