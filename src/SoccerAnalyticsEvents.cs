@@ -79,7 +79,7 @@ public class SoccerAnalyticsEvents : Manager<SoccerAnalyticsEvents>
 
 	public void OnPromoPurchaseFinished(string promoSystemId, string promoId, string productId, bool success)
 	{
-		Track(EventsIds.Offer, ParametersBuilder.Offer(promoSystemId, promoId, productId, false, success));
+		Track(EventsIds.Offer, ParametersBuilder.Offer(promoSystemId, promoId, UIManager.Instance.ActivePageName, false, success));
 	}
 
 	public void OnPromoPopupDismissed(string promoSystemId, string offerId)

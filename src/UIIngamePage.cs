@@ -87,7 +87,7 @@ public class UIIngamePage : MonoBehaviour
 	Coroutine generalNoticeCoroutine;
 	Coroutine pointsNoticeCoroutine;
 
-	void OnEnable()
+	private void Signal_OnShow(UIPage page)
 	{
 		PlayerHits = 0;
 		OpponentHits = 0;

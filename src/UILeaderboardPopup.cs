@@ -17,7 +17,7 @@ public class UILeaderboardPopup : MonoBehaviour
 	public Transform itemsContainer;
 	public LeaderboardCategories category = LeaderboardCategories.World;
 
-	void OnEnable()
+	private void OnShow(UIPopup popup)
 	{
 		if (!NoEnterAnim && anim != null)
 			anim.Play("PopupStart");

@@ -15,7 +15,7 @@ public class UIMainPage : MonoBehaviour
 
 	private UICurrencyBar currencyBar;
 
-	void OnEnable()
+	private void Signal_OnShow(UIPage page)
 	{
 		exiting = false;
 

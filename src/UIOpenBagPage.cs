@@ -43,7 +43,7 @@ public class UIOpenBagPage : MonoBehaviour
 	private List<BagsProduct> receivedItems;
 	private bool openRequested;
 
-	void OnEnable()
+	private void Signal_OnShow(UIPage page)
 	{
 		if (currencyBar == null)
 		{

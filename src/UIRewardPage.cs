@@ -19,7 +19,7 @@ public class UIRewardPage : MonoBehaviour
 
 	private UICurrencyBar currencyBar;
 
-	void OnEnable()
+	private void Signal_OnShow(UIPage page)
 	{
 		if (currencyBar == null)
 		{

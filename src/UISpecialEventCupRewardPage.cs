@@ -8,7 +8,7 @@ public class UISpecialEventCupRewardPage : MonoBehaviour
 
 	private UICurrencyBar currencyBar;
 
-	void OnEnable()
+	private void Signal_OnShow(UIPage page)
 	{
 		if (currencyBar == null)
 		{
