@@ -432,7 +432,9 @@ public class SoccerAnalyticsEvents : Manager<SoccerAnalyticsEvents>
 
 	public void OnGiftActionBegin()
 	{
+		GiftingManager gifting = GiftingManager.Instance;
 		giftingData.Clear();
+		giftingData.OnInbox(gifting.GetGifts().Count + gifting.GetGiftRequests().Count, gifting.GetGiftSuggestions().Count);
 	}
 
 	public void OnGiftActionEnd()

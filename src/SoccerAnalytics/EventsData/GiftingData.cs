@@ -16,6 +16,12 @@ namespace SoccerAnalytics.EventsData
         public int NumAcceptedRequestsFromFriends { get; private set; }
         public UIPlayWithFriendsPage.Sections LastPlayWithFriendsSection { get; set; }
 
+        public void OnInbox(int friendsEntries, int suggestedEntries)
+        {
+            NumFriendsInInbox = friendsEntries;
+            NumSuggestedFriendsinInbox = suggestedEntries;
+        }
+
         public void Clear()
         {
             NumFriendsInInbox = 0;
