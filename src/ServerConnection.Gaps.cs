@@ -18,8 +18,7 @@ public partial class ServerConnection : MonoBehaviour
     public enum EndGameStatus
     {
         Winner,
-        Loser,
-        Draw
+        Loser
     }
 
     public static class State
@@ -615,6 +614,14 @@ public partial class ServerConnection : MonoBehaviour
     {
         req newReq = new req();
         newReq.type = req.type_enum.START_TIMED_BAG_FOR_SLOT;
+        newReq.timed_bag_slot_data = slotId;
+        SendRequest(newReq, false, true);
+    }
+
+    public void SendOpenReadyTimedBag(int slotId)
+    {
+        req newReq = new req();
+        newReq.type = req.type_enum.OPEN_TIMED_BAG_FOR_SLOT;
         newReq.timed_bag_slot_data = slotId;
         SendRequest(newReq, false, true);
     }

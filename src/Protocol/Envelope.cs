@@ -142,7 +142,7 @@ namespace soccer
             CLIENT_STATE = 108,
             BUNDLE_STATUS = 109,
             COLLECT_DAILY_BONUS = 110,
-            COLLECT_FREE_COINS = 111
+            OPEN_TIMED_BAG_FOR_SLOT = 111
         }
 
         [ProtoMember(1)]
