@@ -368,12 +368,12 @@ public class ActiveEventState
 		return this.thisEvent.GetStageByPosition(stagePosition).HasAnyPrize(GetCounterForStagePosition(stagePosition, usePrev), playerStartLevel);
 	}
 
-    public bool ShouldReceiveCup(int stagePosition, bool usePrev)
+    public bool ShouldReceiveCup(int stagePosition, bool usePrev = false)
     {
 	    return StageHasAnyPrize(stagePosition, usePrev) && GetCounterForStagePosition(stagePosition, usePrev) == 0;
     }
 
-	public List<SpecialEventReward> GetRewards(int stagePosition, bool usePrev){
+	public List<SpecialEventReward> GetRewards(int stagePosition, bool usePrev = false){
 		return this.thisEvent.GetStageByPosition(stagePosition).GetRewards(GetCounterForStagePosition(stagePosition, usePrev), playerStartLevel);
 	}
 

@@ -90,6 +90,7 @@ public class BallJsonData
         premium = 1,
         vip = 2,
         legendary = 3,
+        normal = common,
     }
 }
 

@@ -7,5 +7,7 @@ public enum CharacterFilterFlag
     None        = 0x00,
     Striker     = 0x01,
     Goalkeeper  = 0x02,
-    All         = Striker | Goalkeeper
+    All         = Striker | Goalkeeper,
+    Stadium     = 0x04,
+    Gloves      = 0x08
 }

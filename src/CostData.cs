@@ -16,7 +16,7 @@ public class CostData
         SoftCurrency,
         HardCurrency,
         Matrix,
-        COINS = SoftCurrency, CASH = HardCurrency
+        COINS = SoftCurrency, CASH = HardCurrency, currency = HardCurrency, coin = SoftCurrency
     }
 
     public CurrencyType currencyType

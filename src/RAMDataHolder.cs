@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Text;
 
-using DictionaryExtensionsUnity = Unity.Utils.DictionaryExtensions;
+using DictionaryExtensionsUnity = global::DictionaryExtensions;
 
 public class RAMDataHolder<T, E> where E : RAMData {
 

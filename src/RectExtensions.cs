@@ -17,7 +17,7 @@ public static class RectExtensions
         return new Rect(newPosition.x - rect.width * pivot.x, newPosition.y - rect.height * pivot.y, rect.width, rect.height);
     }
     
-    public static Rect Scale(this Rect rect, float scaleX, float scaleY, Vector2 pivot)
+    public static Rect Scale(this Rect rect, float scaleX, float scaleY, Vector2 pivot = default)
     {
         Rect newRect = new Rect(rect.x, rect.y, rect.width * scaleX, rect.height * scaleY);
         

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using ListExtensionsUnity = Unity.Utils.ListExtensions;
+using ListExtensionsUnity = global::ListExtensions;
 
 public class SpecialEventDescription {
 

@@ -251,7 +251,7 @@ internal class SpecialEventsManager : Manager<SpecialEventsManager> {
         return null;
     }
 
-    public RamDataResponse<SpecialEventDataSO> GetEventRamData(int eventId, ISpecialEventStateListener listener) {
+    public RamDataResponse<SpecialEventDataSO> GetEventRamData(int eventId, ISpecialEventStateListener listener = null) {
         if (specialEvents == null && ConfigurationManager.Instance.dataReady) {
             Initialize(ConfigurationManager.Instance.GetParsedSpecialEventsData(), ConfigurationManager.Instance.GetParsedCupTypesData());
         }
@@ -333,7 +333,7 @@ internal class SpecialEventsManager : Manager<SpecialEventsManager> {
         }
     }
 
-    public RamDataResponse<SpecialEventCupSO> GetCupRamData(int eventId, ISpecialEventStateListener listener) {
+    public RamDataResponse<SpecialEventCupSO> GetCupRamData(int eventId, ISpecialEventStateListener listener = null) {
         if (specialEvents == null && ConfigurationManager.Instance.dataReady) {
             Initialize(ConfigurationManager.Instance.GetParsedSpecialEventsData(), ConfigurationManager.Instance.GetParsedCupTypesData());
         }
@@ -415,7 +415,7 @@ internal class SpecialEventsManager : Manager<SpecialEventsManager> {
         }
     }
 
-    public void RemoveCupRamData(int eventId, ISpecialEventStateListener listener) {
+    public void RemoveCupRamData(int eventId, ISpecialEventStateListener listener = null) {
         if (specialEvents == null && ConfigurationManager.Instance.dataReady) {
             Initialize(ConfigurationManager.Instance.GetParsedSpecialEventsData(), ConfigurationManager.Instance.GetParsedCupTypesData());
         }

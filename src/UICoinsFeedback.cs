@@ -85,7 +85,7 @@ public class UICoinsFeedback : MonoBehaviour
         }
     }
 
-    public void SpawnCash(int iAmount, Vector3 kSpawnPos, float fDelayBetween )
+    public void SpawnCash(int iAmount, Vector3 kSpawnPos, float fDelayBetween = 0.1f )
     {
         FeedbackEffectCash.SetActive(false);
         if(iAmount > 10)
@@ -98,7 +98,7 @@ public class UICoinsFeedback : MonoBehaviour
         StartCoroutine( SpawnDelayed( iAmount, kSpawnPos, fDelayBetween, false ) );
     }
 
-    public void SpawnCoins( int iAmount, Vector3 kSpawnPos, float fDelayBetween )
+    public void SpawnCoins( int iAmount, Vector3 kSpawnPos, float fDelayBetween = 0.1f )
     {
         FeedbackEffect.SetActive( false );
         if( iAmount > 10 )

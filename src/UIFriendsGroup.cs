@@ -19,10 +19,10 @@ public class UIFriendsGroup : MonoBehaviour
 	int stageId;
 	bool prizeLeft;
 
-	public void Setup(List<friend_progress> friends, int stageId, bool isPrizeLeft)
+	public void Setup(List<friend_progress> friends, int stageId, int isPrizeLeft)
 	{
 		this.stageId = stageId;
-		prizeLeft = isPrizeLeft;
+		prizeLeft = isPrizeLeft != 0;
 		friendsCount = friends.Count;
 
 		while (labels.Count < friendsCount)

@@ -347,9 +347,8 @@ public class UIIngamePage : MonoBehaviour
 		StartCoroutine(ShowFor(superChargedNoticeGo, 1.5f));
 	}
 
-	public void SetupUiForTargetShootingMiniGame(GameplayManager gameplay)
+	public void SetupUiForTargetShootingMiniGame(GameplayManager.StateData data)
 	{
-		GameplayManager.StateData data = gameplay.GetStateData();
 		data.miniGameData.lifesRemaining = data.miniGameData.lifesLimit;
 		SetActive(miniGamesTimeGroup, data.miniGameData.useTimeLimit);
 		SetActive(miniGamesLifesGroup, data.miniGameData.useLifesLimit);
@@ -357,9 +356,8 @@ public class UIIngamePage : MonoBehaviour
 		SetText(tfLifes, data.miniGameData.lifesRemaining.ToString());
 	}
 
-	public void SetupUiForRedBlueMiniGame(GameplayManager gameplay)
+	public void SetupUiForRedBlueMiniGame(GameplayManager.StateData data)
 	{
-		GameplayManager.StateData data = gameplay.GetStateData();
 		shotCountShown = data.miniGameData.redBlueConfig.shotCount;
 		SetActive(miniGamesTimeGroup, false);
 		SetActive(miniGamesLifesGroup, false);

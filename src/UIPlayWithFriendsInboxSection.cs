@@ -297,7 +297,7 @@ public class UIPlayWithFriendsInboxSection : MonoBehaviour
 			scrollerController.DeattachChild(i);
 		}
 
-		scrollerController.Init(howMany, startIdx: 0);
+		scrollerController.Init(howMany, scrollId: 0);
 
 		noGiftsGo.SetActive(howMany <= 0);
 

@@ -254,7 +254,7 @@ public class UIRoot : MonoBehaviour
     /// <summary>
     /// Show Achi to see my data
     /// </summary>
-    public void ShowAchievementsMenu(bool bShowingMyData, soccer.user_data kCustomData = null)
+    public void ShowAchievementsMenu(bool bShowingMyData = true, soccer.user_data kCustomData = null)
     {
         AchievementsPanel.Configure(bShowingMyData, kCustomData);
         UIManager.Instance.PushPopup("AchievementsPanel");

@@ -74,7 +74,7 @@ public class UIShopBallItem : MonoBehaviour
 			barExpIcon.color = barReadyToLevelUpColor;
 		}
 
-		starParticle.gameObject.SetActive((ball.BallData.category != BallData.BallCategory.common) && !soldOutPanel.gameObject.activeInHierarchy);
+		starParticle.gameObject.SetActive((ball.BallData.category != BallJsonData.BallCategory.common) && !soldOutPanel.gameObject.activeInHierarchy);
 
 		if (updateBuyableGfx)
 			UpdateBuyableGfx(this.buyable);

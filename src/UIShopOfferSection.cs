@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 
 using CyveNix.Carousel;
-using DTO;
 
 public class UIShopOfferSection : UIScrollableArea
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DTO;
 
 // This is the base class for all the items. They must derive from it to make them
 // childs of the RoyaleScroller's instantiated slot.

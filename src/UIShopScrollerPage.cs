@@ -1,9 +1,7 @@
 using Soccer;
 using Soccer.Lighting;
-using soccer.purchase_item;
 using System;
 using System.Collections.Generic;
-using soccer.common;
 using soccer;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using DTO;
 
 public class UIShopUpgradeItem : UIShopPurchaseItem
 {

@@ -10,7 +10,7 @@ public class UIWCBufferRewardPage : MonoBehaviour
     private struct CountryColors
     {
         public string countryCode;
-        public Gradient colors;
+        public UnityEngine.Gradient colors;
     }
 
     [Serializable]

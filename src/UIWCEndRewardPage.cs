@@ -27,7 +27,7 @@ public class UIWCEndRewardPage : MonoBehaviour, ISpecialEventStateListener {
 	[System.Serializable]
 	private struct CountryColors {
 		public string countryCode;
-		public Gradient colors;
+		public UnityEngine.Gradient colors;
 	}
 	[SerializeField]
 	private List<CountryColors> countryColors;
@@ -644,7 +644,7 @@ public class UIWCEndRewardPage : MonoBehaviour, ISpecialEventStateListener {
 	private void StartDownfall() {
 		if (downfallEffect != null) {
 			downfallRef = Instantiate(downfallEffect, fireworksPlaceholder);
-			Gradient gradient = countryColors[0].colors;
+			UnityEngine.Gradient gradient = countryColors[0].colors;
 			foreach (var cc in countryColors) {
 				if (cc.countryCode == winningCountry) {
 					gradient = cc.colors;

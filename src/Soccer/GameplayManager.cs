@@ -529,7 +529,8 @@ namespace Soccer {
 			MultiPlayer = 1 << 1,
 			AgainstBot = 1 << 2,
 			Practice = 1 << 3,
-			StartAsGoalkeeper = 1 << 4
+			StartAsGoalkeeper = 1 << 4,
+			IS_BOT = AgainstBot
 		}
 
 		// Player shooting state

@@ -175,7 +175,7 @@ namespace soccer
             }
         }
 
-        public void ReadOpponentDataFromServer(player_customization opponentData, player_customization writingData)
+        public void ReadOpponentDataFromServer(player_customization opponentData, player_customization writingData = null)
         {
             allOpponentDataBySlot = new Dictionary<int, CustomizationDataFormats>();
             if (opponentData.equipped_items != null)

@@ -3,14 +3,17 @@ namespace UnityEngine
 {
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
     public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Mesh = 6, Circle = 10, Edge = 12, MeshRenderer = 13, SkinnedMeshRenderer = 14 }
+    [System.Serializable] public class Gradient { }
 
     public sealed class ParticleSystem : Component
     {
         public struct MinMaxGradient
         {
             public Color color { get; set; }
+            public Gradient gradient { get; set; }
             public MinMaxGradient(Color color) : this() { this.color = color; }
             public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
+            public static implicit operator MinMaxGradient(Gradient gradient) { return new MinMaxGradient { gradient = gradient }; }
         }
 
         internal sealed class Settings

@@ -316,9 +316,9 @@ namespace Soccer.Ball
                         if (physics.isPlayerBall)
                         {
                             if (lastHit.targetType == global::Soccer.Targets.TargetType.AnimatedBullseye)
-                                clip = (lastHit.targetPart == Target.TargetPart.Center) ? targetNoBrokeCenter : targetNoBroke;
+                                clip = (lastHit.targetPart == Targets.TargetPart.Inner) ? targetNoBrokeCenter : targetNoBroke;
                             else
-                                clip = (lastHit.targetPart == Target.TargetPart.Center) ? targetBorder : targetCenter;
+                                clip = (lastHit.targetPart == Targets.TargetPart.Inner) ? targetBorder : targetCenter;
                         }
                         else if (hitTarget.Length > 0)
                             clip = hitTarget[UnityEngine.Random.Range(0, hitTarget.Length)];
