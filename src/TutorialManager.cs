@@ -759,4 +759,11 @@ public class TutorialManager : Manager<TutorialManager>, IConnectionStateListene
     }
 
     public enum FreeKicksState { FreeKicksMain }
+
+    // The ids of named tutorial states: Camp is the first of the hard tutorial's states.
+    public static TutorialStateIds TutorialState { get { return new TutorialStateIds(); } }
+    public struct TutorialStateIds
+    {
+        public int Camp { get { List<int> ids = Manager<TutorialManager>.Get().hardTutorialsIds; return ids != null && ids.Count > 0 ? ids[0] : -1; } }
+    }
 }

@@ -45,7 +45,7 @@ public class UIFriendItem : MonoBehaviour
 	public Text tfInvite;
 	
 	[NonSerialized]
-	public FriendsData.UIFriendData friendData = null;
+	public FriendsData.UIFriendData friendData = default;
 	
 	private static int failedRequests = 0;
 	private static int succededRequests = 0;

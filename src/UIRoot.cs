@@ -867,7 +867,7 @@ public class UIRoot : MonoBehaviour
     /// <summary>
     /// Shows the UpgradePanel
     /// </summary>
-    public void ShowUpgradeGamePanel(bool skippable, string _title, string _descr, string _bottom_descr, int _amount, bool _isGold, int _productIdx)
+    public void ShowUpgradeGamePanel(bool skippable, string _title, string _descr, string _bottom_descr, int _amount, bool _isGold = true, int _productIdx = 0)
     {
         upgradeGamePanel.SetActive(true);
         upgradeGamePanel.GetComponent<UIUpgradeGamePanel>().OnShow(skippable, _title, _descr, _bottom_descr, _amount, _isGold, _productIdx);

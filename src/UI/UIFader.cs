@@ -33,10 +33,10 @@ public class UIFader : MonoBehaviour
 			Instance.Run(Instance.Fade(0f, duration, delay));
 	}
 
-	public static void FadeInAndOut(float fadeInDuration, float blackDuration, float fadeOutDuration, Action<bool> onBlack)
+	public static void FadeInAndOut(float fadeInDuration, float blackDuration, float fadeOutDuration, Action<bool> onBlack, bool realtime = true)
 	{
 		if (Instance != null)
-			Instance.Run(Instance.InAndOut(fadeInDuration, blackDuration, fadeOutDuration, onBlack));
+			Instance.Run(Instance.InAndOut(fadeInDuration, blackDuration, fadeOutDuration, onBlack, realtime));
 	}
 
 	private void Run(IEnumerator routine)
@@ -52,13 +52,13 @@ public class UIFader : MonoBehaviour
 		fadeGo.color = color;
 	}
 
-	private IEnumerator Fade(float targetAlpha, float duration, float delay)
+	private IEnumerator Fade(float targetAlpha, float duration, float delay, bool realtime = true)
 	{
 		if (delay > 0f)
 			yield return new WaitForSecondsRealtime(delay);
 		fadeGo.gameObject.SetActive(true);
 		float startAlpha = fadeGo.color.a;
-		for (float t = 0f; t < duration; t += Time.unscaledDeltaTime)
+		for (float t = 0f; t < duration; t += realtime ? Time.unscaledDeltaTime : Time.deltaTime)
 		{
 			SetAlpha(Mathf.Lerp(startAlpha, targetAlpha, t / duration));
 			yield return null;
@@ -68,13 +68,13 @@ public class UIFader : MonoBehaviour
 			fadeGo.gameObject.SetActive(false);
 	}
 
-	private IEnumerator InAndOut(float fadeInDuration, float blackDuration, float fadeOutDuration, Action<bool> onBlack)
+	private IEnumerator InAndOut(float fadeInDuration, float blackDuration, float fadeOutDuration, Action<bool> onBlack, bool realtime)
 	{
-		yield return Fade(1f, fadeInDuration, 0f);
+		yield return Fade(1f, fadeInDuration, 0f, realtime);
 		if (onBlack != null)
 			onBlack(true);
 		if (blackDuration > 0f)
-			yield return new WaitForSecondsRealtime(blackDuration);
-		yield return Fade(0f, fadeOutDuration, 0f);
+			yield return realtime ? new WaitForSecondsRealtime(blackDuration) : new WaitForSeconds(blackDuration);
+		yield return Fade(0f, fadeOutDuration, 0f, realtime);
 	}
 }
