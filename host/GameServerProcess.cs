@@ -1,0 +1,77 @@
+// The server stand-in (stubs/GameServer) as a child process on free loopback ports, stopped with SIGTERM so it removes its certificate.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Threading;
+
+namespace Host
+{
+    public sealed class GameServerProcess : IDisposable
+    {
+        const int SIGTERM = 15;
+
+        [DllImport("libc", SetLastError = true)]
+        static extern int kill(int pid, int sig);
+
+        readonly Process process;
+
+        public int Port { get; }
+        public int HttpPort { get; }
+
+        public GameServerProcess(string repoRoot)
+        {
+            Port = FreePort();
+            HttpPort = FreePort();
+            string dll = Path.Combine(repoRoot, "stubs", "GameServer", "bin", Configuration, "net10.0", "GameServer.dll");
+            if (!File.Exists(dll))
+                throw new FileNotFoundException("server stand-in not built", dll);
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+            foreach (string arg in new[] { dll, Port.ToString(), HttpPort.ToString(), Path.Combine(repoRoot, "stubs", "GameServer", "content") })
+                start.ArgumentList.Add(arg);
+            process = Process.Start(start);
+            using (var ready = new ManualResetEventSlim())
+            {
+                process.OutputDataReceived += (s, e) =>
+                {
+                    if (e.Data == null) return;
+                    Console.WriteLine("[server] " + e.Data);
+                    if (e.Data.StartsWith("GameServer stand-in:")) ready.Set();
+                };
+                process.ErrorDataReceived += (s, e) => { if (e.Data != null) Console.Error.WriteLine("[server] " + e.Data); };
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
+                if (!ready.Wait(TimeSpan.FromSeconds(30)) || process.HasExited)
+                {
+                    Dispose();
+                    throw new InvalidOperationException("server stand-in did not start");
+                }
+            }
+        }
+
+#if DEBUG
+        const string Configuration = "Debug";
+#else
+        const string Configuration = "Release";
+#endif
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public void Dispose()
+        {
+            if (process.HasExited) return;
+            kill(process.Id, SIGTERM);
+            if (!process.WaitForExit(10000)) process.Kill();
+            process.WaitForExit();
+        }
+    }
+}
