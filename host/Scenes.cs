@@ -1,6 +1,8 @@
 // The scenes the game loads by name, built as Unity would load them: the objects, their components and serialized settings.
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -23,9 +25,9 @@ namespace Host
         static void PreloaderScene(int serverPort, int httpPort)
         {
             var managers = Inactive("BootManagers");
-            managers.AddComponent<TimeManager>();
-            var connection = managers.AddComponent<ServerConnection>();
-            connection.TaskExecutorScriptRef = managers.AddComponent<TaskExecutorScript>();
+            Add<TimeManager>(managers);
+            var connection = Add<ServerConnection>(managers);
+            connection.TaskExecutorScriptRef = Add<TaskExecutorScript>(managers);
             connection.serverDataList = new List<ServerData>();
             foreach (ServerData.ServerCategory category in System.Enum.GetValues(typeof(ServerData.ServerCategory)))
             {
@@ -41,7 +43,10 @@ namespace Host
                     defaultForSet3 = category == ServerData.ServerCategory.Local ? BuildConfigurationPredefinedSet.LIVE : BuildConfigurationPredefinedSet.NONE,
                 });
             }
-            managers.AddComponent<ConfigurationManager>();
+            Add<ConfigurationManager>(managers);
+            Add<DownloadsManager>(managers);
+            Add<SoccerFacebook>(managers);
+            Add<ResourcesUnloaderManager>(managers);
 
             var preloader = Inactive("Preloader");
             var page = Inactive("UIPreloader", preloader.transform);
@@ -57,8 +62,23 @@ namespace Host
         static void MainScene()
         {
             var managers = Inactive("MainManagers");
-            managers.AddComponent<GameManager>();
-            managers.AddComponent<LoginManager>();
+            Add<GameManager>(managers);
+            Add<LoginManager>(managers);
+            Add<PromoManager>(managers);
+            Add<SoccerInApps>(managers);
+            Add<CustomizationDownloadsManager>(managers);
+            Add<SpecialEventsDownloadsManager>(managers);
+            Add<SoccerVideoAds>(managers);
+            Add<LocalizationManager>(managers).localizationFile = Resources.Load<TextAsset>("localization");
+            Add<SoccerNotification.NotificationsManager>(managers);
+            Add<PlayWithFriendsManager>(managers);
+            Add<CareerManager>(managers);
+            Add<TutorialManager>(managers);
+            Wire(managers.AddComponent(typeof(UIRoot).Assembly.GetType("SpecialEventsManager")), 0);
+            Add<UI3DManager>(managers).ui3dCameraGO.AddComponent<Camera>();
+            var background = Inactive("Background", managers.transform);
+            background.AddComponent<Canvas>();
+            Add<UIBackgroundController>(background);
 
             var canvas = Inactive("UI");
             Inactive("UIParticleCamera", canvas.transform).AddComponent<Camera>();
@@ -66,12 +86,106 @@ namespace Host
             var uiManager = root.AddComponent<UIManager>();
             Inactive("UI3DCamera", root.transform).AddComponent<Camera>();
             Inactive("AlphaBG", Inactive("RatioAdapter", root.transform).transform);
-            root.AddComponent<UIRoot>();
+            var uiRoot = root.AddComponent<UIRoot>();
+            var panels = Inactive("Panels", root.transform).transform;
+            foreach (FieldInfo field in typeof(UIRoot).GetFields(BindingFlags.Public | BindingFlags.Instance))
+                if (field.FieldType == typeof(GameObject))
+                {
+                    var panel = Inactive(field.Name, panels);
+                    panel.SetActive(false);
+                    if (PanelTypes.TryGetValue(field.Name, out System.Type type)) Wire(panel.AddComponent(type));
+                    field.SetValue(uiRoot, panel);
+                }
+            typeof(UIRoot).GetField("AchievementsPanel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(uiRoot, Child<UIAchievementsMenu>(panels, "AchievementsPanel"));
+            uiRoot.UserProfilePanel = Child<UIUserProfilePanel>(panels, "UserProfilePanel");
+            uiRoot.CupPresentationPanel = Child<UISpecialEventCupPresentationPanel>(panels, "CupPresentationPanel");
+            uiRoot.rttLabel = Child<Text>(panels, "RttLabel");
 
-            Page<UIMainPage>(root.transform, "MainPage");
+            uiRoot.MainPage = Page<UIMainPage>(root.transform, "MainPage");
+            Wire(uiRoot, 1);
 
             managers.SetActive(true);
             canvas.SetActive(true);
+        }
+
+        static readonly Dictionary<string, System.Type> PanelTypes = new Dictionary<string, System.Type>
+        {
+                { "acquisitionFeedbackGo", typeof(UIAcquisitionFeedbackPopup) },
+                { "acquisitionPackFeedbackGo", typeof(UIAcquisitionPackFeedback) },
+                { "ballsBonusPanel", typeof(UIBallsBonusPanel) },
+                { "ballsPanel", typeof(UIBallsPanel) },
+                { "careerRefillPanel", typeof(UICareerRefillPanel) },
+                { "careerTierPanel", typeof(UICareerTierPanel) },
+                { "competitionPrizePanel", typeof(UICompetitionPrizePanel) },
+                { "continuePlayPanel", typeof(UIContinuePlayPanel) },
+                { "creditsPanel", typeof(UICredits) },
+                { "dailyBonusPanel", typeof(UIDailyBonusPanel) },
+                { "facebookInviteLoginPanel", typeof(UIFacebookInviteLoginPanel) },
+                { "fbInviteRewardPanel", typeof(UIFacebookInviteRewardPanel) },
+                { "feedbackMessageGo", typeof(UIFeedbackMessage) },
+                { "feedbackNegativeMessageGo", typeof(UIFeedbackNegativeMessage) },
+                { "freeCashGo", typeof(UIFreeCashPopup) },
+                { "friendsInvitePanel", typeof(UIFriendsInvitePanel) },
+                { "infoBallsPanel", typeof(UIInfoBalls) },
+                { "infoSingleStatPanel", typeof(UIInfoSingleStat) },
+                { "infoSkillsPanel", typeof(UIInfoSkills) },
+                { "infoTimedBagPanel", typeof(UIInfoTimedBagsPanel) },
+                { "infoWheelPanel", typeof(UIInfoWheelPanel) },
+                { "languagePanel", typeof(UILanguagePanel) },
+                { "leaderboardInfoLeaguePanel", typeof(UILeaderboardInfoLeaguePanel) },
+                { "leaderboardInfoPanel", typeof(UILeaderboardInfoPanel) },
+                { "leaderboardLastResultsPanel", typeof(UILeaderboardLastResults) },
+                { "mainMoreGo", typeof(UIMainMorePopup) },
+                { "networkErrorGo", typeof(UINetworkError) },
+                { "playWithFriendsPanel", typeof(UIPlayWithFriendsPanel) },
+                { "prizeAcquiredPanel", typeof(UIPrizeAcquiredPanel) },
+                { "promoBagProposePanel", typeof(UIPromoBagPropose) },
+                { "sendGiftsPanel", typeof(UISendGiftsPanel) },
+                { "shopBagsDescriptionPanel", typeof(UIShopBagsDescriptionPanel) },
+                { "shopBallsDescriptionPanel", typeof(UIShopBallsDescriptionPanel) },
+                { "skillsPanel", typeof(UISkillsPanel) },
+                { "timedBagDescriptionPanel", typeof(UITimedBagsDescriptionPanel) },
+                { "upgradeGamePanel", typeof(UIUpgradeGamePanel) },
+                { "userDataPanel", typeof(UIUserDataPanel) },
+                { "waitConnectionPanelGo", typeof(UIWaitConnectionPanel) },
+                { "waitingMiniPanelGo", typeof(UIWaitingMiniPanel) },
+                { "waitingPanelGo", typeof(UIWaitingPanel) },
+                { "specialEventProgresspage", typeof(UISpecialEventProgressPage) },
+                { "wheelPanel", typeof(UIWheelPanel) },
+        };
+
+        static T Add<T>(GameObject go) where T : Component
+        {
+            return (T)Wire(go.AddComponent<T>(), 0);
+        }
+
+        static T Child<T>(Transform parent, string name) where T : Component
+        {
+            return (T)Child(parent, name, typeof(T), 2);
+        }
+
+        static Component Child(Transform parent, string name, System.Type type, int depth)
+        {
+            var go = Inactive(name, parent);
+            go.SetActive(false);
+            return Wire(go.AddComponent(type), depth);
+        }
+
+        // What a prefab's serialized references give a component: each object it names, as a child holding it.
+        static Component Wire(Component component, int depth = 2)
+        {
+            for (System.Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null || field.GetValue(component) != null) continue;
+                    if (field.FieldType == typeof(GameObject))
+                        field.SetValue(component, Inactive(field.Name, component.transform));
+                    else if (typeof(Component).IsAssignableFrom(field.FieldType) && field.FieldType.Assembly == typeof(GameObject).Assembly && !field.FieldType.IsAbstract)
+                        field.SetValue(component, Inactive(field.Name, component.transform).AddComponent(field.FieldType));
+                    else if (typeof(MonoBehaviour).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract && depth > 0)
+                        field.SetValue(component, Child(component.transform, field.Name, field.FieldType, depth - 1));
+                }
+            return component;
         }
 
         static T Page<T>(Transform parent, string name) where T : MonoBehaviour
