@@ -10,7 +10,7 @@ namespace Host
 {
     public static class Boot
     {
-        public const int FrameLimit = 200;
+        public const int FrameLimit = 600;
 
         public static string RepoRoot()
         {

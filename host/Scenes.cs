@@ -67,6 +67,13 @@ namespace Host
             Add<PromoManager>(managers);
             Add<SoccerInApps>(managers);
             Add<CustomizationDownloadsManager>(managers);
+            Add<FakeServer>(managers);
+            Add<DealsManager>(managers);
+            Add<SoccerABTests>(managers);
+            Add<ChatManager>(managers);
+            Add<TimedBagManager>(managers);
+            Add<GiftingManager>(managers);
+            Add<soccer.PlayerCustomizationDataHolder>(managers);
             Add<SpecialEventsDownloadsManager>(managers);
             Add<SoccerVideoAds>(managers);
             Add<LocalizationManager>(managers).localizationFile = Resources.Load<TextAsset>("localization");
