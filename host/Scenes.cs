@@ -43,6 +43,7 @@ namespace Host
                     defaultForSet3 = category == ServerData.ServerCategory.Local ? BuildConfigurationPredefinedSet.LIVE : BuildConfigurationPredefinedSet.NONE,
                 });
             }
+            Add<CareerManager>(managers);
             Add<ConfigurationManager>(managers);
             Add<DownloadsManager>(managers);
             Add<SoccerFacebook>(managers);
@@ -79,7 +80,6 @@ namespace Host
             Add<LocalizationManager>(managers).localizationFile = Resources.Load<TextAsset>("localization");
             Add<SoccerNotification.NotificationsManager>(managers);
             Add<PlayWithFriendsManager>(managers);
-            Add<CareerManager>(managers);
             Add<TutorialManager>(managers);
             Wire(managers.AddComponent(typeof(UIRoot).Assembly.GetType("SpecialEventsManager")), 0);
             Add<UI3DManager>(managers).ui3dCameraGO.AddComponent<Camera>();

@@ -252,7 +252,40 @@ public partial class ConfigurationManager : MonoBehaviour
 			ParseFakeUser();
 		if (SoccerPom.Instance != null)
 			ParsePom();
+		if (CareerManager.Instance != null)
+			ParseCareer();
 		return true;
+	}
+
+	private void ParseCareer()
+	{
+		Dictionary<int, CareerChapterData> chapters = new Dictionary<int, CareerChapterData>();
+		Dictionary<int, CareerStageData> stages = new Dictionary<int, CareerStageData>();
+		List<object> chapterRows = latestConfiguration.ContainsKey("careerChapters") ? latestConfiguration["careerChapters"] as List<object> : new List<object>();
+		foreach (Dictionary<string, object> row in chapterRows)
+		{
+			CareerChapterData chapter = new CareerChapterData { ID = ExtractIntFromDictionary("ID", row), requiredStars = ExtractIntFromDictionary("requiredStars", row) };
+			chapters[chapter.ID] = chapter;
+		}
+		List<object> stageRows = latestConfiguration.ContainsKey("careerStages") ? latestConfiguration["careerStages"] as List<object> : new List<object>();
+		foreach (Dictionary<string, object> row in stageRows)
+		{
+			CareerStageData stage = new CareerStageData
+			{
+				ID = ExtractIntFromDictionary("ID", row),
+				chapterID = ExtractIntFromDictionary("chapterID", row),
+				numIdx = ExtractIntFromDictionary("numIdx", row),
+				stageType = ExtractStringFromDictionary("stageType", row, "single") == "multi" ? CareerManager.CareerStageTypes.multi : CareerManager.CareerStageTypes.single,
+				multiPlayerTierId = ExtractIntFromDictionary("multiPlayerTierId", row),
+				entryFee = ExtractIntFromDictionary("entryFee", row),
+				winPrize = ExtractIntFromDictionary("winPrize", row)
+			};
+			stages[stage.ID] = stage;
+			if (chapters.ContainsKey(stage.chapterID))
+				chapters[stage.chapterID].stages.Add(stage);
+		}
+		CareerManager.Instance.Initialize(chapters, stages, new Dictionary<int, CareerChapterUiData>(), new Dictionary<string, CareerManager.CareerPrizeData>());
+		CareerManager.Instance.OnConfigDataParsed();
 	}
 
 	private Dictionary<string, object> FirstRow(string sheet)
