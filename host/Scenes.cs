@@ -46,6 +46,9 @@ namespace Host
             Add<CareerManager>(managers);
             Add<ConfigurationManager>(managers);
             Add<DownloadsManager>(managers);
+            Add<CustomizationDownloadsManager>(managers);
+            Add<SpecialEventsDownloadsManager>(managers);
+            Add<DynamicImageCacher>(managers);
             Add<SoccerFacebook>(managers);
             Add<ResourcesUnloaderManager>(managers);
 
@@ -67,15 +70,15 @@ namespace Host
             Add<LoginManager>(managers);
             Add<PromoManager>(managers);
             Add<SoccerInApps>(managers);
-            Add<CustomizationDownloadsManager>(managers);
             Add<FakeServer>(managers);
             Add<DealsManager>(managers);
             Add<SoccerABTests>(managers);
             Add<ChatManager>(managers);
             Add<TimedBagManager>(managers);
             Add<GiftingManager>(managers);
+            Add<SoccerRewardedLinks>(managers);
+            Add<SoccerStoreChanges>(managers);
             Add<soccer.PlayerCustomizationDataHolder>(managers);
-            Add<SpecialEventsDownloadsManager>(managers);
             Add<SoccerVideoAds>(managers);
             Add<LocalizationManager>(managers).localizationFile = Resources.Load<TextAsset>("localization");
             Add<SoccerNotification.NotificationsManager>(managers);
@@ -85,7 +88,7 @@ namespace Host
             Add<UI3DManager>(managers).ui3dCameraGO.AddComponent<Camera>();
             var background = Inactive("Background", managers.transform);
             background.AddComponent<Canvas>();
-            Add<UIBackgroundController>(background);
+            Add<UIBackgroundController>(background).background.AddComponent<CanvasGroup>();
 
             var canvas = Inactive("UI");
             Inactive("UIParticleCamera", canvas.transform).AddComponent<Camera>();
@@ -109,10 +112,17 @@ namespace Host
             uiRoot.rttLabel = Child<Text>(panels, "RttLabel");
 
             uiRoot.MainPage = Page<UIMainPage>(root.transform, "MainPage");
+            var currencyBar = new GameObject("CurrencyBar", typeof(RectTransform));
+            currencyBar.SetActive(false);
+            Wire(currencyBar.AddComponent<UICurrencyBar>(), 1);
+            uiRoot.MainPage.currencyBarPrefab = currencyBar;
+            Wire(uiRoot.MainPage, 1);
             Wire(uiRoot, 1);
 
-            managers.SetActive(true);
+            Inactive("BallReferee", managers.transform).tag = "BallReferee";
+
             canvas.SetActive(true);
+            managers.SetActive(true);
         }
 
         static readonly Dictionary<string, System.Type> PanelTypes = new Dictionary<string, System.Type>

@@ -235,6 +235,7 @@ public partial class ConfigurationManager : MonoBehaviour
 		ParseBallPropertiesList();
 		ParseCustomItemsModifiers();
 		ParseCustomizationList();
+		CustomizationDownloadsManager.Get().LoadRequest(customizationAssetBundlePackNames);
 		ParseSkills();
 		ParseBagsList();
 		ParseCredits();
