@@ -116,7 +116,9 @@ namespace Host
             currencyBar.SetActive(false);
             Wire(currencyBar.AddComponent<UICurrencyBar>(), 1);
             uiRoot.MainPage.currencyBarPrefab = currencyBar;
+            uiRoot.MainPage.specialEventBadge = Child<UISpecialEventBadge>(uiRoot.MainPage.transform, "SpecialEventBadge");
             Wire(uiRoot.MainPage, 1);
+            uiRoot.MainPage.timedBagsBar.slots = new UITimedBagItem[0];
             Wire(uiRoot, 1);
 
             Inactive("BallReferee", managers.transform).tag = "BallReferee";
