@@ -1,0 +1,83 @@
+using System.Collections.Generic;
+using System.IO;
+using soccer;
+using UnityEngine;
+using Xunit;
+
+// Meta jobs: career (8), achievements (14), leaderboards and weekly competition (16), special events (17), promotions (18).
+public class MetaTests
+{
+    public MetaTests() { HeadlessLoop.Reset(); }
+
+    static readonly string[] sheets = { "AISkillsGoalkeeper", "AISkillsStrikerFK", "AISkillsStrikerSR", "achievementsList", "bagsList", "ballsBonusList", "ballsList", "credits", "customItemsModifiers", "customizationBadgesList", "customizationBotConfig", "customizationItemGroup", "customizationItemTemplates", "customizationItemType", "customizationList", "dailySpin", "leaderboardsPrizesBonus", "leagues", "levelsList", "playerMatchesList", "playerMatchesListAdd", "pomProductsList", "pomRewards", "promoData", "promoExtraData", "purchasesExtraProducts", "purchasesList", "purchasesOtherList", "seasonalLeaderboardsCountries", "seasonalLeaderboardsPrizes", "shopSections", "skillsList", "specialPacks", "stadiumConfig", "stadiumSceneCareer", "targetsData", "tiersThreeAdd", "timedBagsList", "userRanks", "versionMatrixList", "videoAds", "wallsConfigurationList", "weatherCareer", "weatherFallbacks", "wheelItemsDistribution" };
+
+    // ConfigurationManager loads its cached file at Start, as after a download; sheets not given are empty.
+    static ConfigurationManager LoadConfiguration(string configuration)
+    {
+        foreach (string sheet in sheets)
+        {
+            if (!configuration.Contains("\"" + sheet + "\""))
+                configuration += ",\"" + sheet + "\":[]";
+        }
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "configuration.json"), "{\"version\":1,\"configuration\":{" + configuration + "}}");
+        var manager = new GameObject("ConfigurationManager").AddComponent<ConfigurationManager>();
+        HeadlessLoop.Frame();
+        Assert.True(manager.dataReady);
+        return manager;
+    }
+
+    static CareerStageData Stage(int id, int stars)
+    {
+        var stage = new CareerStageData { ID = id, numIdx = id };
+        for (int i = 0; i < stars; i++)
+            stage.StarsDataList.Add(new CareerManager.CareerStarsData(CareerManager.CareerStarsRewardType.score, i + 1));
+        return stage;
+    }
+
+    [Fact]
+    public void Career_stage_won_gives_stars_unlocks_the_next_stage_and_chapter_and_health_follows_the_server()
+    {
+        LoadConfiguration("\"general\":[{}]");
+        var career = new GameObject("CareerManager").AddComponent<CareerManager>();
+        var stages = new Dictionary<int, CareerStageData> { { 1, Stage(1, 3) }, { 2, Stage(2, 3) }, { 3, Stage(3, 3) } };
+        var chapter1 = new CareerChapterData { ID = 1 };
+        chapter1.stages.Add(stages[2]);
+        chapter1.stages.Add(stages[1]);
+        var chapter2 = new CareerChapterData { ID = 2, requiredStars = 5 };
+        chapter2.stages.Add(stages[3]);
+        career.Initialize(new Dictionary<int, CareerChapterData> { { 1, chapter1 }, { 2, chapter2 } }, stages, null, null);
+        career.OnConfigDataParsed();
+        Assert.Equal(6, chapter1.maxStars);
+        Assert.Equal(1, stages[2].stageIndexOfChapter);
+
+        var status = new career_status_data { lives = 5, max_lives = 5 };
+        career.SetupCareerStatus(status);
+        Assert.Equal(1, career.GetCurrentStageId());
+        Assert.False(stages[2].IsStageUnlocked());
+
+        career.WonAtStage(1, 2);
+        Assert.Equal(2, career.GetPlayerStars());
+        Assert.Equal(2, career.GetCurrentStageId());
+        Assert.True(stages[2].IsStagePlayable());
+        career.WonAtStage(1, 3);
+        Assert.Equal(3, career.GetPlayerStars());
+        Assert.True(stages[1].IsCompleted());
+        Assert.False(career.IsStagePlayable(1));
+
+        career.WonAtStage(2, 1);
+        Assert.Equal(2, career.GetCurrentStageId());
+        Assert.False(career.IsChapterUnlocked(2));
+        career.WonAtStage(2, 2);
+        Assert.True(career.IsChapterUnlocked(2));
+
+        status.lives = 4;
+        status.secs_to_next_free_life = 600;
+        status.stages.Add(new career_stage { id = 1, status = 3 });
+        status.stages.Add(new career_stage { id = 2, status = 2 });
+        career.SetupCareerStatus(status);
+        Assert.Equal(4, career.Health);
+        Assert.Equal(3, career.GetCurrentStageId());
+        Assert.Equal(2, career.GetCurrentChapterID());
+        Assert.True(career.NextFreeLifeRemainingTime() > 0);
+    }
+}
