@@ -26,6 +26,18 @@ public class MetaTests
         return manager;
     }
 
+    // A configuration row: each cell holds its value under "_value".
+    static string Row(params object[] cells)
+    {
+        var row = new List<string>();
+        for (int i = 0; i < cells.Length; i += 2)
+        {
+            object value = cells[i + 1];
+            row.Add("\"" + cells[i] + "\":{\"_value\":" + (value is string ? "\"" + value + "\"" : value is bool ? value.ToString().ToLower() : System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture)) + "}");
+        }
+        return "{" + string.Join(",", row) + "}";
+    }
+
     static CareerStageData Stage(int id, int stars)
     {
         var stage = new CareerStageData { ID = id, numIdx = id };
@@ -79,5 +91,42 @@ public class MetaTests
         Assert.Equal(3, career.GetCurrentStageId());
         Assert.Equal(2, career.GetCurrentChapterID());
         Assert.True(career.NextFreeLifeRemainingTime() > 0);
+    }
+
+    [Fact]
+    public void Achievement_counts_match_events_unlocks_its_levels_and_pays_on_collect()
+    {
+        LoadConfiguration("\"achievementsList\":[" + Row("id", 7, "idAndroid", "none", "actionType", "match_end", "actionData", "CHECK(lVAR(isInCareer)) UPDATE(lVAR(score))", "titleTag", "ACHI_GOALS", "descriptionTag", "ACHI_GOALS_DESC", "levelIds", "101,102", "levelObjectives", "3,5", "prizes", "10,2", "prizeTypes", "coins,cash", "sortingOrder", 1) + "]");
+        PlayerData.Instance.userData = new PlayerData.UserData { id = "meta-achievements-" + System.Guid.NewGuid() };
+        AchievementsManager.completedAchiesLevels = null;
+        AchievementsManager.achiLevelsToCollect = null;
+        var manager = new GameObject("AchievementsManager").AddComponent<AchievementsManager>();
+        HeadlessLoop.Frame();
+        manager.Initialize();
+        Achievement achievement = manager.GetAchievementsListCopy()[0];
+        var unlocked = new List<int>();
+        manager.OnAchievementLeveledUp += (sender, e) => unlocked.Add(e.level);
+
+        manager.AchievementEvent<match_end>(new Dictionary<string, object> { { "isInCareer", false }, { "score", 4 } });
+        Assert.Equal(0, achievement.LocalStep);
+        manager.AchievementEvent<match_end>(new Dictionary<string, object> { { "isInCareer", true }, { "score", 2 } });
+        Assert.False(achievement.IsCompleted);
+        manager.AchievementEvent<match_end>(new Dictionary<string, object> { { "isInCareer", true }, { "score", 2 } });
+        Assert.Equal(4, achievement.LocalStep);
+        Assert.Equal(new List<int> { 0 }, unlocked);
+        Assert.Equal(1, manager.GetCollectableAchievementsCount());
+        Assert.Contains("101", AchievementsManager.achiLevelsToCollect);
+
+        achievement.ManageCollect();
+        Assert.Equal(10ul, PlayerData.Instance.userData.softCurrency);
+        Assert.Equal(0, manager.GetCollectableAchievementsCount());
+        achievement.ManageCollect();
+        Assert.Equal(10ul, PlayerData.Instance.userData.softCurrency);
+
+        manager.AchievementEvent<match_end>(new Dictionary<string, object> { { "isInCareer", true }, { "score", 1 } });
+        Assert.Equal(new List<int> { 0, 1 }, unlocked);
+        achievement.ManageCollect();
+        Assert.Equal(2ul, PlayerData.Instance.userData.hardCurrency);
+        Assert.Equal(1, manager.GetCompletedAchievementsCount());
     }
 }
