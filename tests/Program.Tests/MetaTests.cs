@@ -129,4 +129,38 @@ public class MetaTests
         Assert.Equal(2ul, PlayerData.Instance.userData.hardCurrency);
         Assert.Equal(1, manager.GetCompletedAchievementsCount());
     }
+
+    [Fact]
+    public void Weekly_competition_ranks_countries_finds_the_users_country_and_its_contributors_and_keeps_the_reward()
+    {
+        var wcl = new GameObject("WclManager").AddComponent<WclManager>();
+        HeadlessLoop.Frame();
+        int scored = 0, updates = 0;
+        wcl.OnUserScoredPoints += points => scored++;
+        wcl.OnLeaderboardUpdate += () => updates++;
+        var response = new seasonal_leaderboard_response { user_leaderboard = new leaderboard_country_entry { country_code = "ES", winnings = 40 } };
+        response.country_leaderboard.Add(new leaderboard_country_entry { country_code = "ES", rank = 2, winnings = 500 });
+        response.country_leaderboard.Add(new leaderboard_country_entry { country_code = "UK", rank = 1, winnings = 900 });
+
+        wcl.OnLeaderboardReceived(response);
+        Assert.Equal("UK", wcl.GetLeadearboardCountryAt(0).country_code);
+        Assert.Null(wcl.GetLeadearboardCountryAt(2));
+        Assert.Equal(2u, wcl.userCountry.rank);
+        Assert.Equal(1, scored);
+        wcl.OnLeaderboardReceived(response);
+        Assert.Equal(1, scored);
+        Assert.Equal(2, updates);
+
+        var contributors = new seasonal_leaderboard_country_result { country_code = "ES" };
+        contributors.top_contributors.Add(new leaderboard_entry { user_id = "b", rank = 3 });
+        contributors.top_contributors.Add(new leaderboard_entry { user_id = "a", rank = 1 });
+        wcl.OnCountryLeaderboardReceived(contributors);
+        Assert.Equal("a", wcl.GetTopContributorAt(0).user_id);
+        Assert.Null(wcl.GetTopContributorAt(2));
+
+        Assert.Equal(0, wcl.GetRewardPrize());
+        wcl.OnRewardReceived(new seasonal_leaderboard_result { award = new leaderboard_award { type = leaderboard_award.result_type.CASH, amount = 25 } });
+        Assert.Equal(25, wcl.GetRewardPrize());
+        Assert.True(wcl.GetRewardIsCash());
+    }
 }
