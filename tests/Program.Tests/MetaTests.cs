@@ -38,6 +38,11 @@ public class MetaTests
         return "{" + string.Join(",", row) + "}";
     }
 
+    static object Call(object target, string method, params object[] args)
+    {
+        return target.GetType().GetMethod(method).Invoke(target, args);
+    }
+
     static CareerStageData Stage(int id, int stars)
     {
         var stage = new CareerStageData { ID = id, numIdx = id };
@@ -162,5 +167,44 @@ public class MetaTests
         wcl.OnRewardReceived(new seasonal_leaderboard_result { award = new leaderboard_award { type = leaderboard_award.result_type.CASH, amount = 25 } });
         Assert.Equal(25, wcl.GetRewardPrize());
         Assert.True(wcl.GetRewardIsCash());
+    }
+
+    [Fact]
+    public void Cup_event_is_entered_progresses_by_stages_and_its_prizes_follow_the_collected_counters()
+    {
+        PlayerData.Instance.userData = new PlayerData.UserData { id = "meta-cup-" + System.Guid.NewGuid(), level = 4 };
+        new GameObject("SpecialEventsDownloadsManager").AddComponent<SpecialEventsDownloadsManager>();
+        new GameObject("SoccerAnalyticsEvents").AddComponent<SoccerAnalyticsEvents>();
+        // SpecialEventsManager is internal to the game's assembly: reached by name, its public members called as the server updates call them.
+        Component events = new GameObject("SpecialEventsManager").AddComponent(typeof(ConfigurationManager).Assembly.GetType("SpecialEventsManager"));
+        LoadConfiguration("\"cupEventsList\":[" + Row("id", 5, "nameId", "cup_summer", "cupTypeName", "classic", "cupVariantName", "gold", "myCupItemId", 900, "numberOfLifes", 3) + "]"
+            + ",\"cupEventsStagesList\":[" + Row("id", 53, "chapterId", 5, "position", 2, "cup", "gold", "rewardId", "final") + "," + Row("id", 51, "chapterId", 5, "position", 0) + "," + Row("id", 52, "chapterId", 5, "position", 1, "cup", "silver", "rewardId", "half") + "]"
+            + ",\"cupEventsCupTypes\":[" + Row("cupTypeName", "classic", "cupVariantName", "gold") + "]"
+            + ",\"cupEventsLoopPrizes\":[" + Row("rewardId", "half", "prizeId", "p_half", "coins", 100, "toAttempt", 0) + "," + Row("rewardId", "half", "prizeId", "p_half_again", "coins", 20, "fromAttempt", 1)
+            + "," + Row("rewardId", "final", "prizeId", "p_final", "premiumCards", 2) + "]");
+        var cupEvent = (SpecialEventDescription)Call(events, "GetEvent", 5);
+        Assert.Equal(new List<int> { 51, 52, 53 }, cupEvent.stages.ConvertAll(stage => stage.stageId));
+        Assert.Same(cupEvent, Call(events, "GetEventFromCupItemId", 900));
+
+        var counters = new List<int> { 0, 0 };
+        Call(events, "SetActiveEvent", 5, false, 51, 3u, -1f, -1f, 3600f, 3600f, 3600f, 7200f, true, new List<int>(), 0, 0, 0, 0, 0, counters, 0);
+        var cup = (ActiveEventState)Call(events, "GetActiveEvent", false);
+        Assert.True(cup.IsInOngoingState());
+        Assert.False(cup.IsPlaying());
+        Assert.Equal(1, Call(events, "GetEventSeen", 5));
+
+        Call(events, "UpdateActiveEvent", true, 51, 3u, -1f, -1f, 3600f, 3600f, 3600f, 7200f, false, new List<int>(), 0, 0, 51, 51, 1, counters, 0);
+        Call(events, "UpdateActiveEvent", true, 52, 3u, -1f, -1f, 3600f, 3600f, 3600f, 7200f, false, new List<int>(), 0, 0, 52, 51, 1, counters, 0);
+        Assert.True(cup.ShouldShowProgress());
+        Assert.True(cup.ShouldReceiveCup(1));
+        Assert.Equal(100, cup.GetRewards(1)[0].quantity);
+        Assert.Equal(2, cup.GetRewards(2).FindAll(reward => reward.type == SpecialEventReward.Type.Premium).Count);
+        Assert.False(cup.StageHasAnyPrize(0));
+
+        Call(events, "UpdateActiveEvent", true, 52, 2u, -1f, -1f, 3600f, 3600f, 3600f, 7200f, false, new List<int>(), 0, 0, 52, 52, 2, new List<int> { 1, 0 }, 0);
+        Assert.Equal(2u, cup.currentProgress.lifesRemaining);
+        Assert.False(cup.ShouldReceiveCup(1));
+        Assert.Equal(20, cup.GetRewards(1)[0].quantity);
+        Assert.False(cup.IsCompleted());
     }
 }
