@@ -12,7 +12,7 @@ public class MetaTests
     static readonly string[] sheets = { "AISkillsGoalkeeper", "AISkillsStrikerFK", "AISkillsStrikerSR", "achievementsList", "bagsList", "ballsBonusList", "ballsList", "credits", "customItemsModifiers", "customizationBadgesList", "customizationBotConfig", "customizationItemGroup", "customizationItemTemplates", "customizationItemType", "customizationList", "dailySpin", "leaderboardsPrizesBonus", "leagues", "levelsList", "playerMatchesList", "playerMatchesListAdd", "pomProductsList", "pomRewards", "promoData", "promoExtraData", "purchasesExtraProducts", "purchasesList", "purchasesOtherList", "seasonalLeaderboardsCountries", "seasonalLeaderboardsPrizes", "shopSections", "skillsList", "specialPacks", "stadiumConfig", "stadiumSceneCareer", "targetsData", "tiersThreeAdd", "timedBagsList", "userRanks", "versionMatrixList", "videoAds", "wallsConfigurationList", "weatherCareer", "weatherFallbacks", "wheelItemsDistribution" };
 
     // ConfigurationManager loads its cached file at Start, as after a download; sheets not given are empty.
-    static ConfigurationManager LoadConfiguration(string configuration)
+    static ConfigurationManager LoadConfiguration(string configuration, System.Action<ConfigurationManager> scene = null)
     {
         foreach (string sheet in sheets)
         {
@@ -21,6 +21,8 @@ public class MetaTests
         }
         File.WriteAllText(Path.Combine(Application.persistentDataPath, "configuration.json"), "{\"version\":1,\"configuration\":{" + configuration + "}}");
         var manager = new GameObject("ConfigurationManager").AddComponent<ConfigurationManager>();
+        if (scene != null)
+            scene(manager);
         HeadlessLoop.Frame();
         Assert.True(manager.dataReady);
         return manager;
@@ -33,7 +35,7 @@ public class MetaTests
         for (int i = 0; i < cells.Length; i += 2)
         {
             object value = cells[i + 1];
-            row.Add("\"" + cells[i] + "\":{\"_value\":" + (value is string ? "\"" + value + "\"" : value is bool ? value.ToString().ToLower() : System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture)) + "}");
+            row.Add("\"" + cells[i] + "\":{\"_value\":" + (value is string ? "\"" + value + "\"" : System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture)) + "}");
         }
         return "{" + string.Join(",", row) + "}";
     }
@@ -206,5 +208,52 @@ public class MetaTests
         Assert.False(cup.ShouldReceiveCup(1));
         Assert.Equal(20, cup.GetRewards(1)[0].quantity);
         Assert.False(cup.IsCompleted());
+    }
+
+    [Fact]
+    public void Promo_events_start_promos_and_the_pom_promo_ends_the_tier_promos_and_counts_the_owned_items()
+    {
+        PlayerData.Instance.userData = new PlayerData.UserData { id = "meta-promo-" + System.Guid.NewGuid() };
+        var promotions = new GameObject("Promotions");
+        promotions.AddComponent<SoccerPromotions>();
+        promotions.AddComponent<SoccerPom>();
+        promotions.AddComponent<SoccerTierPromotions>();
+        promotions.AddComponent<SoccerStoreChanges>();
+        var badges = promotions.AddComponent<UIPromoSmallBadgeStateManager>();
+        LoadConfiguration("\"promoExtraData\":[" + Row("promoId", "pom_gold", "isPomPromo", "true") + "," + Row("promoId", "tier_sale") + "]"
+            + ",\"pomRewards\":[" + Row("promoId", "pom_gold", "rewardProductId", 7001, "promoBagCardsCount", 5, "promoBagCategory", "gold") + "]"
+            + ",\"pomProductsList\":[" + Row("promoId", "pom_gold", "productId", 7101, "productNeededQuantity", 2, "valueMultiplier", 1) + "," + Row("promoId", "pom_gold", "productId", 7102, "productNeededQuantity", 1, "valueMultiplier", 3) + "]",
+            configuration => configuration.mcPromoSystems = new List<ConfigurationManager.PromoSystemData>
+            {
+                new ConfigurationManager.PromoSystemData { PromoSystemID = "Shop", LatestDataString = "{\"promos\":[{\"id\":\"tier_sale\",\"startEvent\":\"TIER_SALE_START_EVENT\",\"endEvent\":\"KILL_ALL_TIER_PROMOS\",\"timer\":true,\"duration\":600,\"replacements\":{\"coins_pack\":\"coins_pack_sale\"}}]}" },
+                new ConfigurationManager.PromoSystemData { PromoSystemID = "Pom", LatestDataString = "{\"promos\":[{\"id\":\"pom_gold\",\"startEvent\":\"POM_GOLD_START_EVENT\",\"endEvent\":\"POM_GOLD_KILL_EVENT\",\"actions\":[{\"type\":\"in_app_purchase\",\"parameter\":\"pom_item_a\"},{\"type\":\"in_app_purchase\",\"parameter\":\"pom_item_b\"}]}]}" },
+            });
+        HeadlessLoop.Frame();
+
+        SoccerPromotions.Instance.TriggerPromotionEvent("TIER_SALE_START_EVENT");
+        Assert.Equal("coins_pack_sale", SoccerStoreChanges.Instance.GetReplacementForProduct("coins_pack"));
+        Assert.True(SoccerPromotions.Instance.GetBadgeRemainingTimeForPromo("tier_sale") > 590f);
+        Assert.True(badges.IsBubbleNewDealVisible());
+        Assert.Equal(1, SoccerPromotions.Instance.GetCountOfVisiblePromos());
+
+        SoccerPromotions.Instance.TriggerPromotionEvent("POM_GOLD_START_EVENT");
+        Assert.Equal(new List<string> { "pom_gold" }, SoccerPromotions.Instance.GetAllActivePromoIds());
+        Assert.True(string.IsNullOrEmpty(SoccerStoreChanges.Instance.GetReplacementForProduct("coins_pack")));
+        Assert.Equal("pom_gold", SoccerPom.Instance.GetActivePromoId());
+        Assert.Equal(2, SoccerPom.Instance.GetNumAvailablePromoItems());
+        Assert.Equal("pom_item_b", SoccerPom.Instance.GetPurchaseProductId(1));
+        Assert.Equal(2, SoccerPom.Instance.GetNumRequiredItems(0));
+
+        PlayerData.Instance.UpdateProduct("7101", soccer.user_info_update.type_enum.PRODUCT, 2);
+        Assert.False(SoccerPom.Instance.IsElegibleForFinalPrize());
+        PlayerData.Instance.UpdateProduct("7102", soccer.user_info_update.type_enum.PRODUCT, 1);
+        Assert.True(SoccerPom.Instance.IsElegibleForFinalPrize());
+        PlayerData.Instance.UpdateProduct("7001", soccer.user_info_update.type_enum.PRODUCT, 1);
+        Assert.True(SoccerPom.Instance.HasBeenUnlocked());
+        Assert.False(SoccerPom.Instance.IsElegibleForFinalPrize());
+
+        SoccerPromotions.Instance.TriggerPromotionEvent("POM_GOLD_KILL_EVENT");
+        Assert.False(SoccerPom.Instance.ExistsActivePromo);
+        Assert.Equal(0, SoccerPromotions.Instance.GetCountOfVisiblePromos());
     }
 }
