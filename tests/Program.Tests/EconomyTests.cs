@@ -49,11 +49,105 @@ public class EconomyTests
     static void MakeManagers()
     {
         Make<TimeManager>();
-        Make<GameplayManager>();
         Make<BallsManager>();
         Make<AchievementsManager>();
         Make<UIManager>();
         Make<SkillsManager>();
+    }
+
+    // The UI root as the main scene nests it (its cameras beside it), and the language file's texts.
+    static UIRoot MakeUIRoot()
+    {
+        new GameObject("UI3DCamera", typeof(Camera)).transform.SetParent(UIManager.Instance.transform);
+        var canvas = new GameObject("Canvas");
+        new GameObject("UIParticleCamera", typeof(Camera)).transform.SetParent(canvas.transform);
+        var rootGo = new GameObject("UIRoot");
+        rootGo.transform.SetParent(canvas.transform);
+        var ratioAdapter = new GameObject("RatioAdapter");
+        ratioAdapter.transform.SetParent(rootGo.transform);
+        new GameObject("AlphaBG").transform.SetParent(ratioAdapter.transform);
+        var root = rootGo.AddComponent<UIRoot>();
+        root.acquisitionFeedbackGo = new GameObject("AcquisitionFeedback");
+        root.acquisitionFeedbackGo.SetActive(false);
+        root.waitingPanelGo = new GameObject("WaitingPanel");
+        root.waitingPanelGo.AddComponent<UIWaitingPanel>().tfFeedback = new GameObject("Feedback").AddComponent<UnityEngine.UI.Text>();
+        root.waitingPanelGo.SetActive(false);
+
+        var localizationGo = new GameObject("LocalizationManager");
+        localizationGo.SetActive(false);
+        localizationGo.AddComponent<LocalizationManager>().localizationFile = new TextAsset("<strings><lang id=\"en\"><purchase_completed_title>Purchase completed</purchase_completed_title></lang></strings>");
+        localizationGo.SetActive(true);
+        return root;
+    }
+
+    static ServerConnection MakeServerConnection()
+    {
+        var go = new GameObject("ServerConnection");
+        go.SetActive(false);
+        var connection = go.AddComponent<ServerConnection>();
+        connection.serverDataList = System.Enum.GetValues(typeof(ServerData.ServerCategory)).Cast<ServerData.ServerCategory>()
+            .Select(category => new ServerData { category = category, url = "127.0.0.1", server_port = 1,
+                defaultForSet1 = category == ServerData.ServerCategory.Local ? BuildConfigurationPredefinedSet.DEVELOPMENT : BuildConfigurationPredefinedSet.NONE,
+                defaultForSet2 = category == ServerData.ServerCategory.Local ? BuildConfigurationPredefinedSet.LIVE : BuildConfigurationPredefinedSet.NONE }).ToList();
+        go.SetActive(true);
+        return connection;
+    }
+
+    // The in-app manager once the configuration is parsed and the session state came: the store's products loaded.
+    static SoccerInApps MakeInApps()
+    {
+        LoadConfiguration(new Dictionary<string, object[]>
+        {
+            ["purchasesList"] = new object[] { Row("id", "cash_pack_5", "amount", 100, "currency", "matrix", "price", 199, "productId", 3005, "productType", "cash", "purchaseType", "inapp_purchase", "promotionType", "none", "shopSection", "cash", "previousAmount", "none", "previousPrice", "none", "freePercentage", "none") },
+        });
+        MakeManagers();
+        MakeServerConnection();
+        Make<SoccerPromotions>();
+        Make<SoccerAnalyticsEvents>();
+        Make<SoccerPom>();
+        MakeUIRoot();
+        var inApps = Make<SoccerInApps>();
+        inApps.OnConfigDataParsed();
+        inApps.OnSessionStateReceived();
+        Assert.True(inApps.IsProductAvailable("cash_pack_5"));
+        return inApps;
+    }
+
+    [Fact]
+    public void In_app_purchase_that_the_store_leaves_unpaid_does_not_complete()
+    {
+        SoccerInApps inApps = MakeInApps();
+        PlayerData.Instance.userData.hardCurrency = 7;
+
+        inApps.PurchaseProduct("cash_pack_5");
+
+        Assert.False(inApps.PurchaseIsInProgress);
+        Assert.False(inApps.UserIsPurchaser);
+        Assert.Equal(7UL, PlayerData.Instance.userData.hardCurrency);
+    }
+
+    [Fact]
+    public void In_app_purchase_marked_paid_goes_to_the_server_validator_and_its_answer_fills_the_wallet()
+    {
+        SoccerInApps inApps = MakeInApps();
+        PlayerData.Instance.userData.hardCurrency = 7;
+        JalneLio.Store.MitStoreImplementation.MarkPaid(PluginsUtils.GetBundleIdentifier() + ".cash_pack_5");
+
+        inApps.PurchaseProduct("cash_pack_5");
+        Assert.True(inApps.PurchaseIsInProgress);
+        Assert.True(UIRoot.Instance.waitingPanelGo.activeSelf);
+
+        ServerConnection.Instance.ReceiveValidateTransactionResult(new soccer.validate_transaction_result
+        {
+            result = soccer.validate_transaction_result.result_enum.OK,
+            purchase_id = "cash_pack_5",
+            product_updates = { new soccer.user_info_update { type = soccer.user_info_update.type_enum.ws, delta_amount = 100, final_amount = 107 } },
+        });
+        Assert.False(inApps.PurchaseIsInProgress);
+        Assert.False(UIRoot.Instance.waitingPanelGo.activeSelf);
+        Assert.True(inApps.UserIsPurchaser);
+        Assert.Equal(107UL, PlayerData.Instance.userData.hardCurrency);
+        Assert.True(UIRoot.Instance.acquisitionFeedbackGo.activeSelf);
     }
 
     static Dictionary<string, object> Row(params object[] cells)
@@ -74,6 +168,7 @@ public class EconomyTests
                 "maxValuePerLevel", "2,5,9", "icon", type, "title", type, "desc", type, "skillColor", "255,0,0")).ToArray(),
         });
         MakeManagers();
+        Make<GameplayManager>(); // without the match stage: its Awake stops at the missing stage objects, the skills read its state only with a ball equipped
         SkillsManager skills = SkillsManager.Instance;
         skills.Initialize(ConfigurationManager.Instance.getSkillList());
         PlayerData.Instance.userData.softCurrency = 150;
