@@ -17,6 +17,7 @@ public class EconomyTests
         "customizationBadgesList", "customizationBotConfig", "skillsList", "bagsList", "timedBagsList", "videoAds", "achievementsList",
         "targetsData", "AISkillsStrikerSR", "AISkillsStrikerFK", "AISkillsGoalkeeper", "specialPacks", "cupEventsLoopPrizes",
         "weatherFallbacks", "seasonalLeaderboardsCountries", "seasonalLeaderboardsPrizes", "levelsList", "userRanks", "leagues",
+        "cupEventsList", "cupEventsStagesList", "cupEventsCupTypes",
     };
 
     public EconomyTests()
@@ -53,6 +54,8 @@ public class EconomyTests
         Make<AchievementsManager>();
         Make<UIManager>();
         Make<SkillsManager>();
+        Make<SpecialEventsDownloadsManager>();
+        new GameObject("SpecialEventsManager").AddComponent(typeof(ConfigurationManager).Assembly.GetType("SpecialEventsManager")); // internal to the game
     }
 
     // The UI root as the main scene nests it (its cameras beside it), and the language file's texts.
@@ -67,6 +70,7 @@ public class EconomyTests
         ratioAdapter.transform.SetParent(rootGo.transform);
         new GameObject("AlphaBG").transform.SetParent(ratioAdapter.transform);
         var root = rootGo.AddComponent<UIRoot>();
+        root.enabled = false; // its panels are the main scene's: the frame loop ticks the managers under test only
         root.acquisitionFeedbackGo = new GameObject("AcquisitionFeedback");
         root.acquisitionFeedbackGo.SetActive(false);
         root.waitingPanelGo = new GameObject("WaitingPanel");
@@ -80,6 +84,15 @@ public class EconomyTests
         return root;
     }
 
+    // A page under the UIManager, as the main scene nests them; the given kind stays inactive until the flow shows it.
+    static T MakePage<T>(string name, bool active = false) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(active);
+        go.transform.SetParent(UIManager.Instance.transform);
+        return go.AddComponent<T>();
+    }
+
     static ServerConnection MakeServerConnection()
     {
         var go = new GameObject("ServerConnection");
@@ -90,6 +103,7 @@ public class EconomyTests
                 defaultForSet1 = category == ServerData.ServerCategory.Local ? BuildConfigurationPredefinedSet.DEVELOPMENT : BuildConfigurationPredefinedSet.NONE,
                 defaultForSet2 = category == ServerData.ServerCategory.Local ? BuildConfigurationPredefinedSet.LIVE : BuildConfigurationPredefinedSet.NONE }).ToList();
         go.SetActive(true);
+        connection.enabled = false; // offline: no network thread, no RTT display
         return connection;
     }
 
@@ -148,6 +162,56 @@ public class EconomyTests
         Assert.True(inApps.UserIsPurchaser);
         Assert.Equal(107UL, PlayerData.Instance.userData.hardCurrency);
         Assert.True(UIRoot.Instance.acquisitionFeedbackGo.activeSelf);
+    }
+
+    [Fact]
+    public void Timed_bag_in_a_slot_starts_on_the_server_answer_counts_down_on_the_frame_loop_and_opens_with_its_prizes()
+    {
+        LoadConfiguration(new Dictionary<string, object[]>
+        {
+            ["purchasesList"] = new object[] { Row("id", "coins_prize", "amount", 0, "currency", "coins", "price", 0, "productId", 1001, "productType", "type_coins", "purchaseType", "none", "promotionType", "none", "shopSection", "none", "previousAmount", "none", "previousPrice", "none", "freePercentage", "none") },
+            ["timedBagsList"] = new object[] { Row("id", 7, "itemsNumber", 3, "category", "timedCommon", "time", 3600, "priceType", "cash", "pricePerTime", 2, "timePerPrice", 60, "tierId", 1, "coinsPrizeDesc", "50", "cardsPrizeDesc", "3", "cashPrizeDesc", 0, "canGetPremium", "NO", "canGetVip", "NO") },
+        });
+        MakeManagers();
+        MakeServerConnection();
+        UIRoot root = MakeUIRoot();
+        MakePage<UIPage>("HubPage", true);
+        UIManager.Instance.GoToPage("HubPage");
+        root.MainPage = MakePage<UIMainPage>("MainPage");
+        root.RewardPage = MakePage<UIRewardPage>("RewardPage");
+        root.OpenBagMenu = MakePage<UIOpenBagPage>("OpenBagPage");
+        root.infoTimedBagPanel = new GameObject("InfoTimedBagPanel");
+        root.infoTimedBagPanel.SetActive(false);
+        var timedBags = Make<TimedBagManager>();
+        timedBags.Initialize();
+        PlayerData.Instance.userData.softCurrency = 10;
+
+        Assert.True(timedBags.AddBagInSlot(7)); // won in a match
+        TimedBag bag = timedBags.BagsSlots[0];
+        Assert.Equal(TimedBag.TimedBagState.collected, bag.state);
+        Assert.Equal(3600, bag.timeMax);
+        timedBags.SendStartTimedBag(bag);
+        timedBags.receivedStartTimedBagResponse(new soccer.start_timed_bag_for_slot_response
+        {
+            result = soccer.start_timed_bag_for_slot_response.result_enum.SUCCESS,
+            user_timed_bags = { new soccer.user_timed_bag { id = 7, slot = 1, seconds_remaining = 120, expiration_time = 120 } },
+        });
+        Assert.Equal(TimedBag.TimedBagState.waiting, bag.state);
+        Assert.True(timedBags.IsThereBagOpening());
+        Assert.Equal(4, timedBags.CurrentOpeningPrice()); // 120 s at 2 cash a minute
+
+        HeadlessLoop.Run(320, 0.25f);
+        Assert.Equal(TimedBag.TimedBagState.waiting, bag.state);
+        Assert.Equal(2, timedBags.CurrentOpeningPrice());
+        HeadlessLoop.Run(240, 0.25f);
+        Assert.Equal(TimedBag.TimedBagState.ready, bag.state);
+        Assert.True(timedBags.IsThereBagReady());
+
+        ServerConnection.Instance.ReceiveBagResponse(new soccer.bag_response { items_won = { new soccer.item_won { items_id = 1001, quantity = 50 } } });
+        Assert.Equal(60UL, PlayerData.Instance.userData.softCurrency);
+        timedBags.RemoveBagInSlot(bag);
+        Assert.True(timedBags.checkFreeSlots());
+        Assert.Equal(0, timedBags.FullSlotsNumber());
     }
 
     static Dictionary<string, object> Row(params object[] cells)
