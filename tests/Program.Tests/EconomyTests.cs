@@ -214,6 +214,33 @@ public class EconomyTests
         Assert.Equal(0, timedBags.FullSlotsNumber());
     }
 
+    [Fact]
+    public void Equipped_items_are_saved_and_read_back_on_the_next_start()
+    {
+        MakeManagers();
+        MakeServerConnection();
+        PlayerData.Instance.userData.id = "economy-user";
+        var holder = Make<soccer.PlayerCustomizationDataHolder>();
+        holder.ReadPlayerDataFromServer(new soccer.session_state
+        {
+            equipped_items = { new soccer.customization_info { slot_id = 1, equipped_items = "5000" }, new soccer.customization_info { slot_id = 2, equipped_items = "1,105,600" } },
+            back_writing = { new soccer.customization_info { slot_id = 2, equipped_items = "PLAYER,10" } },
+        });
+        Assert.Equal(new List<int> { 1, 105, 600 }, holder.GetDataList(2));
+
+        holder.SetDataList(2, new List<int> { 1, 106, 600 }, null); // the striker's handler took item 106
+        holder.SetWritingList(2, new List<string> { "ACE", "9" });
+        holder.SendPlayerDataToServer();
+
+        HeadlessLoop.Reset();
+        holder = Make<soccer.PlayerCustomizationDataHolder>();
+        Assert.False(holder.PlayerDataReady());
+        holder.ReadPlayerDataFromPrefs(false);
+        Assert.Equal(new List<int> { 5000 }, holder.GetDataList(1));
+        Assert.Equal(new List<int> { 1, 106, 600 }, holder.GetDataList(2));
+        Assert.Equal(new List<string> { "ACE", "9" }, holder.GetWritingList(2));
+    }
+
     static Dictionary<string, object> Row(params object[] cells)
     {
         var row = new Dictionary<string, object>();
