@@ -241,6 +241,72 @@ public class EconomyTests
         Assert.Equal(new List<string> { "ACE", "9" }, holder.GetWritingList(2));
     }
 
+    // The shop's common bag for 100 coins, and the pages the purchase moves between.
+    static void MakeShop()
+    {
+        LoadConfiguration(new Dictionary<string, object[]>
+        {
+            ["purchasesList"] = new object[] { Row("id", "bag_common", "amount", 1, "currency", "coins", "price", 100, "productId", 2001, "productType", "type_bag", "purchaseType", "soft_purchase", "promotionType", "none", "shopSection", "bags", "previousAmount", "none", "previousPrice", "none", "freePercentage", "none") },
+            ["bagsList"] = new object[] { Row("id", 2001, "tag", "bag_common", "itemsType", "common", "itemsNumber", 3) },
+        });
+        MakeManagers();
+        MakeServerConnection();
+        Make<DealsManager>();
+        Make<GameManager>();
+        MakePage<UIPage>("HubPage", true);
+        MakePage<UIPage>("OpenBagPage");
+        MakePage<UIPopup>("ShopScrollerPage");
+        UIManager.Instance.GoToPage("HubPage");
+    }
+
+    // The server's answer to PURCHASE_PRODUCT, handed to the handler the network thread's dispatch calls.
+    static void ReceivePurchaseProductResponse(soccer.purchase_product_result result)
+    {
+        typeof(ServerConnection).GetMethod("PurchaseProductResponse", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .Invoke(ServerConnection.Instance, new object[] { result });
+    }
+
+    [Fact]
+    public void Bag_bought_with_coins_takes_the_server_charge_and_goes_to_the_bag_opening()
+    {
+        MakeShop();
+        PlayerData.Instance.userData.softCurrency = 150;
+        int bagsBefore = PlayerData.Instance.GetProductInfo(2001) != null ? PlayerData.Instance.GetProductInfo(2001).quantity : 0;
+
+        GameManager.Instance.BuyBag(BagData.BagCategory.common);
+        Assert.Null(UIManager.Instance.FrontPopup);
+        ReceivePurchaseProductResponse(new soccer.purchase_product_result
+        {
+            purchase_id = "bag_common",
+            product_updates =
+            {
+                new soccer.user_info_update { type = soccer.user_info_update.type_enum.cs, delta_amount = -100, final_amount = 50 },
+                new soccer.user_info_update { type = soccer.user_info_update.type_enum.BAG, product_id = 2001, delta_amount = 1, final_amount = 1 },
+            },
+        });
+
+        Assert.Equal(50UL, PlayerData.Instance.userData.softCurrency);
+        Assert.Equal(bagsBefore + 1, PlayerData.Instance.GetProductInfo(2001).quantity);
+        Assert.Equal(BagData.BagCategory.common, UIShopPopup.SelectedBagCategory);
+        Assert.Equal("OpenBagPage", UIManager.Instance.ActivePageName);
+    }
+
+    [Fact]
+    public void Bag_that_costs_more_than_the_wallet_opens_the_shop_at_the_coins_and_an_unasked_answer_opens_nothing()
+    {
+        MakeShop();
+        PlayerData.Instance.userData.softCurrency = 99;
+
+        GameManager.Instance.BuyBag(BagData.BagCategory.common);
+        Assert.Equal("ShopScrollerPage", UIManager.Instance.FrontPopup.name);
+        Assert.Equal("Coins", UIShopScrollerPage.areaToBeShownAtStartup);
+        Assert.Equal(99UL, PlayerData.Instance.userData.softCurrency);
+
+        UIManager.Instance.PopPopup();
+        ReceivePurchaseProductResponse(new soccer.purchase_product_result { purchase_id = "bag_common" });
+        Assert.Equal("HubPage", UIManager.Instance.ActivePageName);
+    }
+
     static Dictionary<string, object> Row(params object[] cells)
     {
         var row = new Dictionary<string, object>();
