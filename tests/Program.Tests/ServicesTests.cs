@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using AssetBundles2;
+using SoccerNotification;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// Jobs 5, 19, 20, 21, 23, 24: the game's managers as the game joins them, against the service stand-ins and a file server on 127.0.0.1.
+public class ServicesTests
+{
+    public ServicesTests()
+    {
+        HeadlessLoop.Reset();
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "Program-services-" + Guid.NewGuid().ToString("N"));
+    }
+
+    sealed class FileServer : IDisposable
+    {
+        readonly HttpListener listener = new HttpListener();
+        public readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
+        public readonly string url;
+
+        public FileServer()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            url = "http://127.0.0.1:" + port + "/";
+            listener.Prefixes.Add(url);
+            listener.Start();
+            System.Threading.Tasks.Task.Run(Serve);
+        }
+
+        public void Put(string path, string text) { lock (files) files[path] = Encoding.UTF8.GetBytes(text); }
+
+        async System.Threading.Tasks.Task Serve()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = await listener.GetContextAsync(); } catch { return; }
+                byte[] body;
+                lock (files) files.TryGetValue(context.Request.Url.AbsolutePath, out body);
+                context.Response.StatusCode = body == null ? 404 : 200;
+                if (body != null) context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }
+        }
+
+        public void Dispose() { listener.Close(); }
+    }
+
+    static bool WaitFor(Func<bool> done)
+    {
+        for (int i = 0; i < 1000 && !done(); i++)
+        {
+            HeadlessLoop.Frame();
+            Thread.Sleep(5);
+        }
+        return done();
+    }
+
+    static ServerConnection NewServerConnection()
+    {
+        var go = new GameObject("ServerConnection");
+        go.SetActive(false);
+        var connection = go.AddComponent<ServerConnection>();
+        connection.serverDataList = new List<ServerData>();
+        foreach (ServerData.ServerCategory category in Enum.GetValues(typeof(ServerData.ServerCategory)))
+            connection.serverDataList.Add(new ServerData
+            {
+                category = category,
+                url = "127.0.0.1",
+                defaultForSet1 = category == ServerData.ServerCategory.Local ? BuildConfigurationPredefinedSet.DEVELOPMENT : BuildConfigurationPredefinedSet.NONE,
+                defaultForSet2 = category == ServerData.ServerCategory.Local ? BuildConfigurationPredefinedSet.LIVE : BuildConfigurationPredefinedSet.NONE
+            });
+        go.SetActive(true);
+        return connection;
+    }
+
+    static string ConfigurationJson(int version, string general, string valueMap)
+    {
+        string[] sheets = { "playerMatchesList", "purchasesOtherList", "purchasesList", "purchasesExtraProducts", "leaderboardsPrizesBonus",
+            "dailySpin", "wheelItemsDistribution", "ballsList", "ballsBonusList", "customItemsModifiers", "customizationList", "skillsList",
+            "bagsList", "achievementsList", "targetsData", "AISkillsStrikerSR", "AISkillsStrikerFK", "AISkillsGoalkeeper", "weatherCareer",
+            "wallsConfigurationList", "officialKitsOrdering" };
+        var json = new StringBuilder("{\"version\":" + version + ",\"valueMap\":" + valueMap + ",\"configuration\":{\"general\":[" + general + "]");
+        foreach (string sheet in sheets) json.Append(",\"" + sheet + "\":[]");
+        return json.Append("}}").ToString();
+    }
+
+    [Fact]
+    public void Remote_configuration_is_downloaded_through_the_build_configuration_url_parsed_applied_and_cached()
+    {
+        using var server = new FileServer();
+        server.Put("/config/latest.txt", "configuration_7.json\n");
+        server.Put("/config/configuration_7.json", ConfigurationJson(7, "{\"maxWaitingForMatching\":{\"_value\":45},\"botNameRandomMax\":{\"_key\":\"botNames\"}}", "{\"botNames\":12}"));
+        PlayerPrefs.SetInt("bcd_configuration_data_use_custom", 1);
+        PlayerPrefs.SetString("bcd_configuration_data_custom_data", server.url + "config");
+        NewServerConnection();
+        var configuration = new GameObject("ConfigurationManager").AddComponent<ConfigurationManager>();
+        HeadlessLoop.Frame();
+        configuration.CheckConfigurationFile();
+
+        Assert.True(WaitFor(() => configuration.GetUsedConfigurationVersion() == 7));
+        Assert.True(configuration.dataReady);
+        Assert.Equal(45f, configuration.GetMaxWaitingForMatching());
+        Assert.Equal(12, configuration.GetBotNameRandomMax());
+        Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "configuration.json")));
+    }
+
+    const string LanguageFile = "<translations><lang id=\"en\"><menu_play>Play</menu_play><menu_quit></menu_quit></lang><lang id=\"es\"><menu_play>Jugar</menu_play></lang></translations>";
+
+    static LocalizationManager NewLocalizationManager()
+    {
+        var go = new GameObject("LocalizationManager");
+        go.SetActive(false);
+        var localization = go.AddComponent<LocalizationManager>();
+        localization.localizationFile = new TextAsset(LanguageFile);
+        go.SetActive(true);
+        return localization;
+    }
+
+    [Fact]
+    public void Localization_loads_the_language_file_and_switches_language_keeping_the_choice()
+    {
+        new GameObject("GameManager").AddComponent<GameManager>();
+        PlayerPrefs.SetString("language", "en");
+        var localization = NewLocalizationManager();
+        Assert.Equal("Play", localization.GetLocaleString("menu_play"));
+
+        localization.ChangeLanguage("es");
+
+        Assert.Equal("Jugar", localization.GetLocaleString("menu_play"));
+        Assert.Equal("es", PlayerPrefs.GetString("language"));
+    }
+
+    [Fact]
+    public void Localization_falls_back_from_region_to_language_to_english_and_marks_missing_and_empty_strings()
+    {
+        PlayerPrefs.SetString("language", "es_MX");
+        var localization = NewLocalizationManager();
+        Assert.Equal("es-MX", localization.CurrentLangId);
+        Assert.Equal("Jugar", localization.GetLocaleString("menu_play"));
+
+        localization.CurrentLangId = "xx";
+        Assert.Equal("en", localization.CurrentLangId);
+        Assert.Equal("menu_quit (empty)", localization.GetLocaleString("menu_quit"));
+        Assert.Equal("no_such_tag", localization.GetLocaleString("no_such_tag"));
+    }
+
+    [Fact]
+    public void Rewarded_video_with_no_ad_to_show_gives_the_career_refill_panel_its_not_available_path()
+    {
+        new GameObject("SoccerAnalyticsEvents").AddComponent<SoccerAnalyticsEvents>();
+        var ads = new GameObject("SoccerVideoAds").AddComponent<SoccerVideoAds>();
+        var panel = new GameObject("UIVideoAdsCareerRefillPanel").AddComponent<UIVideoAdsCareerRefillPanel>();
+        panel.playButton = new GameObject("play");
+        panel.playButton.SetActive(false);
+        panel.continueButton = new GameObject("continue");
+        panel.tfDescr = new GameObject("description").AddComponent<Text>();
+        panel.tfDescr.gameObject.SetActive(false);
+        Assert.False(ads.VideoAdsFreeCoinsEnabled);
+
+        ads.PlayVideo(SoccerVideoAds.Placement.CareerLife);
+
+        Assert.False(ads.VideoIsPlaying);
+        Assert.True(panel.playButton.activeSelf);
+        Assert.True(panel.tfDescr.gameObject.activeSelf);
+        Assert.False(panel.continueButton.activeSelf);
+    }
+
+    [Fact]
+    public void Notices_queue_by_priority_and_each_shows_until_its_timeout()
+    {
+        new GameObject("GameAudioManager").AddComponent<GameAudioManager>();
+        var manager = new GameObject("NotificationsManager").AddComponent<NotificationsManager>();
+        var go = new GameObject("SpecialEventNotice");
+        go.SetActive(false);
+        var notice = go.AddComponent<UISpecialEventNotice>();
+        notice.titleText = new GameObject("title").AddComponent<LocalizedText>();
+        notice.descText = new GameObject("description").AddComponent<LocalizedText>();
+        notice.eventImage = new GameObject("image").AddComponent<Image>();
+        notice.Anim = go.AddComponent<Animation>();
+        manager.notificationPrefabs = new GameObject[5];
+        manager.notificationPrefabs[(int)NotificationType.SpecialEvent] = go;
+        HeadlessLoop.Frame();
+
+        manager.EnqueueNotification(new SpecialEventNotifData("first", "first_desc", null, 0, 1f));
+        manager.EnqueueNotification(new SpecialEventNotifData("later", "later_desc", null, 0, 1f));
+        manager.EnqueueNotification(new SpecialEventNotifData("urgent", "urgent_desc", null, 5, 1f));
+        Assert.True(go.activeSelf);
+        Assert.True(manager.IsShowingNotificationOfType(NotificationType.SpecialEvent));
+        Assert.Equal("first", ((SpecialEventNotifData)notice.CurrentData).titleId);
+
+        HeadlessLoop.Run(50, 0.02f);
+        Assert.Equal("first", ((SpecialEventNotifData)notice.CurrentData).titleId);
+        HeadlessLoop.Run(40, 0.02f);
+        Assert.Equal("urgent", ((SpecialEventNotifData)notice.CurrentData).titleId);
+        HeadlessLoop.Run(90, 0.02f);
+        Assert.Equal("later", ((SpecialEventNotifData)notice.CurrentData).titleId);
+        HeadlessLoop.Run(90, 0.02f);
+        Assert.False(go.activeSelf);
+        Assert.False(manager.IsShowingNotificationOfType(NotificationType.SpecialEvent));
+    }
+
+    static T NewTutorialState<T>(GameObject manager, int id, int steps) where T : TutorialState
+    {
+        var go = new GameObject(typeof(T).Name + id);
+        go.transform.SetParent(manager.transform);
+        var state = go.AddComponent<T>();
+        state.id = id;
+        state.steps = steps;
+        return state;
+    }
+
+    [Fact]
+    public void Tutorial_session_enters_its_state_steps_through_it_and_goes_on_to_the_next_state()
+    {
+        NewServerConnection();
+        var go = new GameObject("TutorialManager");
+        go.SetActive(false);
+        var tutorials = go.AddComponent<TutorialManager>();
+        tutorials.hardTutorialsIds = new List<int> { 0 };
+        tutorials.tutorialUIItems = new GameObject("TutorialUI");
+        tutorials.tutorialUIItems.SetActive(false);
+        tutorials.tutorialUIAnimations = tutorials.tutorialUIItems.AddComponent<Animator>();
+        var first = NewTutorialState<BeforeTimedBagsTutorial>(go, 0, 2);
+        first.autoStepWhenEntered = true;
+        first.autoNextStateWhenExited = true;
+        NewTutorialState<BeforeTimedBagsTutorial>(go, 1, 1);
+        go.SetActive(true);
+
+        tutorials.SessionStart(0, new List<int>());
+        Assert.True(tutorials.IsInState(0));
+        Assert.True(tutorials.IsInStep(0));
+        Assert.True(tutorials.IsInHardTutorial());
+        Assert.True(tutorials.tutorialUIItems.activeSelf);
+
+        tutorials.Step();
+        Assert.True(tutorials.IsInStep(1));
+        tutorials.Step();
+
+        Assert.True(tutorials.GetStateDone(0));
+        Assert.True(tutorials.IsInState(1));
+        Assert.False(tutorials.IsInHardTutorial());
+        Assert.True(tutorials.IsInTutorial());
+    }
+
+    [Fact]
+    public void Stadium_bundle_of_an_auto_download_tier_is_downloaded_into_the_cache_from_the_bundle_server()
+    {
+        using var server = new FileServer();
+        string platform = Utility.GetPlatformName();
+        server.Put("/bundles/gfx-1/" + platform + "/" + platform, "stadium_3\nstadium_4\n");
+        server.Put("/bundles/gfx-1/" + platform + "/stadium_3", "stadium three");
+        AssetBundleManager2.SetSourceAssetBundleURL(server.url + "bundles/gfx-1/");
+        var manifest = AssetBundleManager2.Initialize(DownloadsManager.kManifestName);
+        Assert.True(WaitFor(() => manifest.IsDone()));
+        var configuration = new GameObject("ConfigurationManager").AddComponent<ConfigurationManager>();
+        configuration.gameObject.SetActive(false);
+        configuration.tiersData = new Dictionary<int, TierData>
+        {
+            { 3, new TierData { id = 3, stageName = "Stadium_3", package = StagePackage.ExternalAutoDownloadAlways } },
+            { 4, new TierData { id = 4, stageName = "Stadium_4", package = StagePackage.Bundled } }
+        };
+        var downloads = new GameObject("DownloadsManager").AddComponent<DownloadsManager>();
+
+        downloads.StartDownloads();
+        int stageId;
+        var download = downloads.GetCurrentDownloadOperation(out stageId);
+
+        Assert.Equal(3, stageId);
+        Assert.True(WaitFor(() => download.IsDone()));
+        Assert.Equal(string.Empty, download.error);
+        Assert.True(downloads.IsDownloaded(3));
+        Assert.False(downloads.IsDownloaded(4));
+    }
+}
