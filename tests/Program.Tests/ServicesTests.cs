@@ -221,17 +221,24 @@ public class ServicesTests
         return state;
     }
 
-    [Fact]
-    public void Tutorial_session_enters_its_state_steps_through_it_and_goes_on_to_the_next_state()
+    static TutorialManager NewTutorialManager(params int[] hardTutorialsIds)
     {
         NewServerConnection();
         var go = new GameObject("TutorialManager");
         go.SetActive(false);
         var tutorials = go.AddComponent<TutorialManager>();
-        tutorials.hardTutorialsIds = new List<int> { 0 };
+        tutorials.hardTutorialsIds = new List<int>(hardTutorialsIds);
         tutorials.tutorialUIItems = new GameObject("TutorialUI");
         tutorials.tutorialUIItems.SetActive(false);
         tutorials.tutorialUIAnimations = tutorials.tutorialUIItems.AddComponent<Animator>();
+        return tutorials;
+    }
+
+    [Fact]
+    public void Tutorial_session_enters_its_state_steps_through_it_and_goes_on_to_the_next_state()
+    {
+        var tutorials = NewTutorialManager(0);
+        var go = tutorials.gameObject;
         var first = NewTutorialState<BeforeTimedBagsTutorial>(go, 0, 2);
         first.autoStepWhenEntered = true;
         first.autoNextStateWhenExited = true;
@@ -282,5 +289,73 @@ public class ServicesTests
         Assert.Equal(string.Empty, download.error);
         Assert.True(downloads.IsDownloaded(3));
         Assert.False(downloads.IsDownloaded(4));
+    }
+
+    [Fact]
+    public void Configuration_cached_on_the_device_is_applied_at_start_and_a_failed_download_keeps_it()
+    {
+        using var server = new FileServer();
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "configuration.json"), ConfigurationJson(4, "{\"maxWaitingForMatching\":{\"_value\":20}}", "{}"));
+        PlayerPrefs.SetInt("bcd_configuration_data_use_custom", 1);
+        PlayerPrefs.SetString("bcd_configuration_data_custom_data", server.url + "config");
+        NewServerConnection();
+        var configuration = new GameObject("ConfigurationManager").AddComponent<ConfigurationManager>();
+        HeadlessLoop.Frame();
+        Assert.True(configuration.dataReady);
+        Assert.Equal(4, configuration.GetUsedConfigurationVersion());
+
+        server.Put("/config/latest.txt", "configuration_5.json");
+        configuration.CheckConfigurationFile();
+        Assert.True(ConfigurationManager.IsUploadingConfig);
+        Assert.True(WaitFor(() => !ConfigurationManager.IsUploadingConfig));
+
+        Assert.Equal(4, configuration.GetUsedConfigurationVersion());
+        Assert.Equal(20f, configuration.GetMaxWaitingForMatching());
+        Assert.Contains("\"version\":4", File.ReadAllText(Path.Combine(Application.persistentDataPath, "configuration.json")));
+    }
+
+    [Fact]
+    public void Player_settings_are_kept_per_user()
+    {
+        string userId = PlayerData.Instance.userData.id;
+        try
+        {
+            var prefs = new GameObject("UserPlayerPrefsHandler").AddComponent<UserPlayerPrefsHandler>();
+            PlayerData.Instance.userData.id = "first";
+            prefs.SetLastTierId(GameManager.GameplayTypes.TargetRace, 5);
+            prefs.SetNewOfficialKitsIdShown(7);
+            Assert.Equal(5, prefs.GetLastTierId(GameManager.GameplayTypes.TargetRace));
+            Assert.False(prefs.IsOfficialKitNew(7));
+            Assert.True(prefs.IsOfficialKitNew(8));
+
+            PlayerData.Instance.userData.id = "second";
+            Assert.Equal(0, prefs.GetLastTierId(GameManager.GameplayTypes.TargetRace));
+            Assert.True(prefs.IsOfficialKitNew(7));
+        }
+        finally
+        {
+            PlayerData.Instance.userData.id = userId;
+        }
+    }
+
+    [Fact]
+    public void Tutorial_session_with_every_state_completed_does_not_start_and_ending_marks_all_states_done()
+    {
+        var tutorials = NewTutorialManager();
+        var go = tutorials.gameObject;
+        NewTutorialState<BeforeTimedBagsTutorial>(go, 0, 1);
+        NewTutorialState<BeforeTimedBagsTutorial>(go, 1, 1);
+        go.SetActive(true);
+
+        tutorials.SessionStart(1, new List<int> { 0, 1 });
+        Assert.False(tutorials.IsInTutorial());
+        Assert.Equal(-1, tutorials.GetTutorialStateId());
+
+        tutorials.SessionStart(1, new List<int> { 0 });
+        Assert.True(tutorials.IsInState(1));
+        Assert.False(tutorials.GoToNextState());
+
+        Assert.False(tutorials.IsInTutorial());
+        Assert.True(tutorials.GetStateDone(1));
     }
 }
