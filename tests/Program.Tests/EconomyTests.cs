@@ -1,0 +1,347 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Soccer;
+using UnityEngine;
+using Xunit;
+
+// Shop, bags, customization, skills and spin and win, through the game's managers on the frame loop.
+public class EconomyTests
+{
+    static readonly string[] Sheets =
+    {
+        "versionMatrixList", "purchasesOtherList", "purchasesList", "purchasesExtraProducts", "shopSections", "playerMatchesList",
+        "leaderboardsPrizesBonus", "promoData", "promoExtraData", "dailySpin", "wheelItemsDistribution", "ballsList", "ballsBonusList",
+        "customItemsModifiers", "customizationList", "customizationItemType", "customizationItemGroup", "customizationItemTemplates",
+        "customizationBadgesList", "customizationBotConfig", "skillsList", "bagsList", "timedBagsList", "videoAds", "achievementsList",
+        "targetsData", "AISkillsStrikerSR", "AISkillsStrikerFK", "AISkillsGoalkeeper", "specialPacks", "cupEventsLoopPrizes",
+        "weatherFallbacks", "seasonalLeaderboardsCountries", "seasonalLeaderboardsPrizes", "levelsList", "userRanks", "leagues",
+        "cupEventsList", "cupEventsStagesList", "cupEventsCupTypes",
+    };
+
+    public EconomyTests()
+    {
+        HeadlessLoop.Reset();
+        PlayerData.Instance.userData = new PlayerData.UserData();
+    }
+
+    // The configuration as the game's configuration file holds it: sheets of rows, each cell a {"_value": ...}.
+    static ConfigurationManager LoadConfiguration(Dictionary<string, object[]> sheets)
+    {
+        var json = new StringBuilder("{\"version\":1,\"configuration\":{");
+        json.Append(string.Join(",", Sheets.Union(sheets.Keys).Select(sheet => "\"" + sheet + "\":[" + string.Join(",",
+            (sheets.TryGetValue(sheet, out object[] rows) ? rows : new object[0]).Select(row => "{" + string.Join(",",
+                ((Dictionary<string, object>)row).Select(cell => "\"" + cell.Key + "\":{\"_value\":" + (cell.Value is string s ? "\"" + s + "\"" : cell.Value.ToString()) + "}")) + "}")) + "]")));
+        json.Append("}}");
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "configuration.json"), json.ToString());
+        var configuration = new GameObject("ConfigurationManager").AddComponent<ConfigurationManager>();
+        HeadlessLoop.Frame();
+        Assert.True(configuration.dataReady);
+        return configuration;
+    }
+
+    static T Make<T>() where T : Component
+    {
+        return new GameObject(typeof(T).Name).AddComponent<T>();
+    }
+
+    // The managers that the economy paths reach, each on its own object as the game's scenes hold them.
+    static void MakeManagers()
+    {
+        Make<TimeManager>();
+        Make<BallsManager>();
+        Make<AchievementsManager>();
+        Make<UIManager>();
+        Make<SkillsManager>();
+        Make<SpecialEventsDownloadsManager>();
+        new GameObject("SpecialEventsManager").AddComponent(typeof(ConfigurationManager).Assembly.GetType("SpecialEventsManager")); // internal to the game
+    }
+
+    // The UI root as the main scene nests it (its cameras beside it), and the language file's texts.
+    static UIRoot MakeUIRoot()
+    {
+        new GameObject("UI3DCamera", typeof(Camera)).transform.SetParent(UIManager.Instance.transform);
+        var canvas = new GameObject("Canvas");
+        new GameObject("UIParticleCamera", typeof(Camera)).transform.SetParent(canvas.transform);
+        var rootGo = new GameObject("UIRoot");
+        rootGo.transform.SetParent(canvas.transform);
+        var ratioAdapter = new GameObject("RatioAdapter");
+        ratioAdapter.transform.SetParent(rootGo.transform);
+        new GameObject("AlphaBG").transform.SetParent(ratioAdapter.transform);
+        var root = rootGo.AddComponent<UIRoot>();
+        root.enabled = false; // its panels are the main scene's: the frame loop ticks the managers under test only
+        root.acquisitionFeedbackGo = new GameObject("AcquisitionFeedback");
+        root.acquisitionFeedbackGo.SetActive(false);
+        root.waitingPanelGo = new GameObject("WaitingPanel");
+        root.waitingPanelGo.AddComponent<UIWaitingPanel>().tfFeedback = new GameObject("Feedback").AddComponent<UnityEngine.UI.Text>();
+        root.waitingPanelGo.SetActive(false);
+
+        var localizationGo = new GameObject("LocalizationManager");
+        localizationGo.SetActive(false);
+        localizationGo.AddComponent<LocalizationManager>().localizationFile = new TextAsset("<strings><lang id=\"en\"><purchase_completed_title>Purchase completed</purchase_completed_title></lang></strings>");
+        localizationGo.SetActive(true);
+        return root;
+    }
+
+    // A page under the UIManager, as the main scene nests them; the given kind stays inactive until the flow shows it.
+    static T MakePage<T>(string name, bool active = false) where T : Component
+    {
+        var go = new GameObject(name);
+        go.SetActive(active);
+        go.transform.SetParent(UIManager.Instance.transform);
+        return go.AddComponent<T>();
+    }
+
+    static ServerConnection MakeServerConnection()
+    {
+        var go = new GameObject("ServerConnection");
+        go.SetActive(false);
+        var connection = go.AddComponent<ServerConnection>();
+        connection.serverDataList = System.Enum.GetValues(typeof(ServerData.ServerCategory)).Cast<ServerData.ServerCategory>()
+            .Select(category => new ServerData { category = category, url = "127.0.0.1", server_port = 1,
+                defaultForSet1 = category == ServerData.ServerCategory.Local ? BuildConfigurationPredefinedSet.DEVELOPMENT : BuildConfigurationPredefinedSet.NONE,
+                defaultForSet2 = category == ServerData.ServerCategory.Local ? BuildConfigurationPredefinedSet.LIVE : BuildConfigurationPredefinedSet.NONE }).ToList();
+        go.SetActive(true);
+        connection.enabled = false; // offline: no network thread, no RTT display
+        return connection;
+    }
+
+    // The in-app manager once the configuration is parsed and the session state came: the store's products loaded.
+    static SoccerInApps MakeInApps()
+    {
+        LoadConfiguration(new Dictionary<string, object[]>
+        {
+            ["purchasesList"] = new object[] { Row("id", "cash_pack_5", "amount", 100, "currency", "matrix", "price", 199, "productId", 3005, "productType", "cash", "purchaseType", "inapp_purchase", "promotionType", "none", "shopSection", "cash", "previousAmount", "none", "previousPrice", "none", "freePercentage", "none") },
+        });
+        MakeManagers();
+        MakeServerConnection();
+        Make<SoccerPromotions>();
+        Make<SoccerAnalyticsEvents>();
+        Make<SoccerPom>();
+        MakeUIRoot();
+        var inApps = Make<SoccerInApps>();
+        inApps.OnConfigDataParsed();
+        inApps.OnSessionStateReceived();
+        Assert.True(inApps.IsProductAvailable("cash_pack_5"));
+        return inApps;
+    }
+
+    [Fact]
+    public void In_app_purchase_that_the_store_leaves_unpaid_does_not_complete()
+    {
+        SoccerInApps inApps = MakeInApps();
+        PlayerData.Instance.userData.hardCurrency = 7;
+
+        inApps.PurchaseProduct("cash_pack_5");
+
+        Assert.False(inApps.PurchaseIsInProgress);
+        Assert.False(inApps.UserIsPurchaser);
+        Assert.Equal(7UL, PlayerData.Instance.userData.hardCurrency);
+    }
+
+    [Fact]
+    public void In_app_purchase_marked_paid_goes_to_the_server_validator_and_its_answer_fills_the_wallet()
+    {
+        SoccerInApps inApps = MakeInApps();
+        PlayerData.Instance.userData.hardCurrency = 7;
+        JalneLio.Store.MitStoreImplementation.MarkPaid(PluginsUtils.GetBundleIdentifier() + ".cash_pack_5");
+
+        inApps.PurchaseProduct("cash_pack_5");
+        Assert.True(inApps.PurchaseIsInProgress);
+        Assert.True(UIRoot.Instance.waitingPanelGo.activeSelf);
+
+        ServerConnection.Instance.ReceiveValidateTransactionResult(new soccer.validate_transaction_result
+        {
+            result = soccer.validate_transaction_result.result_enum.OK,
+            purchase_id = "cash_pack_5",
+            product_updates = { new soccer.user_info_update { type = soccer.user_info_update.type_enum.ws, delta_amount = 100, final_amount = 107 } },
+        });
+        Assert.False(inApps.PurchaseIsInProgress);
+        Assert.False(UIRoot.Instance.waitingPanelGo.activeSelf);
+        Assert.True(inApps.UserIsPurchaser);
+        Assert.Equal(107UL, PlayerData.Instance.userData.hardCurrency);
+        Assert.True(UIRoot.Instance.acquisitionFeedbackGo.activeSelf);
+    }
+
+    [Fact]
+    public void Timed_bag_in_a_slot_starts_on_the_server_answer_counts_down_on_the_frame_loop_and_opens_with_its_prizes()
+    {
+        LoadConfiguration(new Dictionary<string, object[]>
+        {
+            ["purchasesList"] = new object[] { Row("id", "coins_prize", "amount", 0, "currency", "coins", "price", 0, "productId", 1001, "productType", "type_coins", "purchaseType", "none", "promotionType", "none", "shopSection", "none", "previousAmount", "none", "previousPrice", "none", "freePercentage", "none") },
+            ["timedBagsList"] = new object[] { Row("id", 7, "itemsNumber", 3, "category", "timedCommon", "time", 3600, "priceType", "cash", "pricePerTime", 2, "timePerPrice", 60, "tierId", 1, "coinsPrizeDesc", "50", "cardsPrizeDesc", "3", "cashPrizeDesc", 0, "canGetPremium", "NO", "canGetVip", "NO") },
+        });
+        MakeManagers();
+        MakeServerConnection();
+        UIRoot root = MakeUIRoot();
+        MakePage<UIPage>("HubPage", true);
+        UIManager.Instance.GoToPage("HubPage");
+        root.MainPage = MakePage<UIMainPage>("MainPage");
+        root.RewardPage = MakePage<UIRewardPage>("RewardPage");
+        root.OpenBagMenu = MakePage<UIOpenBagPage>("OpenBagPage");
+        root.infoTimedBagPanel = new GameObject("InfoTimedBagPanel");
+        root.infoTimedBagPanel.SetActive(false);
+        var timedBags = Make<TimedBagManager>();
+        timedBags.Initialize();
+        PlayerData.Instance.userData.softCurrency = 10;
+
+        Assert.True(timedBags.AddBagInSlot(7)); // won in a match
+        TimedBag bag = timedBags.BagsSlots[0];
+        Assert.Equal(TimedBag.TimedBagState.collected, bag.state);
+        Assert.Equal(3600, bag.timeMax);
+        timedBags.SendStartTimedBag(bag);
+        timedBags.receivedStartTimedBagResponse(new soccer.start_timed_bag_for_slot_response
+        {
+            result = soccer.start_timed_bag_for_slot_response.result_enum.SUCCESS,
+            user_timed_bags = { new soccer.user_timed_bag { id = 7, slot = 1, seconds_remaining = 120, expiration_time = 120 } },
+        });
+        Assert.Equal(TimedBag.TimedBagState.waiting, bag.state);
+        Assert.True(timedBags.IsThereBagOpening());
+        Assert.Equal(4, timedBags.CurrentOpeningPrice()); // 120 s at 2 cash a minute
+
+        HeadlessLoop.Run(320, 0.25f);
+        Assert.Equal(TimedBag.TimedBagState.waiting, bag.state);
+        Assert.Equal(2, timedBags.CurrentOpeningPrice());
+        HeadlessLoop.Run(240, 0.25f);
+        Assert.Equal(TimedBag.TimedBagState.ready, bag.state);
+        Assert.True(timedBags.IsThereBagReady());
+
+        ServerConnection.Instance.ReceiveBagResponse(new soccer.bag_response { items_won = { new soccer.item_won { items_id = 1001, quantity = 50 } } });
+        Assert.Equal(60UL, PlayerData.Instance.userData.softCurrency);
+        timedBags.RemoveBagInSlot(bag);
+        Assert.True(timedBags.checkFreeSlots());
+        Assert.Equal(0, timedBags.FullSlotsNumber());
+    }
+
+    [Fact]
+    public void Equipped_items_are_saved_and_read_back_on_the_next_start()
+    {
+        MakeManagers();
+        MakeServerConnection();
+        PlayerData.Instance.userData.id = "economy-user";
+        var holder = Make<soccer.PlayerCustomizationDataHolder>();
+        holder.ReadPlayerDataFromServer(new soccer.session_state
+        {
+            equipped_items = { new soccer.customization_info { slot_id = 1, equipped_items = "5000" }, new soccer.customization_info { slot_id = 2, equipped_items = "1,105,600" } },
+            back_writing = { new soccer.customization_info { slot_id = 2, equipped_items = "PLAYER,10" } },
+        });
+        Assert.Equal(new List<int> { 1, 105, 600 }, holder.GetDataList(2));
+
+        holder.SetDataList(2, new List<int> { 1, 106, 600 }, null); // the striker's handler took item 106
+        holder.SetWritingList(2, new List<string> { "ACE", "9" });
+        holder.SendPlayerDataToServer();
+
+        HeadlessLoop.Reset();
+        holder = Make<soccer.PlayerCustomizationDataHolder>();
+        Assert.False(holder.PlayerDataReady());
+        holder.ReadPlayerDataFromPrefs(false);
+        Assert.Equal(new List<int> { 5000 }, holder.GetDataList(1));
+        Assert.Equal(new List<int> { 1, 106, 600 }, holder.GetDataList(2));
+        Assert.Equal(new List<string> { "ACE", "9" }, holder.GetWritingList(2));
+    }
+
+    // The shop's common bag for 100 coins, and the pages the purchase moves between.
+    static void MakeShop()
+    {
+        LoadConfiguration(new Dictionary<string, object[]>
+        {
+            ["purchasesList"] = new object[] { Row("id", "bag_common", "amount", 1, "currency", "coins", "price", 100, "productId", 2001, "productType", "type_bag", "purchaseType", "soft_purchase", "promotionType", "none", "shopSection", "bags", "previousAmount", "none", "previousPrice", "none", "freePercentage", "none") },
+            ["bagsList"] = new object[] { Row("id", 2001, "tag", "bag_common", "itemsType", "common", "itemsNumber", 3) },
+        });
+        MakeManagers();
+        MakeServerConnection();
+        Make<DealsManager>();
+        Make<GameManager>();
+        MakePage<UIPage>("HubPage", true);
+        MakePage<UIPage>("OpenBagPage");
+        MakePage<UIPopup>("ShopScrollerPage");
+        UIManager.Instance.GoToPage("HubPage");
+    }
+
+    // The server's answer to PURCHASE_PRODUCT, handed to the handler the network thread's dispatch calls.
+    static void ReceivePurchaseProductResponse(soccer.purchase_product_result result)
+    {
+        typeof(ServerConnection).GetMethod("PurchaseProductResponse", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .Invoke(ServerConnection.Instance, new object[] { result });
+    }
+
+    [Fact]
+    public void Bag_bought_with_coins_takes_the_server_charge_and_goes_to_the_bag_opening()
+    {
+        MakeShop();
+        PlayerData.Instance.userData.softCurrency = 150;
+        int bagsBefore = PlayerData.Instance.GetProductInfo(2001) != null ? PlayerData.Instance.GetProductInfo(2001).quantity : 0;
+
+        GameManager.Instance.BuyBag(BagData.BagCategory.common);
+        Assert.Null(UIManager.Instance.FrontPopup);
+        ReceivePurchaseProductResponse(new soccer.purchase_product_result
+        {
+            purchase_id = "bag_common",
+            product_updates =
+            {
+                new soccer.user_info_update { type = soccer.user_info_update.type_enum.cs, delta_amount = -100, final_amount = 50 },
+                new soccer.user_info_update { type = soccer.user_info_update.type_enum.BAG, product_id = 2001, delta_amount = 1, final_amount = 1 },
+            },
+        });
+
+        Assert.Equal(50UL, PlayerData.Instance.userData.softCurrency);
+        Assert.Equal(bagsBefore + 1, PlayerData.Instance.GetProductInfo(2001).quantity);
+        Assert.Equal(BagData.BagCategory.common, UIShopPopup.SelectedBagCategory);
+        Assert.Equal("OpenBagPage", UIManager.Instance.ActivePageName);
+    }
+
+    [Fact]
+    public void Bag_that_costs_more_than_the_wallet_opens_the_shop_at_the_coins_and_an_unasked_answer_opens_nothing()
+    {
+        MakeShop();
+        PlayerData.Instance.userData.softCurrency = 99;
+
+        GameManager.Instance.BuyBag(BagData.BagCategory.common);
+        Assert.Equal("ShopScrollerPage", UIManager.Instance.FrontPopup.name);
+        Assert.Equal("Coins", UIShopScrollerPage.areaToBeShownAtStartup);
+        Assert.Equal(99UL, PlayerData.Instance.userData.softCurrency);
+
+        UIManager.Instance.PopPopup();
+        ReceivePurchaseProductResponse(new soccer.purchase_product_result { purchase_id = "bag_common" });
+        Assert.Equal("HubPage", UIManager.Instance.ActivePageName);
+    }
+
+    static Dictionary<string, object> Row(params object[] cells)
+    {
+        var row = new Dictionary<string, object>();
+        for (int i = 0; i < cells.Length; i += 2)
+            row[(string)cells[i]] = cells[i + 1];
+        return row;
+    }
+
+    [Fact]
+    public void Skill_upgrade_spends_its_level_price_and_raises_the_level()
+    {
+        LoadConfiguration(new Dictionary<string, object[]>
+        {
+            ["purchasesOtherList"] = new object[] { Row("id", 1, "type", "skill", "productId", 6001, "priceList", "100,250", "currencyList", "coins,cash") },
+            ["skillsList"] = new[] { "POWER", "ACCURACY", "CURVE", "GLOVES" }.Select((type, i) => (object)Row("id", 6001 + i, "quantityId", 6501 + i, "type", type,
+                "maxValuePerLevel", "2,5,9", "icon", type, "title", type, "desc", type, "skillColor", "255,0,0")).ToArray(),
+        });
+        MakeManagers();
+        Make<GameplayManager>(); // without the match stage: its Awake stops at the missing stage objects, the skills read its state only with a ball equipped
+        SkillsManager skills = SkillsManager.Instance;
+        skills.Initialize(ConfigurationManager.Instance.getSkillList());
+        PlayerData.Instance.userData.softCurrency = 150;
+
+        PlayerData.Instance.UpdateProduct("6501", soccer.user_info_update.type_enum.pq, 5);
+        Skill power = skills.GetSkillByType(SkillTypes.POWER);
+        Assert.Equal(5, power.Quantity);
+        Assert.True(power.CanLevelUp());
+        Assert.Equal(100, power.UpgradeCost);
+        Assert.Equal(CostData.CurrencyType.SoftCurrency, power.CostType);
+
+        skills.OnUpgradeSkillResults(new soccer.purchase_other_result { result = soccer.purchase_other_result.result_enum.result_success, purchase_id = "6001" });
+        Assert.Equal(2, power.Level);
+        Assert.Equal(50UL, PlayerData.Instance.userData.softCurrency);
+        Assert.False(power.CanLevelUp());
+        Assert.Equal(250, power.UpgradeCost);
+        Assert.Equal(CostData.CurrencyType.HardCurrency, power.CostType);
+    }
+}
