@@ -227,12 +227,12 @@ public class PlayerData
 		return result < 0 ? 0 : (ulong)result;
 	}
 
-	public void OnCareerServerRewardReceived(bool isHardCurrency, int amount)
+	public void OnCareerServerRewardReceived(bool isSoftCurrency, int amount)
 	{
-		if (isHardCurrency)
-			careerHardRewardPending += amount;
-		else
+		if (isSoftCurrency)
 			careerSoftRewardPending += amount;
+		else
+			careerHardRewardPending += amount;
 	}
 
 	public void OnCareerClientRewardCollected(bool isHardCurrency, int amount)

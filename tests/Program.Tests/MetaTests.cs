@@ -19,11 +19,13 @@ public class MetaTests
             if (!configuration.Contains("\"" + sheet + "\""))
                 configuration += ",\"" + sheet + "\":[]";
         }
-        File.WriteAllText(Path.Combine(Application.persistentDataPath, "configuration.json"), "{\"version\":1,\"configuration\":{" + configuration + "}}");
+        string cached = Path.Combine(Application.persistentDataPath, "configuration.json");
+        File.WriteAllText(cached, "{\"version\":1,\"configuration\":{" + configuration + "}}");
         var manager = new GameObject("ConfigurationManager").AddComponent<ConfigurationManager>();
         if (scene != null)
             scene(manager);
         HeadlessLoop.Frame();
+        File.Delete(cached);
         Assert.True(manager.dataReady);
         return manager;
     }
@@ -255,5 +257,54 @@ public class MetaTests
         SoccerPromotions.Instance.TriggerPromotionEvent("POM_GOLD_KILL_EVENT");
         Assert.False(SoccerPom.Instance.ExistsActivePromo);
         Assert.Equal(0, SoccerPromotions.Instance.GetCountOfVisiblePromos());
+    }
+
+    static CareerManager Career(int chapter2RequiredStars)
+    {
+        var career = new GameObject("CareerManager").AddComponent<CareerManager>();
+        var stages = new Dictionary<int, CareerStageData> { { 1, Stage(1, 3) }, { 2, Stage(2, 3) }, { 3, Stage(3, 3) } };
+        var chapter1 = new CareerChapterData { ID = 1 };
+        chapter1.stages.Add(stages[1]);
+        chapter1.stages.Add(stages[2]);
+        var chapter2 = new CareerChapterData { ID = 2, requiredStars = chapter2RequiredStars };
+        chapter2.stages.Add(stages[3]);
+        career.Initialize(new Dictionary<int, CareerChapterData> { { 1, chapter1 }, { 2, chapter2 } }, stages, null, null);
+        career.OnConfigDataParsed();
+        return career;
+    }
+
+    [Fact]
+    public void Career_keeps_the_best_stars_holds_at_a_locked_chapter_and_counts_lives_and_server_rewards()
+    {
+        LoadConfiguration("\"general\":[" + Row("careerRefillLifeTime", 100) + "]");
+        PlayerData.Instance.userData = new PlayerData.UserData { id = "meta-career-" + System.Guid.NewGuid(), softCurrency = 1050 };
+        CareerManager career = Career(6);
+        var status = new career_status_data { lives = 2, max_lives = 5, secs_to_next_free_life = 600 };
+        status.stages.Add(new career_stage { id = 1, status = 3 });
+        status.stages.Add(new career_stage { id = 2, status = 2 });
+        career.SetupCareerStatus(status);
+        // stage 3 opens chapter 2, which needs 6 stars: the player stays on stage 2
+        Assert.Equal(2, career.GetCurrentStageId());
+        Assert.Equal(1, career.GetCurrentChapterID());
+        Assert.False(career.IsStagePlayable(3));
+
+        career.WonAtStage(2, 1);
+        Assert.Equal(5, career.GetPlayerStars());
+        Assert.Equal(2, career.StagesData[2].stars);
+        career.WonAtStage(2, 3);
+        Assert.Equal(6, career.GetPlayerStars());
+        Assert.Equal(3, career.GetCurrentStageId());
+        Assert.Equal(2, career.GetCurrentChapterID());
+
+        // two lives to go after the next free one: 600 s then 100 s each
+        Assert.InRange(career.TimeToFullLifes(), 790f, 800f);
+
+        // the server has already paid the reward: the prize panel's collect leaves the balance as the server set it
+        var reward = new career_reward();
+        reward.prize.Add(new user_info_update { type = user_info_update.type_enum.SoftCurrencyName, delta_amount = 50 });
+        career.CareerRewardReceived(reward);
+        PlayerData.Instance.OnCareerClientRewardCollected(false, 50);
+        PlayerData.Instance.AddSoftCurrency(50);
+        Assert.Equal(1050ul, PlayerData.Instance.userData.softCurrency);
     }
 }
