@@ -105,13 +105,9 @@ public class MetaTests
     [Fact]
     public void Achievement_counts_match_events_unlocks_its_levels_and_pays_on_collect()
     {
-        LoadConfiguration("\"achievementsList\":[" + Row("id", 7, "idAndroid", "none", "actionType", "match_end", "actionData", "CHECK(lVAR(isInCareer)) UPDATE(lVAR(score))", "titleTag", "ACHI_GOALS", "descriptionTag", "ACHI_GOALS_DESC", "levelIds", "101,102", "levelObjectives", "3,5", "prizes", "10,2", "prizeTypes", "coins,cash", "sortingOrder", 1) + "]");
-        PlayerData.Instance.userData = new PlayerData.UserData { id = "meta-achievements-" + System.Guid.NewGuid() };
         AchievementsManager.completedAchiesLevels = null;
         AchievementsManager.achiLevelsToCollect = null;
-        var manager = new GameObject("AchievementsManager").AddComponent<AchievementsManager>();
-        HeadlessLoop.Frame();
-        manager.Initialize();
+        AchievementsManager manager = Achievements(Row("id", 7, "idAndroid", "none", "actionType", "match_end", "actionData", "CHECK(lVAR(isInCareer)) UPDATE(lVAR(score))", "titleTag", "ACHI_GOALS", "descriptionTag", "ACHI_GOALS_DESC", "levelIds", "101,102", "levelObjectives", "3,5", "prizes", "10,2", "prizeTypes", "coins,cash", "sortingOrder", 1));
         Achievement achievement = manager.GetAchievementsListCopy()[0];
         var unlocked = new List<int>();
         manager.OnAchievementLeveledUp += (sender, e) => unlocked.Add(e.level);
@@ -306,5 +302,56 @@ public class MetaTests
         PlayerData.Instance.OnCareerClientRewardCollected(false, 50);
         PlayerData.Instance.AddSoftCurrency(50);
         Assert.Equal(1050ul, PlayerData.Instance.userData.softCurrency);
+    }
+
+    static AchievementsManager Achievements(string achievementsList)
+    {
+        LoadConfiguration("\"achievementsList\":[" + achievementsList + "]");
+        PlayerData.Instance.userData = new PlayerData.UserData { id = "meta-achievements-" + System.Guid.NewGuid() };
+        var manager = new GameObject("AchievementsManager").AddComponent<AchievementsManager>();
+        HeadlessLoop.Frame();
+        manager.Initialize();
+        return manager;
+    }
+
+    [Fact]
+    public void Achievements_take_the_servers_completed_and_collected_levels_and_skip_other_client_versions()
+    {
+        AchievementsManager.completedAchiesLevels = new List<string> { "101", "102", "x" };
+        AchievementsManager.achiLevelsToCollect = new List<string> { "102" };
+        AchievementsManager manager = Achievements(Row("id", 7, "idAndroid", "none", "actionType", "match_end", "actionData", "UPDATE(1)", "levelIds", "101,102,103", "levelObjectives", "3,5,9", "prizes", "10,2,4", "prizeTypes", "coins,cash,cash", "sortingOrder", 2)
+            + "," + Row("id", 8, "idAndroid", "none", "actionType", "match_end", "actionData", "UPDATE(1)", "levelIds", "201", "levelObjectives", "1", "prizes", "1", "prizeTypes", "coins", "sortingOrder", 1, "minVersion", ServerConnection.CLIENT_VERSION + 1));
+        manager.AchiServerSynchReq();
+        Achievement achievement = Assert.Single(manager.GetAchievementsListCopy());
+        Assert.Equal(1, achievement.LocalCompleted);
+        Assert.Equal(0, achievement.LocalCollected);
+        Assert.Equal(5, achievement.LocalStep);
+
+        achievement.ManageCollect();
+        Assert.Equal(0ul, PlayerData.Instance.userData.softCurrency);
+        Assert.Equal(2ul, PlayerData.Instance.userData.hardCurrency);
+
+        manager.SetUpAchievementsForOtherUser(new List<int> { 101 });
+        Assert.Equal(0, achievement.OtherUserCompleted);
+        Assert.Equal(1, achievement.LocalCompleted);
+    }
+
+    [Fact]
+    public void Achievement_actions_check_conditions_never_set_below_a_completed_level_and_stop_on_a_missing_value()
+    {
+        AchievementsManager.completedAchiesLevels = null;
+        AchievementsManager.achiLevelsToCollect = null;
+        AchievementsManager manager = Achievements(Row("id", 9, "idAndroid", "none", "actionType", "shot", "actionData", "CHECK(lVAR(speed)>2) SET(lVAR(speed))", "levelIds", "301,302", "levelObjectives", "4,6", "prizes", "1,1", "prizeTypes", "coins,coins", "sortingOrder", 1));
+        Achievement achievement = manager.GetAchievementsListCopy()[0];
+        manager.AchievementEvent<match_end>(new Dictionary<string, object> { { "speed", 5 } });
+        Assert.Equal(0, achievement.LocalStep);
+        manager.AchievementEvent<shot>(new Dictionary<string, object> { { "speed", 2 } });
+        Assert.Equal(0, achievement.LocalStep);
+        manager.AchievementEvent<shot>(new Dictionary<string, object> { { "speed", 5 } });
+        Assert.Equal(0, achievement.LocalCompleted);
+        manager.AchievementEvent<shot>(new Dictionary<string, object> { { "speed", 3 } });
+        Assert.Equal(4, achievement.LocalStep);
+        manager.AchievementEvent<shot>(new Dictionary<string, object> { { "power", 9 } });
+        Assert.Equal(4, achievement.LocalStep);
     }
 }
