@@ -47,6 +47,11 @@ public class MetaTests
         return target.GetType().GetMethod(method).Invoke(target, args);
     }
 
+    static string SpecialEventsManagerKey(string field)
+    {
+        return (string)typeof(ConfigurationManager).Assembly.GetType("SpecialEventsManager").GetField(field).GetValue(null);
+    }
+
     static CareerStageData Stage(int id, int stars)
     {
         var stage = new CareerStageData { ID = id, numIdx = id };
@@ -353,5 +358,38 @@ public class MetaTests
         Assert.Equal(4, achievement.LocalStep);
         manager.AchievementEvent<shot>(new Dictionary<string, object> { { "power", 9 } });
         Assert.Equal(4, achievement.LocalStep);
+    }
+
+    [Fact]
+    public void Cup_event_shows_after_coming_soon_prizes_by_player_level_and_a_cup_won_long_ago_is_hidden_until_won_again()
+    {
+        PlayerData.Instance.userData = new PlayerData.UserData { id = "meta-cup-rules-" + System.Guid.NewGuid(), level = 7 };
+        PlayerPrefs.SetInt(PlayerData.Instance.userData.id + SpecialEventsManagerKey("PP_SESSIONS_LAST_WON_CUP_KEY"), 3);
+        new GameObject("SpecialEventsDownloadsManager").AddComponent<SpecialEventsDownloadsManager>();
+        new GameObject("SoccerAnalyticsEvents").AddComponent<SoccerAnalyticsEvents>();
+        Component events = new GameObject("SpecialEventsManager").AddComponent(typeof(ConfigurationManager).Assembly.GetType("SpecialEventsManager"));
+        LoadConfiguration("\"cupEventsList\":[" + Row("id", 6, "nameId", "cup_winter") + "]"
+            + ",\"cupEventsStagesList\":[" + Row("id", 61, "chapterId", 6, "position", 0, "cup", "bronze", "rewardId", "r") + "," + Row("id", 62, "chapterId", 6, "position", 1) + "]"
+            + ",\"cupEventsCupTypes\":[]"
+            + ",\"cupEventsLoopPrizes\":[" + Row("rewardId", "r", "prizeId", "low", "coins", 10, "fromLevel", 1, "toLevel", 5) + "," + Row("rewardId", "r", "prizeId", "high", "coins", 99, "fromLevel", 6) + "]");
+
+        // the server reports the cup already won: the fourth session since then no longer shows it
+        Call(events, "SetActiveEvent", 6, false, 99, 0u, -1f, -1f, 3600f, 3600f, 3600f, 7200f, false, new List<int>(), 0, 0, 99, 99, 1, new List<int> { 1 }, 0);
+        Assert.False((bool)Call(events, "HasActiveEvent"));
+
+        Call(events, "UnsetActiveEvent");
+        Call(events, "SetActiveEvent", 6, false, 61, 3u, 0.5f, 100f, 3600f, 3600f, 3600f, 7200f, true, new List<int>(), 0, 0, 0, 0, 0, new List<int> { 0 }, 0);
+        Assert.False((bool)Call(events, "HasActiveEvent"));
+        HeadlessLoop.Run(90);
+        var cup = (ActiveEventState)Call(events, "GetActiveEvent", false);
+        Assert.True(cup.IsInComingSoonState());
+        Assert.Equal(99, cup.GetRewards(0)[0].quantity);
+        cup.playerStartLevel = 3;
+        Assert.Equal(10, cup.GetRewards(0)[0].quantity);
+
+        Call(events, "UpdateActiveEvent", true, 99, 3u, -1f, -1f, 3600f, 3600f, 3600f, 7200f, false, new List<int>(), 0, 0, 99, 61, 1, new List<int> { 1 }, 3);
+        Assert.True(cup.IsCompleted());
+        Assert.Equal(0, (int)Call(events, "GetSessionsFromLastCupWinning"));
+        Assert.True((bool)Call(events, "HasActiveEvent"));
     }
 }
