@@ -52,6 +52,24 @@ public class MetaTests
         return (string)typeof(ConfigurationManager).Assembly.GetType("SpecialEventsManager").GetField(field).GetValue(null);
     }
 
+    // The promotion managers as the main scene holds them, with a "Shop" and a "Pom" promo system of one promo each.
+    static void Promotions(string configuration, string shopPromo, string pomPromo)
+    {
+        PlayerData.Instance.userData = new PlayerData.UserData { id = "meta-promo-" + System.Guid.NewGuid() };
+        var promotions = new GameObject("Promotions");
+        promotions.AddComponent<SoccerPromotions>();
+        promotions.AddComponent<SoccerPom>();
+        promotions.AddComponent<SoccerTierPromotions>();
+        promotions.AddComponent<SoccerStoreChanges>();
+        promotions.AddComponent<UIPromoSmallBadgeStateManager>();
+        LoadConfiguration(configuration, manager => manager.mcPromoSystems = new List<ConfigurationManager.PromoSystemData>
+        {
+            new ConfigurationManager.PromoSystemData { PromoSystemID = "Shop", LatestDataString = "{\"promos\":[" + shopPromo + "]}" },
+            new ConfigurationManager.PromoSystemData { PromoSystemID = "Pom", LatestDataString = "{\"promos\":[" + pomPromo + "]}" },
+        });
+        HeadlessLoop.Frame();
+    }
+
     static CareerStageData Stage(int id, int stars)
     {
         var stage = new CareerStageData { ID = id, numIdx = id };
@@ -216,22 +234,12 @@ public class MetaTests
     [Fact]
     public void Promo_events_start_promos_and_the_pom_promo_ends_the_tier_promos_and_counts_the_owned_items()
     {
-        PlayerData.Instance.userData = new PlayerData.UserData { id = "meta-promo-" + System.Guid.NewGuid() };
-        var promotions = new GameObject("Promotions");
-        promotions.AddComponent<SoccerPromotions>();
-        promotions.AddComponent<SoccerPom>();
-        promotions.AddComponent<SoccerTierPromotions>();
-        promotions.AddComponent<SoccerStoreChanges>();
-        var badges = promotions.AddComponent<UIPromoSmallBadgeStateManager>();
-        LoadConfiguration("\"promoExtraData\":[" + Row("promoId", "pom_gold", "isPomPromo", "true") + "," + Row("promoId", "tier_sale") + "]"
+        Promotions("\"promoExtraData\":[" + Row("promoId", "pom_gold", "isPomPromo", "true") + "," + Row("promoId", "tier_sale") + "]"
             + ",\"pomRewards\":[" + Row("promoId", "pom_gold", "rewardProductId", 7001, "promoBagCardsCount", 5, "promoBagCategory", "gold") + "]"
             + ",\"pomProductsList\":[" + Row("promoId", "pom_gold", "productId", 7101, "productNeededQuantity", 2, "valueMultiplier", 1) + "," + Row("promoId", "pom_gold", "productId", 7102, "productNeededQuantity", 1, "valueMultiplier", 3) + "]",
-            configuration => configuration.mcPromoSystems = new List<ConfigurationManager.PromoSystemData>
-            {
-                new ConfigurationManager.PromoSystemData { PromoSystemID = "Shop", LatestDataString = "{\"promos\":[{\"id\":\"tier_sale\",\"startEvent\":\"TIER_SALE_START_EVENT\",\"endEvent\":\"KILL_ALL_TIER_PROMOS\",\"timer\":true,\"duration\":600,\"replacements\":{\"coins_pack\":\"coins_pack_sale\"}}]}" },
-                new ConfigurationManager.PromoSystemData { PromoSystemID = "Pom", LatestDataString = "{\"promos\":[{\"id\":\"pom_gold\",\"startEvent\":\"POM_GOLD_START_EVENT\",\"endEvent\":\"POM_GOLD_KILL_EVENT\",\"actions\":[{\"type\":\"in_app_purchase\",\"parameter\":\"pom_item_a\"},{\"type\":\"in_app_purchase\",\"parameter\":\"pom_item_b\"}]}]}" },
-            });
-        HeadlessLoop.Frame();
+            "{\"id\":\"tier_sale\",\"startEvent\":\"TIER_SALE_START_EVENT\",\"endEvent\":\"KILL_ALL_TIER_PROMOS\",\"timer\":true,\"duration\":600,\"replacements\":{\"coins_pack\":\"coins_pack_sale\"}}",
+            "{\"id\":\"pom_gold\",\"startEvent\":\"POM_GOLD_START_EVENT\",\"endEvent\":\"POM_GOLD_KILL_EVENT\",\"actions\":[{\"type\":\"in_app_purchase\",\"parameter\":\"pom_item_a\"},{\"type\":\"in_app_purchase\",\"parameter\":\"pom_item_b\"}]}");
+        var badges = UIPromoSmallBadgeStateManager.Instance;
 
         SoccerPromotions.Instance.TriggerPromotionEvent("TIER_SALE_START_EVENT");
         Assert.Equal("coins_pack_sale", SoccerStoreChanges.Instance.GetReplacementForProduct("coins_pack"));
@@ -391,5 +399,23 @@ public class MetaTests
         Assert.True(cup.IsCompleted());
         Assert.Equal(0, (int)Call(events, "GetSessionsFromLastCupWinning"));
         Assert.True((bool)Call(events, "HasActiveEvent"));
+    }
+
+    [Fact]
+    public void Pom_promo_with_its_prize_claimed_sessions_ago_shuts_itself_down_and_leaves_the_tier_promos()
+    {
+        PlayerPrefs.SetInt("ppk_scwcp", 1);
+        Promotions("\"promoExtraData\":[" + Row("promoId", "pom_silver", "isPomPromo", "true") + "]"
+            + ",\"pomRewards\":[" + Row("promoId", "pom_silver", "rewardProductId", 7201, "promoBagCardsCount", 3, "promoBagCategory", "silver") + "]"
+            + ",\"pomProductsList\":[" + Row("promoId", "pom_silver", "productId", 7202, "productNeededQuantity", 1, "valueMultiplier", 1) + "]",
+            "{\"id\":\"tier_deal\",\"startEvent\":\"TIER_DEAL_START_EVENT\",\"endEvent\":\"KILL_ALL_TIER_PROMOS\"}",
+            "{\"id\":\"pom_silver\",\"startEvent\":\"POM_SILVER_START_EVENT\",\"endEvent\":\"POM_SILVER_KILL_EVENT\"}");
+        PlayerData.Instance.UpdateProduct("7201", soccer.user_info_update.type_enum.PRODUCT, 1);
+
+        SoccerPromotions.Instance.TriggerPromotionEvent("TIER_DEAL_START_EVENT");
+        SoccerPromotions.Instance.TriggerPromotionEvent("POM_SILVER_START_EVENT");
+        Assert.False(SoccerPom.Instance.ExistsActivePromo);
+        Assert.Equal(new List<string> { "tier_deal" }, SoccerPromotions.Instance.GetAllActivePromoIds());
+        Assert.Equal(0, PlayerPrefs.GetInt("ppk_scwcp"));
     }
 }
