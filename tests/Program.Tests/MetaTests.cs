@@ -47,6 +47,14 @@ public class MetaTests
         return target.GetType().GetMethod(method).Invoke(target, args);
     }
 
+    // SpecialEventsManager is internal to the game's assembly: reached by name, its public members called as the server updates call them.
+    static Component SpecialEvents()
+    {
+        new GameObject("SpecialEventsDownloadsManager").AddComponent<SpecialEventsDownloadsManager>();
+        new GameObject("SoccerAnalyticsEvents").AddComponent<SoccerAnalyticsEvents>();
+        return new GameObject("SpecialEventsManager").AddComponent(typeof(ConfigurationManager).Assembly.GetType("SpecialEventsManager"));
+    }
+
     static string SpecialEventsManagerKey(string field)
     {
         return (string)typeof(ConfigurationManager).Assembly.GetType("SpecialEventsManager").GetField(field).GetValue(null);
@@ -196,10 +204,7 @@ public class MetaTests
     public void Cup_event_is_entered_progresses_by_stages_and_its_prizes_follow_the_collected_counters()
     {
         PlayerData.Instance.userData = new PlayerData.UserData { id = "meta-cup-" + System.Guid.NewGuid(), level = 4 };
-        new GameObject("SpecialEventsDownloadsManager").AddComponent<SpecialEventsDownloadsManager>();
-        new GameObject("SoccerAnalyticsEvents").AddComponent<SoccerAnalyticsEvents>();
-        // SpecialEventsManager is internal to the game's assembly: reached by name, its public members called as the server updates call them.
-        Component events = new GameObject("SpecialEventsManager").AddComponent(typeof(ConfigurationManager).Assembly.GetType("SpecialEventsManager"));
+        Component events = SpecialEvents();
         LoadConfiguration("\"cupEventsList\":[" + Row("id", 5, "nameId", "cup_summer", "cupTypeName", "classic", "cupVariantName", "gold", "myCupItemId", 900, "numberOfLifes", 3) + "]"
             + ",\"cupEventsStagesList\":[" + Row("id", 53, "chapterId", 5, "position", 2, "cup", "gold", "rewardId", "final") + "," + Row("id", 51, "chapterId", 5, "position", 0) + "," + Row("id", 52, "chapterId", 5, "position", 1, "cup", "silver", "rewardId", "half") + "]"
             + ",\"cupEventsCupTypes\":[" + Row("cupTypeName", "classic", "cupVariantName", "gold") + "]"
@@ -373,9 +378,7 @@ public class MetaTests
     {
         PlayerData.Instance.userData = new PlayerData.UserData { id = "meta-cup-rules-" + System.Guid.NewGuid(), level = 7 };
         PlayerPrefs.SetInt(PlayerData.Instance.userData.id + SpecialEventsManagerKey("PP_SESSIONS_LAST_WON_CUP_KEY"), 3);
-        new GameObject("SpecialEventsDownloadsManager").AddComponent<SpecialEventsDownloadsManager>();
-        new GameObject("SoccerAnalyticsEvents").AddComponent<SoccerAnalyticsEvents>();
-        Component events = new GameObject("SpecialEventsManager").AddComponent(typeof(ConfigurationManager).Assembly.GetType("SpecialEventsManager"));
+        Component events = SpecialEvents();
         LoadConfiguration("\"cupEventsList\":[" + Row("id", 6, "nameId", "cup_winter") + "]"
             + ",\"cupEventsStagesList\":[" + Row("id", 61, "chapterId", 6, "position", 0, "cup", "bronze", "rewardId", "r") + "," + Row("id", 62, "chapterId", 6, "position", 1) + "]"
             + ",\"cupEventsCupTypes\":[]"
@@ -417,5 +420,21 @@ public class MetaTests
         Assert.False(SoccerPom.Instance.ExistsActivePromo);
         Assert.Equal(new List<string> { "tier_deal" }, SoccerPromotions.Instance.GetAllActivePromoIds());
         Assert.Equal(0, PlayerPrefs.GetInt("ppk_scwcp"));
+    }
+
+    [Fact]
+    public void Weekly_competition_tickets_are_the_owned_quantity_of_the_active_events_ticket_product()
+    {
+        PlayerData.Instance.userData = new PlayerData.UserData { id = "meta-tickets-" + System.Guid.NewGuid() };
+        var wcl = new GameObject("WclManager").AddComponent<WclManager>();
+        Component events = SpecialEvents();
+        LoadConfiguration("\"purchasesList\":[" + Row("id", "wc_ticket", "productId", 8001, "amount", 1, "price", 50) + "]"
+            + ",\"cupEventsList\":[" + Row("id", 7, "ticketProductId", "wc_ticket", "customEventTag", "world") + "],\"cupEventsStagesList\":[],\"cupEventsCupTypes\":[]");
+        Assert.Equal(-1, wcl.GetTicketsQuantity());
+
+        Call(events, "SetActiveEvent", 7, false, 0, 1u, -1f, -1f, 3600f, 3600f, 3600f, 7200f, false, new List<int>(), 0, 0, 0, 0, 0, new List<int>(), 0);
+        Assert.Equal(0, wcl.GetTicketsQuantity());
+        PlayerData.Instance.UpdateProduct("wc_ticket", soccer.user_info_update.type_enum.PRODUCT, 2);
+        Assert.Equal(2, wcl.GetTicketsQuantity());
     }
 }
