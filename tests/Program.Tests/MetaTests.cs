@@ -437,4 +437,52 @@ public class MetaTests
         PlayerData.Instance.UpdateProduct("wc_ticket", soccer.user_info_update.type_enum.PRODUCT, 2);
         Assert.Equal(2, wcl.GetTicketsQuantity());
     }
+
+    // ServerConnection as the boot scene holds it (not connected: requests wait for a session and are not sent).
+    static ServerConnection Connection()
+    {
+        var managers = new GameObject("BootManagers");
+        managers.SetActive(false);
+        var connection = managers.AddComponent<ServerConnection>();
+        connection.serverDataList = new List<ServerData>();
+        foreach (ServerData.ServerCategory category in System.Enum.GetValues(typeof(ServerData.ServerCategory)))
+        {
+            if (category != ServerData.ServerCategory.Production)
+            {
+                bool local = category == ServerData.ServerCategory.Local;
+                connection.serverDataList.Add(new ServerData { category = category, url = "127.0.0.1", defaultForSet1 = local ? BuildConfigurationPredefinedSet.EDITOR : BuildConfigurationPredefinedSet.NONE, defaultForSet2 = local ? BuildConfigurationPredefinedSet.DEVELOPMENT : BuildConfigurationPredefinedSet.NONE, defaultForSet3 = local ? BuildConfigurationPredefinedSet.LIVE : BuildConfigurationPredefinedSet.NONE });
+            }
+        }
+        managers.SetActive(true);
+        return connection;
+    }
+
+    [Fact]
+    public void Cup_event_reward_from_the_server_pays_and_is_kept_and_the_session_running_out_asks_the_server_which_ends_it()
+    {
+        PlayerData.Instance.userData = new PlayerData.UserData { id = "meta-cup-end-" + System.Guid.NewGuid() };
+        ServerConnection connection = Connection();
+        Component events = SpecialEvents();
+        LoadConfiguration("\"purchasesList\":[" + Row("id", "coins_100", "productId", 9001, "amount", 100, "price", 0, "productType", "type_coins") + "," + Row("id", "cup_ticket", "productId", 9002, "amount", 1, "price", 10) + "]"
+            + ",\"cupEventsList\":[" + Row("id", 8, "ticketProductId", "cup_ticket") + "],\"cupEventsStagesList\":[" + Row("id", 81, "chapterId", 8, "position", 0) + "],\"cupEventsCupTypes\":[]");
+        Call(events, "SetActiveEvent", 8, false, 81, 3u, -1f, -1f, 3f, 1.5f, 3f, 4f, false, new List<int>(), 0, 0, 81, 81, 1, new List<int>(), 0);
+        var cup = (ActiveEventState)Call(events, "GetActiveEvent", false);
+        bool ended = false;
+        cup.OnEventEnd += (sender, e) => ended = true;
+
+        var reward = new bag_response();
+        reward.items_won.Add(new item_won { items_id = 9001, quantity = 100 });
+        reward.items_won.Add(new item_won { items_id = 9002, quantity = 1 });
+        connection.OnSpecialEventReward(reward);
+        Assert.Equal(100ul, PlayerData.Instance.userData.softCurrency);
+        Assert.Equal(1, PlayerData.Instance.GetProductInfo(9002).quantity);
+        Assert.Equal(BagsProduct.BagsProductType.eventTicket, cup.GetLastCupReward()[1].type);
+
+        HeadlessLoop.Run(130);
+        Assert.Same(cup, events.GetType().GetField("pendingActiveEvent").GetValue(events));
+        Assert.False((bool)Call(events, "HasActiveEvent"));
+        connection.OnSpecialEventUpdate(null);
+        Assert.True(ended);
+        Assert.Null(Call(events, "GetActiveEvent", true));
+    }
 }
