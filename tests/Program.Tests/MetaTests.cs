@@ -169,6 +169,7 @@ public class MetaTests
     [Fact]
     public void Weekly_competition_ranks_countries_finds_the_users_country_and_its_contributors_and_keeps_the_reward()
     {
+        ServerConnection connection = Connection();
         var wcl = new GameObject("WclManager").AddComponent<WclManager>();
         HeadlessLoop.Frame();
         int scored = 0, updates = 0;
@@ -178,19 +179,22 @@ public class MetaTests
         response.country_leaderboard.Add(new leaderboard_country_entry { country_code = "ES", rank = 2, winnings = 500 });
         response.country_leaderboard.Add(new leaderboard_country_entry { country_code = "UK", rank = 1, winnings = 900 });
 
-        wcl.OnLeaderboardReceived(response);
+        wcl.OnRequestLeaderboardUpdate();
+        Assert.True(wcl.leaderboardUpdateRequested);
+        connection.SeasonalLeaderboardResponse(response);
+        Assert.False(wcl.leaderboardUpdateRequested);
         Assert.Equal("UK", wcl.GetLeadearboardCountryAt(0).country_code);
         Assert.Null(wcl.GetLeadearboardCountryAt(2));
         Assert.Equal(2u, wcl.userCountry.rank);
         Assert.Equal(1, scored);
-        wcl.OnLeaderboardReceived(response);
+        connection.SeasonalLeaderboardResponse(response);
         Assert.Equal(1, scored);
         Assert.Equal(2, updates);
 
         var contributors = new seasonal_leaderboard_country_result { country_code = "ES" };
         contributors.top_contributors.Add(new leaderboard_entry { user_id = "b", rank = 3 });
         contributors.top_contributors.Add(new leaderboard_entry { user_id = "a", rank = 1 });
-        wcl.OnCountryLeaderboardReceived(contributors);
+        connection.SeasonalLeaderboardTopContributorsResponse(contributors);
         Assert.Equal("a", wcl.GetTopContributorAt(0).user_id);
         Assert.Null(wcl.GetTopContributorAt(2));
 
