@@ -358,4 +358,77 @@ public class ServicesTests
         Assert.False(tutorials.IsInTutorial());
         Assert.True(tutorials.GetStateDone(1));
     }
+
+    [Fact]
+    public void Auto_downloads_take_the_lowest_tier_not_cached_and_wifi_only_tiers_wait_for_wifi()
+    {
+        using var server = new FileServer();
+        string platform = Utility.GetPlatformName();
+        server.Put("/bundles/gfx-1/" + platform + "/" + platform, "arena_2\narena_3\narena_5\n");
+        foreach (string bundle in new[] { "arena_2", "arena_3", "arena_5" })
+            server.Put("/bundles/gfx-1/" + platform + "/" + bundle, bundle);
+        AssetBundleManager2.SetSourceAssetBundleURL(server.url + "bundles/gfx-1/");
+        var manifest = AssetBundleManager2.Initialize(DownloadsManager.kManifestName);
+        Assert.True(WaitFor(() => manifest.IsDone()));
+        var configuration = new GameObject("ConfigurationManager").AddComponent<ConfigurationManager>();
+        configuration.gameObject.SetActive(false);
+        configuration.tiersData = new Dictionary<int, TierData>
+        {
+            { 5, new TierData { id = 5, stageName = "Arena_5", package = StagePackage.ExternalAutoDownloadAlways } },
+            { 2, new TierData { id = 2, stageName = "Arena_2", package = StagePackage.ExternalAutoDownloadWifi } },
+            { 3, new TierData { id = 3, stageName = "Arena_3", package = StagePackage.ExternalAutoDownloadAlways } }
+        };
+        var downloads = new GameObject("DownloadsManager").AddComponent<DownloadsManager>();
+        var reachability = Application.internetReachability;
+        try
+        {
+            Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
+            var order = new List<int>();
+            for (int i = 0; i < 3; i++)
+            {
+                downloads.StartDownloads();
+                int stageId;
+                var download = downloads.GetCurrentDownloadOperation(out stageId);
+                order.Add(stageId);
+                Assert.True(WaitFor(() => download.IsDone()));
+                Assert.Equal(string.Empty, download.error);
+                if (i == 1)
+                    Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            }
+            Assert.Equal(new List<int> { 3, 5, 2 }, order);
+            Assert.True(downloads.IsDownloaded(2));
+        }
+        finally
+        {
+            Application.internetReachability = reachability;
+        }
+    }
+
+    [Fact]
+    public void Queued_notices_of_a_removed_type_are_dropped_and_a_type_without_a_notice_is_skipped()
+    {
+        new GameObject("GameAudioManager").AddComponent<GameAudioManager>();
+        var manager = new GameObject("NotificationsManager").AddComponent<NotificationsManager>();
+        var go = new GameObject("SpecialEventNotice");
+        go.SetActive(false);
+        var notice = go.AddComponent<UISpecialEventNotice>();
+        notice.titleText = new GameObject("title").AddComponent<LocalizedText>();
+        notice.descText = new GameObject("description").AddComponent<LocalizedText>();
+        notice.eventImage = new GameObject("image").AddComponent<Image>();
+        notice.Anim = go.AddComponent<Animation>();
+        manager.notificationPrefabs = new GameObject[5];
+        manager.notificationPrefabs[(int)NotificationType.SpecialEvent] = go;
+        HeadlessLoop.Frame();
+
+        manager.EnqueueNotification(new SpecialEventNotifData("first", "first_desc", null, 0, 1f));
+        manager.EnqueueNotification(new SpecialEventNotifData("dropped", "dropped_desc", null, 0, 1f));
+        manager.EnqueueNotification(new FirendOnlineNotifData(new soccer.friend_info(), 9, 1f));
+        manager.RemoveNotificationsOfType(NotificationType.SpecialEvent);
+        HeadlessLoop.Run(100, 0.02f);
+
+        Assert.False(go.activeSelf);
+        Assert.False(manager.IsShowingNotificationOfType(NotificationType.SpecialEvent));
+        Assert.False(manager.IsShowingNotificationOfType(NotificationType.FriendOnline));
+    }
 }
+
