@@ -430,5 +430,23 @@ public class ServicesTests
         Assert.False(manager.IsShowingNotificationOfType(NotificationType.SpecialEvent));
         Assert.False(manager.IsShowingNotificationOfType(NotificationType.FriendOnline));
     }
-}
 
+    [Fact]
+    public void Configuration_values_under_an_ab_test_follow_the_players_group_and_the_control_group_outside_it()
+    {
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "configuration.json"), ConfigurationJson(2,
+            "{\"botNameRandomMin\":{\"_value\":{\"name\":\"bots\",\"control\":3,\"wide\":8}}," +
+            "\"botNameRandomMax\":{\"_value\":{\"name\":\"bots\",\"control\":9}}," +
+            "\"upgradeInfoPopupEnabled\":{\"_value\":{\"name\":\"upgrade\",\"control\":\"true\",\"hidden\":\"false\"}}}", "{}"));
+        var abTests = new GameObject("SoccerABTests").AddComponent<SoccerABTests>();
+        var configuration = new GameObject("ConfigurationManager").AddComponent<ConfigurationManager>();
+        HeadlessLoop.Frame();
+        Assert.Equal(3, configuration.GetInt("botNameRandomMin"));
+
+        abTests.TreatABTestData(new List<soccer.abtest_registration> { new soccer.abtest_registration { test_id = "bots", test_group = "wide" } });
+
+        Assert.Equal(8, configuration.GetInt("botNameRandomMin"));
+        Assert.Equal(-1, configuration.GetInt("botNameRandomMax", -1));
+        Assert.True(configuration.IsUpgradeInfoPopupEnabled());
+    }
+}
