@@ -449,4 +449,46 @@ public class ServicesTests
         Assert.Equal(-1, configuration.GetInt("botNameRandomMax", -1));
         Assert.True(configuration.IsUpgradeInfoPopupEnabled());
     }
+
+    [Fact]
+    public void Tutorial_state_hides_the_item_groups_it_locks_and_the_next_state_gives_them_back()
+    {
+        var tutorials = NewTutorialManager();
+        var go = tutorials.gameObject;
+        var first = NewTutorialState<BeforeTimedBagsTutorial>(go, 0, 1);
+        first.lockedAffectedItemsGroups = new List<TutorialState.LockedAffectedItems> { new TutorialState.LockedAffectedItems { itemId = 4 } };
+        NewTutorialState<BeforeTimedBagsTutorial>(go, 1, 1).lockedAffectedItemsGroups = new List<TutorialState.LockedAffectedItems>();
+        go.SetActive(true);
+        var items = new List<CanvasGroup>();
+        foreach (int groupId in new[] { 4, 5 })
+        {
+            var item = new GameObject("item" + groupId);
+            items.Add(item.AddComponent<CanvasGroup>());
+            item.AddComponent<TutorialInvisibleItem>().groupId = groupId;
+        }
+        HeadlessLoop.Frame();
+
+        tutorials.SessionStart(0, new List<int>());
+        Assert.Equal(0f, items[0].alpha);
+        Assert.False(items[0].interactable);
+        Assert.Equal(1f, items[1].alpha);
+
+        tutorials.GoToState(1);
+        Assert.Equal(1f, items[0].alpha);
+        Assert.True(items[0].interactable);
+    }
+
+    [Fact]
+    public void Downloaded_translations_replace_the_built_in_file_and_a_language_they_lack_falls_back_to_english()
+    {
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "translations.xml"),
+            "<translations><lang id=\"en\"><menu_play>Play now</menu_play></lang><lang id=\"fr\"><menu_play>Jouer</menu_play></lang></translations>");
+        PlayerPrefs.SetString("language", "es");
+
+        var localization = NewLocalizationManager();
+
+        Assert.Equal("en", localization.CurrentLangId);
+        Assert.Equal("Play now", localization.GetLocaleString("menu_play"));
+        Assert.Equal("Jouer", localization.GetLocaleStringWithLocale("fr", "menu_play"));
+    }
 }
