@@ -12,12 +12,22 @@ using UnityEngine.UI;
 using Xunit;
 
 // Jobs 5, 19, 20, 21, 23, 24: the game's managers as the game joins them, against the service stand-ins and a file server on 127.0.0.1.
-public class ServicesTests
+public class ServicesTests : IDisposable
 {
+    readonly string persistentDataPath = Application.persistentDataPath;
+
     public ServicesTests()
     {
         HeadlessLoop.Reset();
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "Program-services-" + Guid.NewGuid().ToString("N"));
+    }
+
+    public void Dispose()
+    {
+        HeadlessLoop.Reset();
+        string path = Application.persistentDataPath;
+        Application.persistentDataPath = persistentDataPath;
+        Directory.Delete(path, true);
     }
 
     sealed class FileServer : IDisposable
