@@ -11,7 +11,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 5, 19, 20, 21, 23, 24: the game's managers as the game joins them, against the service stand-ins and a file server on 127.0.0.1.
+// Jobs 5, 19, 20, 21, 22, 23, 24: the game's managers as the game joins them, against the service stand-ins and a file server on 127.0.0.1.
 public class ServicesTests : IDisposable
 {
     readonly string persistentDataPath = Application.persistentDataPath;
@@ -187,11 +187,8 @@ public class ServicesTests : IDisposable
         Assert.False(panel.continueButton.activeSelf);
     }
 
-    [Fact]
-    public void Notices_queue_by_priority_and_each_shows_until_its_timeout()
+    static UISpecialEventNotice NewSpecialEventNotice(NotificationsManager manager)
     {
-        new GameObject("GameAudioManager").AddComponent<GameAudioManager>();
-        var manager = new GameObject("NotificationsManager").AddComponent<NotificationsManager>();
         var go = new GameObject("SpecialEventNotice");
         go.SetActive(false);
         var notice = go.AddComponent<UISpecialEventNotice>();
@@ -201,6 +198,16 @@ public class ServicesTests : IDisposable
         notice.Anim = go.AddComponent<Animation>();
         manager.notificationPrefabs = new GameObject[5];
         manager.notificationPrefabs[(int)NotificationType.SpecialEvent] = go;
+        return notice;
+    }
+
+    [Fact]
+    public void Notices_queue_by_priority_and_each_shows_until_its_timeout()
+    {
+        new GameObject("GameAudioManager").AddComponent<GameAudioManager>();
+        var manager = new GameObject("NotificationsManager").AddComponent<NotificationsManager>();
+        var notice = NewSpecialEventNotice(manager);
+        var go = notice.gameObject;
         HeadlessLoop.Frame();
 
         manager.EnqueueNotification(new SpecialEventNotifData("first", "first_desc", null, 0, 1f));
@@ -419,15 +426,8 @@ public class ServicesTests : IDisposable
     {
         new GameObject("GameAudioManager").AddComponent<GameAudioManager>();
         var manager = new GameObject("NotificationsManager").AddComponent<NotificationsManager>();
-        var go = new GameObject("SpecialEventNotice");
-        go.SetActive(false);
-        var notice = go.AddComponent<UISpecialEventNotice>();
-        notice.titleText = new GameObject("title").AddComponent<LocalizedText>();
-        notice.descText = new GameObject("description").AddComponent<LocalizedText>();
-        notice.eventImage = new GameObject("image").AddComponent<Image>();
-        notice.Anim = go.AddComponent<Animation>();
-        manager.notificationPrefabs = new GameObject[5];
-        manager.notificationPrefabs[(int)NotificationType.SpecialEvent] = go;
+        var notice = NewSpecialEventNotice(manager);
+        var go = notice.gameObject;
         HeadlessLoop.Frame();
 
         manager.EnqueueNotification(new SpecialEventNotifData("first", "first_desc", null, 0, 1f));
