@@ -279,56 +279,28 @@ public class ServicesTests : IDisposable
     }
 
     [Fact]
-    public void Stadium_bundle_of_an_auto_download_tier_is_downloaded_into_the_cache_from_the_bundle_server()
+    public void Customization_pack_requested_is_fetched_with_the_manifest_downloaded_and_loaded()
     {
         using var server = new FileServer();
         string platform = Utility.GetPlatformName();
-        server.Put("/bundles/gfx-1/" + platform + "/" + platform, "stadium_3\nstadium_4\n");
-        server.Put("/bundles/gfx-1/" + platform + "/stadium_3", "stadium three");
+        server.Put("/bundles/gfx-1/" + platform + "/" + platform, "custom_1\n");
+        server.Put("/bundles/gfx-1/" + platform + "/custom_1", "custom one");
         AssetBundleManager2.SetSourceAssetBundleURL(server.url + "bundles/gfx-1/");
-        var manifest = AssetBundleManager2.Initialize(DownloadsManager.kManifestName);
-        Assert.True(WaitFor(() => manifest.IsDone()));
-        var configuration = new GameObject("ConfigurationManager").AddComponent<ConfigurationManager>();
-        configuration.gameObject.SetActive(false);
-        configuration.tiersData = new Dictionary<int, TierData>
+        AssetBundleManager2.SetAssetBundleManifest(platform, null);
+        new GameObject("DynamicImageCacher").AddComponent<DynamicImageCacher>();
+        var downloads = new GameObject("CustomizationDownloadsManager").AddComponent<CustomizationDownloadsManager>();
+        try
         {
-            { 3, new TierData { id = 3, stageName = "Stadium_3", package = StagePackage.ExternalAutoDownloadAlways } },
-            { 4, new TierData { id = 4, stageName = "Stadium_4", package = StagePackage.Bundled } }
-        };
-        var downloads = new GameObject("DownloadsManager").AddComponent<DownloadsManager>();
+            AssetBundleDownloadsManager.ResumeAssetBundles();
+            downloads.LoadRequest(new List<string> { "custom_1" });
 
-        downloads.StartDownloads();
-        int stageId;
-        var download = downloads.GetCurrentDownloadOperation(out stageId);
-
-        Assert.Equal(3, stageId);
-        Assert.True(WaitFor(() => download.IsDone()));
-        Assert.Equal(string.Empty, download.error);
-        Assert.True(downloads.IsDownloaded(3));
-        Assert.False(downloads.IsDownloaded(4));
-    }
-
-    [Fact]
-    public void Configuration_cached_on_the_device_is_applied_at_start_and_a_failed_download_keeps_it()
-    {
-        using var server = new FileServer();
-        File.WriteAllText(Path.Combine(Application.persistentDataPath, "configuration.json"), ConfigurationJson(4, "{\"maxWaitingForMatching\":{\"_value\":20}}", "{}"));
-        PlayerPrefs.SetInt("bcd_configuration_data_use_custom", 1);
-        PlayerPrefs.SetString("bcd_configuration_data_custom_data", server.url + "config");
-        NewServerConnection();
-        var configuration = new GameObject("ConfigurationManager").AddComponent<ConfigurationManager>();
-        HeadlessLoop.Frame();
-        Assert.True(configuration.dataReady);
-        Assert.Equal(4, configuration.GetUsedConfigurationVersion());
-
-        server.Put("/config/latest.txt", "configuration_5.json");
-        configuration.CheckConfigurationFile();
-        Assert.True(ConfigurationManager.IsUploadingConfig);
-        Assert.True(WaitFor(() => !ConfigurationManager.IsUploadingConfig));
-
-        Assert.Equal(4, configuration.GetUsedConfigurationVersion());
-        Assert.Equal(20f, configuration.GetMaxWaitingForMatching());
-        Assert.Contains("\"version\":4", File.ReadAllText(Path.Combine(Application.persistentDataPath, "configuration.json")));
+            Assert.True(WaitFor(() => downloads.GetIsPackLoaded("custom_1")));
+            Assert.True(AssetBundleManager2.IsAssetBundleInCache(platform, "custom_1"));
+        }
+        finally
+        {
+            AssetBundleDownloadsManager.PauseAssetBundles();
+        }
     }
 
     [Fact]
@@ -353,6 +325,29 @@ public class ServicesTests : IDisposable
         {
             PlayerData.Instance.userData.id = userId;
         }
+    }
+
+    [Fact]
+    public void Configuration_cached_on_the_device_is_applied_at_start_and_a_failed_download_keeps_it()
+    {
+        using var server = new FileServer();
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "configuration.json"), ConfigurationJson(4, "{\"maxWaitingForMatching\":{\"_value\":20}}", "{}"));
+        PlayerPrefs.SetInt("bcd_configuration_data_use_custom", 1);
+        PlayerPrefs.SetString("bcd_configuration_data_custom_data", server.url + "config");
+        NewServerConnection();
+        var configuration = new GameObject("ConfigurationManager").AddComponent<ConfigurationManager>();
+        HeadlessLoop.Frame();
+        Assert.True(configuration.dataReady);
+        Assert.Equal(4, configuration.GetUsedConfigurationVersion());
+
+        server.Put("/config/latest.txt", "configuration_5.json");
+        configuration.CheckConfigurationFile();
+        Assert.True(ConfigurationManager.IsUploadingConfig);
+        Assert.True(WaitFor(() => !ConfigurationManager.IsUploadingConfig));
+
+        Assert.Equal(4, configuration.GetUsedConfigurationVersion());
+        Assert.Equal(20f, configuration.GetMaxWaitingForMatching());
+        Assert.Contains("\"version\":4", File.ReadAllText(Path.Combine(Application.persistentDataPath, "configuration.json")));
     }
 
     [Fact]
