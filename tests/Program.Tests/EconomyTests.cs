@@ -165,6 +165,36 @@ public class EconomyTests
     }
 
     [Fact]
+    public void In_app_purchase_the_validation_refuses_or_the_store_does_not_list_gives_nothing_and_shows_the_error()
+    {
+        SoccerInApps inApps = MakeInApps();
+        Make<GameAudioManager>();
+        GameObject negative = UIRoot.Instance.feedbackNegativeMessageGo = new GameObject("FeedbackNegativeMessage");
+        negative.AddComponent<UIFeedbackNegativeMessage>().tfMessage = new GameObject("Message").AddComponent<UnityEngine.UI.Text>();
+        negative.SetActive(false);
+        PlayerData.Instance.userData.hardCurrency = 7;
+        JalneLio.Store.MitStoreImplementation.MarkPaid(PluginsUtils.GetBundleIdentifier() + ".cash_pack_5");
+
+        inApps.PurchaseProduct("cash_pack_5");
+        inApps.PurchaseProduct("cash_pack_5"); // refused while the first one waits for its validation
+        ServerConnection.Instance.ReceiveValidateTransactionResult(new soccer.validate_transaction_result
+        {
+            result = soccer.validate_transaction_result.result_enum.INVALID,
+            purchase_id = "cash_pack_5",
+            product_updates = { new soccer.user_info_update { type = soccer.user_info_update.type_enum.ws, delta_amount = 100, final_amount = 107 } },
+        });
+        Assert.False(inApps.PurchaseIsInProgress);
+        Assert.False(inApps.UserIsPurchaser);
+        Assert.Equal(7UL, PlayerData.Instance.userData.hardCurrency);
+        Assert.True(negative.activeSelf);
+
+        negative.SetActive(false);
+        inApps.PurchaseProduct("coins_pack_0"); // not among the configuration's in-app products: the store was never asked for it
+        Assert.False(inApps.PurchaseIsInProgress);
+        Assert.True(negative.activeSelf);
+    }
+
+    [Fact]
     public void Timed_bag_in_a_slot_starts_on_the_server_answer_counts_down_on_the_frame_loop_and_opens_with_its_prizes()
     {
         LoadConfiguration(new Dictionary<string, object[]>
@@ -212,6 +242,50 @@ public class EconomyTests
         timedBags.RemoveBagInSlot(bag);
         Assert.True(timedBags.checkFreeSlots());
         Assert.Equal(0, timedBags.FullSlotsNumber());
+    }
+
+    [Fact]
+    public void Timed_bags_of_the_session_take_their_slots_an_expired_one_is_ready_and_a_full_bar_or_disabled_bags_take_no_more()
+    {
+        LoadConfiguration(new Dictionary<string, object[]>
+        {
+            ["timedBagsList"] = new object[] { Row("id", 7, "itemsNumber", 3, "category", "timedCommon", "time", 3600, "priceType", "cash", "pricePerTime", 2, "timePerPrice", 60, "tierId", 1, "coinsPrizeDesc", "50", "cardsPrizeDesc", "3", "cashPrizeDesc", 0, "canGetPremium", "NO", "canGetVip", "NO") },
+        });
+        var timedBags = Make<TimedBagManager>();
+        var waiting = (soccer.user_timed_bag.status_enum)TimedBag.TimedBagState.waiting;
+        timedBags.Initialize(new List<soccer.user_timed_bag>
+        {
+            new soccer.user_timed_bag { id = 7, slot = 1, status = waiting, seconds_remaining = 0 },
+            new soccer.user_timed_bag { id = 7, slot = 2, status = soccer.user_timed_bag.status_enum.CLOSED },
+            new soccer.user_timed_bag { id = 7, slot = 3, status = waiting, seconds_remaining = 600 },
+            new soccer.user_timed_bag { id = 99, slot = 4, status = waiting, seconds_remaining = 600 }, // not in the configuration
+        });
+        Assert.Equal(TimedBag.TimedBagState.ready, timedBags.BagsSlots[0].state);
+        Assert.Null(timedBags.BagsSlots[1]);
+        Assert.Equal(TimedBag.TimedBagState.waiting, timedBags.BagsSlots[2].state);
+        Assert.Null(timedBags.BagsSlots[3]);
+        Assert.Equal(2, timedBags.FullSlotsNumber());
+        Assert.Same(timedBags.BagsSlots[2], timedBags.getCurrentOpeningBag());
+        Assert.Equal(600f, timedBags.CurrentOpeningBagTimer());
+
+        Assert.True(timedBags.AddBagInSlot(7));
+        Assert.Equal(1, timedBags.lastBagWon.slotId);
+        Assert.True(timedBags.AddBagInSlot(7));
+        Assert.False(timedBags.checkFreeSlots());
+        Assert.False(timedBags.AddBagInSlot(7));
+
+        timedBags.RemoveBagInSlot(timedBags.BagsSlots[3]);
+        TimedBagManager.AreTimedBagsEnabled = false;
+        try
+        {
+            Assert.False(timedBags.checkFreeSlots());
+            Assert.False(timedBags.IsThereBagReady());
+            Assert.Equal(0, timedBags.FullSlotsNumber());
+        }
+        finally
+        {
+            TimedBagManager.AreTimedBagsEnabled = true;
+        }
     }
 
     [Fact]
