@@ -128,6 +128,36 @@ public class EconomyTests
     }
 
     [Fact]
+    public void Skill_cards_decide_the_upgrades_on_offer_prices_stop_at_the_last_one_and_a_new_configuration_keeps_the_cards()
+    {
+        LoadSkillsConfiguration();
+        var skills = Make<SkillsManager>();
+        skills.Initialize(ConfigurationManager.Instance.getSkillList());
+        Skill power = skills.GetSkillByType(SkillTypes.POWER);
+        Skill accuracy = skills.GetSkillByType(SkillTypes.ACCURACY);
+        power.Quantity = 5;
+        accuracy.Quantity = 4;
+
+        Assert.Equal(1, skills.GetPossibleStatUpgradeCount());
+        Assert.Equal(2, accuracy.getQuantity()); // 2 of the 3 more cards level 2 needs
+        Assert.Equal(3, accuracy.getQuantityForTheNextLevel());
+        power.Level = 3;
+        power.Quantity = 9;
+        Assert.False(power.CanLevelUp());
+        Assert.Equal(250, power.UpgradeCost);
+        Assert.Equal(CostData.CurrencyType.HardCurrency, power.CostType);
+        Assert.Null(skills.GetSkill(5999));
+        Assert.Null(skills.GetSkillByQuantityId(6001)); // a skill's id is not its cards' id
+        Assert.Same(power, skills.GetSkillByQuantityId(6501));
+
+        LoadSkillsConfiguration();
+        skills.Initialize(ConfigurationManager.Instance.getSkillList());
+        Assert.NotSame(power, skills.GetSkillByType(SkillTypes.POWER));
+        Assert.Equal(9, skills.GetSkillByType(SkillTypes.POWER).Quantity);
+        Assert.Equal(4, skills.GetSkill(6002).Quantity);
+    }
+
+    [Fact]
     public void In_app_purchase_that_the_store_leaves_unpaid_does_not_complete()
     {
         SoccerInApps inApps = MakeInApps();
@@ -389,15 +419,21 @@ public class EconomyTests
         return row;
     }
 
-    [Fact]
-    public void Skill_upgrade_spends_its_level_price_and_raises_the_level()
+    // Four skills with three levels (2, 5 and 9 cards), upgrades for 100 coins then 250 cash.
+    static void LoadSkillsConfiguration()
     {
         LoadConfiguration(new Dictionary<string, object[]>
         {
-            ["purchasesOtherList"] = new object[] { Row("id", 1, "type", "skill", "productId", 6001, "priceList", "100,250", "currencyList", "coins,cash") },
+            ["purchasesOtherList"] = Enumerable.Range(0, 4).Select(i => (object)Row("id", 1 + i, "type", "skill", "productId", 6001 + i, "priceList", "100,250", "currencyList", "coins,cash")).ToArray(),
             ["skillsList"] = new[] { "POWER", "ACCURACY", "CURVE", "GLOVES" }.Select((type, i) => (object)Row("id", 6001 + i, "quantityId", 6501 + i, "type", type,
                 "maxValuePerLevel", "2,5,9", "icon", type, "title", type, "desc", type, "skillColor", "255,0,0")).ToArray(),
         });
+    }
+
+    [Fact]
+    public void Skill_upgrade_spends_its_level_price_and_raises_the_level()
+    {
+        LoadSkillsConfiguration();
         MakeManagers();
         Make<GameplayManager>(); // without the match stage: its Awake stops at the missing stage objects, the skills read its state only with a ball equipped
         SkillsManager skills = SkillsManager.Instance;
