@@ -6,8 +6,8 @@ using Soccer;
 using UnityEngine;
 using Xunit;
 
-// Shop, bags, customization, skills and spin and win, through the game's managers on the frame loop.
-public class EconomyTests
+// Shop, bags, customization and skills (jobs 10 to 13), through the game's managers on the frame loop.
+public class EconomyTests : System.IDisposable
 {
     static readonly string[] Sheets =
     {
@@ -20,10 +20,18 @@ public class EconomyTests
         "cupEventsList", "cupEventsStagesList", "cupEventsCupTypes",
     };
 
+    const string CustomizationUser = "economy-user";
+
     public EconomyTests()
     {
         HeadlessLoop.Reset();
         PlayerData.Instance.userData = new PlayerData.UserData();
+    }
+
+    public void Dispose()
+    {
+        foreach (string key in new[] { soccer.PlayerCustomizationDataHolder.PLAYER_PREF_EQUIPMENT_KEY, soccer.PlayerCustomizationDataHolder.PLAYER_PREF_FALLBACK_KEY, soccer.PlayerCustomizationDataHolder.PLAYER_PREF_WRITING_KEY })
+            PlayerPrefs.DeleteKey(CustomizationUser + "_" + key);
     }
 
     // The configuration as the game's configuration file holds it: sheets of rows, each cell a {"_value": ...}.
@@ -34,11 +42,21 @@ public class EconomyTests
             (sheets.TryGetValue(sheet, out object[] rows) ? rows : new object[0]).Select(row => "{" + string.Join(",",
                 ((Dictionary<string, object>)row).Select(cell => "\"" + cell.Key + "\":{\"_value\":" + (cell.Value is string s ? "\"" + s + "\"" : cell.Value.ToString()) + "}")) + "}")) + "]")));
         json.Append("}}");
-        File.WriteAllText(Path.Combine(Application.persistentDataPath, "configuration.json"), json.ToString());
+        string cached = Path.Combine(Application.persistentDataPath, "configuration.json");
+        File.WriteAllText(cached, json.ToString());
         var configuration = new GameObject("ConfigurationManager").AddComponent<ConfigurationManager>();
         HeadlessLoop.Frame();
+        File.Delete(cached);
         Assert.True(configuration.dataReady);
         return configuration;
+    }
+
+    static Dictionary<string, object> Row(params object[] cells)
+    {
+        var row = new Dictionary<string, object>();
+        for (int i = 0; i < cells.Length; i += 2)
+            row[(string)cells[i]] = cells[i + 1];
+        return row;
     }
 
     static T Make<T>() where T : Component
@@ -56,6 +74,20 @@ public class EconomyTests
         Make<SkillsManager>();
         Make<SpecialEventsDownloadsManager>();
         new GameObject("SpecialEventsManager").AddComponent(typeof(ConfigurationManager).Assembly.GetType("SpecialEventsManager")); // internal to the game
+    }
+
+    static ServerConnection MakeServerConnection()
+    {
+        var go = new GameObject("ServerConnection");
+        go.SetActive(false);
+        var connection = go.AddComponent<ServerConnection>();
+        connection.serverDataList = System.Enum.GetValues(typeof(ServerData.ServerCategory)).Cast<ServerData.ServerCategory>()
+            .Select(category => new ServerData { category = category, url = "127.0.0.1", server_port = 1,
+                defaultForSet1 = category == ServerData.ServerCategory.Local ? BuildConfigurationPredefinedSet.DEVELOPMENT : BuildConfigurationPredefinedSet.NONE,
+                defaultForSet2 = category == ServerData.ServerCategory.Local ? BuildConfigurationPredefinedSet.LIVE : BuildConfigurationPredefinedSet.NONE }).ToList();
+        go.SetActive(true);
+        connection.enabled = false; // offline: no network thread, no RTT display
+        return connection;
     }
 
     // The UI root as the main scene nests it (its cameras beside it), and the language file's texts.
@@ -93,18 +125,70 @@ public class EconomyTests
         return go.AddComponent<T>();
     }
 
-    static ServerConnection MakeServerConnection()
+    // The shop's common bag for 100 coins, and the pages the purchase moves between.
+    static void MakeShop()
     {
-        var go = new GameObject("ServerConnection");
-        go.SetActive(false);
-        var connection = go.AddComponent<ServerConnection>();
-        connection.serverDataList = System.Enum.GetValues(typeof(ServerData.ServerCategory)).Cast<ServerData.ServerCategory>()
-            .Select(category => new ServerData { category = category, url = "127.0.0.1", server_port = 1,
-                defaultForSet1 = category == ServerData.ServerCategory.Local ? BuildConfigurationPredefinedSet.DEVELOPMENT : BuildConfigurationPredefinedSet.NONE,
-                defaultForSet2 = category == ServerData.ServerCategory.Local ? BuildConfigurationPredefinedSet.LIVE : BuildConfigurationPredefinedSet.NONE }).ToList();
-        go.SetActive(true);
-        connection.enabled = false; // offline: no network thread, no RTT display
-        return connection;
+        LoadConfiguration(new Dictionary<string, object[]>
+        {
+            ["purchasesList"] = new object[] { Row("id", "bag_common", "amount", 1, "currency", "coins", "price", 100, "productId", 2001, "productType", "type_bag", "purchaseType", "soft_purchase", "promotionType", "none", "shopSection", "bags", "previousAmount", "none", "previousPrice", "none", "freePercentage", "none") },
+            ["bagsList"] = new object[] { Row("id", 2001, "tag", "bag_common", "itemsType", "common", "itemsNumber", 3) },
+        });
+        MakeManagers();
+        MakeServerConnection();
+        Make<DealsManager>();
+        Make<GameManager>();
+        MakePage<UIPage>("HubPage", true);
+        MakePage<UIPage>("OpenBagPage");
+        MakePage<UIPopup>("ShopScrollerPage");
+        UIManager.Instance.GoToPage("HubPage");
+    }
+
+    // The server's answer to PURCHASE_PRODUCT, handed to the handler the network thread's dispatch calls.
+    static void ReceivePurchaseProductResponse(soccer.purchase_product_result result)
+    {
+        typeof(ServerConnection).GetMethod("PurchaseProductResponse", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .Invoke(ServerConnection.Instance, new object[] { result });
+    }
+
+    [Fact]
+    public void Bag_bought_with_coins_takes_the_server_charge_and_goes_to_the_bag_opening()
+    {
+        MakeShop();
+        PlayerData.Instance.userData.softCurrency = 150;
+        int bagsBefore = PlayerData.Instance.GetProductInfo(2001) != null ? PlayerData.Instance.GetProductInfo(2001).quantity : 0;
+
+        GameManager.Instance.BuyBag(BagData.BagCategory.common);
+        Assert.Null(UIManager.Instance.FrontPopup);
+        ReceivePurchaseProductResponse(new soccer.purchase_product_result
+        {
+            purchase_id = "bag_common",
+            product_updates =
+            {
+                new soccer.user_info_update { type = soccer.user_info_update.type_enum.cs, delta_amount = -100, final_amount = 50 },
+                new soccer.user_info_update { type = soccer.user_info_update.type_enum.BAG, product_id = 2001, delta_amount = 1, final_amount = 1 },
+            },
+        });
+
+        Assert.Equal(50UL, PlayerData.Instance.userData.softCurrency);
+        Assert.Equal(bagsBefore + 1, PlayerData.Instance.GetProductInfo(2001).quantity);
+        Assert.Equal(BagData.BagCategory.common, UIShopPopup.SelectedBagCategory);
+        Assert.Equal("OpenBagPage", UIManager.Instance.ActivePageName);
+    }
+
+    [Fact]
+    public void Bag_that_costs_more_than_the_wallet_opens_the_shop_at_the_coins_and_an_unasked_answer_opens_nothing()
+    {
+        MakeShop();
+        PlayerData.Instance.userData.softCurrency = 99;
+
+        GameManager.Instance.BuyBag(BagData.BagCategory.common);
+        Assert.Equal("ShopScrollerPage", UIManager.Instance.FrontPopup.name);
+        Assert.Equal("Coins", UIShopScrollerPage.areaToBeShownAtStartup);
+        Assert.Equal(99UL, PlayerData.Instance.userData.softCurrency);
+
+        UIManager.Instance.PopPopup();
+        ReceivePurchaseProductResponse(new soccer.purchase_product_result { purchase_id = "bag_common" });
+        Assert.Equal("HubPage", UIManager.Instance.ActivePageName);
     }
 
     // The in-app manager once the configuration is parsed and the session state came: the store's products loaded.
@@ -125,36 +209,6 @@ public class EconomyTests
         inApps.OnSessionStateReceived();
         Assert.True(inApps.IsProductAvailable("cash_pack_5"));
         return inApps;
-    }
-
-    [Fact]
-    public void Skill_cards_decide_the_upgrades_on_offer_prices_stop_at_the_last_one_and_a_new_configuration_keeps_the_cards()
-    {
-        LoadSkillsConfiguration();
-        var skills = Make<SkillsManager>();
-        skills.Initialize(ConfigurationManager.Instance.getSkillList());
-        Skill power = skills.GetSkillByType(SkillTypes.POWER);
-        Skill accuracy = skills.GetSkillByType(SkillTypes.ACCURACY);
-        power.Quantity = 5;
-        accuracy.Quantity = 4;
-
-        Assert.Equal(1, skills.GetPossibleStatUpgradeCount());
-        Assert.Equal(2, accuracy.getQuantity()); // 2 of the 3 more cards level 2 needs
-        Assert.Equal(3, accuracy.getQuantityForTheNextLevel());
-        power.Level = 3;
-        power.Quantity = 9;
-        Assert.False(power.CanLevelUp());
-        Assert.Equal(250, power.UpgradeCost);
-        Assert.Equal(CostData.CurrencyType.HardCurrency, power.CostType);
-        Assert.Null(skills.GetSkill(5999));
-        Assert.Null(skills.GetSkillByQuantityId(6001)); // a skill's id is not its cards' id
-        Assert.Same(power, skills.GetSkillByQuantityId(6501));
-
-        LoadSkillsConfiguration();
-        skills.Initialize(ConfigurationManager.Instance.getSkillList());
-        Assert.NotSame(power, skills.GetSkillByType(SkillTypes.POWER));
-        Assert.Equal(9, skills.GetSkillByType(SkillTypes.POWER).Quantity);
-        Assert.Equal(4, skills.GetSkill(6002).Quantity);
     }
 
     [Fact]
@@ -323,7 +377,7 @@ public class EconomyTests
     {
         MakeManagers();
         MakeServerConnection();
-        PlayerData.Instance.userData.id = "economy-user";
+        PlayerData.Instance.userData.id = CustomizationUser;
         var holder = Make<soccer.PlayerCustomizationDataHolder>();
         holder.ReadPlayerDataFromServer(new soccer.session_state
         {
@@ -345,80 +399,6 @@ public class EconomyTests
         Assert.Equal(new List<string> { "ACE", "9" }, holder.GetWritingList(2));
     }
 
-    // The shop's common bag for 100 coins, and the pages the purchase moves between.
-    static void MakeShop()
-    {
-        LoadConfiguration(new Dictionary<string, object[]>
-        {
-            ["purchasesList"] = new object[] { Row("id", "bag_common", "amount", 1, "currency", "coins", "price", 100, "productId", 2001, "productType", "type_bag", "purchaseType", "soft_purchase", "promotionType", "none", "shopSection", "bags", "previousAmount", "none", "previousPrice", "none", "freePercentage", "none") },
-            ["bagsList"] = new object[] { Row("id", 2001, "tag", "bag_common", "itemsType", "common", "itemsNumber", 3) },
-        });
-        MakeManagers();
-        MakeServerConnection();
-        Make<DealsManager>();
-        Make<GameManager>();
-        MakePage<UIPage>("HubPage", true);
-        MakePage<UIPage>("OpenBagPage");
-        MakePage<UIPopup>("ShopScrollerPage");
-        UIManager.Instance.GoToPage("HubPage");
-    }
-
-    // The server's answer to PURCHASE_PRODUCT, handed to the handler the network thread's dispatch calls.
-    static void ReceivePurchaseProductResponse(soccer.purchase_product_result result)
-    {
-        typeof(ServerConnection).GetMethod("PurchaseProductResponse", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-            .Invoke(ServerConnection.Instance, new object[] { result });
-    }
-
-    [Fact]
-    public void Bag_bought_with_coins_takes_the_server_charge_and_goes_to_the_bag_opening()
-    {
-        MakeShop();
-        PlayerData.Instance.userData.softCurrency = 150;
-        int bagsBefore = PlayerData.Instance.GetProductInfo(2001) != null ? PlayerData.Instance.GetProductInfo(2001).quantity : 0;
-
-        GameManager.Instance.BuyBag(BagData.BagCategory.common);
-        Assert.Null(UIManager.Instance.FrontPopup);
-        ReceivePurchaseProductResponse(new soccer.purchase_product_result
-        {
-            purchase_id = "bag_common",
-            product_updates =
-            {
-                new soccer.user_info_update { type = soccer.user_info_update.type_enum.cs, delta_amount = -100, final_amount = 50 },
-                new soccer.user_info_update { type = soccer.user_info_update.type_enum.BAG, product_id = 2001, delta_amount = 1, final_amount = 1 },
-            },
-        });
-
-        Assert.Equal(50UL, PlayerData.Instance.userData.softCurrency);
-        Assert.Equal(bagsBefore + 1, PlayerData.Instance.GetProductInfo(2001).quantity);
-        Assert.Equal(BagData.BagCategory.common, UIShopPopup.SelectedBagCategory);
-        Assert.Equal("OpenBagPage", UIManager.Instance.ActivePageName);
-    }
-
-    [Fact]
-    public void Bag_that_costs_more_than_the_wallet_opens_the_shop_at_the_coins_and_an_unasked_answer_opens_nothing()
-    {
-        MakeShop();
-        PlayerData.Instance.userData.softCurrency = 99;
-
-        GameManager.Instance.BuyBag(BagData.BagCategory.common);
-        Assert.Equal("ShopScrollerPage", UIManager.Instance.FrontPopup.name);
-        Assert.Equal("Coins", UIShopScrollerPage.areaToBeShownAtStartup);
-        Assert.Equal(99UL, PlayerData.Instance.userData.softCurrency);
-
-        UIManager.Instance.PopPopup();
-        ReceivePurchaseProductResponse(new soccer.purchase_product_result { purchase_id = "bag_common" });
-        Assert.Equal("HubPage", UIManager.Instance.ActivePageName);
-    }
-
-    static Dictionary<string, object> Row(params object[] cells)
-    {
-        var row = new Dictionary<string, object>();
-        for (int i = 0; i < cells.Length; i += 2)
-            row[(string)cells[i]] = cells[i + 1];
-        return row;
-    }
-
     // Four skills with three levels (2, 5 and 9 cards), upgrades for 100 coins then 250 cash.
     static void LoadSkillsConfiguration()
     {
@@ -435,6 +415,7 @@ public class EconomyTests
     {
         LoadSkillsConfiguration();
         MakeManagers();
+        MakeServerConnection();
         Make<GameplayManager>(); // without the match stage: its Awake stops at the missing stage objects, the skills read its state only with a ball equipped
         SkillsManager skills = SkillsManager.Instance;
         skills.Initialize(ConfigurationManager.Instance.getSkillList());
@@ -447,11 +428,44 @@ public class EconomyTests
         Assert.Equal(100, power.UpgradeCost);
         Assert.Equal(CostData.CurrencyType.SoftCurrency, power.CostType);
 
+        skills.SendUpgradeSkill(power.SkillData.QuantityId); // as the skill item's upgrade button asks
+        Assert.True(skills.waitingUpdateData);
         skills.OnUpgradeSkillResults(new soccer.purchase_other_result { result = soccer.purchase_other_result.result_enum.result_success, purchase_id = "6001" });
+        Assert.False(skills.waitingUpdateData);
         Assert.Equal(2, power.Level);
         Assert.Equal(50UL, PlayerData.Instance.userData.softCurrency);
         Assert.False(power.CanLevelUp());
         Assert.Equal(250, power.UpgradeCost);
         Assert.Equal(CostData.CurrencyType.HardCurrency, power.CostType);
+    }
+
+    [Fact]
+    public void Skill_cards_decide_the_upgrades_on_offer_prices_stop_at_the_last_one_and_a_new_configuration_keeps_the_cards()
+    {
+        LoadSkillsConfiguration();
+        var skills = Make<SkillsManager>();
+        skills.Initialize(ConfigurationManager.Instance.getSkillList());
+        Skill power = skills.GetSkillByType(SkillTypes.POWER);
+        Skill accuracy = skills.GetSkillByType(SkillTypes.ACCURACY);
+        power.Quantity = 5;
+        accuracy.Quantity = 4;
+
+        Assert.Equal(1, skills.GetPossibleStatUpgradeCount());
+        Assert.Equal(2, accuracy.getQuantity()); // 2 of the 3 more cards level 2 needs
+        Assert.Equal(3, accuracy.getQuantityForTheNextLevel());
+        power.Level = 3;
+        power.Quantity = 9;
+        Assert.False(power.CanLevelUp());
+        Assert.Equal(250, power.UpgradeCost);
+        Assert.Equal(CostData.CurrencyType.HardCurrency, power.CostType);
+        Assert.Null(skills.GetSkill(5999));
+        Assert.Null(skills.GetSkillByQuantityId(6001)); // a skill's id is not its cards' id
+        Assert.Same(power, skills.GetSkillByQuantityId(6501));
+
+        LoadSkillsConfiguration();
+        skills.Initialize(ConfigurationManager.Instance.getSkillList());
+        Assert.NotSame(power, skills.GetSkillByType(SkillTypes.POWER));
+        Assert.Equal(9, skills.GetSkillByType(SkillTypes.POWER).Quantity);
+        Assert.Equal(4, skills.GetSkill(6002).Quantity);
     }
 }
