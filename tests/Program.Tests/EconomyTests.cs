@@ -373,7 +373,39 @@ public class EconomyTests : System.IDisposable
     }
 
     [Fact]
-    public void Equipped_items_are_saved_and_read_back_on_the_next_start()
+    public void Ball_equipped_from_the_balls_panel_is_saved_and_read_back_on_the_next_start()
+    {
+        LoadConfiguration(new Dictionary<string, object[]>
+        {
+            ["ballsList"] = new[] { (5000, "ball_basic", "common"), (5003, "ball_fire", "premium") }.Select(ball => (object)Row("id", ball.Item1, "quantityId", ball.Item1 + 500, "purchaseId", 0, "tag", ball.Item2, "category", ball.Item3,
+                "level", 1, "accuracy", "1,2", "curve", "1,2", "power", "1,2", "maxValuePerLevel", "2,5", "package", "none")).ToArray(),
+            ["ballsBonusList"] = new[] { "common", "premium", "vip", "legendary" }.Select(category => (object)Row("category", category, "max_value", 0, "prize", "none", "levels", "10", "values", "0")).ToArray(),
+        });
+        MakeManagers();
+        MakeServerConnection();
+        Make<CustomizationDownloadsManager>();
+        Make<BallsCustomizationDataManager>();
+        var characterCustomization = Make<CharacterCustomizationManager>();
+        var fireModel = ScriptableObject.CreateInstance<BallCustomizationModelSO>();
+        fireModel.name = "ball_fire";
+        characterCustomization.AllBallCustomizationModels.Add(fireModel);
+        ConfigurationManager.Instance.InitializeBallmanager();
+        ConfigurationManager.Instance.InitializeCharacterCustomizationManager(); // as the login page does
+        PlayerData.Instance.userData.id = CustomizationUser;
+        var holder = Make<soccer.PlayerCustomizationDataHolder>();
+        holder.ReadPlayerDataFromServer(new soccer.session_state { equipped_items = { new soccer.customization_info { slot_id = 1, equipped_items = "5000" } } });
+
+        BallsManager.Get().onEquipBall(BallsManager.Get().GetBall(5003)); // the ball item's equip button
+        Assert.Equal(5003, BallsManager.Get().CurrentBall.ID);
+
+        HeadlessLoop.Reset();
+        holder = Make<soccer.PlayerCustomizationDataHolder>();
+        holder.ReadPlayerDataFromPrefs(false);
+        Assert.Equal(new List<int> { 5003 }, holder.GetDataList(1));
+    }
+
+    [Fact]
+    public void Equipment_and_back_writing_of_every_slot_come_back_from_the_saved_format()
     {
         MakeManagers();
         MakeServerConnection();
