@@ -106,7 +106,10 @@ public class EconomyTests : System.IDisposable
         root.acquisitionFeedbackGo = new GameObject("AcquisitionFeedback");
         root.acquisitionFeedbackGo.SetActive(false);
         root.waitingPanelGo = new GameObject("WaitingPanel");
-        root.waitingPanelGo.AddComponent<UIWaitingPanel>().tfFeedback = new GameObject("Feedback").AddComponent<UnityEngine.UI.Text>();
+        var waitingPanel = root.waitingPanelGo.AddComponent<UIWaitingPanel>();
+        waitingPanel.tfFeedback = new GameObject("Feedback").AddComponent<UnityEngine.UI.Text>();
+        waitingPanel.loadingIcon = new GameObject("LoadingIcon");
+        waitingPanel.loadingIcon.transform.SetParent(root.waitingPanelGo.transform);
         root.waitingPanelGo.SetActive(false);
 
         var localizationGo = new GameObject("LocalizationManager");
@@ -276,6 +279,20 @@ public class EconomyTests : System.IDisposable
         inApps.PurchaseProduct("coins_pack_0"); // not among the configuration's in-app products: the store was never asked for it
         Assert.False(inApps.PurchaseIsInProgress);
         Assert.True(negative.activeSelf);
+    }
+
+    [Fact]
+    public void Product_bought_by_its_purchase_id_waits_its_delay_on_the_frame_loop_and_a_real_money_one_goes_to_the_app_store()
+    {
+        SoccerInApps inApps = MakeInApps();
+        Make<GameManager>();
+        JalneLio.Store.MitStoreImplementation.MarkPaid(PluginsUtils.GetBundleIdentifier() + ".cash_pack_5");
+
+        GameManager.Instance.BuyProductByPurchaseId("cash_pack_5", -1, 0.2f);
+        HeadlessLoop.Run(5, 0.02f);
+        Assert.False(inApps.PurchaseIsInProgress);
+        HeadlessLoop.Run(10, 0.02f);
+        Assert.True(inApps.PurchaseIsInProgress); // paid by the store, waiting for the server's validation
     }
 
     [Fact]
