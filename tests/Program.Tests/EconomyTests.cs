@@ -223,6 +223,7 @@ public class EconomyTests : System.IDisposable
         inApps.PurchaseProduct("cash_pack_5");
 
         Assert.False(inApps.PurchaseIsInProgress);
+        Assert.False(UIRoot.Instance.waitingPanelGo.activeSelf);
         Assert.False(inApps.UserIsPurchaser);
         Assert.Equal(7UL, PlayerData.Instance.userData.hardCurrency);
     }
