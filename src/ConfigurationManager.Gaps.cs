@@ -252,6 +252,10 @@ public partial class ConfigurationManager : MonoBehaviour
 			ParseFakeUser();
 		if (SoccerPom.Instance != null)
 			ParsePom();
+		if (SkillsManager.Instance != null)
+			SkillsManager.Instance.Initialize(skillList);
+		if (CustomizationDownloadsManager.Get() != null)
+			InitializeBallmanager();
 		return true;
 	}
 

@@ -393,21 +393,20 @@ public class EconomyTests : System.IDisposable
     [Fact]
     public void Ball_equipped_from_the_balls_panel_is_saved_and_read_back_on_the_next_start()
     {
+        MakeManagers();
+        MakeServerConnection();
+        Make<CustomizationDownloadsManager>();
         LoadConfiguration(new Dictionary<string, object[]>
         {
             ["ballsList"] = new[] { (5000, "ball_basic", "common"), (5003, "ball_fire", "premium") }.Select(ball => (object)Row("id", ball.Item1, "quantityId", ball.Item1 + 500, "purchaseId", 0, "tag", ball.Item2, "category", ball.Item3,
                 "level", 1, "accuracy", "1,2", "curve", "1,2", "power", "1,2", "maxValuePerLevel", "2,5", "package", "none")).ToArray(),
             ["ballsBonusList"] = new[] { "common", "premium", "vip", "legendary" }.Select(category => (object)Row("category", category, "max_value", 0, "prize", "none", "levels", "10", "values", "0")).ToArray(),
         });
-        MakeManagers();
-        MakeServerConnection();
-        Make<CustomizationDownloadsManager>();
         Make<BallsCustomizationDataManager>();
         var characterCustomization = Make<CharacterCustomizationManager>();
         var fireModel = ScriptableObject.CreateInstance<BallCustomizationModelSO>();
         fireModel.name = "ball_fire";
         characterCustomization.AllBallCustomizationModels.Add(fireModel);
-        ConfigurationManager.Instance.InitializeBallmanager();
         ConfigurationManager.Instance.InitializeCharacterCustomizationManager(); // as the login page does
         PlayerData.Instance.userData.id = CustomizationUser;
         var holder = Make<soccer.PlayerCustomizationDataHolder>();
@@ -463,12 +462,11 @@ public class EconomyTests : System.IDisposable
     [Fact]
     public void Skill_upgrade_spends_its_level_price_and_raises_the_level()
     {
-        LoadSkillsConfiguration();
         MakeManagers();
         MakeServerConnection();
+        LoadSkillsConfiguration();
         Make<GameplayManager>(); // without the match stage: its Awake stops at the missing stage objects, the skills read its state only with a ball equipped
         SkillsManager skills = SkillsManager.Instance;
-        skills.Initialize(ConfigurationManager.Instance.getSkillList());
         PlayerData.Instance.userData.softCurrency = 150;
 
         PlayerData.Instance.UpdateProduct("6501", soccer.user_info_update.type_enum.pq, 5);
@@ -492,9 +490,8 @@ public class EconomyTests : System.IDisposable
     [Fact]
     public void Skill_cards_decide_the_upgrades_on_offer_prices_stop_at_the_last_one_and_a_new_configuration_keeps_the_cards()
     {
-        LoadSkillsConfiguration();
         var skills = Make<SkillsManager>();
-        skills.Initialize(ConfigurationManager.Instance.getSkillList());
+        LoadSkillsConfiguration();
         Skill power = skills.GetSkillByType(SkillTypes.POWER);
         Skill accuracy = skills.GetSkillByType(SkillTypes.ACCURACY);
         power.Quantity = 5;
@@ -513,7 +510,6 @@ public class EconomyTests : System.IDisposable
         Assert.Same(power, skills.GetSkillByQuantityId(6501));
 
         LoadSkillsConfiguration();
-        skills.Initialize(ConfigurationManager.Instance.getSkillList());
         Assert.NotSame(power, skills.GetSkillByType(SkillTypes.POWER));
         Assert.Equal(9, skills.GetSkillByType(SkillTypes.POWER).Quantity);
         Assert.Equal(4, skills.GetSkill(6002).Quantity);
