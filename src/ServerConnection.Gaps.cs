@@ -505,7 +505,7 @@ public partial class ServerConnection : MonoBehaviour
     private void UserInfoUpdated(user_info_update data)
     {
         if (data != null)
-            PlayerData.Instance.UpdateProduct(data.product_id.ToString(), data.type, data.delta_amount);
+            PlayerData.Instance.UpdateProduct(data.product_id.ToString(), data.type, data.final_amount);
     }
 
     private void UserInfoReceived(user_data data, string requestedId)

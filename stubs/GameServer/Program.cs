@@ -38,7 +38,7 @@ namespace GameServer
             using PosixSignalRegistration onTerm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => Untrust(publicPart));
             using PosixSignalRegistration onInt = PosixSignalRegistration.Create(PosixSignal.SIGINT, c => Untrust(publicPart));
 
-            ServerState state = new ServerState(configVersion);
+            ServerState state = new ServerState(configVersion, Catalog.Load(contentDir));
             FileServer files = new FileServer(httpPort, contentDir, state);
             files.Start();
 

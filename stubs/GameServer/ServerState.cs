@@ -24,11 +24,38 @@ namespace GameServer
         public Dictionary<int, string> Equipped = new Dictionary<int, string>();
         public Dictionary<int, string> BackWriting = new Dictionary<int, string>();
         public Dictionary<int, int> CareerStars = new Dictionary<int, int>();
+        public Dictionary<int, int> Owned = new Dictionary<int, int>();
+        public Dictionary<int, int> Upgrades = new Dictionary<int, int>();
+        public int DailySpins;
+        public DateTimeOffset NextFreeSpin;
+        public DateTime DailyBonusCollected;
+        public TimedBagSlot[] TimedBags = new TimedBagSlot[4];
     }
 
-    // What the stand-in keeps: users (guests), sessions, bot matches, queues, paid transactions.
+    // A timed bag's status as the client reads it (its TimedBag.TimedBagState); the protocol names only CLOSED (0).
+    public enum TimedBagState
+    {
+        collected,
+        waiting,
+        ready
+    }
+
+    public class TimedBagSlot
+    {
+        public TimedBagKind Kind;
+        public DateTimeOffset? Started;
+    }
+
+    // What the stand-in keeps: users (guests), sessions, bot matches, queues, paid transactions, wallets, timed bags, spins.
     public class ServerState
     {
+        private const int DailyBonus = 100;
+        private static readonly TimeSpan FreeSpinInterval = TimeSpan.FromHours(24);
+        private static readonly SpinPrize[] FallbackSpinPrizes =
+        {
+            new SpinPrize { Type = "coins", Amount = 100 }, new SpinPrize { Type = "coins", Amount = 250 }, new SpinPrize { Type = "cash", Amount = 5 }
+        };
+
         private readonly object gate = new object();
         private readonly Dictionary<string, User> usersByToken = new Dictionary<string, User>();
         private readonly Dictionary<string, User> usersById = new Dictionary<string, User>();
@@ -39,10 +66,12 @@ namespace GameServer
         private readonly HashSet<ulong> paidTransactions = new HashSet<ulong>();
         private readonly Random random = new Random();
         private readonly int configVersion;
+        private readonly Catalog catalog;
 
-        public ServerState(int configVersion)
+        public ServerState(int configVersion, Catalog catalog)
         {
             this.configVersion = configVersion;
+            this.catalog = catalog;
         }
 
         public void MarkPaid(ulong transactionId)
@@ -103,6 +132,30 @@ namespace GameServer
                         break;
                     case req.type_enum.REQ_VALIDATE_TRANSACTION:
                         ValidateTransaction(session, request.validate_transaction_request_data);
+                        break;
+                    case req.type_enum.PURCHASE_PRODUCT:
+                        PurchaseProduct(session, request.purchase_request_data);
+                        break;
+                    case req.type_enum.PURCHASE_OTHER:
+                        PurchaseOther(session, request.purchase_request_data);
+                        break;
+                    case req.type_enum.SPIN:
+                        Spin(session);
+                        break;
+                    case req.type_enum.COLLECT_DAILY_BONUS:
+                        if (session.User.DailyBonusCollected < DateTime.UtcNow.Date)
+                        {
+                            session.User.DailyBonusCollected = DateTime.UtcNow.Date;
+                            session.User.Soft += DailyBonus;
+                            SendWallet(session, session.User, DailyBonus, 0);
+                        }
+                        break;
+                    case req.type_enum.START_TIMED_BAG_FOR_SLOT:
+                        StartTimedBag(session, request.timed_bag_slot_data);
+                        break;
+                    case req.type_enum.OPEN_TIMED_BAG_FOR_SLOT:
+                    case req.type_enum.OPEN_TIMED_BAG_FOR_PRODUCT:
+                        OpenTimedBag(session, request.timed_bag_slot_data, request.type == req.type_enum.OPEN_TIMED_BAG_FOR_PRODUCT);
                         break;
                     case req.type_enum.REQ_UPGRADE_GUEST:
                         session.Send(new req { type = req.type_enum.UPGRADE_GUEST_RESPONSE, upgrade_guest_response_data = new upgrade_guest_result { result = upgrade_guest_result.result_enum.RESULT_FAIL } });
@@ -192,8 +245,13 @@ namespace GameServer
                 shop_card_data = new shop_cards(),
                 free_coins_bonus = new free_coins_bonus(),
                 competition_id = (uint)(DateTime.UtcNow.DayOfYear / 7 + 1),
-                seconds_to_competition_end = SecondsToWeekEnd()
+                seconds_to_competition_end = SecondsToWeekEnd(),
+                secs_until_next_free_bonus_spin = SecondsToFreeSpin(user),
+                daily_bonus_type = session_state.daily_bonus_enum.SOFT_CURRENCY,
+                daily_bonus_quantity = user.DailyBonusCollected < DateTime.UtcNow.Date ? DailyBonus : 0
             };
+            if (catalog.TimedBags.Count > 0)
+                state.user_timed_bags.AddRange(TimedBagsState(user));
             foreach (KeyValuePair<int, string> item in user.Equipped)
                 state.equipped_items.Add(new customization_info { slot_id = item.Key, equipped_items = item.Value });
             foreach (KeyValuePair<int, string> item in user.BackWriting)
@@ -387,8 +445,9 @@ namespace GameServer
 
         private void BotMatchEnd(ClientSession session, bot_match_end data)
         {
-            if (data == null || data.match_id == null || !botMatchTier.Remove(data.match_id))
+            if (data == null || data.match_id == null || !botMatchTier.TryGetValue(data.match_id, out int tier))
                 return;
+            botMatchTier.Remove(data.match_id);
             User user = session.User;
             bool victory = !data.quit_requested && data.player_wins > 0;
             Record(user, victory, data.player_shots);
@@ -401,7 +460,7 @@ namespace GameServer
                 if (data.career_stage > -1)
                     user.CareerStars[data.career_stage] = Math.Max(user.CareerStars.TryGetValue(data.career_stage, out int stars) ? stars : 0, 1);
             }
-            session.Send(new req { type = req.type_enum.BOT_MATCH_REWARD_RESPONSE, bot_match_reward_data = new bot_match_reward() });
+            session.Send(new req { type = req.type_enum.BOT_MATCH_REWARD_RESPONSE, bot_match_reward_data = new bot_match_reward { timed_bag_info = victory ? WinTimedBag(user, tier) : null } });
             SendWallet(session, user, won, 0);
             if (data.career_stage > -1)
                 session.Send(new req { type = req.type_enum.CAREER_STATUS_UPDATED, career_status_update_data = CareerStatus(user) });
@@ -420,6 +479,176 @@ namespace GameServer
                 in_app_purchase_event_id = Guid.NewGuid().ToString()
             };
             session.Send(new req { type = req.type_enum.VALIDATE_TRANSACTION_RESPONSE, validate_transaction_response_data = result });
+        }
+
+        private static bool Pay(User user, string currency, int price)
+        {
+            if (currency == "coins" && user.Soft >= price)
+                user.Soft -= price;
+            else if (currency == "cash" && user.Hard >= price)
+                user.Hard -= price;
+            else
+                return false;
+            return true;
+        }
+
+        private static int Add(Dictionary<int, int> counts, int id, int amount)
+        {
+            counts[id] = (counts.TryGetValue(id, out int count) ? count : 0) + amount;
+            return counts[id];
+        }
+
+        private static IEnumerable<user_info_update> Wallet(User user)
+        {
+            yield return new user_info_update { type = user_info_update.type_enum.cs, final_amount = user.Soft };
+            yield return new user_info_update { type = user_info_update.type_enum.ws, final_amount = user.Hard };
+        }
+
+        // Coins and cash products are bought with the other currency at the configuration's price; in-app ones ("matrix") only through the app store.
+        private void PurchaseProduct(ClientSession session, purchase_request data)
+        {
+            if (data == null || data.product_id == null)
+                return;
+            User user = session.User;
+            purchase_product_result result = new purchase_product_result { purchase_id = data.product_id };
+            if (catalog.Products.TryGetValue(data.product_id, out Product product) && Pay(user, product.Currency, product.Price))
+            {
+                if (product.Type.StartsWith("type_coins"))
+                    user.Soft += product.Amount;
+                else if (product.Type.StartsWith("type_cash"))
+                    user.Hard += product.Amount;
+                else if (product.Type.StartsWith("type_daily_spin"))
+                    user.DailySpins += product.Amount;
+                else
+                    result.product_updates.Add(new user_info_update { type = product.Type.StartsWith("type_bag") ? user_info_update.type_enum.BAG : user_info_update.type_enum.pq, product_id = product.ProductId, delta_amount = product.Amount, final_amount = Add(user.Owned, product.ProductId, product.Amount) });
+                result.product_updates.AddRange(Wallet(user));
+            }
+            session.Send(new req { type = req.type_enum.PURCHASE_PRODUCT_RESPONSE, purchase_product_response_data = result });
+        }
+
+        // A skill or ball upgrade: the next price of the upgrade's price list. Skills answer result_success, balls success (as their handlers read).
+        private void PurchaseOther(ClientSession session, purchase_request data)
+        {
+            if (data == null || !int.TryParse(data.product_id, out int id) || !catalog.OtherProducts.TryGetValue(id, out OtherProduct product))
+                return;
+            User user = session.User;
+            bool ball = product.Type == "ball";
+            int item = ball && int.TryParse(data.item_id, out int ballId) ? ballId : product.ProductId;
+            int done = user.Upgrades.TryGetValue(item, out int upgrades) ? upgrades : 0;
+            bool paid = done < product.Prices.Length && done < product.Currencies.Length && Pay(user, product.Currencies[done], product.Prices[done]);
+            if (paid)
+                user.Upgrades[item] = done + 1;
+            purchase_other_result result = new purchase_other_result { purchase_id = item.ToString() };
+            result.result = paid == ball ? purchase_other_result.result_enum.success : purchase_other_result.result_enum.result_success;
+            session.Send(new req { type = req.type_enum.PURCHASE_OTHER_RESPONSE, purchase_other_response_data = result });
+        }
+
+        private static int SecondsToFreeSpin(User user)
+        {
+            return Math.Max(0, (int)Math.Ceiling((user.NextFreeSpin - DateTimeOffset.UtcNow).TotalSeconds));
+        }
+
+        // The free spin once a day, else a spin owned; the prize drawn from the configuration's wheel of that kind.
+        private void Spin(ClientSession session)
+        {
+            User user = session.User;
+            spin_result result = new spin_result();
+            bool free = SecondsToFreeSpin(user) == 0;
+            if (free)
+                user.NextFreeSpin = DateTimeOffset.UtcNow + FreeSpinInterval;
+            if (free || user.DailySpins > 0)
+            {
+                if (!free)
+                    user.DailySpins--;
+                SpinPrize[] wheel = catalog.SpinPrizes.Where(p => p.Gold == !free).ToArray();
+                if (wheel.Length == 0)
+                    wheel = FallbackSpinPrizes;
+                SpinPrize prize = wheel[random.Next(wheel.Length)];
+                result.result = spin_result.result_enum.RESULT_OK;
+                result.is_gold = !free;
+                if (prize.Type == "cash")
+                    result.prize = new user_info_update { type = user_info_update.type_enum.hard_currency, delta_amount = prize.Amount, final_amount = user.Hard += prize.Amount };
+                else if (catalog.Products.TryGetValue(prize.Type, out Product bag) && bag.Type.StartsWith("type_bag"))
+                    result.prize = new user_info_update { type = user_info_update.type_enum.BAG, product_id = bag.ProductId, delta_amount = prize.Amount, final_amount = Add(user.Owned, bag.ProductId, prize.Amount) };
+                else
+                    result.prize = new user_info_update { type = user_info_update.type_enum.soft_currency, delta_amount = prize.Amount, final_amount = user.Soft += prize.Amount };
+            }
+            result.spins_left = user.DailySpins;
+            result.secs_until_next_free_bonus_spin = SecondsToFreeSpin(user);
+            session.Send(new req { type = req.type_enum.SPIN_RESPONSE, spin_response_data = result });
+        }
+
+        private static user_timed_bag TimedBag(User user, int index)
+        {
+            TimedBagSlot slot = user.TimedBags[index];
+            if (slot == null)
+                return new user_timed_bag { slot = index + 1, status = user_timed_bag.status_enum.CLOSED };
+            int remaining = slot.Started.HasValue ? Math.Max(0, slot.Kind.Time - (int)(DateTimeOffset.UtcNow - slot.Started.Value).TotalSeconds) : slot.Kind.Time;
+            TimedBagState state = !slot.Started.HasValue ? TimedBagState.collected : remaining > 0 ? TimedBagState.waiting : TimedBagState.ready;
+            return new user_timed_bag { id = slot.Kind.Id, slot = index + 1, status = (user_timed_bag.status_enum)state, seconds_remaining = remaining, expiration_time = remaining };
+        }
+
+        private static IEnumerable<user_timed_bag> TimedBagsState(User user)
+        {
+            return Enumerable.Range(0, user.TimedBags.Length).Select(i => TimedBag(user, i));
+        }
+
+        // A won match gives the timed bag of its tier in the first free slot.
+        private timed_bag_info WinTimedBag(User user, int tier)
+        {
+            TimedBagKind kind = catalog.TimedBags.FirstOrDefault(k => k.TierId == tier);
+            if (kind == null)
+                return null;
+            int index = Array.IndexOf(user.TimedBags, null);
+            if (index < 0)
+                return new timed_bag_info { would_have_won_timed_bag = true };
+            user.TimedBags[index] = new TimedBagSlot { Kind = kind };
+            return new timed_bag_info { would_have_won_timed_bag = true, new_user_timed_bag = TimedBag(user, index) };
+        }
+
+        // One bag opens at a time: the slot's bag starts its clock if no other one runs.
+        private void StartTimedBag(ClientSession session, int slotId)
+        {
+            User user = session.User;
+            start_timed_bag_for_slot_response result = new start_timed_bag_for_slot_response();
+            bool opening = user.TimedBags.Any(b => b != null && b.Started.HasValue && TimedBag(user, Array.IndexOf(user.TimedBags, b)).seconds_remaining > 0);
+            if (slotId < 1 || slotId > user.TimedBags.Length || user.TimedBags[slotId - 1] == null || user.TimedBags[slotId - 1].Started.HasValue || opening)
+                result.result = (start_timed_bag_for_slot_response.result_enum)1;
+            else
+                user.TimedBags[slotId - 1].Started = DateTimeOffset.UtcNow;
+            if (slotId >= 1 && slotId <= user.TimedBags.Length)
+                result.user_timed_bags.Add(TimedBag(user, slotId - 1));
+            session.Send(new req { type = req.type_enum.START_TIMED_BAG_FOR_SLOT_RESPONSE, start_timed_bag_for_slot_response_field = result });
+        }
+
+        // A ready bag opens free; a waiting one (forProduct) for its price per started time step left. Its coins and cash go to the wallet.
+        private void OpenTimedBag(ClientSession session, int slotId, bool forProduct)
+        {
+            User user = session.User;
+            bag_response result = new bag_response();
+            TimedBagSlot slot = slotId >= 1 && slotId <= user.TimedBags.Length ? user.TimedBags[slotId - 1] : null;
+            if (slot != null && slot.Started.HasValue)
+            {
+                int remaining = TimedBag(user, slotId - 1).seconds_remaining;
+                int price = slot.Kind.TimePerPrice > 0 ? (int)Math.Ceiling(remaining * slot.Kind.PricePerTime / (double)slot.Kind.TimePerPrice) : 0;
+                if (remaining == 0 || (forProduct && Pay(user, slot.Kind.PriceType, price)))
+                {
+                    user.TimedBags[slotId - 1] = null;
+                    Product coins = catalog.OfType("type_coins");
+                    Product cash = catalog.OfType("type_cash");
+                    if (slot.Kind.Coins > 0 && coins != null)
+                    {
+                        user.Soft += slot.Kind.Coins;
+                        result.items_won.Add(new item_won { items_id = coins.ProductId, quantity = slot.Kind.Coins });
+                    }
+                    if (slot.Kind.Cash > 0 && cash != null)
+                    {
+                        user.Hard += slot.Kind.Cash;
+                        result.items_won.Add(new item_won { items_id = cash.ProductId, quantity = slot.Kind.Cash });
+                    }
+                }
+            }
+            session.Send(new req { type = forProduct ? req.type_enum.OPEN_TIMED_BAG_FOR_PRODUCT_RESPONSE : req.type_enum.OPEN_TIMED_BAG_FOR_SLOT_RESPONSE, open_timed_bag_for_slot_response_field = forProduct ? null : result, open_timed_bag_for_product_response_field = forProduct ? result : null });
         }
 
         private void RequestMatch(ClientSession session, request_match data)

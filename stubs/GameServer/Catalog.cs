@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+
+namespace GameServer
+{
+    public class Product
+    {
+        public string Id;
+        public int ProductId;
+        public string Type;
+        public string Currency;
+        public int Price;
+        public int Amount;
+    }
+
+    public class OtherProduct
+    {
+        public int ProductId;
+        public string Type;
+        public int[] Prices;
+        public string[] Currencies;
+    }
+
+    public class TimedBagKind
+    {
+        public int Id;
+        public int TierId;
+        public int Time;
+        public string PriceType;
+        public int PricePerTime;
+        public int TimePerPrice;
+        public int Coins;
+        public int Cash;
+    }
+
+    public class SpinPrize
+    {
+        public string Type;
+        public int Amount;
+        public bool Gold;
+    }
+
+    // The prices and prizes the server charges and gives: read from the configuration file it serves (latest.txt names it).
+    public class Catalog
+    {
+        public readonly Dictionary<string, Product> Products = new Dictionary<string, Product>();
+        public readonly Dictionary<int, OtherProduct> OtherProducts = new Dictionary<int, OtherProduct>();
+        public readonly List<TimedBagKind> TimedBags = new List<TimedBagKind>();
+        public readonly List<SpinPrize> SpinPrizes = new List<SpinPrize>();
+
+        private Dictionary<string, JsonElement> valueMap = new Dictionary<string, JsonElement>();
+
+        public static Catalog Load(string contentDir)
+        {
+            Catalog catalog = new Catalog();
+            string latest = Path.Combine(contentDir, "latest.txt");
+            string file = File.Exists(latest) ? Path.Combine(contentDir, File.ReadAllText(latest).Trim()) : null;
+            if (file == null || !File.Exists(file))
+            {
+                Console.WriteLine("no configuration in " + contentDir + ": nothing to sell or give");
+                return catalog;
+            }
+            using (JsonDocument document = JsonDocument.Parse(File.ReadAllText(file)))
+                catalog.Read(document.RootElement);
+            return catalog;
+        }
+
+        private void Read(JsonElement root)
+        {
+            if (root.TryGetProperty("valueMap", out JsonElement map) && map.ValueKind == JsonValueKind.Object)
+                valueMap = map.EnumerateObject().ToDictionary(p => p.Name, p => p.Value.Clone());
+            JsonElement configuration = root.GetProperty("configuration");
+            foreach (JsonElement row in Sheet(configuration, "purchasesList"))
+            {
+                Product product = new Product { Id = Text(row, "id"), ProductId = Number(row, "productId"), Type = Text(row, "productType"), Currency = Text(row, "currency"), Price = Number(row, "price"), Amount = Number(row, "amount") };
+                Products[product.Id] = product;
+            }
+            foreach (JsonElement row in Sheet(configuration, "purchasesOtherList"))
+                OtherProducts[Number(row, "id")] = new OtherProduct
+                {
+                    ProductId = Number(row, "productId"),
+                    Type = Text(row, "type"),
+                    Prices = Text(row, "priceList").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(p => int.Parse(p.Trim())).ToArray(),
+                    Currencies = Text(row, "currencyList").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(c => c.Trim()).ToArray()
+                };
+            foreach (JsonElement row in Sheet(configuration, "timedBagsList"))
+                TimedBags.Add(new TimedBagKind
+                {
+                    Id = Number(row, "id"), TierId = Number(row, "tierId"), Time = Number(row, "time"), PriceType = Text(row, "priceType"),
+                    PricePerTime = Number(row, "pricePerTime"), TimePerPrice = Number(row, "timePerPrice"), Coins = Number(row, "coinsPrizeDesc"), Cash = Number(row, "cashPrizeDesc")
+                });
+            foreach (JsonElement row in Sheet(configuration, "dailySpin"))
+                SpinPrizes.Add(new SpinPrize { Type = Text(row, "type"), Amount = Number(row, "amount"), Gold = Text(row, "isGoldSpinPrize").ToLowerInvariant() == "yes" });
+        }
+
+        // The product of the given kind (type_coins, type_cash...) that a prize of coins or cash is counted in.
+        public Product OfType(string type)
+        {
+            return Products.Values.FirstOrDefault(p => p.Type != null && p.Type.StartsWith(type));
+        }
+
+        private static IEnumerable<JsonElement> Sheet(JsonElement configuration, string name)
+        {
+            return configuration.TryGetProperty(name, out JsonElement rows) && rows.ValueKind == JsonValueKind.Array ? rows.EnumerateArray() : Enumerable.Empty<JsonElement>();
+        }
+
+        private string Text(JsonElement row, string name)
+        {
+            if (!row.TryGetProperty(name, out JsonElement cell) || cell.ValueKind != JsonValueKind.Object)
+                return string.Empty;
+            JsonElement value;
+            if (!cell.TryGetProperty("_value", out value) && !(cell.TryGetProperty("_key", out JsonElement key) && valueMap.TryGetValue(key.GetString(), out value)))
+                return string.Empty;
+            return value.ValueKind == JsonValueKind.String ? value.GetString() : value.GetRawText();
+        }
+
+        private int Number(JsonElement row, string name)
+        {
+            string text = Text(row, name);
+            int end = 0;
+            while (end < text.Length && (char.IsDigit(text[end]) || (end == 0 && text[end] == '-')))
+                end++;
+            return int.TryParse(text.Substring(0, end), out int number) ? number : 0;
+        }
+    }
+}
