@@ -35,7 +35,7 @@ public class EconomyTests : System.IDisposable
     }
 
     // The configuration as the game's configuration file holds it: sheets of rows, each cell a {"_value": ...}.
-    static ConfigurationManager LoadConfiguration(Dictionary<string, object[]> sheets)
+    internal static ConfigurationManager LoadConfiguration(Dictionary<string, object[]> sheets)
     {
         var json = new StringBuilder("{\"version\":1,\"configuration\":{");
         json.Append(string.Join(",", Sheets.Union(sheets.Keys).Select(sheet => "\"" + sheet + "\":[" + string.Join(",",
@@ -51,7 +51,7 @@ public class EconomyTests : System.IDisposable
         return configuration;
     }
 
-    static Dictionary<string, object> Row(params object[] cells)
+    internal static Dictionary<string, object> Row(params object[] cells)
     {
         var row = new Dictionary<string, object>();
         for (int i = 0; i < cells.Length; i += 2)
@@ -59,13 +59,13 @@ public class EconomyTests : System.IDisposable
         return row;
     }
 
-    static T Make<T>() where T : Component
+    internal static T Make<T>() where T : Component
     {
         return new GameObject(typeof(T).Name).AddComponent<T>();
     }
 
     // The managers that the economy paths reach, each on its own object as the game's scenes hold them.
-    static void MakeManagers()
+    internal static void MakeManagers()
     {
         Make<TimeManager>();
         Make<BallsManager>();
@@ -76,7 +76,7 @@ public class EconomyTests : System.IDisposable
         new GameObject("SpecialEventsManager").AddComponent(typeof(ConfigurationManager).Assembly.GetType("SpecialEventsManager")); // internal to the game
     }
 
-    static ServerConnection MakeServerConnection()
+    internal static ServerConnection MakeServerConnection()
     {
         var go = new GameObject("ServerConnection");
         go.SetActive(false);
@@ -91,7 +91,7 @@ public class EconomyTests : System.IDisposable
     }
 
     // The UI root as the main scene nests it (its cameras beside it), and the language file's texts.
-    static UIRoot MakeUIRoot()
+    internal static UIRoot MakeUIRoot()
     {
         new GameObject("UI3DCamera", typeof(Camera)).transform.SetParent(UIManager.Instance.transform);
         var canvas = new GameObject("Canvas");
