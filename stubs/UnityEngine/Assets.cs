@@ -135,6 +135,7 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+        public Material(Shader shader) { this.shader = shader; }
         public Material(Material source)
         {
             foreach (var p in source.properties) properties[p.Key] = p.Value;

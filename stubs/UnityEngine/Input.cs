@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Input with no device attached (no touches, no buttons).
+// Stand-in for the Unity engine: Input with a touch screen that the host or a test touches (HeadlessLoop.SetTouches), no mouse or keys.
 namespace UnityEngine
 {
     public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
@@ -14,9 +14,14 @@ namespace UnityEngine
     public static class Input
     {
         public static Vector3 mousePosition { get { return Vector3.zero; } }
-        public static int touchCount { get { return 0; } }
-        public static Touch[] touches { get { return new Touch[0]; } }
-        public static Touch GetTouch(int index) { throw new System.ArgumentException("Index out of bounds."); }
+        internal static Touch[] current = new Touch[0];
+        public static int touchCount { get { return current.Length; } }
+        public static Touch[] touches { get { return (Touch[])current.Clone(); } }
+        public static Touch GetTouch(int index)
+        {
+            if (index < 0 || index >= current.Length) throw new System.ArgumentException("Index out of bounds.");
+            return current[index];
+        }
         public static bool GetMouseButton(int button) { return false; }
         public static bool GetMouseButtonDown(int button) { return false; }
         public static bool GetMouseButtonUp(int button) { return false; }

@@ -22,6 +22,7 @@ namespace UnityEngine
             }
             return done();
         }
+        public static void SetTouches(params Touch[] touches) { Input.current = touches; }
         public static void RegisterScene(string name, Action build) { SceneManagement.SceneManager.scenes[name] = build; }
         public static void Reset()
         {
@@ -30,6 +31,7 @@ namespace UnityEngine
             SceneManagement.SceneManager.Reset();
             Time.Reset();
             Random.InitState(0);
+            Input.current = new Touch[0];
         }
     }
 

@@ -1,0 +1,191 @@
+// The stage scene ("Stage_02" and the other stages): the gameplay objects that GameplayManager finds by tag and reads.
+using Soccer;
+using Soccer.Ball;
+using Soccer.Cameras;
+using Soccer.Goalkeeper;
+using Soccer.Lighting;
+using Soccer.Player;
+using Soccer.Stage;
+using Soccer.Targets;
+using UnityEngine;
+
+namespace Host
+{
+    public static class StageScene
+    {
+        public static readonly string[] Names = { UIPreloader.DEFAULT_SCENE };
+
+        public static void Register()
+        {
+            foreach (string name in Names) HeadlessLoop.RegisterScene(name, () => Build());
+        }
+
+        // Built inactive, then switched on at once, so that every Awake finds the whole scene as Unity's load does.
+        public static GameObject Build()
+        {
+            var stage = new GameObject("Stage");
+            stage.SetActive(false);
+
+            Transform goalCenter = Child(stage, "GoalCenter").transform;
+            goalCenter.position = new Vector3(0f, 0f, -20f);
+            Transform fieldCenter = Child(stage, "FieldCenter").transform;
+            Child(stage, "PenaltyPoint", "PenaltyPoint");
+            Child(Child(stage, "FireRing", "FireRing"), "ShadowPlane");
+
+            var sun = Child(stage, "Sun", "SunLight");
+            sun.AddComponent<LightingManager>().light = sun.AddComponent<Light>();
+
+            var camGO = Child(stage, "Main Camera", "MainCamera");
+            camGO.AddComponent<Camera>();
+            camGO.AddComponent<CameraShake>();
+            camGO.AddComponent<Animation>();
+            camGO.AddComponent<CameraManager>();
+
+            foreach (PlayerShots.Distance distance in new[] { PlayerShots.Distance.Near, PlayerShots.Distance.Mid, PlayerShots.Distance.Far })
+                foreach (GameplayManager.GameType type in new[] { GameplayManager.GameType.PenaltyKicks, GameplayManager.GameType.Targets, GameplayManager.GameType.MiniGame })
+                    ShotPositions(stage, distance, type, goalCenter);
+
+            // The opponent wakes before GameplayManager (which switches it off), the player's side and the balls after it.
+            var other = Side(stage, "OtherPlayer", "OtherPlayer", goalCenter);
+            other.AddComponent<PlayerAI>();
+            other.AddComponent<GoalkeeperAI>();
+            var managerGO = Child(stage, "GameplayManager");
+            var wallGO = Child(managerGO, "Wall");
+            var wallManager = managerGO.AddComponent<WallManager>();
+            wallManager.wallTransform = wallGO.transform;
+            wallManager.wall = wallGO.AddComponent<Wall>();
+            var targets = managerGO.AddComponent<TargetsManager>();
+            targets.allTargets = new TargetBase[0];
+            targets.allBrokenTargets = new[] { Child(managerGO, "BrokenTarget").AddComponent<BrokenTarget>() };
+            var sounds = managerGO.AddComponent<GameplaySounds>();
+            sounds.supportersSound = new AudioClip { name = "supporters" };
+            sounds.randomCrowdSounds = new AudioClip[0];
+            var gameplay = managerGO.AddComponent<GameplayManager>();
+            gameplay.fieldCenter = fieldCenter;
+            gameplay.goalCenter = goalCenter;
+            gameplay.disableObjectsInGame = new GameObject[0];
+            gameplay.shooterModeMats = new[] { new Material((Shader)null), new Material((Shader)null) };
+            gameplay.goalKeeperModeMats = new[] { new Material((Shader)null), new Material((Shader)null) };
+
+            var player = Side(stage, "Player", "Player", goalCenter);
+            Balls(stage, "Player", "Ball");
+            Balls(stage, "OtherPlayer", "OtherBall");
+
+            var managers = Child(stage, "StageManagers");
+            managers.AddComponent<GraphicPerformanceManager>();
+            managers.AddComponent<WeatherManager>();
+            managers.AddComponent<TurnManager>();
+            Child(stage, "CrossbarChallenge").AddComponent<CrossbarChallengeManager>();
+
+            var goalRoot = Child(stage, "GoalRoot");
+            var goal = Child(goalRoot, "Goal");
+            goal.AddComponent<MeshRenderer>();
+            var net = Child(goal, "GoalNet", "GoalNet");
+            net.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+            net.AddComponent<MeshRenderer>();
+            var goalNet = net.AddComponent<GoalNetPhysics>();
+            gameplay.goal = goalRoot.transform;
+            goalNet.balls = stage.GetComponentsInChildren<BallPhysics>(true);
+
+            var level = Child(stage, "LevelManager").AddComponent<LevelManager>();
+            level.PlayerStriker = player.GetComponent<PlayerShots>().striker.gameObject;
+            level.OpponentStriker = other.GetComponent<PlayerShots>().striker.gameObject;
+            level.PlayerGoalkeeper = player.GetComponent<GoalkeeperBehaviour>().GKGraphics.gameObject;
+            level.OpponentGoalkeeper = other.GetComponent<GoalkeeperBehaviour>().GKGraphics.gameObject;
+
+            stage.SetActive(true);
+            return stage;
+        }
+
+        static GameObject Child(GameObject parent, string name, string tag = null)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            if (tag != null) go.tag = tag;
+            return go;
+        }
+
+        // One side of the match: striker and goalkeeper, with the inputs that drive them on the player's side.
+        static GameObject Side(GameObject stage, string name, string tag, Transform goalCenter)
+        {
+            var side = Child(stage, name, tag);
+            var striker = Child(stage, name + "Striker");
+            striker.AddComponent<Animator>();
+            striker.AddComponent<LookAtShotPos>();
+            Child(striker, "EsclamationMark").AddComponent<ParticleSystem>();
+            Child(striker, "RedBlueIndicator").AddComponent<ParticleSystem>();
+            var shots = side.AddComponent<PlayerShots>();
+            shots.striker = striker.transform;
+            shots.playerId = tag == "Player" ? 0 : 1;
+
+            var gkGraphics = Child(stage, name + "Goalkeeper");
+            gkGraphics.AddComponent<Animator>();
+            gkGraphics.AddComponent<LookAtTarget>();
+            gkGraphics.transform.position = goalCenter.position;
+            gkGraphics.transform.rotation = goalCenter.rotation;
+            var gk = side.AddComponent<GoalkeeperBehaviour>();
+            gk.GKGraphics = gkGraphics.transform;
+            gk.GKPlaneCenter = goalCenter;
+            gk.animations = new GoalkeeperAnimation[0];
+
+            if (tag == "Player")
+            {
+                var trailCam = Child(stage, "TouchCamera");
+                trailCam.AddComponent<Camera>();
+                var inputs = side.AddComponent<PlayerInputs>();
+                inputs.touchTrail = Child(trailCam, "TouchTrail").AddComponent<TrailRenderer>();
+                inputs.touchLine = Child(trailCam, "TouchLine").AddComponent<LineRenderer>();
+                side.AddComponent<GoalkeeperInputs>().touchTrail = Child(trailCam, "GKTouchTrail").AddComponent<TrailRenderer>();
+            }
+
+            return side;
+        }
+
+        static void Balls(GameObject stage, string name, string ballTag)
+        {
+            for (int i = 0; i < 2; i++)
+            {
+                var ball = Child(stage, name + "Ball" + i, ballTag);
+                ball.AddComponent<TrailRenderer>().sharedMaterial = new Material((Shader)null);
+                var bonus = ball.AddComponent<BallBonus>();
+                bonus.goldEffect = Child(ball, "GoldEffect");
+                bonus.thunderEffect = Child(ball, "ThunderEffect");
+                ball.AddComponent<MeshRenderer>();
+                ball.AddComponent<BallGraphics>().ballMats = new[] { new Material((Shader)null), new Material((Shader)null), new Material((Shader)null) };
+                ball.AddComponent<BallSounds>();
+                var effects = ball.AddComponent<BallEffects>();
+                effects.collideEffect = Child(ball, "CollideEffect").AddComponent<ParticleSystem>();
+                effects.collideEffectThunder = Child(ball, "CollideEffectThunder").AddComponent<ParticleSystem>();
+                effects.collideEffectGold = Child(ball, "CollideEffectGold").AddComponent<ParticleSystem>();
+                effects.landingEffect = Child(ball, "LandingEffect").AddComponent<ParticleSystem>();
+                effects.netEffect = Child(ball, "NetEffect").AddComponent<ParticleSystem>();
+                effects.ballCollisionEffect = Child(ball, "BallCollisionEffect").AddComponent<ParticleSystem>();
+                ball.AddComponent<BallPhysics>();
+            }
+        }
+
+        // A ring of shot start spots at one distance from the goal, for one game type.
+        static void ShotPositions(GameObject stage, PlayerShots.Distance distance, GameplayManager.GameType type, Transform goalCenter)
+        {
+            var groupGO = Child(stage, "ShotStartPositions" + distance + type, "ShotStartPositions" + distance);
+            var group = groupGO.AddComponent<ShootPositionsGroup>();
+            group.distance = distance;
+            group.gameType = type;
+            float range = 18f + 6f * (int)distance;
+            ShootPosition prev = null;
+            for (int i = 0; i < 3; i++)
+            {
+                var spotGO = Child(groupGO, "Position" + i);
+                spotGO.transform.position = goalCenter.position + new Vector3((i - 1) * 6f, 0f, range);
+                spotGO.transform.LookAt(goalCenter.position);
+                var spot = spotGO.AddComponent<ShootPosition>();
+                spot.index = (int)distance * 100 + (int)type * 10 + i;
+                if (prev == null) group.head = spot; else { prev.next = spot; spot.prev = prev; }
+                prev = spot;
+            }
+            group.tail = prev;
+            prev.next = group.head;
+            group.head.prev = prev;
+        }
+    }
+}
