@@ -55,8 +55,7 @@ namespace Host
             wallManager.wallTransform = wallGO.transform;
             wallManager.wall = wallGO.AddComponent<Wall>();
             var targets = managerGO.AddComponent<TargetsManager>();
-            targets.allTargets = new TargetBase[0];
-            targets.allBrokenTargets = new[] { Child(managerGO, "BrokenTarget").AddComponent<BrokenTarget>() };
+            TargetPrefabs(managerGO, targets);
             var sounds = managerGO.AddComponent<GameplaySounds>();
             sounds.supportersSound = new AudioClip { name = "supporters" };
             sounds.randomCrowdSounds = new AudioClip[0];
@@ -76,12 +75,13 @@ namespace Host
             managers.AddComponent<WeatherManager>();
             managers.AddComponent<TurnManager>();
             Child(stage, "CrossbarChallenge").AddComponent<CrossbarChallengeManager>();
+            Child(stage, "Crowd").AddComponent<CrowdManager>();
 
             var goalRoot = Child(stage, "GoalRoot");
             var goal = Child(goalRoot, "Goal");
             goal.AddComponent<MeshRenderer>();
             var net = Child(goal, "GoalNet", "GoalNet");
-            net.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+            net.AddComponent<MeshFilter>().sharedMesh = NetMesh(goalCenter.position);
             net.AddComponent<MeshRenderer>();
             var goalNet = net.AddComponent<GoalNetPhysics>();
             gameplay.goal = goalRoot.transform;
@@ -126,7 +126,7 @@ namespace Host
             var gk = side.AddComponent<GoalkeeperBehaviour>();
             gk.GKGraphics = gkGraphics.transform;
             gk.GKPlaneCenter = goalCenter;
-            gk.animations = new GoalkeeperAnimation[0];
+            gk.animations = Saves();
 
             if (tag == "Player")
             {
@@ -141,6 +141,19 @@ namespace Host
             return side;
         }
 
+        // The goalkeeper's saves: one per row of the goal grid, its main hitbox over every cell of that row, reached at frame 20.
+        static GoalkeeperAnimation[] Saves()
+        {
+            var saves = new GoalkeeperAnimation[(int)GKCellRow.Count];
+            for (int row = 0; row < saves.Length; row++)
+            {
+                var cells = new HitboxCell[(int)GKCellColumn.Count];
+                for (int column = 0; column < cells.Length; column++) cells[column] = new HitboxCell { x = (GKCellColumn)column, y = (GKCellRow)row };
+                saves[row] = new GoalkeeperAnimation { clipName = "Save_" + (GKCellRow)row, hitboxes = new[] { new Hitbox { frame = 20, isMain = true, cells = cells } } };
+            }
+            return saves;
+        }
+
         static void Balls(GameObject stage, string name, string ballTag)
         {
             for (int i = 0; i < 2; i++)
@@ -152,7 +165,10 @@ namespace Host
                 bonus.thunderEffect = Child(ball, "ThunderEffect");
                 ball.AddComponent<MeshRenderer>();
                 ball.AddComponent<BallGraphics>().ballMats = new[] { new Material((Shader)null), new Material((Shader)null), new Material((Shader)null) };
-                ball.AddComponent<BallSounds>();
+                var sounds = ball.AddComponent<BallSounds>();
+                foreach (var field in typeof(BallSounds).GetFields())
+                    if (field.FieldType == typeof(AudioClip)) field.SetValue(sounds, new AudioClip { name = field.Name });
+                    else if (field.FieldType == typeof(AudioClip[])) field.SetValue(sounds, new[] { new AudioClip { name = field.Name + "1" }, new AudioClip { name = field.Name + "2" } });
                 var effects = ball.AddComponent<BallEffects>();
                 effects.collideEffect = Child(ball, "CollideEffect").AddComponent<ParticleSystem>();
                 effects.collideEffectThunder = Child(ball, "CollideEffectThunder").AddComponent<ParticleSystem>();
@@ -162,6 +178,49 @@ namespace Host
                 effects.ballCollisionEffect = Child(ball, "BallCollisionEffect").AddComponent<ParticleSystem>();
                 ball.AddComponent<BallPhysics>();
             }
+        }
+
+        // One target and one broken target to clone for each target type, kept switched off as prefabs are.
+        static void TargetPrefabs(GameObject managerGO, TargetsManager targets)
+        {
+            var prefabs = Child(managerGO, "TargetPrefabs");
+            prefabs.SetActive(false);
+            var typeField = typeof(TargetBase).GetField("type", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            int count = System.Enum.GetValues(typeof(TargetType)).Length;
+            targets.allTargets = new TargetBase[count];
+            targets.allBrokenTargets = new BrokenTarget[count];
+            for (int i = 0; i < count; i++)
+            {
+                var type = (TargetType)i;
+                bool angle = type == TargetType.TopLeftAngle || type == TargetType.TopRightAngle;
+                bool animated = type == TargetType.AnimatedBullseye;
+                var go = Child(prefabs, type.ToString(), angle ? "AngleTarget" : animated ? "AnimatedTarget" : "Target");
+                go.AddComponent<MeshRenderer>();
+                if (animated) go.AddComponent<Animation>();
+                TargetBase target = angle ? go.AddComponent<GoalAngle>() : animated ? (TargetBase)go.AddComponent<AnimatedBullseye>() : go.AddComponent<Bullseye>();
+                typeField.SetValue(target, type);
+                targets.allTargets[i] = target;
+
+                var broken = Child(prefabs, "Broken" + type).AddComponent<BrokenTarget>();
+                broken.container = Child(broken.gameObject, "Pieces").transform;
+                broken.materials = new[] { new Material((Shader)null), new Material((Shader)null) };
+                broken.data = new BrokenTargetData { localPositions = new Vector3[0], localRotations = new Quaternion[0], renderers = new Renderer[0] };
+                targets.allBrokenTargets[i] = broken;
+            }
+        }
+
+        // The net behind the goal mouth (7.32 m by 2.44 m, 2 m deep): back, roof and sides, two triangles each.
+        static Mesh NetMesh(Vector3 goal)
+        {
+            float w = 7.32f * 0.5f, h = 2.44f, d = -2f;
+            var mesh = new Mesh();
+            mesh.vertices = new[]
+            {
+                goal + new Vector3(-w, 0f, d), goal + new Vector3(w, 0f, d), goal + new Vector3(w, h, d), goal + new Vector3(-w, h, d),
+                goal + new Vector3(-w, h, 0f), goal + new Vector3(w, h, 0f), goal + new Vector3(-w, 0f, 0f), goal + new Vector3(w, 0f, 0f)
+            };
+            mesh.triangles = new[] { 0, 1, 2, 0, 2, 3, 3, 2, 5, 3, 5, 4, 6, 0, 3, 6, 3, 4, 1, 7, 5, 1, 5, 2 };
+            return mesh;
         }
 
         // A ring of shot start spots at one distance from the goal, for one game type.

@@ -112,7 +112,26 @@ namespace UnityEngine
             }
             set { materials_ = (Material[])value.Clone(); instanced = true; }
         }
-        public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+        public Bounds bounds
+        {
+            get
+            {
+                var filter = GetComponent<MeshFilter>();
+                if (!(this is MeshRenderer) || filter == null || filter.sharedMesh == null) return new Bounds(transform.position, Vector3.zero);
+                Bounds local = filter.sharedMesh.bounds;
+                Matrix4x4 m = transform.localToWorldMatrix;
+                Vector3 min = Vector3.one * float.MaxValue, max = Vector3.one * float.MinValue;
+                for (int i = 0; i < 8; i++)
+                {
+                    Vector3 corner = m.MultiplyPoint3x4(local.center + Vector3.Scale(local.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1)));
+                    min = Vector3.Min(min, corner);
+                    max = Vector3.Max(max, corner);
+                }
+                var world = new Bounds();
+                world.SetMinMax(min, max);
+                return world;
+            }
+        }
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         MaterialPropertyBlock block;
@@ -124,18 +143,32 @@ namespace UnityEngine
 
     public class Mesh : Object
     {
-        public Vector3[] vertices { get; set; } = new Vector3[0];
+        Vector3[] vertices_ = new Vector3[0];
+        public Vector3[] vertices
+        {
+            get { return (Vector3[])vertices_.Clone(); }
+            set
+            {
+                vertices_ = (Vector3[])value.Clone();
+                if (vertices_.Length == 0) { bounds = new Bounds(); return; }
+                Vector3 min = vertices_[0], max = vertices_[0];
+                foreach (var v in vertices_) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
+                var b = new Bounds();
+                b.SetMinMax(min, max);
+                bounds = b;
+            }
+        }
         public int[] triangles { get; set; } = new int[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
         public Bounds bounds { get; set; }
         public void RecalculateNormals() { }
-        public int vertexCount { get { return vertices.Length; } }
+        public int vertexCount { get { return vertices_.Length; } }
         public int subMeshCount { get; set; } = 1;
         public void SetTriangles(int[] triangles, int submesh) { this.triangles = (int[])triangles.Clone(); }
         public void MarkDynamic() { }
         public void UploadMeshData(bool markNoLongerReadable) { }
-        public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; colors = new Color[0]; }
+        public void Clear() { vertices_ = new Vector3[0]; bounds = new Bounds(); triangles = new int[0]; uv = new Vector2[0]; colors = new Color[0]; }
     }
 
     public sealed class MeshFilter : Component

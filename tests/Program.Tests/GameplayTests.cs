@@ -1,11 +1,22 @@
+using System.Collections.Generic;
 using Host;
 using Soccer;
+using Soccer.Targets;
 using UnityEngine;
 using Xunit;
 
 // The gameplay jobs on the stage scene, driven by the frame loop as the game runs them.
 public class GameplayTests
 {
+    // Every sheet the configuration parse reads, empty but for the one bot skill level the matches use.
+    const string Configuration = "{\"configuration\": {" +
+        "\"general\": [{}], \"social\": [{}], \"wallsConfigurationList\": [], \"purchasesOtherList\": [], \"purchasesList\": [], \"purchasesExtraProducts\": [], " +
+        "\"playerMatchesList\": [], \"levelsList\": [], \"leaderboardsPrizesBonus\": [], \"dailySpin\": [], \"wheelItemsDistribution\": [], \"ballsList\": [], " +
+        "\"ballsBonusList\": [], \"customItemsModifiers\": [], \"customizationList\": [], \"skillsList\": [], \"bagsList\": [], \"achievementsList\": [], " +
+        "\"targetsData\": [], \"cupEventsList\": [], \"cupEventsStagesList\": [], \"cupEventsCupTypes\": [], \"weatherCareer\": [], \"officialKitsOrdering\": [], " +
+        "\"AISkillsStrikerSR\": [{\"skillLevel\": {\"_value\": \"very_easy\"}}], \"AISkillsStrikerFK\": [{\"skillLevel\": {\"_value\": \"very_easy\"}}], " +
+        "\"AISkillsGoalkeeper\": [{\"skillLevel\": {\"_value\": \"very_easy\"}}]}}";
+
     static GameplayManager Stage()
     {
         HeadlessLoop.Reset();
@@ -17,7 +28,7 @@ public class GameplayTests
         UIRoot.Instance.IngamePage = IngamePage();
         // The configuration as the game caches it, no more than the gameplay reads.
         string cached = System.IO.Path.Combine(Application.persistentDataPath, "configuration.json");
-        System.IO.File.WriteAllText(cached, "{\"configuration\": {\"general\": [{}], \"wallsConfigurationList\": []}}");
+        System.IO.File.WriteAllText(cached, Configuration);
         new GameObject("Configuration").AddComponent<ConfigurationManager>();
         HeadlessLoop.Frame();
         System.IO.File.Delete(cached);
@@ -32,9 +43,12 @@ public class GameplayTests
         boot.AddComponent<GameAudioManager>().AUDIO_SOURCES = 4;
         boot.AddComponent<AchievementsManager>();
         boot.AddComponent<SoccerAnalyticsEvents>();
+        boot.AddComponent<SpecialEventsDownloadsManager>();
+        boot.AddComponent<BallsManager>();
+        boot.AddComponent<LocalizationManager>().localizationFile = new TextAsset("<texts><language id=\"en\"></language></texts>");
         var uiData = boot.AddComponent<UIData>();
         foreach (var field in typeof(UIData).GetFields())
-            if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>))
+            if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
                 field.SetValue(uiData, System.Activator.CreateInstance(field.FieldType));
         uiData.IngameSpeedArrows.AddRange(new[] { new Sprite(), new Sprite(), new Sprite() });
         boot.AddComponent<PlayWithFriendsManager>().enabled = false;
@@ -61,36 +75,143 @@ public class GameplayTests
         return page;
     }
 
-    // A finger swipe up the screen, one touch sample a frame, as the player shoots.
-    static void Swipe(float dx)
+    // A finger swipe up from the ball towards a point, one touch sample a frame: its direction aims, its length (inches) lifts the ball.
+    static void SwipeAt(GameplayManager.StateData state, Vector3 aim, float inches = 1.6f)
     {
-        var start = new Vector2(960f, 150f);
+        Camera cam = state.cameraManager.cam;
+        Vector2 start = cam.WorldToScreenPoint(state.ballPhysics.transform.position);
+        float y = start.y + inches * Screen.dpi;
+        // where the shot heads for a finger lifted at x: the ball's way to the first point of the pitch or goal the finger covers
+        Vector3 ball = state.ballPhysics.transform.position;
+        var field = new Plane(Vector3.up, state.fieldCenter.position + Vector3.up * 0.126f);
+        var goal = new Plane(state.goalCenter.forward, state.goalCenter.position);
+        System.Func<float, float> goalX = x =>
+        {
+            Ray ray = cam.ScreenPointToRay(new Vector3(x, y, 0f));
+            goal.Raycast(ray, out float toGoal);
+            Vector3 dest = field.Raycast(ray, out float toField) ? ray.GetPoint(Mathf.Min(toField, toGoal)) : ray.GetPoint(toGoal);
+            Vector3 dir = dest - ball;
+            dir.y = 0f;
+            goal.Raycast(new Ray(ball, dir.normalized), out float along);
+            return ball.x + dir.normalized.x * along;
+        };
+        float lo = 0f, hi = Screen.width;
+        for (int i = 0; i < 30; i++)
+        {
+            float mid = (lo + hi) * 0.5f;
+            if ((goalX(mid) < aim.x) == (goalX(hi) > goalX(lo))) lo = mid; else hi = mid;
+        }
+        Vector2 end = new Vector2((lo + hi) * 0.5f, y);
         HeadlessLoop.SetTouches(new Touch { fingerId = 0, position = start, phase = TouchPhase.Began });
         HeadlessLoop.Frame();
         for (int i = 1; i <= 8; i++)
         {
-            HeadlessLoop.SetTouches(new Touch { fingerId = 0, position = start + new Vector2(dx * i, 55f * i), phase = TouchPhase.Moved });
+            HeadlessLoop.SetTouches(new Touch { fingerId = 0, position = Vector2.Lerp(start, end, i / 9f), phase = TouchPhase.Moved });
             HeadlessLoop.Frame();
         }
-        HeadlessLoop.SetTouches(new Touch { fingerId = 0, position = start + new Vector2(dx * 9, 55f * 9), phase = TouchPhase.Ended });
+        HeadlessLoop.SetTouches(new Touch { fingerId = 0, position = end, phase = TouchPhase.Ended });
         HeadlessLoop.Frame();
         HeadlessLoop.SetTouches();
     }
 
+    // The swipe length (inches) that lifts the ball to a height at the goal: a perfect length gives about a metre, longer ones more.
+    static float Lift(GameplayManager.StateData state, float height)
+    {
+        var lengths = Soccer.Cameras.CameraManager.Instance.GetCurrentCamFovData().perfectTouchLengths;
+        var distance = state.playerShots.GetCurrentDistance();
+        float perfect = distance == Soccer.Player.PlayerShots.Distance.Near ? lengths.near : distance == Soccer.Player.PlayerShots.Distance.Mid ? lengths.med : lengths.far;
+        float max = distance == Soccer.Player.PlayerShots.Distance.Near ? Soccer.Soccer.shotMaxHeightNear : distance == Soccer.Player.PlayerShots.Distance.Mid ? Soccer.Soccer.shotMaxHeightMid : Soccer.Soccer.shotMaxHeightFar;
+        if (height > 1.6f) return perfect + (height - Soccer.Soccer.shotPerfectHeight) / (max - Soccer.Soccer.shotPerfectHeight) * perfect * 1.4f;
+        if (height > 0.9f) return perfect + 0.1f;
+        return perfect - perfect * 0.51f * Mathf.Pow(Soccer.Soccer.shotPerfectHeight - height, 0.25f);
+    }
+
+    // Shots at a bullseye, lifted to its height, with the most accurate ball, until one is hit;
+    // gives the targets that stood before the hitting shot.
+    static List<int> HitABullseye(GameplayManager.StateData state, int shots)
+    {
+        state.playerShots.ballAccuracy = 10;
+        var before = new List<int>();
+        for (int shot = 0; shot < shots && state.ballPhysics.playerStats.score == 0; shot++)
+        {
+            HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled, 300);
+            var targets = state.targetsManager.GetActiveTargets();
+            before = targets.ConvertAll(t => t.uniqueId);
+            var bullseyes = targets.FindAll(t => t.targetType == TargetType.Bullseye);
+            SwipeAt(state, bullseyes[0].transform.position, Lift(state, bullseyes[0].transform.position.y));
+            HeadlessLoop.RunUntil(() => state.ballPhysics.physicsEnabled, 120);
+            HeadlessLoop.RunUntil(() => !state.ballPhysics.physicsEnabled, 600);
+        }
+        return state.ballPhysics.playerStats.score > 0 ? before : null;
+    }
+
+    static TierData Tier(GameManager.GameplayTypes type)
+    {
+        var tier = new TierData { id = 3, gameplayType = type };
+        ConfigurationManager.Instance.tiersData = new Dictionary<int, TierData> { { tier.id, tier } };
+        GameManager.Instance.CurrentTierId = tier.id;
+        return tier;
+    }
+
     [Fact]
-    public void Practice_free_kick_flies_and_the_next_shot_is_prepared()
+    public void Free_kick_against_a_bot_is_decided_and_ends_the_turn()
     {
         var gameplay = Stage();
-        var tier = new TierData { id = 1, gameplayType = GameManager.GameplayTypes.Practice };
-        GameManager.Instance.StartGameplay(tier, 0);
+        Tier(GameManager.GameplayTypes.Penaltykick);
+        GameManager.BotEnabled = true;
+        GameManager.Instance.StartMultiplayerGameplayConfirm(GameManager.GameplayTypes.Penaltykick, true);
         HeadlessLoop.Run(10);
         var state = gameplay.GetStateData();
+        Assert.Equal(GameplayManager.OtherState.GoalkeeperThink, gameplay.GetOtherPlayerState());
+
+        SwipeAt(state, gameplay.goalCenter.position + new Vector3(1f, 1f, 0f));
+        Assert.True(HeadlessLoop.RunUntil(() => state.ballPhysics.physicsEnabled, 120));
+        bool plunged = false;
+        HeadlessLoop.RunUntil(() => { plunged |= gameplay.GetOtherPlayerState() == GameplayManager.OtherState.GoalkeeperPlunge; return !state.ballPhysics.physicsEnabled; }, 600);
+        Assert.True(plunged);
+        Assert.True(state.ballPhysics.isGoal || state.ballPhysics.gkCollided);
+        Assert.True(HeadlessLoop.RunUntil(() => gameplay.GetOtherPlayerState() == GameplayManager.OtherState.WaitEndTurnGoalkeeper, 600));
+        GameManager.BotEnabled = false;
+    }
+
+    [Fact]
+    public void Shooting_race_against_a_bot_spawns_targets_and_counts_a_hit()
+    {
+        var gameplay = Stage();
+        Tier(GameManager.GameplayTypes.TargetRace);
+        GameManager.BotEnabled = true;
+        GameManager.Instance.StartMultiplayerGameplayConfirm(GameManager.GameplayTypes.TargetRace, true);
+        HeadlessLoop.Run(10);
+        var state = gameplay.GetStateData();
+        Assert.Contains(state.targetsManager.GetActiveTargets(), t => t.targetType == TargetType.Bullseye);
+
+        var before = HitABullseye(state, 5);
+        Assert.NotNull(before);
+        Assert.False(before.TrueForAll(id => state.targetsManager.GetActiveTargets().Exists(t => t.uniqueId == id)));
+        Assert.True(state.otherBallPhysics.playerStats.shots > 0);
+        GameManager.BotEnabled = false;
+    }
+
+    [Fact]
+    public void Practice_shots_at_targets_come_one_after_another_without_an_opponent()
+    {
+        var gameplay = Stage();
+        GameManager.Instance.GameplayTypeForOffgame = GameManager.GameplayTypes.TargetRace;
+        GameManager.Instance.StartGameplay(Tier(GameManager.GameplayTypes.Practice), 0);
+        HeadlessLoop.Run(10);
+        var state = gameplay.GetStateData();
+        Assert.Equal(GameplayManager.OtherState.Disabled, gameplay.GetOtherPlayerState());
+        Vector3 spot = state.ballPhysics.transform.position;
+
+        // a short swipe: a shot along the ground, under every target
+        SwipeAt(state, gameplay.goalCenter.position, 0.6f);
+        Assert.True(HeadlessLoop.RunUntil(() => state.ballPhysics.physicsEnabled, 120));
+        Assert.True(HeadlessLoop.RunUntil(() => !state.ballPhysics.physicsEnabled, 600));
+        Assert.False(state.ballPhysics.hasHitTarget);
+        HeadlessLoop.Run(5);
         Assert.True(state.playerInputs.inputsEnabled);
-        Vector3 start = state.ballPhysics.transform.position;
-        Swipe(0f);
-        for (int i = 0; i < 12; i++) { HeadlessLoop.Run(5); System.Console.WriteLine(i + " " + state.ballPhysics.physicsEnabled + " " + state.ballPhysics.transform.position + " " + state.playerShots.lastShot.target); }
-        System.Console.WriteLine("ball " + start + " -> " + state.ballPhysics.transform.position + " goal " + state.ballPhysics.isGoal);
-        HeadlessLoop.RunUntil(() => !state.ballPhysics.physicsEnabled, 600);
-        System.Console.WriteLine("ball " + start + " -> " + state.ballPhysics.transform.position + " goal " + state.ballPhysics.isGoal);
+        Assert.Equal(spot, state.ballPhysics.transform.position);
+        Assert.Equal(1, state.ballPhysics.playerStats.shots);
+        Assert.False(state.otherBallPhysics.gameObject.activeSelf);
     }
 }
