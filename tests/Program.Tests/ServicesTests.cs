@@ -11,13 +11,23 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 5, 19, 20, 21, 23, 24: the game's managers as the game joins them, against the service stand-ins and a file server on 127.0.0.1.
-public class ServicesTests
+// Jobs 5, 19, 20, 21, 22, 23, 24: the game's managers as the game joins them, against the service stand-ins and a file server on 127.0.0.1.
+public class ServicesTests : IDisposable
 {
+    readonly string persistentDataPath = Application.persistentDataPath;
+
     public ServicesTests()
     {
         HeadlessLoop.Reset();
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "Program-services-" + Guid.NewGuid().ToString("N"));
+    }
+
+    public void Dispose()
+    {
+        HeadlessLoop.Reset();
+        string path = Application.persistentDataPath;
+        Application.persistentDataPath = persistentDataPath;
+        Directory.Delete(path, true);
     }
 
     sealed class FileServer : IDisposable
@@ -177,11 +187,8 @@ public class ServicesTests
         Assert.False(panel.continueButton.activeSelf);
     }
 
-    [Fact]
-    public void Notices_queue_by_priority_and_each_shows_until_its_timeout()
+    static UISpecialEventNotice NewSpecialEventNotice(NotificationsManager manager)
     {
-        new GameObject("GameAudioManager").AddComponent<GameAudioManager>();
-        var manager = new GameObject("NotificationsManager").AddComponent<NotificationsManager>();
         var go = new GameObject("SpecialEventNotice");
         go.SetActive(false);
         var notice = go.AddComponent<UISpecialEventNotice>();
@@ -191,6 +198,16 @@ public class ServicesTests
         notice.Anim = go.AddComponent<Animation>();
         manager.notificationPrefabs = new GameObject[5];
         manager.notificationPrefabs[(int)NotificationType.SpecialEvent] = go;
+        return notice;
+    }
+
+    [Fact]
+    public void Notices_queue_by_priority_and_each_shows_until_its_timeout()
+    {
+        new GameObject("GameAudioManager").AddComponent<GameAudioManager>();
+        var manager = new GameObject("NotificationsManager").AddComponent<NotificationsManager>();
+        var notice = NewSpecialEventNotice(manager);
+        var go = notice.gameObject;
         HeadlessLoop.Frame();
 
         manager.EnqueueNotification(new SpecialEventNotifData("first", "first_desc", null, 0, 1f));
@@ -262,56 +279,28 @@ public class ServicesTests
     }
 
     [Fact]
-    public void Stadium_bundle_of_an_auto_download_tier_is_downloaded_into_the_cache_from_the_bundle_server()
+    public void Customization_pack_requested_is_fetched_with_the_manifest_downloaded_and_loaded()
     {
         using var server = new FileServer();
         string platform = Utility.GetPlatformName();
-        server.Put("/bundles/gfx-1/" + platform + "/" + platform, "stadium_3\nstadium_4\n");
-        server.Put("/bundles/gfx-1/" + platform + "/stadium_3", "stadium three");
+        server.Put("/bundles/gfx-1/" + platform + "/" + platform, "custom_1\n");
+        server.Put("/bundles/gfx-1/" + platform + "/custom_1", "custom one");
         AssetBundleManager2.SetSourceAssetBundleURL(server.url + "bundles/gfx-1/");
-        var manifest = AssetBundleManager2.Initialize(DownloadsManager.kManifestName);
-        Assert.True(WaitFor(() => manifest.IsDone()));
-        var configuration = new GameObject("ConfigurationManager").AddComponent<ConfigurationManager>();
-        configuration.gameObject.SetActive(false);
-        configuration.tiersData = new Dictionary<int, TierData>
+        AssetBundleManager2.SetAssetBundleManifest(platform, null);
+        new GameObject("DynamicImageCacher").AddComponent<DynamicImageCacher>();
+        var downloads = new GameObject("CustomizationDownloadsManager").AddComponent<CustomizationDownloadsManager>();
+        try
         {
-            { 3, new TierData { id = 3, stageName = "Stadium_3", package = StagePackage.ExternalAutoDownloadAlways } },
-            { 4, new TierData { id = 4, stageName = "Stadium_4", package = StagePackage.Bundled } }
-        };
-        var downloads = new GameObject("DownloadsManager").AddComponent<DownloadsManager>();
+            AssetBundleDownloadsManager.ResumeAssetBundles();
+            downloads.LoadRequest(new List<string> { "custom_1" });
 
-        downloads.StartDownloads();
-        int stageId;
-        var download = downloads.GetCurrentDownloadOperation(out stageId);
-
-        Assert.Equal(3, stageId);
-        Assert.True(WaitFor(() => download.IsDone()));
-        Assert.Equal(string.Empty, download.error);
-        Assert.True(downloads.IsDownloaded(3));
-        Assert.False(downloads.IsDownloaded(4));
-    }
-
-    [Fact]
-    public void Configuration_cached_on_the_device_is_applied_at_start_and_a_failed_download_keeps_it()
-    {
-        using var server = new FileServer();
-        File.WriteAllText(Path.Combine(Application.persistentDataPath, "configuration.json"), ConfigurationJson(4, "{\"maxWaitingForMatching\":{\"_value\":20}}", "{}"));
-        PlayerPrefs.SetInt("bcd_configuration_data_use_custom", 1);
-        PlayerPrefs.SetString("bcd_configuration_data_custom_data", server.url + "config");
-        NewServerConnection();
-        var configuration = new GameObject("ConfigurationManager").AddComponent<ConfigurationManager>();
-        HeadlessLoop.Frame();
-        Assert.True(configuration.dataReady);
-        Assert.Equal(4, configuration.GetUsedConfigurationVersion());
-
-        server.Put("/config/latest.txt", "configuration_5.json");
-        configuration.CheckConfigurationFile();
-        Assert.True(ConfigurationManager.IsUploadingConfig);
-        Assert.True(WaitFor(() => !ConfigurationManager.IsUploadingConfig));
-
-        Assert.Equal(4, configuration.GetUsedConfigurationVersion());
-        Assert.Equal(20f, configuration.GetMaxWaitingForMatching());
-        Assert.Contains("\"version\":4", File.ReadAllText(Path.Combine(Application.persistentDataPath, "configuration.json")));
+            Assert.True(WaitFor(() => downloads.GetIsPackLoaded("custom_1")));
+            Assert.True(AssetBundleManager2.IsAssetBundleInCache(platform, "custom_1"));
+        }
+        finally
+        {
+            AssetBundleDownloadsManager.PauseAssetBundles();
+        }
     }
 
     [Fact]
@@ -339,6 +328,29 @@ public class ServicesTests
     }
 
     [Fact]
+    public void Configuration_cached_on_the_device_is_applied_at_start_and_a_failed_download_keeps_it()
+    {
+        using var server = new FileServer();
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "configuration.json"), ConfigurationJson(4, "{\"maxWaitingForMatching\":{\"_value\":20}}", "{}"));
+        PlayerPrefs.SetInt("bcd_configuration_data_use_custom", 1);
+        PlayerPrefs.SetString("bcd_configuration_data_custom_data", server.url + "config");
+        NewServerConnection();
+        var configuration = new GameObject("ConfigurationManager").AddComponent<ConfigurationManager>();
+        HeadlessLoop.Frame();
+        Assert.True(configuration.dataReady);
+        Assert.Equal(4, configuration.GetUsedConfigurationVersion());
+
+        server.Put("/config/latest.txt", "configuration_5.json");
+        configuration.CheckConfigurationFile();
+        Assert.True(ConfigurationManager.IsUploadingConfig);
+        Assert.True(WaitFor(() => !ConfigurationManager.IsUploadingConfig));
+
+        Assert.Equal(4, configuration.GetUsedConfigurationVersion());
+        Assert.Equal(20f, configuration.GetMaxWaitingForMatching());
+        Assert.Contains("\"version\":4", File.ReadAllText(Path.Combine(Application.persistentDataPath, "configuration.json")));
+    }
+
+    [Fact]
     public void Tutorial_session_with_every_state_completed_does_not_start_and_ending_marks_all_states_done()
     {
         var tutorials = NewTutorialManager();
@@ -357,5 +369,131 @@ public class ServicesTests
 
         Assert.False(tutorials.IsInTutorial());
         Assert.True(tutorials.GetStateDone(1));
+    }
+
+    [Fact]
+    public void Auto_downloads_take_the_lowest_tier_not_cached_and_wifi_only_tiers_wait_for_wifi()
+    {
+        using var server = new FileServer();
+        string platform = Utility.GetPlatformName();
+        server.Put("/bundles/gfx-1/" + platform + "/" + platform, "arena_2\narena_3\narena_5\n");
+        foreach (string bundle in new[] { "arena_2", "arena_3", "arena_5" })
+            server.Put("/bundles/gfx-1/" + platform + "/" + bundle, bundle);
+        AssetBundleManager2.SetSourceAssetBundleURL(server.url + "bundles/gfx-1/");
+        var manifest = AssetBundleManager2.Initialize(DownloadsManager.kManifestName);
+        Assert.True(WaitFor(() => manifest.IsDone()));
+        var configuration = new GameObject("ConfigurationManager").AddComponent<ConfigurationManager>();
+        configuration.gameObject.SetActive(false);
+        configuration.tiersData = new Dictionary<int, TierData>
+        {
+            { 5, new TierData { id = 5, stageName = "Arena_5", package = StagePackage.ExternalAutoDownloadAlways } },
+            { 2, new TierData { id = 2, stageName = "Arena_2", package = StagePackage.ExternalAutoDownloadWifi } },
+            { 3, new TierData { id = 3, stageName = "Arena_3", package = StagePackage.ExternalAutoDownloadAlways } }
+        };
+        var downloads = new GameObject("DownloadsManager").AddComponent<DownloadsManager>();
+        var reachability = Application.internetReachability;
+        try
+        {
+            Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
+            var order = new List<int>();
+            for (int i = 0; i < 3; i++)
+            {
+                downloads.StartDownloads();
+                int stageId;
+                var download = downloads.GetCurrentDownloadOperation(out stageId);
+                order.Add(stageId);
+                Assert.True(WaitFor(() => download.IsDone()));
+                Assert.Equal(string.Empty, download.error);
+                if (i == 1)
+                    Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            }
+            Assert.Equal(new List<int> { 3, 5, 2 }, order);
+            Assert.True(downloads.IsDownloaded(2));
+        }
+        finally
+        {
+            Application.internetReachability = reachability;
+        }
+    }
+
+    [Fact]
+    public void Queued_notices_of_a_removed_type_are_dropped_and_a_type_without_a_notice_is_skipped()
+    {
+        new GameObject("GameAudioManager").AddComponent<GameAudioManager>();
+        var manager = new GameObject("NotificationsManager").AddComponent<NotificationsManager>();
+        var notice = NewSpecialEventNotice(manager);
+        var go = notice.gameObject;
+        HeadlessLoop.Frame();
+
+        manager.EnqueueNotification(new SpecialEventNotifData("first", "first_desc", null, 0, 1f));
+        manager.EnqueueNotification(new SpecialEventNotifData("dropped", "dropped_desc", null, 0, 1f));
+        manager.EnqueueNotification(new FirendOnlineNotifData(new soccer.friend_info(), 9, 1f));
+        manager.RemoveNotificationsOfType(NotificationType.SpecialEvent);
+        HeadlessLoop.Run(100, 0.02f);
+
+        Assert.False(go.activeSelf);
+        Assert.False(manager.IsShowingNotificationOfType(NotificationType.SpecialEvent));
+        Assert.False(manager.IsShowingNotificationOfType(NotificationType.FriendOnline));
+    }
+
+    [Fact]
+    public void Configuration_values_under_an_ab_test_follow_the_players_group_and_the_control_group_outside_it()
+    {
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "configuration.json"), ConfigurationJson(2,
+            "{\"botNameRandomMin\":{\"_value\":{\"name\":\"bots\",\"control\":3,\"wide\":8}}," +
+            "\"botNameRandomMax\":{\"_value\":{\"name\":\"bots\",\"control\":9}}," +
+            "\"upgradeInfoPopupEnabled\":{\"_value\":{\"name\":\"upgrade\",\"control\":\"true\",\"hidden\":\"false\"}}}", "{}"));
+        var abTests = new GameObject("SoccerABTests").AddComponent<SoccerABTests>();
+        var configuration = new GameObject("ConfigurationManager").AddComponent<ConfigurationManager>();
+        HeadlessLoop.Frame();
+        Assert.Equal(3, configuration.GetInt("botNameRandomMin"));
+
+        abTests.TreatABTestData(new List<soccer.abtest_registration> { new soccer.abtest_registration { test_id = "bots", test_group = "wide" } });
+
+        Assert.Equal(8, configuration.GetInt("botNameRandomMin"));
+        Assert.Equal(-1, configuration.GetInt("botNameRandomMax", -1));
+        Assert.True(configuration.IsUpgradeInfoPopupEnabled());
+    }
+
+    [Fact]
+    public void Tutorial_state_hides_the_item_groups_it_locks_and_the_next_state_gives_them_back()
+    {
+        var tutorials = NewTutorialManager();
+        var go = tutorials.gameObject;
+        var first = NewTutorialState<BeforeTimedBagsTutorial>(go, 0, 1);
+        first.lockedAffectedItemsGroups = new List<TutorialState.LockedAffectedItems> { new TutorialState.LockedAffectedItems { itemId = 4 } };
+        NewTutorialState<BeforeTimedBagsTutorial>(go, 1, 1).lockedAffectedItemsGroups = new List<TutorialState.LockedAffectedItems>();
+        go.SetActive(true);
+        var items = new List<CanvasGroup>();
+        foreach (int groupId in new[] { 4, 5 })
+        {
+            var item = new GameObject("item" + groupId);
+            items.Add(item.AddComponent<CanvasGroup>());
+            item.AddComponent<TutorialInvisibleItem>().groupId = groupId;
+        }
+        HeadlessLoop.Frame();
+
+        tutorials.SessionStart(0, new List<int>());
+        Assert.Equal(0f, items[0].alpha);
+        Assert.False(items[0].interactable);
+        Assert.Equal(1f, items[1].alpha);
+
+        tutorials.GoToState(1);
+        Assert.Equal(1f, items[0].alpha);
+        Assert.True(items[0].interactable);
+    }
+
+    [Fact]
+    public void Downloaded_translations_replace_the_built_in_file_and_a_language_they_lack_falls_back_to_english()
+    {
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "translations.xml"),
+            "<translations><lang id=\"en\"><menu_play>Play now</menu_play></lang><lang id=\"fr\"><menu_play>Jouer</menu_play></lang></translations>");
+        PlayerPrefs.SetString("language", "es");
+
+        var localization = NewLocalizationManager();
+
+        Assert.Equal("en", localization.CurrentLangId);
+        Assert.Equal("Play now", localization.GetLocaleString("menu_play"));
+        Assert.Equal("Jouer", localization.GetLocaleStringWithLocale("fr", "menu_play"));
     }
 }
