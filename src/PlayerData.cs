@@ -227,12 +227,12 @@ public class PlayerData
 		return result < 0 ? 0 : (ulong)result;
 	}
 
-	public void OnCareerServerRewardReceived(bool isSoftCurrency, int amount)
+	public void OnCareerServerRewardReceived(bool isHardCurrency, int amount)
 	{
-		if (isSoftCurrency)
-			careerSoftRewardPending += amount;
-		else
+		if (isHardCurrency)
 			careerHardRewardPending += amount;
+		else
+			careerSoftRewardPending += amount;
 	}
 
 	public void OnCareerClientRewardCollected(bool isHardCurrency, int amount)

@@ -295,7 +295,7 @@ public class MetaTests
     public void Career_keeps_the_best_stars_holds_at_a_locked_chapter_and_counts_lives_and_server_rewards()
     {
         LoadConfiguration("\"general\":[" + Row("careerRefillLifeTime", 100) + "]");
-        PlayerData.Instance.userData = new PlayerData.UserData { id = "meta-career-" + System.Guid.NewGuid(), softCurrency = 1050 };
+        PlayerData.Instance.userData = new PlayerData.UserData { id = "meta-career-" + System.Guid.NewGuid(), hardCurrency = 1050 };
         CareerManager career = Career(6);
         var status = new career_status_data { lives = 2, max_lives = 5, secs_to_next_free_life = 600 };
         status.stages.Add(new career_stage { id = 1, status = 3 });
@@ -317,13 +317,14 @@ public class MetaTests
         // two lives to go after the next free one: 600 s then 100 s each
         Assert.InRange(career.TimeToFullLifes(), 790f, 800f);
 
-        // the server has already paid the reward: the prize panel's collect leaves the balance as the server set it
+        // the server has already paid the reward (CareerManager names cash SoftCurrencyName, as AssignRewardPrize does):
+        // the prize panel's collect of the bucks leaves the balance as the server set it
         var reward = new career_reward();
         reward.prize.Add(new user_info_update { type = user_info_update.type_enum.SoftCurrencyName, delta_amount = 50 });
         career.CareerRewardReceived(reward);
-        PlayerData.Instance.OnCareerClientRewardCollected(false, 50);
-        PlayerData.Instance.AddSoftCurrency(50);
-        Assert.Equal(1050ul, PlayerData.Instance.userData.softCurrency);
+        PlayerData.Instance.OnCareerClientRewardCollected(true, 50);
+        PlayerData.Instance.AddHardCurrency(50);
+        Assert.Equal(1050ul, PlayerData.Instance.userData.hardCurrency);
     }
 
     static AchievementsManager Achievements(string achievementsList)
