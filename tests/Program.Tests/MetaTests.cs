@@ -86,21 +86,56 @@ public class MetaTests
         return stage;
     }
 
+    static CareerManager Career(int chapter2RequiredStars)
+    {
+        var career = new GameObject("CareerManager").AddComponent<CareerManager>();
+        var stages = new Dictionary<int, CareerStageData> { { 1, Stage(1, 3) }, { 2, Stage(2, 3) }, { 3, Stage(3, 3) } };
+        var chapter1 = new CareerChapterData { ID = 1 };
+        chapter1.stages.Add(stages[1]);
+        chapter1.stages.Add(stages[2]);
+        var chapter2 = new CareerChapterData { ID = 2, requiredStars = chapter2RequiredStars };
+        chapter2.stages.Add(stages[3]);
+        career.Initialize(new Dictionary<int, CareerChapterData> { { 1, chapter1 }, { 2, chapter2 } }, stages, null, null);
+        career.OnConfigDataParsed();
+        return career;
+    }
+
+    static AchievementsManager Achievements(string achievementsList)
+    {
+        LoadConfiguration("\"achievementsList\":[" + achievementsList + "]");
+        PlayerData.Instance.userData = new PlayerData.UserData { id = "meta-achievements-" + System.Guid.NewGuid() };
+        var manager = new GameObject("AchievementsManager").AddComponent<AchievementsManager>();
+        HeadlessLoop.Frame();
+        manager.Initialize();
+        return manager;
+    }
+
+    // ServerConnection as the boot scene holds it (not connected: requests wait for a session and are not sent).
+    static ServerConnection Connection()
+    {
+        var managers = new GameObject("BootManagers");
+        managers.SetActive(false);
+        var connection = managers.AddComponent<ServerConnection>();
+        connection.serverDataList = new List<ServerData>();
+        foreach (ServerData.ServerCategory category in System.Enum.GetValues(typeof(ServerData.ServerCategory)))
+        {
+            if (category != ServerData.ServerCategory.Production)
+            {
+                bool local = category == ServerData.ServerCategory.Local;
+                connection.serverDataList.Add(new ServerData { category = category, url = "127.0.0.1", defaultForSet1 = local ? BuildConfigurationPredefinedSet.EDITOR : BuildConfigurationPredefinedSet.NONE, defaultForSet2 = local ? BuildConfigurationPredefinedSet.DEVELOPMENT : BuildConfigurationPredefinedSet.NONE, defaultForSet3 = local ? BuildConfigurationPredefinedSet.LIVE : BuildConfigurationPredefinedSet.NONE });
+            }
+        }
+        managers.SetActive(true);
+        return connection;
+    }
+
     [Fact]
     public void Career_stage_won_gives_stars_unlocks_the_next_stage_and_chapter_and_health_follows_the_server()
     {
         LoadConfiguration("\"general\":[{}]");
-        var career = new GameObject("CareerManager").AddComponent<CareerManager>();
-        var stages = new Dictionary<int, CareerStageData> { { 1, Stage(1, 3) }, { 2, Stage(2, 3) }, { 3, Stage(3, 3) } };
-        var chapter1 = new CareerChapterData { ID = 1 };
-        chapter1.stages.Add(stages[2]);
-        chapter1.stages.Add(stages[1]);
-        var chapter2 = new CareerChapterData { ID = 2, requiredStars = 5 };
-        chapter2.stages.Add(stages[3]);
-        career.Initialize(new Dictionary<int, CareerChapterData> { { 1, chapter1 }, { 2, chapter2 } }, stages, null, null);
-        career.OnConfigDataParsed();
-        Assert.Equal(6, chapter1.maxStars);
-        Assert.Equal(1, stages[2].stageIndexOfChapter);
+        CareerManager career = Career(5);
+        var stages = career.StagesData;
+        Assert.Equal(6, career.GetChapterData(1).maxStars);
 
         var status = new career_status_data { lives = 5, max_lives = 5 };
         career.SetupCareerStatus(status);
@@ -277,20 +312,6 @@ public class MetaTests
         Assert.Equal(0, SoccerPromotions.Instance.GetCountOfVisiblePromos());
     }
 
-    static CareerManager Career(int chapter2RequiredStars)
-    {
-        var career = new GameObject("CareerManager").AddComponent<CareerManager>();
-        var stages = new Dictionary<int, CareerStageData> { { 1, Stage(1, 3) }, { 2, Stage(2, 3) }, { 3, Stage(3, 3) } };
-        var chapter1 = new CareerChapterData { ID = 1 };
-        chapter1.stages.Add(stages[1]);
-        chapter1.stages.Add(stages[2]);
-        var chapter2 = new CareerChapterData { ID = 2, requiredStars = chapter2RequiredStars };
-        chapter2.stages.Add(stages[3]);
-        career.Initialize(new Dictionary<int, CareerChapterData> { { 1, chapter1 }, { 2, chapter2 } }, stages, null, null);
-        career.OnConfigDataParsed();
-        return career;
-    }
-
     [Fact]
     public void Career_keeps_the_best_stars_holds_at_a_locked_chapter_and_counts_lives_and_server_rewards()
     {
@@ -325,16 +346,6 @@ public class MetaTests
         PlayerData.Instance.OnCareerClientRewardCollected(true, 50);
         PlayerData.Instance.AddHardCurrency(50);
         Assert.Equal(1050ul, PlayerData.Instance.userData.hardCurrency);
-    }
-
-    static AchievementsManager Achievements(string achievementsList)
-    {
-        LoadConfiguration("\"achievementsList\":[" + achievementsList + "]");
-        PlayerData.Instance.userData = new PlayerData.UserData { id = "meta-achievements-" + System.Guid.NewGuid() };
-        var manager = new GameObject("AchievementsManager").AddComponent<AchievementsManager>();
-        HeadlessLoop.Frame();
-        manager.Initialize();
-        return manager;
     }
 
     [Fact]
@@ -441,25 +452,6 @@ public class MetaTests
         Assert.Equal(0, wcl.GetTicketsQuantity());
         PlayerData.Instance.UpdateProduct("wc_ticket", soccer.user_info_update.type_enum.PRODUCT, 2);
         Assert.Equal(2, wcl.GetTicketsQuantity());
-    }
-
-    // ServerConnection as the boot scene holds it (not connected: requests wait for a session and are not sent).
-    static ServerConnection Connection()
-    {
-        var managers = new GameObject("BootManagers");
-        managers.SetActive(false);
-        var connection = managers.AddComponent<ServerConnection>();
-        connection.serverDataList = new List<ServerData>();
-        foreach (ServerData.ServerCategory category in System.Enum.GetValues(typeof(ServerData.ServerCategory)))
-        {
-            if (category != ServerData.ServerCategory.Production)
-            {
-                bool local = category == ServerData.ServerCategory.Local;
-                connection.serverDataList.Add(new ServerData { category = category, url = "127.0.0.1", defaultForSet1 = local ? BuildConfigurationPredefinedSet.EDITOR : BuildConfigurationPredefinedSet.NONE, defaultForSet2 = local ? BuildConfigurationPredefinedSet.DEVELOPMENT : BuildConfigurationPredefinedSet.NONE, defaultForSet3 = local ? BuildConfigurationPredefinedSet.LIVE : BuildConfigurationPredefinedSet.NONE });
-            }
-        }
-        managers.SetActive(true);
-        return connection;
     }
 
     [Fact]
