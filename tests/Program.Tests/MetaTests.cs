@@ -129,6 +129,13 @@ public class MetaTests
         return connection;
     }
 
+    static cup_event_status_data CupStatus(int eventId, bool playing, int stageId, uint lives, int attempts, params int[] counters)
+    {
+        var status = new cup_event_status_data { current_chapter_id = eventId, is_playing = playing, current_stage_id = stageId, lives = lives, secs_to_coming_soon = -1, secs_to_start = -1, secs_to_end = 3600, secs_to_end_session = 3600, secs_to_ui_end = 3600, secs_to_last_continue = 7200, max_stage_id = stageId, attempt_count = attempts };
+        status.winnings_count.AddRange(counters);
+        return status;
+    }
+
     [Fact]
     public void Career_stage_won_gives_stars_unlocks_the_next_stage_and_chapter_and_health_follows_the_server()
     {
@@ -243,6 +250,7 @@ public class MetaTests
     public void Cup_event_is_entered_progresses_by_stages_and_its_prizes_follow_the_collected_counters()
     {
         PlayerData.Instance.userData = new PlayerData.UserData { id = "meta-cup-" + System.Guid.NewGuid(), level = 4 };
+        ServerConnection connection = Connection();
         Component events = SpecialEvents();
         LoadConfiguration("\"cupEventsList\":[" + Row("id", 5, "nameId", "cup_summer", "cupTypeName", "classic", "cupVariantName", "gold", "myCupItemId", 900, "numberOfLifes", 3) + "]"
             + ",\"cupEventsStagesList\":[" + Row("id", 53, "chapterId", 5, "position", 2, "cup", "gold", "rewardId", "final") + "," + Row("id", 51, "chapterId", 5, "position", 0) + "," + Row("id", 52, "chapterId", 5, "position", 1, "cup", "silver", "rewardId", "half") + "]"
@@ -253,22 +261,25 @@ public class MetaTests
         Assert.Equal(new List<int> { 51, 52, 53 }, cupEvent.stages.ConvertAll(stage => stage.stageId));
         Assert.Same(cupEvent, Call(events, "GetEventFromCupItemId", 900));
 
-        var counters = new List<int> { 0, 0 };
-        Call(events, "SetActiveEvent", 5, false, 51, 3u, -1f, -1f, 3600f, 3600f, 3600f, 7200f, true, new List<int>(), 0, 0, 0, 0, 0, counters, 0);
+        Call(events, "SetActiveEvent", 5, false, 51, 3u, -1f, -1f, 3600f, 3600f, 3600f, 7200f, true, new List<int>(), 0, 0, 0, 0, 0, new List<int> { 0, 0 }, 0);
         var cup = (ActiveEventState)Call(events, "GetActiveEvent", false);
         Assert.True(cup.IsInOngoingState());
         Assert.False(cup.IsPlaying());
         Assert.Equal(1, Call(events, "GetEventSeen", 5));
 
-        Call(events, "UpdateActiveEvent", true, 51, 3u, -1f, -1f, 3600f, 3600f, 3600f, 7200f, false, new List<int>(), 0, 0, 51, 51, 1, counters, 0);
-        Call(events, "UpdateActiveEvent", true, 52, 3u, -1f, -1f, 3600f, 3600f, 3600f, 7200f, false, new List<int>(), 0, 0, 52, 51, 1, counters, 0);
+        // entered: the server's updates of the event come through ServerConnection
+        connection.SpecialEventEntryRequest();
+        connection.OnSpecialEventUpdate(CupStatus(5, true, 51, 3, 1, 0, 0));
+        Assert.True(cup.IsPlaying());
+        Assert.False(cup.ShouldShowProgress());
+        connection.OnSpecialEventUpdate(CupStatus(5, true, 52, 3, 1, 0, 0));
         Assert.True(cup.ShouldShowProgress());
         Assert.True(cup.ShouldReceiveCup(1));
         Assert.Equal(100, cup.GetRewards(1)[0].quantity);
         Assert.Equal(2, cup.GetRewards(2).FindAll(reward => reward.type == SpecialEventReward.Type.Premium).Count);
         Assert.False(cup.StageHasAnyPrize(0));
 
-        Call(events, "UpdateActiveEvent", true, 52, 2u, -1f, -1f, 3600f, 3600f, 3600f, 7200f, false, new List<int>(), 0, 0, 52, 52, 2, new List<int> { 1, 0 }, 0);
+        connection.OnSpecialEventUpdate(CupStatus(5, true, 52, 2, 2, 1, 0));
         Assert.Equal(2u, cup.currentProgress.lifesRemaining);
         Assert.False(cup.ShouldReceiveCup(1));
         Assert.Equal(20, cup.GetRewards(1)[0].quantity);
