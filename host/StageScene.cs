@@ -7,6 +7,7 @@ using Soccer.Lighting;
 using Soccer.Player;
 using Soccer.Stage;
 using Soccer.Targets;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Host
@@ -74,7 +75,12 @@ namespace Host
             managers.AddComponent<GraphicPerformanceManager>();
             managers.AddComponent<WeatherManager>();
             managers.AddComponent<TurnManager>();
-            Child(stage, "CrossbarChallenge").AddComponent<CrossbarChallengeManager>();
+            var crossbar = Child(stage, "CrossbarChallenge").AddComponent<CrossbarChallengeManager>();
+            crossbar.CrossbarChallengeSetContainer = crossbar.transform;
+            crossbar.CrossbarChallengeSetPrefab = CrossbarSet(crossbar.gameObject, goalCenter);
+            crossbar.crossbarColliders = new Collider[] { crossbar.CrossbarChallengeSetPrefab.GetComponent<Collider>() };
+            crossbar.prolongationScaleFactor = 1f;
+            crossbar.CrossbarProlongationFadeDuration = 0.5f;
             Child(stage, "Crowd").AddComponent<CrowdManager>();
 
             var goalRoot = Child(stage, "GoalRoot");
@@ -126,7 +132,7 @@ namespace Host
             var gk = side.AddComponent<GoalkeeperBehaviour>();
             gk.GKGraphics = gkGraphics.transform;
             gk.GKPlaneCenter = goalCenter;
-            gk.animations = Saves();
+            Saves(gk);
 
             if (tag == "Player")
             {
@@ -141,17 +147,25 @@ namespace Host
             return side;
         }
 
-        // The goalkeeper's saves: one per row of the goal grid, its main hitbox over every cell of that row, reached at frame 20.
-        static GoalkeeperAnimation[] Saves()
+        // The goalkeeper's saves: one per row of the goal grid, its main hitbox over every cell of that row, reached at frame 20,
+        // and the scan of each (where the hands are at that frame: the middle of the row).
+        static void Saves(GoalkeeperBehaviour gk)
         {
-            var saves = new GoalkeeperAnimation[(int)GKCellRow.Count];
-            for (int row = 0; row < saves.Length; row++)
+            int rows = (int)GKCellRow.Count;
+            gk.animations = new GoalkeeperAnimation[rows];
+            gk.newAnimations = new KeeperAnim[rows];
+            for (int row = 0; row < rows; row++)
             {
                 var cells = new HitboxCell[(int)GKCellColumn.Count];
                 for (int column = 0; column < cells.Length; column++) cells[column] = new HitboxCell { x = (GKCellColumn)column, y = (GKCellRow)row };
-                saves[row] = new GoalkeeperAnimation { clipName = "Save_" + (GKCellRow)row, hitboxes = new[] { new Hitbox { frame = 20, isMain = true, cells = cells } } };
+                string clip = "Save_" + (GKCellRow)row;
+                gk.animations[row] = new GoalkeeperAnimation { clipName = clip, hitboxes = new[] { new Hitbox { frame = 20, isMain = true, cells = cells } } };
+                var scan = ScriptableObject.CreateInstance<KeeperAnim>();
+                scan.clipName = clip;
+                var hands = new HitBox { scale = 0.3f, offset = new Vector3(0f, (row + 0.5f) * GoalkeeperUtils.kGKCellHeight, 0f) };
+                scan.frames = new List<Frame> { new Frame { index = 20, isMain = true, hitBoxes = new List<HitBox> { hands } } };
+                gk.newAnimations[row] = scan;
             }
-            return saves;
         }
 
         static void Balls(GameObject stage, string name, string ballTag)
@@ -209,10 +223,24 @@ namespace Host
             }
         }
 
-        // The net behind the goal mouth (7.32 m by 2.44 m, 2 m deep): back, roof and sides, two triangles each.
+        // The crossbar challenge set: the crossbar from its left end to its right end ("CrossbarChallengeLimit"), the delimiters of its active part.
+        static GameObject CrossbarSet(GameObject parent, Transform goalCenter)
+        {
+            float w = GoalkeeperUtils.kGKCellWidth * (int)GKCellColumn.Count * 0.5f, h = GoalkeeperUtils.kGKCellHeight * (int)GKCellRow.Count;
+            var set = Child(parent, "CrossbarChallengeSet");
+            set.SetActive(false);
+            set.transform.position = goalCenter.position + new Vector3(-w, h, 0f);
+            set.AddComponent<BoxCollider>();
+            Child(set, "CrossbarChallengeLimit").transform.position = goalCenter.position + new Vector3(w, h, 0f);
+            Child(Child(set, "CrossbarLeftDelimiter"), "LeftProlongation");
+            Child(set, "CrossbarRightDelimiter");
+            return set;
+        }
+
+        // The net behind the goal mouth (the goalkeeper's grid: 7.32 m by 2.44 m), 2 m deep: back, roof and sides, two triangles each.
         static Mesh NetMesh(Vector3 goal)
         {
-            float w = 7.32f * 0.5f, h = 2.44f, d = -2f;
+            float w = GoalkeeperUtils.kGKCellWidth * (int)GKCellColumn.Count * 0.5f, h = GoalkeeperUtils.kGKCellHeight * (int)GKCellRow.Count, d = -2f;
             var mesh = new Mesh();
             mesh.vertices = new[]
             {

@@ -20,12 +20,16 @@ public class GameplayTests
     static GameplayManager Stage()
     {
         HeadlessLoop.Reset();
+        GameManager.BotEnabled = false;
         // What the gameplay reads of the main scene's objects, set as that scene's Awakes would leave them.
         var main = new GameObject("Main");
         main.SetActive(false);
         ServerConnection.Instance = main.AddComponent<ServerConnection>();
         UIRoot.Instance = main.AddComponent<UIRoot>();
         UIRoot.Instance.IngamePage = IngamePage();
+        UIRoot.Instance.continuePlayPanel = new GameObject("ContinuePlayPanel");
+        UIRoot.Instance.continuePlayPanel.SetActive(false);
+        UIRoot.Instance.continuePlayPanel.AddComponent<UIContinuePlayPanel>();
         // The configuration as the game caches it, no more than the gameplay reads.
         string cached = System.IO.Path.Combine(Application.persistentDataPath, "configuration.json");
         System.IO.File.WriteAllText(cached, Configuration);
@@ -171,7 +175,6 @@ public class GameplayTests
         Assert.True(plunged);
         Assert.True(state.ballPhysics.isGoal || state.ballPhysics.gkCollided);
         Assert.True(HeadlessLoop.RunUntil(() => gameplay.GetOtherPlayerState() == GameplayManager.OtherState.WaitEndTurnGoalkeeper, 600));
-        GameManager.BotEnabled = false;
     }
 
     [Fact]
@@ -189,7 +192,6 @@ public class GameplayTests
         Assert.NotNull(before);
         Assert.False(before.TrueForAll(id => state.targetsManager.GetActiveTargets().Exists(t => t.uniqueId == id)));
         Assert.True(state.otherBallPhysics.playerStats.shots > 0);
-        GameManager.BotEnabled = false;
     }
 
     [Fact]
@@ -213,5 +215,35 @@ public class GameplayTests
         Assert.Equal(spot, state.ballPhysics.transform.position);
         Assert.Equal(1, state.ballPhysics.playerStats.shots);
         Assert.False(state.otherBallPhysics.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void Crossbar_challenge_takes_a_life_for_a_miss_and_stops_when_none_are_left()
+    {
+        var gameplay = Stage();
+        var tier = Tier(GameManager.GameplayTypes.MiniGame);
+        tier.miniGameType = GameplayManager.MiniGameType.Crossbar;
+        tier.miniGameData = new MiniGameData { minigameType = GameplayManager.MiniGameType.Crossbar, useLifesLimit = true, lifesLimit = 2,
+            crossbarChallengeConfig = new CrossbarChallengeConfig { crossbarActivePortion = 0.3f, activePortionMaxSpeed = 1f } };
+        GameManager.Instance.CurrentCareerStageData = new CareerStageData { ID = 1, minigameData = tier.miniGameData };
+        GameManager.Instance.StartGameplay(tier, 0);
+        HeadlessLoop.Run(10);
+        var state = gameplay.GetStateData();
+        var crossbar = Manager<CrossbarChallengeManager>.Get();
+        Assert.True(crossbar.ChallengeOngoing());
+        Assert.Equal(2, state.miniGameData.lifesRemaining);
+
+        for (int life = 2; life > 0; life--)
+        {
+            HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !UIRoot.Instance.IngamePage.IsCountdownActive(), 600);
+            SwipeAt(state, gameplay.goalCenter.position, 0.6f); // along the ground, under the bar
+            Assert.True(HeadlessLoop.RunUntil(() => state.ballPhysics.physicsEnabled, 120));
+            Assert.True(HeadlessLoop.RunUntil(() => !state.ballPhysics.physicsEnabled, 600));
+            Assert.Equal(life - 1, state.miniGameData.lifesRemaining);
+        }
+        HeadlessLoop.Run(5);
+        Assert.False(state.playerInputs.inputsEnabled);
+        Assert.True(UIRoot.Instance.continuePlayPanel.activeSelf);
+        Assert.Equal(0, UIRoot.Instance.IngamePage.PlayerHits);
     }
 }
