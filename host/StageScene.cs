@@ -251,7 +251,8 @@ namespace Host
             return mesh;
         }
 
-        // A ring of shot start spots at one distance from the goal, for one game type.
+        // A ring of shot start spots at one distance from the goal, for one game type: left, middle, right (the shots read
+        // index 0 as the middle spot, 1 and 2 as the sides).
         static void ShotPositions(GameObject stage, PlayerShots.Distance distance, GameplayManager.GameType type, Transform goalCenter)
         {
             var groupGO = Child(stage, "ShotStartPositions" + distance + type, "ShotStartPositions" + distance);
@@ -266,7 +267,7 @@ namespace Host
                 spotGO.transform.position = goalCenter.position + new Vector3((i - 1) * 6f, 0f, range);
                 spotGO.transform.LookAt(goalCenter.position);
                 var spot = spotGO.AddComponent<ShootPosition>();
-                spot.index = (int)distance * 100 + (int)type * 10 + i;
+                spot.index = i == 1 ? 0 : i == 0 ? 1 : 2;
                 if (prev == null) group.head = spot; else { prev.next = spot; spot.prev = prev; }
                 prev = spot;
             }

@@ -246,4 +246,30 @@ public class GameplayTests
         Assert.True(UIRoot.Instance.continuePlayPanel.activeSelf);
         Assert.Equal(0, UIRoot.Instance.IngamePage.PlayerHits);
     }
+
+    [Fact]
+    public void Target_waves_hold_four_or_five_targets_in_distinct_cells_their_type_allows()
+    {
+        var gameplay = Stage();
+        GameManager.Instance.GameplayTypeForOffgame = GameManager.GameplayTypes.TargetRace;
+        GameManager.Instance.StartGameplay(Tier(GameManager.GameplayTypes.Practice), 0);
+        var state = gameplay.GetStateData();
+        for (int seed = 1; seed <= 30; seed++)
+        {
+            state.targetsManager.cleanAllTarget();
+            state.randomSeed = seed;
+            state.targetsManager.OnStartGame(state);
+            HeadlessLoop.Run(2);
+            var targets = state.targetsManager.GetActiveTargets();
+            Assert.InRange(targets.Count, 4, 5);
+            var cells = new HashSet<(int, int)>();
+            foreach (var target in targets)
+            {
+                Assert.True(cells.Add(((int)target.cellColumn, (int)target.cellRow)));
+                var spawn = target.targetTypeData.spawnData;
+                Assert.True((spawn.validColumns >> (int)target.cellColumn & 1) == 1, target.targetType + " in column " + target.cellColumn);
+                Assert.True((spawn.validRows >> (int)target.cellRow & 1) == 1, target.targetType + " in row " + target.cellRow);
+            }
+        }
+    }
 }
