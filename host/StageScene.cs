@@ -85,10 +85,10 @@ namespace Host
 
             var goalRoot = Child(stage, "GoalRoot");
             var goal = Child(goalRoot, "Goal");
-            goal.AddComponent<MeshRenderer>();
+            goal.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
             var net = Child(goal, "GoalNet", "GoalNet");
             net.AddComponent<MeshFilter>().sharedMesh = NetMesh(goalCenter.position);
-            net.AddComponent<MeshRenderer>();
+            net.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
             var goalNet = net.AddComponent<GoalNetPhysics>();
             gameplay.goal = goalRoot.transform;
             goalNet.balls = stage.GetComponentsInChildren<BallPhysics>(true);

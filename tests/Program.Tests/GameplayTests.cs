@@ -272,4 +272,33 @@ public class GameplayTests
             }
         }
     }
+
+    [Fact]
+    public void Bot_free_kick_against_the_players_goalkeeper_is_dived_for_and_ends_the_turn()
+    {
+        var gameplay = Stage();
+        Tier(GameManager.GameplayTypes.Penaltykick);
+        GameManager.BotEnabled = true;
+        GameManager.Instance.StartMultiplayerGameplayConfirm(GameManager.GameplayTypes.Penaltykick, false);
+        var state = gameplay.GetStateData();
+        Assert.Same(state.goalkeeper, gameplay.GetActiveGoalkeeper());
+
+        // the bot shoots; the player dives with a swipe across the goal while the ball flies
+        Assert.True(HeadlessLoop.RunUntil(() => state.otherBallPhysics.physicsEnabled && state.goalkeeperInputs.inputsEnabled, 600));
+        var from = new Vector2(Screen.width * 0.5f, Screen.height * 0.4f);
+        HeadlessLoop.SetTouches(new Touch { fingerId = 0, position = from, phase = TouchPhase.Began });
+        HeadlessLoop.Frame();
+        for (int i = 1; i <= 4; i++)
+        {
+            HeadlessLoop.SetTouches(new Touch { fingerId = 0, position = from + new Vector2(60f, 30f) * i, phase = TouchPhase.Moved });
+            HeadlessLoop.Frame();
+        }
+        HeadlessLoop.SetTouches(new Touch { fingerId = 0, position = from + new Vector2(300f, 150f), phase = TouchPhase.Ended });
+        HeadlessLoop.Frame();
+        HeadlessLoop.SetTouches();
+        Assert.False(state.goalkeeperInputs.inputsEnabled);
+        Assert.True(state.otherBallPhysics.physicsEnabled);
+
+        Assert.True(HeadlessLoop.RunUntil(() => gameplay.GetOtherPlayerState() == GameplayManager.OtherState.WaitEndTurnStriker, 900));
+    }
 }
