@@ -301,4 +301,29 @@ public class GameplayTests
 
         Assert.True(HeadlessLoop.RunUntil(() => gameplay.GetOtherPlayerState() == GameplayManager.OtherState.WaitEndTurnStriker, 900));
     }
+
+    [Fact]
+    public void A_swipe_aims_the_shot_with_its_direction_and_lifts_it_with_its_length()
+    {
+        var gameplay = Stage();
+        GameManager.Instance.GameplayTypeForOffgame = GameManager.GameplayTypes.TargetRace;
+        GameManager.Instance.StartGameplay(Tier(GameManager.GameplayTypes.Practice), 0);
+        var state = gameplay.GetStateData();
+        state.playerShots.ballAccuracy = 10;
+        var shots = new List<Vector3>();
+        foreach (var (x, inches) in new[] { (-2f, 0.6f), (2f, 1.6f), (0.5f, 2.6f) })
+        {
+            Assert.True(HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled, 300));
+            SwipeAt(state, gameplay.goalCenter.position + new Vector3(x, 0f, 0f), inches);
+            Assert.True(HeadlessLoop.RunUntil(() => state.ballPhysics.physicsEnabled, 120));
+            shots.Add(state.playerShots.lastShot.target);
+            HeadlessLoop.RunUntil(() => !state.ballPhysics.physicsEnabled, 600);
+        }
+        Assert.Equal(-2f, shots[0].x, 0.3f);
+        Assert.Equal(2f, shots[1].x, 0.3f);
+        Assert.Equal(0.5f, shots[2].x, 0.3f);
+        Assert.True(shots[0].y < 0.2f);
+        Assert.True(shots[1].y > 0.8f && shots[1].y < 1.3f);
+        Assert.True(shots[2].y > 1.6f);
+    }
 }
