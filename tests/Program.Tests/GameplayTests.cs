@@ -20,12 +20,16 @@ public class GameplayTests
     static GameplayManager Stage()
     {
         HeadlessLoop.Reset();
+        GameManager.BotEnabled = false;
         // What the gameplay reads of the main scene's objects, set as that scene's Awakes would leave them.
         var main = new GameObject("Main");
         main.SetActive(false);
         ServerConnection.Instance = main.AddComponent<ServerConnection>();
         UIRoot.Instance = main.AddComponent<UIRoot>();
         UIRoot.Instance.IngamePage = IngamePage();
+        UIRoot.Instance.continuePlayPanel = new GameObject("ContinuePlayPanel");
+        UIRoot.Instance.continuePlayPanel.SetActive(false);
+        UIRoot.Instance.continuePlayPanel.AddComponent<UIContinuePlayPanel>();
         // The configuration as the game caches it, no more than the gameplay reads.
         string cached = System.IO.Path.Combine(Application.persistentDataPath, "configuration.json");
         System.IO.File.WriteAllText(cached, Configuration);
@@ -171,7 +175,6 @@ public class GameplayTests
         Assert.True(plunged);
         Assert.True(state.ballPhysics.isGoal || state.ballPhysics.gkCollided);
         Assert.True(HeadlessLoop.RunUntil(() => gameplay.GetOtherPlayerState() == GameplayManager.OtherState.WaitEndTurnGoalkeeper, 600));
-        GameManager.BotEnabled = false;
     }
 
     [Fact]
@@ -189,7 +192,6 @@ public class GameplayTests
         Assert.NotNull(before);
         Assert.False(before.TrueForAll(id => state.targetsManager.GetActiveTargets().Exists(t => t.uniqueId == id)));
         Assert.True(state.otherBallPhysics.playerStats.shots > 0);
-        GameManager.BotEnabled = false;
     }
 
     [Fact]
@@ -213,5 +215,115 @@ public class GameplayTests
         Assert.Equal(spot, state.ballPhysics.transform.position);
         Assert.Equal(1, state.ballPhysics.playerStats.shots);
         Assert.False(state.otherBallPhysics.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void Crossbar_challenge_takes_a_life_for_a_miss_and_stops_when_none_are_left()
+    {
+        var gameplay = Stage();
+        var tier = Tier(GameManager.GameplayTypes.MiniGame);
+        tier.miniGameType = GameplayManager.MiniGameType.Crossbar;
+        tier.miniGameData = new MiniGameData { minigameType = GameplayManager.MiniGameType.Crossbar, useLifesLimit = true, lifesLimit = 2,
+            crossbarChallengeConfig = new CrossbarChallengeConfig { crossbarActivePortion = 0.3f, activePortionMaxSpeed = 1f } };
+        GameManager.Instance.CurrentCareerStageData = new CareerStageData { ID = 1, minigameData = tier.miniGameData };
+        GameManager.Instance.StartGameplay(tier, 0);
+        HeadlessLoop.Run(10);
+        var state = gameplay.GetStateData();
+        var crossbar = Manager<CrossbarChallengeManager>.Get();
+        Assert.True(crossbar.ChallengeOngoing());
+        Assert.Equal(2, state.miniGameData.lifesRemaining);
+
+        for (int life = 2; life > 0; life--)
+        {
+            HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !UIRoot.Instance.IngamePage.IsCountdownActive(), 600);
+            SwipeAt(state, gameplay.goalCenter.position, 0.6f); // along the ground, under the bar
+            Assert.True(HeadlessLoop.RunUntil(() => state.ballPhysics.physicsEnabled, 120));
+            Assert.True(HeadlessLoop.RunUntil(() => !state.ballPhysics.physicsEnabled, 600));
+            Assert.Equal(life - 1, state.miniGameData.lifesRemaining);
+        }
+        HeadlessLoop.Run(5);
+        Assert.False(state.playerInputs.inputsEnabled);
+        Assert.True(UIRoot.Instance.continuePlayPanel.activeSelf);
+        Assert.Equal(0, UIRoot.Instance.IngamePage.PlayerHits);
+    }
+
+    [Fact]
+    public void Target_waves_hold_four_or_five_targets_in_distinct_cells_their_type_allows()
+    {
+        var gameplay = Stage();
+        GameManager.Instance.GameplayTypeForOffgame = GameManager.GameplayTypes.TargetRace;
+        GameManager.Instance.StartGameplay(Tier(GameManager.GameplayTypes.Practice), 0);
+        var state = gameplay.GetStateData();
+        for (int seed = 1; seed <= 30; seed++)
+        {
+            state.targetsManager.cleanAllTarget();
+            state.randomSeed = seed;
+            state.targetsManager.OnStartGame(state);
+            HeadlessLoop.Run(2);
+            var targets = state.targetsManager.GetActiveTargets();
+            Assert.InRange(targets.Count, 4, 5);
+            var cells = new HashSet<(int, int)>();
+            foreach (var target in targets)
+            {
+                Assert.True(cells.Add(((int)target.cellColumn, (int)target.cellRow)));
+                var spawn = target.targetTypeData.spawnData;
+                Assert.True((spawn.validColumns >> (int)target.cellColumn & 1) == 1, target.targetType + " in column " + target.cellColumn);
+                Assert.True((spawn.validRows >> (int)target.cellRow & 1) == 1, target.targetType + " in row " + target.cellRow);
+            }
+        }
+    }
+
+    [Fact]
+    public void Bot_free_kick_against_the_players_goalkeeper_is_dived_for_and_ends_the_turn()
+    {
+        var gameplay = Stage();
+        Tier(GameManager.GameplayTypes.Penaltykick);
+        GameManager.BotEnabled = true;
+        GameManager.Instance.StartMultiplayerGameplayConfirm(GameManager.GameplayTypes.Penaltykick, false);
+        var state = gameplay.GetStateData();
+        Assert.Same(state.goalkeeper, gameplay.GetActiveGoalkeeper());
+
+        // the bot shoots; the player dives with a swipe across the goal while the ball flies
+        Assert.True(HeadlessLoop.RunUntil(() => state.otherBallPhysics.physicsEnabled && state.goalkeeperInputs.inputsEnabled, 600));
+        var from = new Vector2(Screen.width * 0.5f, Screen.height * 0.4f);
+        HeadlessLoop.SetTouches(new Touch { fingerId = 0, position = from, phase = TouchPhase.Began });
+        HeadlessLoop.Frame();
+        for (int i = 1; i <= 4; i++)
+        {
+            HeadlessLoop.SetTouches(new Touch { fingerId = 0, position = from + new Vector2(60f, 30f) * i, phase = TouchPhase.Moved });
+            HeadlessLoop.Frame();
+        }
+        HeadlessLoop.SetTouches(new Touch { fingerId = 0, position = from + new Vector2(300f, 150f), phase = TouchPhase.Ended });
+        HeadlessLoop.Frame();
+        HeadlessLoop.SetTouches();
+        Assert.False(state.goalkeeperInputs.inputsEnabled);
+        Assert.True(state.otherBallPhysics.physicsEnabled);
+
+        Assert.True(HeadlessLoop.RunUntil(() => gameplay.GetOtherPlayerState() == GameplayManager.OtherState.WaitEndTurnStriker, 900));
+    }
+
+    [Fact]
+    public void A_swipe_aims_the_shot_with_its_direction_and_lifts_it_with_its_length()
+    {
+        var gameplay = Stage();
+        GameManager.Instance.GameplayTypeForOffgame = GameManager.GameplayTypes.TargetRace;
+        GameManager.Instance.StartGameplay(Tier(GameManager.GameplayTypes.Practice), 0);
+        var state = gameplay.GetStateData();
+        state.playerShots.ballAccuracy = 10;
+        var shots = new List<Vector3>();
+        foreach (var (x, inches) in new[] { (-2f, 0.6f), (2f, 1.6f), (0.5f, 2.6f) })
+        {
+            Assert.True(HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled, 300));
+            SwipeAt(state, gameplay.goalCenter.position + new Vector3(x, 0f, 0f), inches);
+            Assert.True(HeadlessLoop.RunUntil(() => state.ballPhysics.physicsEnabled, 120));
+            shots.Add(state.playerShots.lastShot.target);
+            HeadlessLoop.RunUntil(() => !state.ballPhysics.physicsEnabled, 600);
+        }
+        Assert.Equal(-2f, shots[0].x, 0.3f);
+        Assert.Equal(2f, shots[1].x, 0.3f);
+        Assert.Equal(0.5f, shots[2].x, 0.3f);
+        Assert.True(shots[0].y < 0.2f);
+        Assert.True(shots[1].y > 0.8f && shots[1].y < 1.3f);
+        Assert.True(shots[2].y > 1.6f);
     }
 }
