@@ -12,6 +12,7 @@ namespace Host
         {
             HeadlessLoop.RegisterScene("preloader", () => PreloaderScene(serverPort, httpPort));
             HeadlessLoop.RegisterScene("main", MainScene);
+            StageScene.Register();
         }
 
         static GameObject Inactive(string name, Transform parent = null)
@@ -79,6 +80,11 @@ namespace Host
             Add<SoccerRewardedLinks>(managers);
             Add<SoccerStoreChanges>(managers);
             Add<soccer.PlayerCustomizationDataHolder>(managers);
+            Add<soccer.PlayerCustomizationDataManager>(managers).AllCustomizationHandlerSlots = new List<CustomizationHandlerSlot>();
+            Add<BallsCustomizationDataManager>(managers);
+            var classicBall = ScriptableObject.CreateInstance<BallCustomizationModelSO>();
+            classicBall.name = "classic";
+            Add<CharacterCustomizationManager>(managers).AllBallCustomizationModels.Add(classicBall);
             Add<SoccerVideoAds>(managers);
             Add<LocalizationManager>(managers).localizationFile = Resources.Load<TextAsset>("localization");
             Add<SoccerNotification.NotificationsManager>(managers);

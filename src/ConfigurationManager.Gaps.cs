@@ -235,7 +235,6 @@ public partial class ConfigurationManager : MonoBehaviour
 		ParseBallPropertiesList();
 		ParseCustomItemsModifiers();
 		ParseCustomizationList();
-		CustomizationDownloadsManager.Get().LoadRequest(customizationAssetBundlePackNames);
 		ParseSkills();
 		ParseBagsList();
 		ParseCredits();
@@ -253,6 +252,13 @@ public partial class ConfigurationManager : MonoBehaviour
 			ParseFakeUser();
 		if (SoccerPom.Instance != null)
 			ParsePom();
+		if (SkillsManager.Instance != null)
+			SkillsManager.Instance.Initialize(skillList);
+		if (CustomizationDownloadsManager.Get() != null)
+		{
+			InitializeBallmanager();
+			CustomizationDownloadsManager.Get().LoadRequest(customizationAssetBundlePackNames);
+		}
 		if (CareerManager.Instance != null)
 			ParseCareer();
 		return true;
