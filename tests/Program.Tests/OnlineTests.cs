@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Threading;
+using Host;
+using ProtoBuf;
+using soccer;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The online jobs through the booted game and the server stand-in: the game's guest session and a second player on a plain TLS client.
+public class OnlineTests : IDisposable
+{
+    static readonly string[] ContentSettings = { "bcd_configuration_data", "bcd_asset_bundle_path_data" };
+
+    // What the guest session leaves in the game's statics and settings, back as a fresh start has them.
+    public void Dispose()
+    {
+        HeadlessLoop.Reset();
+        TimedBagManager.AreTimedBagsEnabled = true;
+        foreach (string id in ContentSettings)
+        {
+            PlayerPrefs.DeleteKey(id + "_use_custom");
+            PlayerPrefs.DeleteKey(id + "_custom_data");
+        }
+    }
+
+    // The boot as the host runs it (Boot.Run), stopped at the guest session with the server kept running.
+    static GameServerProcess BootToGuestSession()
+    {
+        HeadlessLoop.Reset();
+        var server = new GameServerProcess(Boot.RepoRoot());
+        foreach (string id in ContentSettings)
+        {
+            PlayerPrefs.SetInt(id + "_use_custom", 1);
+            PlayerPrefs.SetString(id + "_custom_data", "http://127.0.0.1:" + server.HttpPort);
+        }
+        Scenes.Register(server.Port, server.HttpPort);
+        SceneManager.LoadScene("preloader");
+        Frames(() => PlayerData.Instance != null && !string.IsNullOrEmpty(PlayerData.Instance.userData.id));
+        return server;
+    }
+
+    static void Frames(Func<bool> done, int limit = 600)
+    {
+        for (int frame = 0; frame < limit && !done(); frame++)
+        {
+            HeadlessLoop.Frame();
+            Thread.Sleep(10);
+        }
+        Assert.True(done());
+    }
+
+    // A second player: a guest session of its own, requests sent and answers read in the game's envelope protocol.
+    sealed class Player : IDisposable
+    {
+        readonly TcpClient client;
+        readonly SslStream stream;
+        public readonly BlockingCollection<req> Received = new BlockingCollection<req>();
+        public string UserId;
+
+        public Player(int port)
+        {
+            client = new TcpClient("127.0.0.1", port);
+            stream = new SslStream(client.GetStream(), false);
+            stream.AuthenticateAsClient("127.0.0.1");
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var env = (envelope)basketballDTO.DeserializeWithLengthPrefix(stream, null, typeof(envelope), PrefixStyle.Fixed32BigEndian, 0);
+                        if (env == null) break;
+                        Received.Add(env.compression_type == envelope.compression_type_enum.NONE ? env.uncompressed_data
+                            : (req)basketballDTO.Deserialize(new MemoryStream(Ionic.Zlib.ZlibStream.UncompressBuffer(env.compressed_data)), null, typeof(req)));
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            Send(new req { type = req.type_enum.CREATE_SESSION, create_session_data = new create_session { realm = create_session.realm_enum.deviceid, openuid = Guid.NewGuid().ToString(), client_version = ServerConnection.CLIENT_VERSION } });
+            UserId = Next(req.type_enum.SESSION_STATE_RESPONSE).session_state_data.user_id;
+        }
+
+        public void Send(req request)
+        {
+            basketballDTO.SerializeWithLengthPrefix(stream, new envelope { compression_type = envelope.compression_type_enum.NONE, uncompressed_data = request }, typeof(envelope), PrefixStyle.Fixed32BigEndian, 0);
+            stream.Flush();
+        }
+
+        public req Next(req.type_enum type)
+        {
+            req request;
+            while (Received.TryTake(out request, 10000))
+                if (request.type == type) return request;
+            throw new TimeoutException("no " + type);
+        }
+
+        public void Dispose()
+        {
+            client.Close();
+        }
+    }
+
+    static TierData Tier()
+    {
+        var tier = new TierData { id = 1, TierId = 1, stageName = UIPreloader.DEFAULT_SCENE, gameplayType = GameManager.GameplayTypes.Penaltykick, package = StagePackage.Local };
+        ConfigurationManager.Instance.tiersData[tier.id] = tier;
+        return tier;
+    }
+
+    [Fact]
+    public void FriendChallengesGoBothWaysThroughTheServerAndADeclineFromTheInboxReachesTheChallenger()
+    {
+        using (var server = BootToGuestSession())
+        using (var friend = new Player(server.Port))
+        {
+            TierData tier = Tier();
+            string me = PlayerData.Instance.userData.id;
+            PlayWithFriendsManager friends = PlayWithFriendsManager.Instance;
+            friends.FriendsResponseReceived(new System.Collections.Generic.List<friend_info> { new friend_info { user_id = friend.UserId, facebook_id = string.Empty, display_name = "Friend" } });
+            Assert.True(friends.IsFriend(friend.UserId));
+
+            friends.SendMatchWithFriendsRequest(friend.UserId, tier.id);
+            match_request sent = friend.Next(req.type_enum.MATCH_REQUEST).match_request_data;
+            Assert.Equal(me, sent.opponent_id);
+            Assert.Equal(tier.id, sent.tier_id);
+
+            var inbox = (System.Collections.Generic.List<PlayWithFriendsManager.FriendsChallengesRequestData>)typeof(PlayWithFriendsManager)
+                .GetField("friendsChallengesRequestsList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(friends);
+            friend.Send(new req { type = req.type_enum.REQUEST_MATCH, request_match_data = new request_match { opponent_id = me, tier_id = tier.id } });
+            Frames(() => inbox.Exists(d => d.matchRequestData != null));
+            PlayWithFriendsManager.FriendsChallengesRequestData challenge = inbox.Find(d => d.matchRequestData != null);
+            Assert.Equal(friend.UserId, challenge.matchRequestData.opponent_id);
+            Assert.True(challenge.accepting);
+            challenge.DeclineCallback(challenge.matchRequestData);
+            Assert.Equal(me, friend.Next(req.type_enum.MATCH_REQUEST_DECLINED).match_request_declined_data.opponent_id);
+        }
+    }
+}
