@@ -32,6 +32,7 @@ public class OnlineTests : IDisposable
     static GameServerProcess BootToGuestSession()
     {
         HeadlessLoop.Reset();
+        typeof(PlayerData).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
         var server = new GameServerProcess(Boot.RepoRoot());
         foreach (string id in ContentSettings)
         {
@@ -105,11 +106,66 @@ public class OnlineTests : IDisposable
         }
     }
 
+    // The main scene's matchmaking page as its prefab gives it: each object it names, as a child holding it.
+    static void MatchMakingPage()
+    {
+        var go = new GameObject("MatchMakingPage");
+        go.SetActive(false);
+        go.transform.SetParent(UIManager.Instance.transform, false);
+        go.AddComponent<UIPage>().onShow.AddTarget(go, "Signal_OnShow");
+        Wire(go.AddComponent<UIMatchMakingPage>(), 2);
+        typeof(UIBackgroundController).GetField("backgroundImage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .SetValue(UIBackgroundController.Instance, UIBackgroundController.Instance.background.AddComponent<UnityEngine.UI.Image>());
+    }
+
+    static Component Wire(Component component, int depth)
+    {
+        for (Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+            foreach (var field in type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly))
+            {
+                if (field.GetValue(component) != null || field.IsNotSerialized) continue;
+                var child = new GameObject(field.Name);
+                child.transform.SetParent(component.transform, false);
+                if (field.FieldType == typeof(GameObject))
+                    field.SetValue(component, child);
+                else if (typeof(Component).IsAssignableFrom(field.FieldType) && field.FieldType.Assembly == typeof(GameObject).Assembly && !field.FieldType.IsAbstract)
+                    field.SetValue(component, child.AddComponent(field.FieldType));
+                else if (typeof(MonoBehaviour).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract && depth > 0)
+                    field.SetValue(component, Wire(child.AddComponent(field.FieldType), depth - 1));
+            }
+        return component;
+    }
+
     static TierData Tier()
     {
         var tier = new TierData { id = 1, TierId = 1, stageName = UIPreloader.DEFAULT_SCENE, gameplayType = GameManager.GameplayTypes.Penaltykick, package = StagePackage.Local };
         ConfigurationManager.Instance.tiersData[tier.id] = tier;
         return tier;
+    }
+
+    [Fact]
+    public void OnlineMatchPairsTwoPlayersOfATierAndPlaysOverTheServer()
+    {
+        using (var server = BootToGuestSession())
+        using (var opponent = new Player(server.Port))
+        {
+            TierData tier = Tier();
+            StageScene.Build();
+            HeadlessLoop.Frame();
+            opponent.Send(new req { type = req.type_enum.ENTER_GAME_QUEUE, enter_game_queue_request_data = new enter_game_queue_request { tier_id = tier.id, game_type = enter_game_queue_request.game_type_enum.MULTIPLAYER } });
+            opponent.Next(req.type_enum.ENTER_GAME_QUEUE_RESPONSE);
+
+            MatchMakingPage();
+            new GameObject("LevelPerceptionManager").AddComponent<LevelPerceptionManager>();
+            UIMatchMakingPage.StageToLoad = tier.stageName;
+            GameManager.Instance.StartGameplay(tier, tier.id);
+            Frames(() => ServerConnection.Instance.CurrentState == ClientState.Playing);
+            Assert.False(GameManager.BotEnabled);
+            Assert.Equal(opponent.UserId, TurnManager.Instance.OpponentId);
+            game_starting starting = opponent.Next(req.type_enum.GAME_STARTING).game_starting_data;
+            Assert.Equal(PlayerData.Instance.userData.id, starting.opponent_id);
+            Assert.Equal(tier.id, starting.game_metadata.tier_id);
+        }
     }
 
     [Fact]
