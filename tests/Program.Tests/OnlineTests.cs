@@ -16,10 +16,11 @@ public class OnlineTests : IDisposable
 {
     static readonly string[] ContentSettings = { "bcd_configuration_data", "bcd_asset_bundle_path_data" };
 
-    // What the guest session leaves in the game's statics and settings, back as a fresh start has them.
+    // What the guest session leaves in the game's statics, settings and files, back as a fresh install has them.
     public void Dispose()
     {
         HeadlessLoop.Reset();
+        File.Delete(Path.Combine(Application.persistentDataPath, "configuration.json"));
         TimedBagManager.AreTimedBagsEnabled = true;
         foreach (string id in ContentSettings)
         {
@@ -47,12 +48,14 @@ public class OnlineTests : IDisposable
 
     static void Frames(Func<bool> done, int limit = 600)
     {
-        for (int frame = 0; frame < limit && !done(); frame++)
+        bool reached = done();
+        for (int frame = 0; frame < limit && !reached; frame++)
         {
             HeadlessLoop.Frame();
             Thread.Sleep(10);
+            reached = done();
         }
-        Assert.True(done());
+        Assert.True(reached);
     }
 
     // A second player: a guest session of its own, requests sent and answers read in the game's envelope protocol.
@@ -100,20 +103,31 @@ public class OnlineTests : IDisposable
             throw new TimeoutException("no " + type);
         }
 
+        // The next answer of a type if it has come, for waiting on the frame loop.
+        public req Poll(req.type_enum type)
+        {
+            req request;
+            while (Received.TryTake(out request))
+                if (request.type == type) return request;
+            return null;
+        }
+
         public void Dispose()
         {
             client.Close();
         }
     }
 
-    // The main scene's matchmaking page as its prefab gives it: each object it names, as a child holding it.
-    static void MatchMakingPage()
+    // What the main scene's prefabs give a match that the host's main scene does not build yet: the matchmaking page
+    // (each object it names in a group of its own), the level perception manager, the background's image.
+    static void MatchMakingParts()
     {
         var go = new GameObject("MatchMakingPage");
         go.SetActive(false);
         go.transform.SetParent(UIManager.Instance.transform, false);
         go.AddComponent<UIPage>().onShow.AddTarget(go, "Signal_OnShow");
         Wire(go.AddComponent<UIMatchMakingPage>(), 2);
+        new GameObject("LevelPerceptionManager").AddComponent<LevelPerceptionManager>();
         typeof(UIBackgroundController).GetField("backgroundImage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
             .SetValue(UIBackgroundController.Instance, UIBackgroundController.Instance.background.AddComponent<UnityEngine.UI.Image>());
     }
@@ -124,8 +138,10 @@ public class OnlineTests : IDisposable
             foreach (var field in type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly))
             {
                 if (field.GetValue(component) != null || field.IsNotSerialized) continue;
+                var group = new GameObject(field.Name + "Group");
+                group.transform.SetParent(component.transform, false);
                 var child = new GameObject(field.Name);
-                child.transform.SetParent(component.transform, false);
+                child.transform.SetParent(group.transform, false);
                 if (field.FieldType == typeof(GameObject))
                     field.SetValue(component, child);
                 else if (typeof(Component).IsAssignableFrom(field.FieldType) && field.FieldType.Assembly == typeof(GameObject).Assembly && !field.FieldType.IsAbstract)
@@ -155,8 +171,7 @@ public class OnlineTests : IDisposable
             opponent.Send(new req { type = req.type_enum.ENTER_GAME_QUEUE, enter_game_queue_request_data = new enter_game_queue_request { tier_id = tier.id, game_type = enter_game_queue_request.game_type_enum.MULTIPLAYER } });
             opponent.Next(req.type_enum.ENTER_GAME_QUEUE_RESPONSE);
 
-            MatchMakingPage();
-            new GameObject("LevelPerceptionManager").AddComponent<LevelPerceptionManager>();
+            MatchMakingParts();
             UIMatchMakingPage.StageToLoad = tier.stageName;
             GameManager.Instance.StartGameplay(tier, tier.id);
             Frames(() => ServerConnection.Instance.CurrentState == ClientState.Playing);
@@ -165,6 +180,12 @@ public class OnlineTests : IDisposable
             game_starting starting = opponent.Next(req.type_enum.GAME_STARTING).game_starting_data;
             Assert.Equal(PlayerData.Instance.userData.id, starting.opponent_id);
             Assert.Equal(tier.id, starting.game_metadata.tier_id);
+
+            opponent.Send(new req { type = req.type_enum.END_TURN, turn_end_data = new turn_end { type = turn_end.turn_end_type.SCORE } });
+            req next = null;
+            Frames(() => (next = opponent.Poll(req.type_enum.TURN_START)) != null);
+            Assert.True(next.turn_start_data.swap_roles);
+            Assert.Equal(1, next.turn_start_data.player_points);
         }
     }
 
