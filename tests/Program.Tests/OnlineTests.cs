@@ -63,8 +63,8 @@ public class OnlineTests : IDisposable
     {
         readonly TcpClient client;
         readonly SslStream stream;
-        public readonly BlockingCollection<req> Received = new BlockingCollection<req>();
-        public string UserId;
+        readonly BlockingCollection<req> received = new BlockingCollection<req>();
+        public readonly string UserId;
 
         public Player(int port)
         {
@@ -79,7 +79,7 @@ public class OnlineTests : IDisposable
                     {
                         var env = (envelope)basketballDTO.DeserializeWithLengthPrefix(stream, null, typeof(envelope), PrefixStyle.Fixed32BigEndian, 0);
                         if (env == null) break;
-                        Received.Add(env.compression_type == envelope.compression_type_enum.NONE ? env.uncompressed_data
+                        received.Add(env.compression_type == envelope.compression_type_enum.NONE ? env.uncompressed_data
                             : (req)basketballDTO.Deserialize(new MemoryStream(Ionic.Zlib.ZlibStream.UncompressBuffer(env.compressed_data)), null, typeof(req)));
                     }
                 }
@@ -98,7 +98,7 @@ public class OnlineTests : IDisposable
         public req Next(req.type_enum type)
         {
             req request;
-            while (Received.TryTake(out request, 10000))
+            while (received.TryTake(out request, 10000))
                 if (request.type == type) return request;
             throw new TimeoutException("no " + type);
         }
@@ -107,7 +107,7 @@ public class OnlineTests : IDisposable
         public req Poll(req.type_enum type)
         {
             req request;
-            while (Received.TryTake(out request))
+            while (received.TryTake(out request))
                 if (request.type == type) return request;
             return null;
         }
