@@ -26,6 +26,7 @@ public class EconomyTests : System.IDisposable
     {
         HeadlessLoop.Reset();
         PlayerData.Instance.userData = new PlayerData.UserData();
+        TimedBagManager.AreTimedBagsEnabled = true; // as a fresh start has it: a booted session without timed bags turns them off
     }
 
     public void Dispose()
