@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 
 namespace Host
@@ -32,18 +33,22 @@ namespace Host
             foreach (string arg in new[] { dll, Port.ToString(), HttpPort.ToString(), Path.Combine(repoRoot, "stubs", "GameServer", "content") })
                 start.ArgumentList.Add(arg);
             process = Process.Start(start);
+            string thumbprint = null;
             using (var ready = new ManualResetEventSlim())
             {
                 process.OutputDataReceived += (s, e) =>
                 {
                     if (e.Data == null) return;
                     Console.WriteLine("[server] " + e.Data);
-                    if (e.Data.StartsWith("GameServer stand-in:")) ready.Set();
+                    if (!e.Data.StartsWith("GameServer stand-in:")) return;
+                    int at = e.Data.IndexOf("certificate ") + "certificate ".Length;
+                    thumbprint = e.Data.Substring(at, e.Data.IndexOf(' ', at) - at);
+                    ready.Set();
                 };
                 process.ErrorDataReceived += (s, e) => { if (e.Data != null) Console.Error.WriteLine("[server] " + e.Data); };
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
-                if (!ready.Wait(TimeSpan.FromSeconds(30)) || process.HasExited)
+                if (!ready.Wait(TimeSpan.FromSeconds(30)) || process.HasExited || !Trusted(thumbprint))
                 {
                     Dispose();
                     throw new InvalidOperationException("server stand-in did not start");
@@ -56,6 +61,27 @@ namespace Host
 #else
         const string Configuration = "Release";
 #endif
+
+        // This process's chain builder rereads the CurrentUser Root store at most every 5 seconds: wait until it trusts the server's new certificate.
+        static bool Trusted(string thumbprint)
+        {
+            X509Certificate2Collection found;
+            using (var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadOnly);
+                found = store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false);
+            }
+            for (int attempt = 0; found.Count == 1 && attempt < 100; attempt++)
+            {
+                using (var chain = new X509Chain())
+                {
+                    chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                    if (chain.Build(found[0])) return true;
+                }
+                Thread.Sleep(100);
+            }
+            return false;
+        }
 
         static int FreePort()
         {
