@@ -8,9 +8,14 @@ using UnityEngine.SceneManagement;
 
 namespace Host
 {
-    public static class Boot
+    public sealed class Boot : IDisposable
     {
         public const int FrameLimit = 600;
+
+        readonly GameServerProcess server;
+
+        // Why the boot failed, or null when it reached the main page.
+        public string Failure { get; private set; }
 
         public static string RepoRoot()
         {
@@ -19,48 +24,71 @@ namespace Host
             throw new DirectoryNotFoundException("Program.sln not found above " + AppContext.BaseDirectory);
         }
 
+        // Boots the game against a server stand-in started here, or against the one already running on 127.0.0.1:serverPort.
+        public Boot(int? serverPort = null)
+        {
+            server = serverPort.HasValue ? new GameServerProcess(serverPort.Value) : new GameServerProcess(RepoRoot());
+            Failure = Start();
+        }
+
+        // The boot alone: the game started, the server stand-in stopped; null when it reached the main page.
         public static string Run()
         {
-            using (var server = new GameServerProcess(RepoRoot()))
+            using (var boot = new Boot()) return boot.Failure;
+        }
+
+        string Start()
+        {
+            Debug.Log("host: server stand-in on 127.0.0.1:" + server.Port + " (TLS), 127.0.0.1:" + server.HttpPort + " (HTTP)");
+            string contentUrl = "http://127.0.0.1:" + server.HttpPort;
+            foreach (string id in new[] { "bcd_configuration_data", "bcd_asset_bundle_path_data" })
             {
-                Debug.Log("host: server stand-in on 127.0.0.1:" + server.Port + " (TLS), 127.0.0.1:" + server.HttpPort + " (HTTP)");
-                string contentUrl = "http://127.0.0.1:" + server.HttpPort;
-                foreach (string id in new[] { "bcd_configuration_data", "bcd_asset_bundle_path_data" })
-                {
-                    PlayerPrefs.SetInt(id + "_use_custom", 1);
-                    PlayerPrefs.SetString(id + "_custom_data", contentUrl);
-                }
-                Debug.Log("host: build configuration: configuration and asset bundles from " + contentUrl);
-
-                Scenes.Register(server.Port, server.HttpPort);
-                SceneManager.LoadScene("preloader");
-                Debug.Log("host: loading scene preloader");
-
-                var steps = new List<(string name, Func<bool> done, Func<string> detail)>
-                {
-                    ("configuration loaded and parsed", () => ConfigurationManager.Instance != null && ConfigurationManager.Instance.dataReady,
-                        () => "version " + ConfigurationManager.Instance.GetUsedConfigurationVersion()),
-                    ("scene main loaded", () => UIManager.Instance != null, () => UIManager.Instance.name),
-                    ("connected to the server", () => ServerConnection.Instance != null && ServerConnection.Instance.ClientIsConnected,
-                        () => ServerConnection.Instance.currentServerData.url + ":" + ServerConnection.Instance.currentServerData.server_port),
-                    ("guest login: user data received", () => PlayerData.Instance != null && !string.IsNullOrEmpty(PlayerData.Instance.userData.id),
-                        () => "user id " + PlayerData.Instance.userData.id + ", realm " + PlayerData.Instance.loginData.realm),
-                    ("main page shown", () => UIManager.Instance != null && UIManager.Instance.ActivePageName == UIPreloader.DEFAULT_PAGE,
-                        () => UIManager.Instance.ActivePageName),
-                };
-                int next = 0;
-                for (int frame = 0; frame < FrameLimit && next < steps.Count; frame++)
-                {
-                    HeadlessLoop.Frame();
-                    while (next < steps.Count && steps[next].done())
-                    {
-                        Debug.Log("boot: " + steps[next].name + " (" + steps[next].detail() + ") at frame " + Time.frameCount);
-                        next++;
-                    }
-                    Thread.Sleep(15);
-                }
-                return next == steps.Count ? null : "not reached within " + FrameLimit + " frames: " + steps[next].name;
+                PlayerPrefs.SetInt(id + "_use_custom", 1);
+                PlayerPrefs.SetString(id + "_custom_data", contentUrl);
             }
+            Debug.Log("host: build configuration: configuration and asset bundles from " + contentUrl);
+
+            Scenes.Register(server.Port, server.HttpPort);
+            SceneManager.LoadScene("preloader");
+            Debug.Log("host: loading scene preloader");
+
+            var steps = new List<(string name, Func<bool> done, Func<string> detail)>
+            {
+                ("configuration loaded and parsed", () => ConfigurationManager.Instance != null && ConfigurationManager.Instance.dataReady,
+                    () => "version " + ConfigurationManager.Instance.GetUsedConfigurationVersion()),
+                ("scene main loaded", () => UIManager.Instance != null, () => UIManager.Instance.name),
+                ("connected to the server", () => ServerConnection.Instance != null && ServerConnection.Instance.ClientIsConnected,
+                    () => ServerConnection.Instance.currentServerData.url + ":" + ServerConnection.Instance.currentServerData.server_port),
+                ("guest login: user data received", () => PlayerData.Instance != null && !string.IsNullOrEmpty(PlayerData.Instance.userData.id),
+                    () => "user id " + PlayerData.Instance.userData.id + ", realm " + PlayerData.Instance.loginData.realm),
+                ("main page shown", () => UIManager.Instance != null && UIManager.Instance.ActivePageName == UIPreloader.DEFAULT_PAGE,
+                    () => UIManager.Instance.ActivePageName),
+            };
+            int next = 0;
+            for (int frame = 0; frame < FrameLimit && next < steps.Count; frame++)
+            {
+                Frame();
+                while (next < steps.Count && steps[next].done())
+                {
+                    Debug.Log("boot: " + steps[next].name + " (" + steps[next].detail() + ") at frame " + Time.frameCount);
+                    next++;
+                }
+            }
+            if (next < steps.Count) return "not reached within " + FrameLimit + " frames: " + steps[next].name;
+            Steps.Settle();
+            return null;
+        }
+
+        // One frame of the player, with a moment for the connection's thread and the server stand-in to answer.
+        public static void Frame()
+        {
+            HeadlessLoop.Frame();
+            Thread.Sleep(5);
+        }
+
+        public void Dispose()
+        {
+            server.Dispose();
         }
     }
 }

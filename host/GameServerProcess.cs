@@ -22,6 +22,13 @@ namespace Host
         public int Port { get; }
         public int HttpPort { get; }
 
+        // The server stand-in already running on 127.0.0.1:port (HTTP on port + 1), left running at the end.
+        public GameServerProcess(int port)
+        {
+            Port = port;
+            HttpPort = port + 1;
+        }
+
         public GameServerProcess(string repoRoot)
         {
             Port = FreePort();
@@ -94,7 +101,7 @@ namespace Host
 
         public void Dispose()
         {
-            if (process.HasExited) return;
+            if (process == null || process.HasExited) return;
             kill(process.Id, SIGTERM);
             if (!process.WaitForExit(10000)) process.Kill();
             process.WaitForExit();

@@ -1,5 +1,6 @@
-// The start: what the Unity player does for the game, headless.
+// The start: what the Unity player does for the game, headless; then the player's steps given on the command line.
 using System;
+using System.Collections.Generic;
 
 namespace Host
 {
@@ -7,14 +8,34 @@ namespace Host
     {
         public static int Main(string[] args)
         {
-            string failure = Boot.Run();
-            if (failure != null)
+            int? serverPort = null;
+            var steps = new List<string>();
+            for (int i = 0; i < args.Length; i++)
+                if (args[i] == "--server" && i + 1 < args.Length) serverPort = int.Parse(args[++i]);
+                else steps.Add(args[i]);
+
+            using (var boot = new Boot(serverPort))
             {
-                Console.WriteLine("boot failed: " + failure);
-                return 1;
+                if (boot.Failure != null)
+                {
+                    Console.WriteLine("boot failed: " + boot.Failure);
+                    return 1;
+                }
+                Console.WriteLine("boot done: " + Steps.Where());
+                foreach (string step in steps)
+                {
+                    try
+                    {
+                        Steps.Do(step);
+                    }
+                    catch (StepFailed e)
+                    {
+                        Console.WriteLine("step failed: " + e.Message);
+                        return 1;
+                    }
+                }
+                return 0;
             }
-            Console.WriteLine("boot done: main page shown");
-            return 0;
         }
     }
 }

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace Host
 {
-    public static class Scenes
+    public static partial class Scenes
     {
         public static void Register(int serverPort, int httpPort)
         {
@@ -45,6 +45,7 @@ namespace Host
                 });
             }
             Add<CareerManager>(managers);
+            Add<BallsManager>(managers);
             Add<ConfigurationManager>(managers);
             Add<DownloadsManager>(managers);
             Add<CustomizationDownloadsManager>(managers);
@@ -92,6 +93,28 @@ namespace Host
             Add<TutorialManager>(managers);
             Wire(managers.AddComponent(typeof(UIRoot).Assembly.GetType("SpecialEventsManager")), 0);
             Add<UI3DManager>(managers).ui3dCameraGO.AddComponent<Camera>();
+            Add<GameAudioManager>(managers).AUDIO_SOURCES = 4;
+            Add<SoccerAnalyticsEvents>(managers);
+            Add<AchievementsManager>(managers);
+            Add<Soccer.SkillsManager>(managers);
+            Add<UIData>(managers);
+            Add<UserPlayerPrefsHandler>(managers);
+            Add<SpriteCacheManager>(managers);
+            Add<LevelPerceptionManager>(managers);
+            Add<DevicePerformanceEvaluator>(managers);
+            Add<StageGraphicManager>(managers);
+            Add<StadiumPersonalization>(managers);
+            Add<TiersAndStadiumsDownloadsManager>(managers);
+            Add<CustomViewManager>(managers);
+            Add<WclManager>(managers);
+            Add<SoccerPromotions>(managers);
+            Add<SoccerPom>(managers);
+            Add<SoccerTierPromotions>(managers);
+            Add<UIPromoSmallBadgeStateManager>(managers);
+            Add<McPromoBundlesDownloadManager>(managers);
+            Add<OfficialKitsManager>(managers);
+            Add<soccer.OpponentCustomizationDataManager>(managers);
+            Add<LorreLio.SoccerSocialPlatformManager>(managers);
             var background = Inactive("Background", managers.transform);
             background.AddComponent<Canvas>();
             Add<UIBackgroundController>(background).background.AddComponent<CanvasGroup>();
@@ -117,21 +140,38 @@ namespace Host
             uiRoot.CupPresentationPanel = Child<UISpecialEventCupPresentationPanel>(panels, "CupPresentationPanel");
             uiRoot.rttLabel = Child<Text>(panels, "RttLabel");
 
-            uiRoot.MainPage = Page<UIMainPage>(root.transform, "MainPage");
-            var currencyBar = new GameObject("CurrencyBar", typeof(RectTransform));
-            currencyBar.SetActive(false);
-            Wire(currencyBar.AddComponent<UICurrencyBar>(), 1);
+            var currencyBar = Prefab<UICurrencyBar>("CurrencyBar");
+            var userPanel = Prefab<UIUserPanel>("UserPanel");
+            var userPanelUI = userPanel.GetComponent<UIUserPanel>();
+            userPanelUI.baloonComingSoon.gameObject.AddComponent<CanvasGroup>();
+            Inactive("tfValue", userPanelUI.baloonComingSoon.transform).AddComponent<Text>();
+            Inactive("icon", userPanelUI.GiftButton.transform).AddComponent<CanvasRenderer>();
+            Pages(root.transform, uiRoot);
+            Footer(root.transform);
+            MatchParts(root.transform, uiRoot, managers);
+            ShopParts(root.transform, uiRoot, managers);
+            MetaParts(root.transform, uiRoot, managers);
+            CareerParts(root.transform, uiRoot, managers);
             uiRoot.MainPage.currencyBarPrefab = currencyBar;
-            uiRoot.MainPage.specialEventBadge = Child<UISpecialEventBadge>(uiRoot.MainPage.transform, "SpecialEventBadge");
-            Wire(uiRoot.MainPage, 1);
             uiRoot.MainPage.timedBagsBar.slots = new UITimedBagItem[0];
+            uiRoot.MainPage.specialEventBadge = Child<UISpecialEventBadge>(uiRoot.MainPage.transform, "SpecialEventBadge");
+            uiRoot.TiersPage.currencyBarPrefab = currencyBar;
+            uiRoot.TiersPage.userPanelPrefab = userPanel;
             Wire(uiRoot, 1);
 
             Inactive("BallReferee", managers.transform).tag = "BallReferee";
 
+            // The main scene's objects outlive the stage scenes that StageGraphicManager loads in its place.
+            foreach (var go in new[] { canvas, managers }) Object.DontDestroyOnLoad(go);
             canvas.SetActive(true);
             managers.SetActive(true);
         }
+
+        // Each job's parts of the main scene, in a file of their own (Scenes.Match.cs, Scenes.Shop.cs, Scenes.Meta.cs, Scenes.Career.cs).
+        static partial void MatchParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
+        static partial void ShopParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
+        static partial void MetaParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
+        static partial void CareerParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
 
         static readonly Dictionary<string, System.Type> PanelTypes = new Dictionary<string, System.Type>
         {
@@ -202,24 +242,49 @@ namespace Host
             for (System.Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
                 {
-                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null || field.GetValue(component) != null) continue;
-                    if (field.FieldType == typeof(GameObject))
+                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null || field.GetValue(component) != null
+                        || field.IsInitOnly || field.GetCustomAttribute<System.NonSerializedAttribute>() != null
+                        || type.GetField(field.Name + "Prefab") != null) continue; // made from its prefab when shown
+                    // As Unity deserializes a scene: lists and arrays empty, serializable classes made, strings empty.
+                    if (field.FieldType == typeof(string))
+                        field.SetValue(component, "");
+                    else if (field.FieldType.IsArray)
+                        field.SetValue(component, System.Array.CreateInstance(field.FieldType.GetElementType(), 0));
+                    else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+                        field.SetValue(component, System.Activator.CreateInstance(field.FieldType));
+                    else if (field.FieldType.IsClass && field.FieldType.IsSerializable && !typeof(Object).IsAssignableFrom(field.FieldType) && field.FieldType.GetConstructor(System.Type.EmptyTypes) != null && !typeof(System.Delegate).IsAssignableFrom(field.FieldType))
+                        field.SetValue(component, System.Activator.CreateInstance(field.FieldType));
+                    else if (field.FieldType == typeof(GameObject))
                         field.SetValue(component, Inactive(field.Name, component.transform));
                     else if (typeof(Component).IsAssignableFrom(field.FieldType) && field.FieldType.Assembly == typeof(GameObject).Assembly && !field.FieldType.IsAbstract)
-                        field.SetValue(component, Inactive(field.Name, component.transform).AddComponent(field.FieldType));
+                    {
+                        var go = Inactive(field.Name, component.transform);
+                        if (typeof(Selectable).IsAssignableFrom(field.FieldType)) go.AddComponent<Image>(); // a button's face
+                        field.SetValue(component, go.AddComponent(field.FieldType));
+                    }
                     else if (typeof(MonoBehaviour).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract && depth > 0)
                         field.SetValue(component, Child(component.transform, field.Name, field.FieldType, depth - 1));
                 }
             return component;
         }
 
-        static T Page<T>(Transform parent, string name) where T : MonoBehaviour
+        // The footer bar under the UI root beside the pages (the footer goes just after the page that shows it), its buttons labelled.
+        static void Footer(Transform uiManager)
         {
-            var go = Inactive(name, parent);
-            var page = go.AddComponent<UIPage>();
-            var behaviour = go.AddComponent<T>();
-            page.onShow.AddTarget(go, "Signal_OnShow");
-            return behaviour;
+            var footer = Inactive("FooterManager", uiManager).AddComponent<FooterManager>();
+            footer.Footer = Child<FooterBar>(uiManager, "FooterBar");
+            foreach (Button button in new[] { footer.Footer.BtnMain, footer.Footer.BtnFriend, footer.Footer.BtnCustomize, footer.Footer.BtnShop })
+                Inactive("tfValue", button.transform).AddComponent<Text>();
+        }
+
+        // A prefab: kept switched off outside the scenes' hierarchy, its component wired, cloned by the code that shows it.
+        static GameObject Prefab<T>(string name) where T : Component
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.SetActive(false);
+            Wire(go.AddComponent<T>(), 1);
+            Object.DontDestroyOnLoad(go);
+            return go;
         }
     }
 }

@@ -18,13 +18,14 @@ namespace Host
 
         public static void Register()
         {
-            foreach (string name in Names) HeadlessLoop.RegisterScene(name, () => Build());
+            foreach (string name in Names) HeadlessLoop.RegisterScene(name, () => Build(name));
         }
 
         // Built inactive, then switched on at once, so that every Awake finds the whole scene as Unity's load does.
-        public static GameObject Build()
+        // The root carries the stage's name: StageGraphicManager finds the loaded stage so.
+        public static GameObject Build(string name = "Stage_02")
         {
-            var stage = new GameObject("Stage");
+            var stage = new GameObject(name);
             stage.SetActive(false);
 
             Transform goalCenter = Child(stage, "GoalCenter").transform;

@@ -145,6 +145,7 @@ public class GameManager : MonoBehaviour
 
 		CurrentGameplay = GameplayTypes.None;
 		SetupForOffgame(true);
+		StageGraphicManager.Instance.LoadLastStage();
 	}
 
 	public void OnUserChanged()

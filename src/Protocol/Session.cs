@@ -11,19 +11,19 @@ namespace soccer
         {
             GUEST_REALM = 0,
             FACEBOOK = 1,
-            FB = 2,
-            Facebook = 3,
+            FB = FACEBOOK,
+            Facebook = FACEBOOK,
             GOOGLE = 4,
-            GUEST = 5,
-            Guest = 6,
+            GUEST = GUEST_REALM,
+            Guest = GUEST_REALM,
             MC = 7,
             MC_EMAIL = 8,
             MC_GANG = 9,
             PRODUCTION = 10,
             REAL = 11,
-            deviceid = 12,
-            facebook = 13,
-            realm_facebook = 14
+            deviceid = GUEST_REALM,
+            facebook = FACEBOOK,
+            realm_facebook = FACEBOOK
         }
 
         [ProtoMember(1)]

@@ -20,7 +20,8 @@ namespace soccer
         public enum result_enum
         {
             result_success = 0,
-            success = 1
+            success = result_success,
+            result_failure = 1
         }
 
         [ProtoMember(1)]

@@ -206,8 +206,7 @@ namespace GameServer
 
         private static bool IsGuestRealm(create_session.realm_enum realm)
         {
-            return realm == create_session.realm_enum.GUEST_REALM || realm == create_session.realm_enum.GUEST
-                || realm == create_session.realm_enum.Guest || realm == create_session.realm_enum.deviceid;
+            return realm == create_session.realm_enum.GUEST_REALM;
         }
 
         private void CreateSession(ClientSession session, create_session data)
@@ -528,7 +527,7 @@ namespace GameServer
             session.Send(new req { type = req.type_enum.PURCHASE_PRODUCT_RESPONSE, purchase_product_response_data = result });
         }
 
-        // A skill or ball upgrade: the next price of the upgrade's price list. Skills answer result_success, balls success (as their handlers read).
+        // A skill or ball upgrade: the next price of the upgrade's price list.
         private void PurchaseOther(ClientSession session, purchase_request data)
         {
             if (data == null || !int.TryParse(data.product_id, out int id) || !catalog.OtherProducts.TryGetValue(id, out OtherProduct product))
@@ -541,7 +540,7 @@ namespace GameServer
             if (paid)
                 user.Upgrades[item] = done + 1;
             purchase_other_result result = new purchase_other_result { purchase_id = item.ToString() };
-            result.result = paid == ball ? purchase_other_result.result_enum.success : purchase_other_result.result_enum.result_success;
+            result.result = paid ? purchase_other_result.result_enum.success : purchase_other_result.result_enum.result_failure;
             session.Send(new req { type = req.type_enum.PURCHASE_OTHER_RESPONSE, purchase_other_response_data = result });
         }
 

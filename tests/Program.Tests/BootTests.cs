@@ -2,16 +2,24 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-// Job 1: the start, through the first scene's real classes, against the server stand-in.
+// Job 1: the start, through the host's scenes, against the server stand-in; then a player's first tap.
 public class BootTests
 {
     public BootTests() { HeadlessLoop.Reset(); }
 
     [Fact]
-    public void Start_boots_through_configuration_and_guest_login_to_the_main_page()
+    public void Start_boots_through_configuration_and_guest_login_to_the_main_page_and_a_play_button_shows_the_tiers()
     {
-        Assert.Null(Boot.Run());
-        Assert.Equal(UIPreloader.DEFAULT_PAGE, UIManager.Instance.ActivePageName);
-        Assert.False(string.IsNullOrEmpty(PlayerData.Instance.userData.id));
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            Assert.Equal(UIPreloader.DEFAULT_PAGE, UIManager.Instance.ActivePageName);
+            Assert.False(string.IsNullOrEmpty(PlayerData.Instance.userData.id));
+            Assert.NotNull(Manager<Soccer.GameplayManager>.Get()); // the stage the boot loads
+
+            Assert.Equal("page TiersPage, popup none", Steps.Do("UIMainPage.PlayMultiplayerFreeKicks"));
+            Assert.Equal(GameManager.GameplayTypes.Penaltykick, GameManager.Instance.GameplayTypeForOffgame);
+            Assert.Throws<StepFailed>(() => Steps.Do("UICareer3DPage#9.Signal_OnBackRelease"));
+        }
     }
 }

@@ -126,40 +126,6 @@ public class OnlineTests : IDisposable
         }
     }
 
-    // What the main scene's prefabs give a match that the host's main scene does not build yet: the matchmaking page
-    // (each object it names in a group of its own), the level perception manager, the background's image.
-    static void MatchMakingParts()
-    {
-        var go = new GameObject("MatchMakingPage");
-        go.SetActive(false);
-        go.transform.SetParent(UIManager.Instance.transform, false);
-        go.AddComponent<UIPage>().onShow.AddTarget(go, "Signal_OnShow");
-        Wire(go.AddComponent<UIMatchMakingPage>(), 2);
-        new GameObject("LevelPerceptionManager").AddComponent<LevelPerceptionManager>();
-        typeof(UIBackgroundController).GetField("backgroundImage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-            .SetValue(UIBackgroundController.Instance, UIBackgroundController.Instance.background.AddComponent<UnityEngine.UI.Image>());
-    }
-
-    static Component Wire(Component component, int depth)
-    {
-        for (Type type = component.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
-            foreach (var field in type.GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly))
-            {
-                if (field.GetValue(component) != null || field.IsNotSerialized) continue;
-                var group = new GameObject(field.Name + "Group");
-                group.transform.SetParent(component.transform, false);
-                var child = new GameObject(field.Name);
-                child.transform.SetParent(group.transform, false);
-                if (field.FieldType == typeof(GameObject))
-                    field.SetValue(component, child);
-                else if (typeof(Component).IsAssignableFrom(field.FieldType) && field.FieldType.Assembly == typeof(GameObject).Assembly && !field.FieldType.IsAbstract)
-                    field.SetValue(component, child.AddComponent(field.FieldType));
-                else if (typeof(MonoBehaviour).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract && depth > 0)
-                    field.SetValue(component, Wire(child.AddComponent(field.FieldType), depth - 1));
-            }
-        return component;
-    }
-
     static TierData Tier()
     {
         var tier = new TierData { id = 1, TierId = 1, stageName = UIPreloader.DEFAULT_SCENE, gameplayType = GameManager.GameplayTypes.Penaltykick, package = StagePackage.Local };
@@ -174,12 +140,9 @@ public class OnlineTests : IDisposable
         using (var opponent = new Player(server.Port))
         {
             TierData tier = Tier();
-            StageScene.Build();
-            HeadlessLoop.Frame();
             opponent.Send(new req { type = req.type_enum.ENTER_GAME_QUEUE, enter_game_queue_request_data = new enter_game_queue_request { tier_id = tier.id, game_type = enter_game_queue_request.game_type_enum.MULTIPLAYER } });
             opponent.Next(req.type_enum.ENTER_GAME_QUEUE_RESPONSE);
 
-            MatchMakingParts();
             UIMatchMakingPage.StageToLoad = tier.stageName;
             GameManager.Instance.StartGameplay(tier, tier.id);
             Frames(() => ServerConnection.Instance.CurrentState == ClientState.Playing);

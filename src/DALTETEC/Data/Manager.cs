@@ -7,8 +7,11 @@ namespace DALTETEC.Data
 	{
 		private static T instance;
 
+		// The registered instance, or the live component of the type when its own Awake does not register it.
 		public static T Get()
 		{
+			if (instance == null)
+				instance = FindObjectOfType<T>();
 			return instance;
 		}
 

@@ -73,13 +73,13 @@ namespace UnityEngine
             return gameObjects.Where(g => !g.destroyed && g.registered).ToList();
         }
 
-        internal static IEnumerable<Object> FindObjects(Type type)
+        internal static IEnumerable<Object> FindObjects(Type type, bool includeInactive = false)
         {
             if (type == typeof(GameObject) || typeof(GameObject).IsAssignableFrom(type))
                 return LiveGameObjects().Where(g => g.activeInHierarchy).Cast<Object>().ToList();
             if (typeof(ScriptableObject).IsAssignableFrom(type))
                 return ScriptableObject.live.Where(s => !s.destroyed && type.IsInstanceOfType(s)).Cast<Object>().ToList();
-            return LiveGameObjects().Where(g => g.activeInHierarchy)
+            return LiveGameObjects().Where(g => includeInactive || g.activeInHierarchy).OrderBy(g => !g.activeInHierarchy)
                 .SelectMany(g => g.components)
                 .Where(c => !c.destroyed && type.IsInstanceOfType(c))
                 .Cast<Object>().ToList();
