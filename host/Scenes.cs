@@ -148,6 +148,10 @@ namespace Host
             Inactive("icon", userPanelUI.GiftButton.transform).AddComponent<CanvasRenderer>();
             Pages(root.transform, uiRoot);
             Footer(root.transform);
+            var coins = Child<UICoinsFeedback>(root.transform, "CoinsFeedback");
+            foreach (string prefab in new[] { "CoinPrefab", "CashPrefab" })
+                typeof(UICoinsFeedback).GetField(prefab, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(coins, Child<UICoin>(coins.transform, prefab).gameObject);
+            coins.gameObject.SetActive(true);
             MatchParts(root.transform, uiRoot, managers);
             ShopParts(root.transform, uiRoot, managers);
             MetaParts(root.transform, uiRoot, managers);
