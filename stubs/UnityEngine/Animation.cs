@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: Animator and Animation, which keep their parameters and the state last played and animate nothing.
+// Stand-in for the Unity engine: Animator and Animation, which keep their parameters and the state last played and animate nothing;
+// a state's or clip's time runs on the frame loop (its clip's length, else one second), so that its end and its events come.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,6 +21,13 @@ namespace UnityEngine
         public float length { get; set; }
         public AnimationEvent[] events { get { return eventList.ToArray(); } set { eventList.Clear(); eventList.AddRange(value); } }
         public void AddEvent(AnimationEvent evt) { eventList.Add(evt); }
+
+        // The events passed from one time to the next reach the animated GameObject.
+        internal void Fire(GameObject target, float from, float to)
+        {
+            foreach (var e in eventList.ToArray())
+                if (e.time >= from && e.time < to) target.SendMessage(e.functionName, SendMessageOptions.DontRequireReceiver);
+        }
     }
 
     public sealed class AnimationState
@@ -79,7 +87,9 @@ namespace UnityEngine
             foreach (var s in states)
             {
                 if (!s.enabled) continue;
+                float from = s.time;
                 s.time += Time.deltaTime * s.speed;
+                if (s.clip != null) s.clip.Fire(gameObject, from, s.time);
                 if (s.time >= s.length) s.enabled = false;
             }
         }
@@ -102,12 +112,18 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object
     {
         public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
+        // The controller asset's transitions: from a state (short name; null: any state) to another when the bool parameter
+        // holds the value, or a trigger is set (value true); with no parameter, at the end of the state.
+        public (string from, string to, string parameter, bool value)[] transitions { get; set; } = new (string, string, string, bool)[0];
     }
 
     public sealed class Animator : Behaviour
     {
+        sealed class State { public int name, path; public float time; }
+
         readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
-        readonly Dictionary<int, (int name, int path, float start)> layers = new Dictionary<int, (int, int, float)>();
+        readonly HashSet<int> triggers = new HashSet<int>();
+        readonly Dictionary<int, State> layers = new Dictionary<int, State> { { 0, new State() } };
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
@@ -127,7 +143,7 @@ namespace UnityEngine
 
         T Get<T>(int id) { return parameters.TryGetValue(id, out var v) && v is T t ? t : default(T); }
         public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
-        public void SetTrigger(int id) { parameters[id] = true; }
+        public void SetTrigger(int id) { parameters[id] = true; triggers.Add(id); }
         public void SetBool(string name, bool value) { parameters[StringToHash(name)] = value; }
         public void SetBool(int id, bool value) { parameters[id] = value; }
         public bool GetBool(string name) { return Get<bool>(StringToHash(name)); }
@@ -140,20 +156,55 @@ namespace UnityEngine
         {
             string shortName = stateName.Substring(stateName.LastIndexOf('.') + 1);
             string path = stateName.Contains(".") ? stateName : "Base Layer." + stateName;
-            layers[Math.Max(layer, 0)] = (StringToHash(shortName), StringToHash(path), Time.time - normalizedTime);
+            Enter(Math.Max(layer, 0), StringToHash(shortName), StringToHash(path), normalizedTime);
         }
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) { layers[Math.Max(layer, 0)] = (stateNameHash, stateNameHash, Time.time - normalizedTime); }
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) { Enter(Math.Max(layer, 0), stateNameHash, stateNameHash, normalizedTime); }
         public void CrossFade(string stateName, float transitionDuration) { Play(stateName); }
         public void CrossFade(int stateHashName, float transitionDuration) { Play(stateHashName); }
         public void CrossFade(string stateName, float transitionDuration, int layer) { Play(stateName, layer); }
         public void CrossFade(string stateName, float transitionDuration, int layer, float normalizedTime) { Play(stateName, layer, normalizedTime); }
         public void StopPlayback() { }
-        public void Update(float deltaTime) { }
+
+        void Enter(int layer, int name, int path, float normalizedTime)
+        {
+            layers[layer] = new State { name = name, path = path, time = normalizedTime * Length(name) };
+        }
+        AnimationClip Clip(int name)
+        {
+            if (runtimeAnimatorController == null) return null;
+            return Array.Find(runtimeAnimatorController.animationClips, c => c != null && StringToHash(c.name) == name);
+        }
+        float Length(int name) { var clip = Clip(name); return clip != null && clip.length > 0f ? clip.length : 1f; }
+
+        // The frame loop runs the states: their time, their clips' events, then the controller's transitions.
+        void LateUpdate() { Update(Time.deltaTime); }
+        public void Update(float deltaTime)
+        {
+            foreach (var layer in new List<int>(layers.Keys))
+            {
+                State s = layers[layer];
+                float from = s.time;
+                s.time += deltaTime * speed;
+                Clip(s.name)?.Fire(gameObject, from, s.time);
+                if (runtimeAnimatorController == null) continue;
+                foreach (var (fromState, to, parameter, value) in runtimeAnimatorController.transitions)
+                {
+                    int target = StringToHash(to);
+                    if (fromState == null ? s.name == target : StringToHash(fromState) != s.name) continue;
+                    if (parameter == null ? s.time < Length(s.name) : Get<bool>(StringToHash(parameter)) != value) continue;
+                    if (parameter != null && triggers.Remove(StringToHash(parameter))) parameters.Remove(StringToHash(parameter));
+                    Enter(layer, target, StringToHash("Base Layer." + to), 0f);
+                    break;
+                }
+            }
+        }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             layers.TryGetValue(layerIndex, out var s);
-            return new AnimatorStateInfo { nameHash = s.name, pathHash = s.path, normalized = Time.time - s.start, stateLength = 1f };
+            if (s == null) return new AnimatorStateInfo { stateLength = 1f };
+            float length = Length(s.name);
+            return new AnimatorStateInfo { nameHash = s.name, pathHash = s.path, normalized = s.time / length, stateLength = length };
         }
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
 
