@@ -4,6 +4,25 @@ using UnityEngine.UI;
 
 namespace Host
 {
+    // What an animator controller asset holds of its state machine: from a state, once a bool parameter is set, to the next.
+    public class AnimatorTransitions : MonoBehaviour
+    {
+        public Animator animator;
+        readonly System.Collections.Generic.List<(string from, string parameter, string to)> transitions = new System.Collections.Generic.List<(string, string, string)>();
+
+        public void Add(string from, string parameter, string to)
+        {
+            transitions.Add((from, parameter, to));
+        }
+
+        void Update()
+        {
+            foreach (var (from, parameter, to) in transitions)
+                if (animator.GetCurrentAnimatorStateInfo(0).IsName(from) && animator.GetBool(parameter))
+                    animator.Play(to);
+        }
+    }
+
     public static partial class Scenes
     {
         static partial void MatchParts(Transform uiManager, UIRoot uiRoot, GameObject managers)
@@ -24,6 +43,25 @@ namespace Host
             tiers.tierItemPrefab = Prefab<UITierItem>("TierItem");
             foreach (string clip in new[] { "tier_rot_to_infoes", "tier_rot_to_infoes2" })
                 tiers.tierItemPrefab.GetComponent<UITierItem>().anim.AddClip(new AnimationClip { name = clip, length = 0.5f }, clip);
+
+            // Matchmaking: the opponent slot's and the jackpot's animations, the fee and jackpot coins, the title over the background,
+            // and its animator controller's way from the entry to the fee once a match is made.
+            UIMatchMakingPage matchMaking = uiRoot.MatchMakingPage;
+            foreach (string clip in new[] { "match_making_opponent_loop", "match_making_opponent_flash" })
+                matchMaking.opponentPanelAnim.AddClip(new AnimationClip { name = clip, length = 1f }, clip);
+            matchMaking.jackpotCoinsAnim.clip = new AnimationClip { name = "jackpot_coins", length = 1f };
+            matchMaking.jackpotCoinsAnim.AddClip(matchMaking.jackpotCoinsAnim.clip, "jackpot_coins");
+            foreach (string path in new[] { "content/FeePlayer/coinIco", "content/Jackpot/coinsIco", "content/FeeOpponent/coinIco" })
+            {
+                Transform parent = matchMaking.transform;
+                foreach (string name in path.Split('/'))
+                    parent = parent.Find(name) ?? Inactive(name, parent).transform;
+            }
+            var elements = managers.GetComponentInChildren<UIBackgroundController>(true).matchmakingElementsGO.transform;
+            Inactive("tfTitle", Inactive("title", elements).transform).AddComponent<Text>();
+            var transitions = matchMaking.gameObject.AddComponent<AnimatorTransitions>();
+            transitions.animator = matchMaking.anim;
+            transitions.Add("MatchMakingEnter", "matchMade", "MatchMakingFee");
         }
     }
 }

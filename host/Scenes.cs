@@ -157,6 +157,8 @@ namespace Host
             uiRoot.MainPage.specialEventBadge = Child<UISpecialEventBadge>(uiRoot.MainPage.transform, "SpecialEventBadge");
             uiRoot.TiersPage.currencyBarPrefab = currencyBar;
             uiRoot.TiersPage.userPanelPrefab = userPanel;
+            uiRoot.MatchMakingPage.currencyBarPrefab = uiRoot.RewardPage.currencyBarPrefab = currencyBar;
+            uiRoot.MatchMakingPage.userPanelPrefab = userPanel;
             Wire(uiRoot, 1);
 
             Inactive("BallReferee", managers.transform).tag = "BallReferee";

@@ -74,7 +74,7 @@ namespace Host
 
             var managers = Child(stage, "StageManagers");
             managers.AddComponent<GraphicPerformanceManager>();
-            managers.AddComponent<WeatherManager>();
+            Child(stage, "WeatherManager").AddComponent<WeatherManager>(); // on its own: a second one destroys its object
             managers.AddComponent<TurnManager>();
             var crossbar = Child(stage, "CrossbarChallenge").AddComponent<CrossbarChallengeManager>();
             crossbar.CrossbarChallengeSetContainer = crossbar.transform;

@@ -122,7 +122,7 @@ public class FakeServer : MonoBehaviour
         starting.position_pattern = positioningType;
         starting.random_seed = Random.Range(0, int.MaxValue);
         starting.match_duration = tier != null ? tier.matchDuration : 0;
-        starting.game_metadata = new game_metadata { tier_id = request != null ? request.tier_id : -1, weather_condition = weatherCondition, eligible_for_leaderboard_winnings = true };
+        starting.game_metadata = new game_metadata { tier_id = GameManager.Instance.CurrentTierId, weather_condition = weatherCondition, eligible_for_leaderboard_winnings = true };
         ServerConnection.Instance.GameStartingReceived(starting);
 
         yield return new WaitForSeconds(kStartDelay);

@@ -1,5 +1,6 @@
 using soccer;
 using System;
+using System.Threading;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -57,6 +58,9 @@ namespace GameServer
         };
 
         private readonly object gate = new object();
+        // How long a player waits alone in a tier's queue before the server gives a bot match.
+        public const int BotWait = 3000;
+        private readonly Dictionary<ClientSession, Timer> botTimers = new Dictionary<ClientSession, Timer>();
         private readonly Dictionary<string, User> usersByToken = new Dictionary<string, User>();
         private readonly Dictionary<string, User> usersById = new Dictionary<string, User>();
         private readonly Dictionary<string, ClientSession> online = new Dictionary<string, ClientSession>();
@@ -221,7 +225,7 @@ namespace GameServer
             if (string.IsNullOrEmpty(token) || !usersByToken.TryGetValue(token, out user))
             {
                 user = new User { Id = Guid.NewGuid().ToString(), Token = string.IsNullOrEmpty(token) ? Guid.NewGuid().ToString() : token };
-                user.DisplayName = "Guest" + (usersById.Count + 1);
+                user.DisplayName = "Guest_" + (usersById.Count + 1);
                 if (data.locale != null && !string.IsNullOrEmpty(data.locale.region_code) && data.locale.region_code.Length >= 2)
                     user.CountryCode = data.locale.region_code.Substring(data.locale.region_code.Length - 2).ToUpperInvariant();
                 usersByToken[user.Token] = user;
@@ -353,13 +357,7 @@ namespace GameServer
                 return;
             if (data.game_type == enter_game_queue_request.game_type_enum.BOT)
             {
-                string matchId = Guid.NewGuid().ToString();
-                botMatchTier[matchId] = data.tier_id;
-                User user = session.User;
-                float winRate = user.GamesPlayed > 0 ? (float)user.GamesWon / user.GamesPlayed : 0.5f;
-                string difficulty = winRate > 0.75f ? "hard" : winRate < 0.25f ? "easy" : "medium";
-                bot_match_start start = new bot_match_start { match_id = matchId, type = difficulty, weather_condition = "sunny", position_pattern = random.Next(0, 2), motivation = "queue" };
-                session.Send(new req { type = req.type_enum.BOT_MATCH_START_RESPONSE, bot_match_start_data = start, stat_data = random.Next(100000, 999999).ToString() });
+                StartBotMatch(session, data);
             }
             else
             {
@@ -381,8 +379,30 @@ namespace GameServer
                 {
                     waiting[key] = session;
                     queued[session] = data;
+                    // Left alone in the queue for a while: a bot match instead.
+                    botTimers[session] = new Timer(s =>
+                    {
+                        lock (gate)
+                        {
+                            if (!queued.TryGetValue(session, out enter_game_queue_request still) || still != data)
+                                return;
+                            LeaveQueue(session);
+                            StartBotMatch(session, data);
+                        }
+                    }, null, BotWait, Timeout.Infinite);
                 }
             }
+        }
+
+        private void StartBotMatch(ClientSession session, enter_game_queue_request data)
+        {
+            string matchId = Guid.NewGuid().ToString();
+            botMatchTier[matchId] = data.tier_id;
+            User user = session.User;
+            float winRate = user.GamesPlayed > 0 ? (float)user.GamesWon / user.GamesPlayed : 0.5f;
+            string difficulty = winRate > 0.75f ? "hard" : winRate < 0.25f ? "easy" : "medium";
+            bot_match_start start = new bot_match_start { match_id = matchId, type = difficulty, weather_condition = "sunny", position_pattern = random.Next(0, 2), motivation = "queue" };
+            session.Send(new req { type = req.type_enum.BOT_MATCH_START_RESPONSE, bot_match_start_data = start, stat_data = random.Next(100000, 999999).ToString() });
         }
 
         private void LeaveQueue(ClientSession session)
