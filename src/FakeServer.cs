@@ -93,6 +93,10 @@ public class FakeServer : MonoBehaviour
                 ActivateBot(true);
                 StartCoroutine(StartBotMatch(r.enter_game_queue_request_data));
                 break;
+            case req.type_enum.start_game:
+                if (botActive)
+                    StartCoroutine(StartBotGame());
+                break;
             case req.type_enum.END_TURN:
                 if (botActive || ServerConnection.Instance.CurrentState == ClientState.Playing)
                     EndTurn(r.turn_end_data, isBot);
@@ -124,7 +128,12 @@ public class FakeServer : MonoBehaviour
         starting.match_duration = tier != null ? tier.matchDuration : 0;
         starting.game_metadata = new game_metadata { tier_id = GameManager.Instance.CurrentTierId, weather_condition = weatherCondition, eligible_for_leaderboard_winnings = true };
         ServerConnection.Instance.GameStartingReceived(starting);
+        yield break;
+    }
 
+    // The match page has shown the opponent and loaded the stage: the match starts.
+    private IEnumerator StartBotGame()
+    {
         yield return new WaitForSeconds(kStartDelay);
 
         game_started started = new game_started();
