@@ -126,11 +126,10 @@ public class OnlineTests : IDisposable
         }
     }
 
+    // The served free-kick tier.
     static TierData Tier()
     {
-        var tier = new TierData { id = 1, TierId = 1, stageName = UIPreloader.DEFAULT_SCENE, gameplayType = GameManager.GameplayTypes.Penaltykick, package = StagePackage.Local };
-        ConfigurationManager.Instance.tiersData[tier.id] = tier;
-        return tier;
+        return ConfigurationManager.Instance.tiersData[1];
     }
 
     [Fact]
@@ -143,8 +142,9 @@ public class OnlineTests : IDisposable
             opponent.Send(new req { type = req.type_enum.ENTER_GAME_QUEUE, enter_game_queue_request_data = new enter_game_queue_request { tier_id = tier.id, game_type = enter_game_queue_request.game_type_enum.MULTIPLAYER } });
             opponent.Next(req.type_enum.ENTER_GAME_QUEUE_RESPONSE);
 
-            UIMatchMakingPage.StageToLoad = tier.stageName;
-            GameManager.Instance.StartGameplay(tier, tier.id);
+            Frames(() => UIManager.Instance.ActivePageName == UIPreloader.DEFAULT_PAGE);
+            Steps.Do("UIMainPage.PlayMultiplayerFreeKicks");
+            Steps.Do("UITierItem.Signal_OnPressed");
             Frames(() => ServerConnection.Instance.CurrentState == ClientState.Playing);
             Assert.False(GameManager.BotEnabled);
             Assert.Equal(opponent.UserId, TurnManager.Instance.OpponentId);
