@@ -22,6 +22,8 @@ public class OnlineTests : IDisposable
         HeadlessLoop.Reset();
         File.Delete(Path.Combine(Application.persistentDataPath, "configuration.json"));
         TimedBagManager.AreTimedBagsEnabled = true;
+        GameManager.BotEnabled = false;
+        UIRoot.lastInputTime = -1;
         foreach (string id in ContentSettings)
         {
             PlayerPrefs.DeleteKey(id + "_use_custom");
@@ -139,11 +141,10 @@ public class OnlineTests : IDisposable
         using (var opponent = new Player(server.Port))
         {
             TierData tier = Tier();
-            opponent.Send(new req { type = req.type_enum.ENTER_GAME_QUEUE, enter_game_queue_request_data = new enter_game_queue_request { tier_id = tier.id, game_type = enter_game_queue_request.game_type_enum.MULTIPLAYER } });
-            opponent.Next(req.type_enum.ENTER_GAME_QUEUE_RESPONSE);
-
             Frames(() => UIManager.Instance.ActivePageName == UIPreloader.DEFAULT_PAGE);
             Steps.Do("UIMainPage.PlayMultiplayerFreeKicks");
+            opponent.Send(new req { type = req.type_enum.ENTER_GAME_QUEUE, enter_game_queue_request_data = new enter_game_queue_request { tier_id = tier.id, game_type = enter_game_queue_request.game_type_enum.MULTIPLAYER } });
+            opponent.Next(req.type_enum.ENTER_GAME_QUEUE_RESPONSE);
             Steps.Do("UITierItem.Signal_OnPressed");
             Frames(() => ServerConnection.Instance.CurrentState == ClientState.Playing);
             Assert.False(GameManager.BotEnabled);
