@@ -29,6 +29,7 @@ public class GameplayTests : System.IDisposable
             Assert.True(GameManager.BotEnabled);
             Assert.Equal(1, GameManager.Instance.CurrentTierId);
             Assert.Equal(ClientState.Playing, ServerConnection.Instance.CurrentState);
+            ServerConnection.Instance.RemovePendingMatch(ServerConnection.PendingMatch.Bot); // not left for the next start to settle
         }
     }
 }
