@@ -10,7 +10,7 @@ namespace Host
 {
     public sealed class Boot : IDisposable
     {
-        public const int FrameLimit = 600;
+        public const int FrameLimit = 3000;
 
         readonly GameServerProcess server;
 
