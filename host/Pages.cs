@@ -31,6 +31,7 @@ namespace Host
             ("FreeKicksUnlockedPopup", null, true),
             ("wcInfoPopup", typeof(UIWCInfoPopup), true),
             ("WclTopContributorsPopup", typeof(WclTopContributorsPopup), true),
+            ("AchievementsPanel", typeof(UIAchievementsMenu), true),
         };
 
         static void Pages(Transform uiManager, UIRoot uiRoot)

@@ -75,7 +75,7 @@ public class UIAchievementsMenu : MonoBehaviour
 	{
         tfAchievements.text = LocalizationManager.Instance.GetLocaleString("achievements");
 
-        isOtherUserData = (showingMyData || customData != null);
+        isOtherUserData = (!showingMyData && customData != null);
 
         if (!subscribedToManager)
         {

@@ -1,0 +1,66 @@
+// The main scene's parts for friends, achievements, leaderboards, events, promotions, language, profile, video ads and notices.
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        static partial void MetaParts(Transform uiManager, UIRoot uiRoot, GameObject managers)
+        {
+            // The main page's start menu (its "extra" button opens the more popup), switched off by its Awake until shown.
+            var menu = Inactive("StartPageMenu", uiRoot.MainPage.transform);
+            var menuAnim = menu.AddComponent<Animation>();
+            foreach (string clip in new[] { "gamemode_enter", "gamemode_exit" })
+                menuAnim.AddClip(new AnimationClip { name = clip, length = 0.5f }, clip);
+            Wire(menu.AddComponent<UIStartPageMenu>(), 1);
+
+            // The language panel's buttons, each named by the language it picks.
+            var languages = uiRoot.languagePanel.GetComponent<UILanguagePanel>();
+            languages.languageButtons = new Button[3];
+            string[] ids = { "en", "it", "es" };
+            for (int i = 0; i < ids.Length; i++)
+            {
+                var button = Inactive(ids[i], uiRoot.languagePanel.transform);
+                button.AddComponent<Image>();
+                languages.languageButtons[i] = button.AddComponent<Button>();
+            }
+
+            // The achievements popup: its scroller and scroll bar, its item prefab.
+            var achievements = uiManager.Find("AchievementsPanel").GetComponent<UIAchievementsMenu>();
+            typeof(UIRoot).GetField("AchievementsPanel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(uiRoot, achievements);
+            Scroller(achievements.ScrollSection.transform);
+            achievements.AchiItemPrefab = Prefab<UIAchievementItem>("AchiItem");
+            uiRoot.gameObject.AddComponent<RectTransform>();
+
+            // The profile: its currency bar, its header and content wired deeper (their scrollers and labels).
+            uiRoot.UserProfilePanel.currencyBarPrefab = Prefab<UICurrencyBar>("ProfileCurrencyBar");
+            Wire(uiRoot.UserProfilePanel.userDataHeader, 2);
+            Wire(uiRoot.UserProfilePanel.userDataContent, 2);
+            var header = uiRoot.UserProfilePanel.userDataHeader;
+            foreach (Component part in new Component[] { header.cupsCountText, header.rightShadow.transform })
+                part.gameObject.AddComponent<RectTransform>();
+            header.scrollerRoot.AddComponent<UISliderComponent>();
+            header.zoomedImageContent.gameObject.AddComponent<CanvasGroup>();
+            header.gameObject.SetActive(true);
+            uiRoot.UserProfilePanel.userDataContent.gameObject.SetActive(true);
+        }
+
+        // A scroll section's "scroller" (its content under it) and "scrollBar", as the scroller popups find them.
+        static ScrollerController Scroller(Transform section)
+        {
+            var go = new GameObject("scroller", typeof(RectTransform));
+            go.transform.SetParent(section, false);
+            ((RectTransform)go.transform).sizeDelta = new Vector2(600f, 1000f);
+            go.AddComponent<ScrollRect>();
+            var scroller = go.AddComponent<ScrollerController>();
+            scroller.horizontal = false;
+            scroller.itemSize = 200f;
+            scroller.scrollerContent = new GameObject("scrollerContent", typeof(RectTransform));
+            scroller.scrollerContent.transform.SetParent(go.transform, false);
+            Inactive("scrollBar", section).AddComponent<Image>().gameObject.AddComponent<Scrollbar>();
+            return scroller;
+        }
+    }
+}
