@@ -31,8 +31,14 @@ namespace Host
             var achievements = uiManager.Find("AchievementsPanel").GetComponent<UIAchievementsMenu>();
             typeof(UIRoot).GetField("AchievementsPanel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(uiRoot, achievements);
             Scroller(achievements.ScrollSection.transform);
+            achievements.ScrollSection.SetActive(true);
             achievements.AchiItemPrefab = Prefab<UIAchievementItem>("AchiItem");
             uiRoot.gameObject.AddComponent<RectTransform>();
+
+            // The leaderboard popup's item prefab.
+            var leaderboard = uiManager.Find("LeaderboardPopup").GetComponent<UILeaderboardPopup>();
+            leaderboard.itemPrefab = Prefab<UILeaderboardItem>("LeaderboardItem");
+            leaderboard.itemsContainer.gameObject.SetActive(true);
 
             // The profile: its currency bar, its header and content wired deeper (their scrollers and labels).
             uiRoot.UserProfilePanel.currencyBarPrefab = Prefab<UICurrencyBar>("ProfileCurrencyBar");

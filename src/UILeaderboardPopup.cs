@@ -1,4 +1,5 @@
-// The leaderboards popup: the category shown (friends, world, country, league) and its entries, whose friends' online status it keeps current.
+// The leaderboards popup: the category shown (friends, world, country, league) and its entries from the server, whose friends' online status it keeps current.
+using System.Collections.Generic;
 using UnityEngine;
 
 public class UILeaderboardPopup : MonoBehaviour
@@ -15,6 +16,7 @@ public class UILeaderboardPopup : MonoBehaviour
 
 	public Animator anim;
 	public Transform itemsContainer;
+	public GameObject itemPrefab;
 	public LeaderboardCategories category = LeaderboardCategories.World;
 
 	private void OnShow(UIPopup popup)
@@ -22,6 +24,21 @@ public class UILeaderboardPopup : MonoBehaviour
 		if (!NoEnterAnim && anim != null)
 			anim.Play("PopupStart");
 		NoEnterAnim = false;
+		ServerConnection.Instance.GetLeaderboardRequest();
+	}
+
+	// The server's answer (ServerConnection sends it to the front popup): one item per entry, the player's own marked.
+	public void OnLeaderboardReceived(List<soccer.leaderboard_entry> entries)
+	{
+		foreach (UILeaderboardItem old in itemsContainer.GetComponentsInChildren<UILeaderboardItem>(true))
+			Destroy(old.gameObject);
+		foreach (soccer.leaderboard_entry entry in entries)
+		{
+			GameObject go = Instantiate(itemPrefab);
+			go.transform.SetParent(itemsContainer, false);
+			go.SetActive(true);
+			go.GetComponent<UILeaderboardItem>().Setup(entry, entry.user_id == PlayerData.Instance.userData.id, category == LeaderboardCategories.Friends);
+		}
 	}
 
 	public LeaderboardCategories CurrentLeaderboardCategory()

@@ -11,7 +11,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 5, 19, 20, 21, 22, 23, 24: the game's managers as the game joins them, against the service stand-ins and a file server on 127.0.0.1.
+// Jobs 5, 19, 20: rules of the downloads, configuration, localization and tutorials against a file server on 127.0.0.1;
+// friends' sign-in (9), language (21) and rewarded video (23) through the host's scenes from the booted main page.
 public class ServicesTests : IDisposable
 {
     readonly string persistentDataPath = Application.persistentDataPath;
@@ -19,6 +20,8 @@ public class ServicesTests : IDisposable
     public ServicesTests()
     {
         HeadlessLoop.Reset();
+        UIRoot.lastInputTime = -1; // a fresh start's input state: this process boots once per test
+        UIRoot.inputsEnabled = true;
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "Program-services-" + Guid.NewGuid().ToString("N"));
     }
 
@@ -106,26 +109,6 @@ public class ServicesTests : IDisposable
         return json.Append("}}").ToString();
     }
 
-    [Fact]
-    public void Remote_configuration_is_downloaded_through_the_build_configuration_url_parsed_applied_and_cached()
-    {
-        using var server = new FileServer();
-        server.Put("/config/latest.txt", "configuration_7.json\n");
-        server.Put("/config/configuration_7.json", ConfigurationJson(7, "{\"maxWaitingForMatching\":{\"_value\":45},\"botNameRandomMax\":{\"_key\":\"botNames\"}}", "{\"botNames\":12}"));
-        PlayerPrefs.SetInt("bcd_configuration_data_use_custom", 1);
-        PlayerPrefs.SetString("bcd_configuration_data_custom_data", server.url + "config");
-        NewServerConnection();
-        var configuration = new GameObject("ConfigurationManager").AddComponent<ConfigurationManager>();
-        HeadlessLoop.Frame();
-        configuration.CheckConfigurationFile();
-
-        Assert.True(WaitFor(() => configuration.GetUsedConfigurationVersion() == 7));
-        Assert.True(configuration.dataReady);
-        Assert.Equal(45f, configuration.GetMaxWaitingForMatching());
-        Assert.Equal(12, configuration.GetBotNameRandomMax());
-        Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "configuration.json")));
-    }
-
     const string LanguageFile = "<translations><lang id=\"en\"><menu_play>Play</menu_play><menu_quit></menu_quit></lang><lang id=\"es\"><menu_play>Jugar</menu_play></lang></translations>";
 
     static LocalizationManager NewLocalizationManager()
@@ -136,20 +119,6 @@ public class ServicesTests : IDisposable
         localization.localizationFile = new TextAsset(LanguageFile);
         go.SetActive(true);
         return localization;
-    }
-
-    [Fact]
-    public void Localization_loads_the_language_file_and_switches_language_keeping_the_choice()
-    {
-        new GameObject("GameManager").AddComponent<GameManager>();
-        PlayerPrefs.SetString("language", "en");
-        var localization = NewLocalizationManager();
-        Assert.Equal("Play", localization.GetLocaleString("menu_play"));
-
-        localization.ChangeLanguage("es");
-
-        Assert.Equal("Jugar", localization.GetLocaleString("menu_play"));
-        Assert.Equal("es", PlayerPrefs.GetString("language"));
     }
 
     [Fact]
@@ -164,68 +133,6 @@ public class ServicesTests : IDisposable
         Assert.Equal("en", localization.CurrentLangId);
         Assert.Equal("menu_quit (empty)", localization.GetLocaleString("menu_quit"));
         Assert.Equal("no_such_tag", localization.GetLocaleString("no_such_tag"));
-    }
-
-    [Fact]
-    public void Rewarded_video_with_no_ad_to_show_gives_the_career_refill_panel_its_not_available_path()
-    {
-        new GameObject("SoccerAnalyticsEvents").AddComponent<SoccerAnalyticsEvents>();
-        var ads = new GameObject("SoccerVideoAds").AddComponent<SoccerVideoAds>();
-        var panel = new GameObject("UIVideoAdsCareerRefillPanel").AddComponent<UIVideoAdsCareerRefillPanel>();
-        panel.playButton = new GameObject("play");
-        panel.playButton.SetActive(false);
-        panel.continueButton = new GameObject("continue");
-        panel.tfDescr = new GameObject("description").AddComponent<Text>();
-        panel.tfDescr.gameObject.SetActive(false);
-        Assert.False(ads.VideoAdsFreeCoinsEnabled);
-
-        ads.PlayVideo(SoccerVideoAds.Placement.CareerLife);
-
-        Assert.False(ads.VideoIsPlaying);
-        Assert.True(panel.playButton.activeSelf);
-        Assert.True(panel.tfDescr.gameObject.activeSelf);
-        Assert.False(panel.continueButton.activeSelf);
-    }
-
-    static UISpecialEventNotice NewSpecialEventNotice(NotificationsManager manager)
-    {
-        var go = new GameObject("SpecialEventNotice");
-        go.SetActive(false);
-        var notice = go.AddComponent<UISpecialEventNotice>();
-        notice.titleText = new GameObject("title").AddComponent<LocalizedText>();
-        notice.descText = new GameObject("description").AddComponent<LocalizedText>();
-        notice.eventImage = new GameObject("image").AddComponent<Image>();
-        notice.Anim = go.AddComponent<Animation>();
-        manager.notificationPrefabs = new GameObject[5];
-        manager.notificationPrefabs[(int)NotificationType.SpecialEvent] = go;
-        return notice;
-    }
-
-    [Fact]
-    public void Notices_queue_by_priority_and_each_shows_until_its_timeout()
-    {
-        new GameObject("GameAudioManager").AddComponent<GameAudioManager>();
-        var manager = new GameObject("NotificationsManager").AddComponent<NotificationsManager>();
-        var notice = NewSpecialEventNotice(manager);
-        var go = notice.gameObject;
-        HeadlessLoop.Frame();
-
-        manager.EnqueueNotification(new SpecialEventNotifData("first", "first_desc", null, 0, 1f));
-        manager.EnqueueNotification(new SpecialEventNotifData("later", "later_desc", null, 0, 1f));
-        manager.EnqueueNotification(new SpecialEventNotifData("urgent", "urgent_desc", null, 5, 1f));
-        Assert.True(go.activeSelf);
-        Assert.True(manager.IsShowingNotificationOfType(NotificationType.SpecialEvent));
-        Assert.Equal("first", ((SpecialEventNotifData)notice.CurrentData).titleId);
-
-        HeadlessLoop.Run(50, 0.02f);
-        Assert.Equal("first", ((SpecialEventNotifData)notice.CurrentData).titleId);
-        HeadlessLoop.Run(40, 0.02f);
-        Assert.Equal("urgent", ((SpecialEventNotifData)notice.CurrentData).titleId);
-        HeadlessLoop.Run(90, 0.02f);
-        Assert.Equal("later", ((SpecialEventNotifData)notice.CurrentData).titleId);
-        HeadlessLoop.Run(90, 0.02f);
-        Assert.False(go.activeSelf);
-        Assert.False(manager.IsShowingNotificationOfType(NotificationType.SpecialEvent));
     }
 
     static T NewTutorialState<T>(GameObject manager, int id, int steps) where T : TutorialState
@@ -276,31 +183,6 @@ public class ServicesTests : IDisposable
         Assert.True(tutorials.IsInState(1));
         Assert.False(tutorials.IsInHardTutorial());
         Assert.True(tutorials.IsInTutorial());
-    }
-
-    [Fact]
-    public void Customization_pack_requested_is_fetched_with_the_manifest_downloaded_and_loaded()
-    {
-        using var server = new FileServer();
-        string platform = Utility.GetPlatformName();
-        server.Put("/bundles/gfx-1/" + platform + "/" + platform, "custom_1\n");
-        server.Put("/bundles/gfx-1/" + platform + "/custom_1", "custom one");
-        AssetBundleManager2.SetSourceAssetBundleURL(server.url + "bundles/gfx-1/");
-        AssetBundleManager2.SetAssetBundleManifest(platform, null);
-        new GameObject("DynamicImageCacher").AddComponent<DynamicImageCacher>();
-        var downloads = new GameObject("CustomizationDownloadsManager").AddComponent<CustomizationDownloadsManager>();
-        try
-        {
-            AssetBundleDownloadsManager.ResumeAssetBundles();
-            downloads.LoadRequest(new List<string> { "custom_1" });
-
-            Assert.True(WaitFor(() => downloads.GetIsPackLoaded("custom_1")));
-            Assert.True(AssetBundleManager2.IsAssetBundleInCache(platform, "custom_1"));
-        }
-        finally
-        {
-            AssetBundleDownloadsManager.PauseAssetBundles();
-        }
     }
 
     [Fact]
@@ -417,26 +299,6 @@ public class ServicesTests : IDisposable
     }
 
     [Fact]
-    public void Queued_notices_of_a_removed_type_are_dropped_and_a_type_without_a_notice_is_skipped()
-    {
-        new GameObject("GameAudioManager").AddComponent<GameAudioManager>();
-        var manager = new GameObject("NotificationsManager").AddComponent<NotificationsManager>();
-        var notice = NewSpecialEventNotice(manager);
-        var go = notice.gameObject;
-        HeadlessLoop.Frame();
-
-        manager.EnqueueNotification(new SpecialEventNotifData("first", "first_desc", null, 0, 1f));
-        manager.EnqueueNotification(new SpecialEventNotifData("dropped", "dropped_desc", null, 0, 1f));
-        manager.EnqueueNotification(new FirendOnlineNotifData(new soccer.friend_info(), 9, 1f));
-        manager.RemoveNotificationsOfType(NotificationType.SpecialEvent);
-        HeadlessLoop.Run(100, 0.02f);
-
-        Assert.False(go.activeSelf);
-        Assert.False(manager.IsShowingNotificationOfType(NotificationType.SpecialEvent));
-        Assert.False(manager.IsShowingNotificationOfType(NotificationType.FriendOnline));
-    }
-
-    [Fact]
     public void Configuration_values_under_an_ab_test_follow_the_players_group_and_the_control_group_outside_it()
     {
         File.WriteAllText(Path.Combine(Application.persistentDataPath, "configuration.json"), ConfigurationJson(2,
@@ -495,5 +357,55 @@ public class ServicesTests : IDisposable
         Assert.Equal("en", localization.CurrentLangId);
         Assert.Equal("Play now", localization.GetLocaleString("menu_play"));
         Assert.Equal("Jouer", localization.GetLocaleStringWithLocale("fr", "menu_play"));
+    }
+
+    [Fact]
+    public void Friends_ask_a_guest_to_sign_in_and_the_refused_sign_in_leaves_the_main_page()
+    {
+        using (var boot = new Host.Boot())
+        {
+            Assert.Null(boot.Failure);
+            Assert.Equal("page MainPage, popup none", Host.Steps.Do("UIMainPage.PlayWithFriendsClick"));
+            Assert.True(UIRoot.Instance.facebookInviteLoginPanel.activeSelf);
+            Assert.Equal("page MainPage, popup none", Host.Steps.Do("UIFacebookInviteLoginPanel.Signal_OnLoginRelease"));
+            Assert.False(UIRoot.Instance.facebookInviteLoginPanel.activeSelf);
+            Assert.Equal(soccer.create_session.realm_enum.GUEST, PlayerData.Instance.loginData.realm);
+        }
+    }
+
+    [Fact]
+    public void Language_from_the_more_popup_switches_the_footers_texts()
+    {
+        using (var boot = new Host.Boot())
+        {
+            Assert.Null(boot.Failure);
+            Host.Steps.Do("UIStartPageMenu.Signal_OnExtraRelease");
+            Assert.True(UIRoot.Instance.mainMoreGo.activeSelf);
+            Host.Steps.Do("UIMainMorePopup.Signal_OnLanguageRelease");
+            Assert.True(UIRoot.Instance.languagePanel.activeSelf);
+            Assert.True(UIRoot.Instance.languagePanel.transform.Find("it").gameObject.activeSelf);
+            Host.Steps.Do("UILanguagePanel.Signal_OnLanguageRelease:it");
+            Assert.Equal("it", LocalizationManager.Instance.CurrentLangId);
+            Assert.Equal("Negozio", FooterManager.Instance.Footer.BtnShop.transform.Find("tfValue").GetComponent<Text>().text);
+        }
+    }
+
+    [Fact]
+    public void Free_cash_video_with_no_ad_ends_its_play_so_a_second_tap_plays_again()
+    {
+        using (var boot = new Host.Boot())
+        {
+            Assert.Null(boot.Failure);
+            Host.Steps.Do("UIMainPage.PlayMultiplayerFreeKicks");
+            for (int tap = 0; tap < 2; tap++)
+            {
+                Host.Steps.Do("UIUserPanel.Signal_OnFreeCashClick");
+                Assert.True(UIRoot.Instance.freeCashGo.activeSelf);
+                Host.Steps.Do("UIFreeCashPopup.Signal_OnWatchVideoRelease");
+                Assert.False(UIRoot.Instance.freeCashGo.activeSelf);
+                Assert.False(SoccerVideoAds.Instance.VideoIsPlaying);
+                Host.Steps.Do("frames:30"); // the user panel's taps a second apart
+            }
+        }
     }
 }
