@@ -30,6 +30,7 @@ public class UILeaderboardPopup : MonoBehaviour
 	// The server's answer (ServerConnection sends it to the front popup): one item per entry, the player's own marked.
 	public void OnLeaderboardReceived(List<soccer.leaderboard_entry> entries)
 	{
+		Debug.Log("Leaderboard: " + entries.Count + " entries");
 		foreach (UILeaderboardItem old in itemsContainer.GetComponentsInChildren<UILeaderboardItem>(true))
 			Destroy(old.gameObject);
 		foreach (soccer.leaderboard_entry entry in entries)

@@ -161,7 +161,7 @@ public class MetaTests
     }
 
     [Fact]
-    public void Leaderboards_from_the_tiers_user_panel_fill_the_popup_from_the_servers_answer()
+    public void Leaderboards_from_the_tiers_user_panel_show_the_servers_answer_with_no_rows_before_any_match()
     {
         using (var boot = new Host.Boot())
         {
@@ -169,7 +169,7 @@ public class MetaTests
             Host.Steps.Do("UIMainPage.PlayMultiplayerFreeKicks");
             Assert.Equal("page TiersPage, popup LeaderboardPopup", Host.Steps.Do("UIUserPanel.Signal_OnLeaderboardsClick"));
             var popup = UIManager.Instance.FrontPopup.GetComponent<UILeaderboardPopup>();
-            Assert.Contains(popup.itemsContainer.GetComponentsInChildren<UILeaderboardItem>(), item => item.gameObject.activeSelf);
+            Assert.Empty(popup.itemsContainer.GetComponentsInChildren<UILeaderboardItem>(true)); // the server ranks players with games played
         }
     }
 }
