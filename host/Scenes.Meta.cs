@@ -9,6 +9,9 @@ namespace Host
     {
         static partial void MetaParts(Transform uiManager, UIRoot uiRoot, GameObject managers)
         {
+            // The UI root is a RectTransform (the achievements popup reads its scale).
+            uiManager = uiRoot.gameObject.AddComponent<RectTransform>();
+
             // The main page's start menu (its "extra" button opens the more popup), switched off by its Awake until shown.
             var menu = Inactive("StartPageMenu", uiRoot.MainPage.transform);
             var menuAnim = menu.AddComponent<Animation>();
@@ -33,12 +36,18 @@ namespace Host
             Scroller(achievements.ScrollSection.transform);
             achievements.ScrollSection.SetActive(true);
             achievements.AchiItemPrefab = Prefab<UIAchievementItem>("AchiItem");
-            uiRoot.gameObject.AddComponent<RectTransform>();
 
             // The leaderboard popup's item prefab.
             var leaderboard = uiManager.Find("LeaderboardPopup").GetComponent<UILeaderboardPopup>();
             leaderboard.itemPrefab = Prefab<UILeaderboardItem>("LeaderboardItem");
             leaderboard.itemsContainer.gameObject.SetActive(true);
+
+            // The notices over the pages, one per notice type (a friend online and a challenge sent have none), each hidden until shown.
+            var notices = new GameObject[System.Enum.GetValues(typeof(SoccerNotification.NotificationType)).Length];
+            notices[(int)SoccerNotification.NotificationType.Achievement] = Notice<UIAchievementNotice>(uiManager).gameObject;
+            notices[(int)SoccerNotification.NotificationType.FriendChallange] = Notice<UIFriendChallengeNotice>(uiManager).gameObject;
+            notices[(int)SoccerNotification.NotificationType.SpecialEvent] = Notice<UISpecialEventNotice>(uiManager).gameObject;
+            managers.GetComponent<SoccerNotification.NotificationsManager>().notificationPrefabs = notices;
 
             // The profile: its currency bar, its header and content wired deeper (their scrollers and labels).
             uiRoot.UserProfilePanel.currencyBarPrefab = Prefab<UICurrencyBar>("ProfileCurrencyBar");
@@ -51,6 +60,16 @@ namespace Host
             header.zoomedImageContent.gameObject.AddComponent<CanvasGroup>();
             header.gameObject.SetActive(true);
             uiRoot.UserProfilePanel.userDataContent.gameObject.SetActive(true);
+        }
+
+        static T Notice<T>(Transform uiManager) where T : Component
+        {
+            var notice = Child<T>(uiManager, typeof(T).Name);
+            foreach (FieldInfo field in typeof(T).GetFields())
+                if (field.FieldType == typeof(Animation))
+                    foreach (string clip in new[] { "NotificationEnter@", "NotificationExit@" })
+                        ((Animation)field.GetValue(notice)).AddClip(new AnimationClip { name = clip, length = 0.5f }, clip);
+            return notice;
         }
 
         // A scroll section's "scroller" (its content under it) and "scrollBar", as the scroller popups find them.

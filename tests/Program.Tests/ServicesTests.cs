@@ -408,4 +408,25 @@ public class ServicesTests : IDisposable
             }
         }
     }
+
+    [Fact]
+    public void Notices_of_an_achievement_and_an_event_show_over_the_main_page_each_until_its_timeout()
+    {
+        using (var boot = new Host.Boot())
+        {
+            Assert.Null(boot.Failure);
+            // a match's end counts for the served achievement (as ServerConnectionNew reports it): its level is done
+            AchievementsManager.Instance.AchievementEvent<match_end>(new Dictionary<string, object>());
+            NotificationsManager.Instance.EnqueueNotification(new SpecialEventNotifData("event_title", "event_desc", null, 0, -1));
+            var achievement = (UIAchievementNotice)UnityEngine.Object.FindObjectsOfType(typeof(UIAchievementNotice), true)[0];
+            var special = (UISpecialEventNotice)UnityEngine.Object.FindObjectsOfType(typeof(UISpecialEventNotice), true)[0];
+            Assert.True(achievement.gameObject.activeSelf);
+            Assert.False(special.gameObject.activeSelf);
+            Host.Steps.Do("frames:300");
+            Assert.False(achievement.gameObject.activeSelf);
+            Assert.True(special.gameObject.activeSelf);
+            Host.Steps.Do("frames:400");
+            Assert.False(special.gameObject.activeSelf);
+        }
+    }
 }
