@@ -1,4 +1,5 @@
 // The main scene's parts for friends, achievements, leaderboards, events, promotions, language, profile, video ads and notices.
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -30,12 +31,30 @@ namespace Host
                 languages.languageButtons[i] = button.AddComponent<Button>();
             }
 
-            // The achievements popup: its scroller and scroll bar, its item prefab.
+            // The achievements popup: its scroller (which tells the popup the item it scrolled to) and scroll bar, its item prefab.
             var achievements = uiManager.Find("AchievementsPanel").GetComponent<UIAchievementsMenu>();
             typeof(UIRoot).GetField("AchievementsPanel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(uiRoot, achievements);
-            Scroller(achievements.ScrollSection.transform);
+            Scroller(achievements.ScrollSection.transform).onActualItemIdxChanged.AddTarget(achievements.gameObject, "Signal_OnActualItemChanged");
             achievements.ScrollSection.SetActive(true);
             achievements.AchiItemPrefab = Prefab<UIAchievementItem>("AchiItem");
+            var item = achievements.AchiItemPrefab.GetComponent<UIAchievementItem>();
+            var levelIcons = achievements.AchiItemPrefab.GetComponentInChildren<UIIconGroup>(true);
+            var levelIcon = Inactive("level", levelIcons.transform);
+            levelIcon.AddComponent<Animation>();
+            levelIcons.iconSets.Add(new UIIconGroup.IconSet { icons = new List<Image> { levelIcon.AddComponent<Image>() } });
+            var cups = (List<UIAchievementItem.IconColorSet>)Private(item, "cupIconColorSets");
+            for (int i = 0; i < 3; i++) cups.Add(new UIAchievementItem.IconColorSet { icon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero), color = Color.white });
+            var statusBar = (Component)Private(item, "StatusBar");
+            foreach (string part in new[] { "barBg", "bar" }) Inactive(part, statusBar.transform).AddComponent<Image>();
+            ((Component)Private(item, "RewardIcon")).transform.parent.gameObject.AddComponent<LayoutElement>();
+            ((Animation)Private(item, "cupAnimation")).AddClip(new AnimationClip { name = "UIAchievementItem@CupAnim", length = 1f }, "UIAchievementItem@CupAnim");
+
+            // The coins and cash that fly to the currency bar when a prize is collected.
+            var coins = new GameObject("CoinsFeedback", typeof(RectTransform));
+            coins.transform.SetParent(uiManager, false);
+            var coinsFeedback = Wire(coins.AddComponent<UICoinsFeedback>(), 1);
+            foreach (string field in new[] { "CoinPrefab", "CashPrefab" })
+                typeof(UICoinsFeedback).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(coinsFeedback, Prefab<UICoin>(field));
 
             // The leaderboard popup's item prefab.
             var leaderboard = uiManager.Find("LeaderboardPopup").GetComponent<UILeaderboardPopup>();
@@ -60,6 +79,11 @@ namespace Host
             header.zoomedImageContent.gameObject.AddComponent<CanvasGroup>();
             header.gameObject.SetActive(true);
             uiRoot.UserProfilePanel.userDataContent.gameObject.SetActive(true);
+        }
+
+        static object Private(object component, string field)
+        {
+            return component.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(component);
         }
 
         static T Notice<T>(Transform uiManager) where T : Component

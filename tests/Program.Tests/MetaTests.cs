@@ -157,6 +157,13 @@ public class MetaTests
             Assert.Equal("page TiersPage, popup AchievementsPanel", Host.Steps.Do("UIUserProfilePanel.Signal_OnAchiRelease"));
             Assert.Equal(1, AchievementsManager.Instance.GetTotalAchievementsCount(false));
             Assert.NotEmpty(UIManager.Instance.FrontPopup.GetComponentsInChildren<UIAchievementItem>(true));
+
+            // a match's end counts for it (as ServerConnectionNew reports it): its level is done, and the collect pays
+            AchievementsManager.Instance.AchievementEvent<match_end>(new Dictionary<string, object>());
+            Assert.Equal(1, AchievementsManager.Instance.GetCollectableAchievementsCount(false));
+            ulong cash = PlayerData.Instance.userData.softCurrency;
+            Host.Steps.Do("UIAchievementItem.Signal_OnCollectRelease");
+            Assert.Equal(cash + 100, PlayerData.Instance.userData.softCurrency);
         }
     }
 
