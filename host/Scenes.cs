@@ -121,7 +121,8 @@ namespace Host
 
             var canvas = Inactive("UI");
             Inactive("UIParticleCamera", canvas.transform).AddComponent<Camera>();
-            var root = Inactive("UIRoot", canvas.transform);
+            var root = new GameObject("UIRoot", typeof(RectTransform)); // the achievements popup reads its scale
+            root.transform.SetParent(canvas.transform, false);
             root.AddComponent<UIManager>();
             Inactive("UI3DCamera", root.transform).AddComponent<Camera>();
             Inactive("AlphaBG", Inactive("RatioAdapter", root.transform).transform);
@@ -148,10 +149,6 @@ namespace Host
             Inactive("icon", userPanelUI.GiftButton.transform).AddComponent<CanvasRenderer>();
             Pages(root.transform, uiRoot);
             Footer(root.transform);
-            var coins = Child<UICoinsFeedback>(root.transform, "CoinsFeedback");
-            foreach (string prefab in new[] { "CoinPrefab", "CashPrefab" })
-                typeof(UICoinsFeedback).GetField(prefab, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(coins, Child<UICoin>(coins.transform, prefab).gameObject);
-            coins.gameObject.SetActive(true);
             MatchParts(root.transform, uiRoot, managers);
             ShopParts(root.transform, uiRoot, managers);
             MetaParts(root.transform, uiRoot, managers);

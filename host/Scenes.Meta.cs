@@ -1,0 +1,112 @@
+// The main scene's parts for friends, achievements, leaderboards, events, promotions, language, profile, video ads and notices.
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        static partial void MetaParts(Transform uiManager, UIRoot uiRoot, GameObject managers)
+        {
+            // The main page's start menu (its "extra" button opens the more popup), switched off by its Awake until shown.
+            var menu = Inactive("StartPageMenu", uiRoot.MainPage.transform);
+            var menuAnim = menu.AddComponent<Animation>();
+            foreach (string clip in new[] { "gamemode_enter", "gamemode_exit" })
+                menuAnim.AddClip(new AnimationClip { name = clip, length = 0.5f }, clip);
+            Wire(menu.AddComponent<UIStartPageMenu>(), 1);
+
+            // The language panel's buttons, each named by the language it picks.
+            var languages = uiRoot.languagePanel.GetComponent<UILanguagePanel>();
+            languages.languageButtons = new Button[3];
+            string[] ids = { "en", "it", "es" };
+            for (int i = 0; i < ids.Length; i++)
+            {
+                var button = Inactive(ids[i], uiRoot.languagePanel.transform);
+                button.AddComponent<Image>();
+                languages.languageButtons[i] = button.AddComponent<Button>();
+            }
+
+            // The achievements popup: its scroller (which tells the popup the item it scrolled to) and scroll bar, its item prefab.
+            var achievements = uiManager.Find("AchievementsPanel").GetComponent<UIAchievementsMenu>();
+            typeof(UIRoot).GetField("AchievementsPanel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(uiRoot, achievements);
+            Scroller(achievements.ScrollSection.transform).onActualItemIdxChanged.AddTarget(achievements.gameObject, "Signal_OnActualItemChanged");
+            achievements.ScrollSection.SetActive(true);
+            achievements.AchiItemPrefab = Prefab<UIAchievementItem>("AchiItem");
+            var item = achievements.AchiItemPrefab.GetComponent<UIAchievementItem>();
+            var levelIcons = achievements.AchiItemPrefab.GetComponentInChildren<UIIconGroup>(true);
+            var levelIcon = Inactive("level", levelIcons.transform);
+            levelIcon.AddComponent<Animation>();
+            levelIcons.iconSets.Add(new UIIconGroup.IconSet { icons = new List<Image> { levelIcon.AddComponent<Image>() } });
+            var cups = (List<UIAchievementItem.IconColorSet>)Private(item, "cupIconColorSets");
+            for (int i = 0; i < 3; i++) cups.Add(new UIAchievementItem.IconColorSet { icon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero), color = Color.white });
+            var statusBar = (Component)Private(item, "StatusBar");
+            foreach (string part in new[] { "barBg", "bar" }) Inactive(part, statusBar.transform).AddComponent<Image>();
+            ((Component)Private(item, "RewardIcon")).transform.parent.gameObject.AddComponent<LayoutElement>();
+            ((Animation)Private(item, "cupAnimation")).AddClip(new AnimationClip { name = "UIAchievementItem@CupAnim", length = 1f }, "UIAchievementItem@CupAnim");
+
+            // The coins and cash that fly to the currency bar when a prize is collected.
+            var coins = new GameObject("CoinsFeedback", typeof(RectTransform));
+            coins.transform.SetParent(uiManager, false);
+            var coinsFeedback = Wire(coins.AddComponent<UICoinsFeedback>(), 1);
+            foreach (string field in new[] { "CoinPrefab", "CashPrefab" })
+                typeof(UICoinsFeedback).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(coinsFeedback, Prefab<UICoin>(field));
+
+            // The leaderboard popup's item prefab.
+            var leaderboard = uiManager.Find("LeaderboardPopup").GetComponent<UILeaderboardPopup>();
+            leaderboard.itemPrefab = Prefab<UILeaderboardItem>("LeaderboardItem");
+            leaderboard.itemsContainer.gameObject.SetActive(true);
+
+            // The notices over the pages, one per notice type (a friend online and a challenge sent have none), each hidden until shown.
+            var notices = new GameObject[System.Enum.GetValues(typeof(SoccerNotification.NotificationType)).Length];
+            notices[(int)SoccerNotification.NotificationType.Achievement] = Notice<UIAchievementNotice>(uiManager).gameObject;
+            notices[(int)SoccerNotification.NotificationType.FriendChallange] = Notice<UIFriendChallengeNotice>(uiManager).gameObject;
+            notices[(int)SoccerNotification.NotificationType.SpecialEvent] = Notice<UISpecialEventNotice>(uiManager).gameObject;
+            managers.GetComponent<SoccerNotification.NotificationsManager>().notificationPrefabs = notices;
+
+            // The profile: its currency bar, its header and content wired deeper (their scrollers and labels).
+            uiRoot.UserProfilePanel.currencyBarPrefab = Prefab<UICurrencyBar>("ProfileCurrencyBar");
+            Wire(uiRoot.UserProfilePanel.userDataHeader, 2);
+            Wire(uiRoot.UserProfilePanel.userDataContent, 2);
+            var header = uiRoot.UserProfilePanel.userDataHeader;
+            foreach (Component part in new Component[] { header.cupsCountText, header.rightShadow.transform })
+                part.gameObject.AddComponent<RectTransform>();
+            header.scrollerRoot.AddComponent<UISliderComponent>();
+            header.zoomedImageContent.gameObject.AddComponent<CanvasGroup>();
+            header.gameObject.SetActive(true);
+            uiRoot.UserProfilePanel.userDataContent.gameObject.SetActive(true);
+        }
+
+        static object Private(object component, string field)
+        {
+            return component.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(component);
+        }
+
+        static T Notice<T>(Transform uiManager) where T : Component
+        {
+            var notice = Child<T>(uiManager, typeof(T).Name);
+            foreach (FieldInfo field in typeof(T).GetFields())
+                if (field.FieldType == typeof(Animation))
+                    foreach (string clip in new[] { "NotificationEnter@", "NotificationExit@" })
+                        ((Animation)field.GetValue(notice)).AddClip(new AnimationClip { name = clip, length = 0.5f }, clip);
+            return notice;
+        }
+
+        // A scroll section's "scroller" (its content under it) and "scrollBar", as the scroller popups find them.
+        static ScrollerController Scroller(Transform section)
+        {
+            var go = new GameObject("scroller", typeof(RectTransform));
+            go.transform.SetParent(section, false);
+            ((RectTransform)go.transform).sizeDelta = new Vector2(600f, 1000f);
+            go.AddComponent<ScrollRect>();
+            var scroller = go.AddComponent<ScrollerController>();
+            scroller.horizontal = false;
+            scroller.itemSize = 200f;
+            scroller.scrollerContent = new GameObject("scrollerContent", typeof(RectTransform));
+            scroller.scrollerContent.transform.SetParent(go.transform, false);
+            Inactive("scrollBar", section).AddComponent<Image>().gameObject.AddComponent<Scrollbar>();
+            return scroller;
+        }
+    }
+}
