@@ -156,6 +156,7 @@ namespace Host
             uiRoot.MainPage.timedBagsBar.slots = new UITimedBagItem[0];
             uiRoot.MainPage.specialEventBadge = Child<UISpecialEventBadge>(uiRoot.MainPage.transform, "SpecialEventBadge");
             uiRoot.TiersPage.currencyBarPrefab = currencyBar;
+            uiRoot.Career3DPage.currencyBarPrefab = currencyBar;
             uiRoot.TiersPage.userPanelPrefab = userPanel;
             Wire(uiRoot, 1);
 

@@ -1,0 +1,74 @@
+// The career's parts of the main scene: the fader and the loader, the 3D career map (its camera, stadiums, stages and player
+// label), and the tutorials' states with the texts and items they read.
+using System.Collections.Generic;
+using Soccer.Lighting;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        static partial void CareerParts(Transform uiManager, UIRoot uiRoot, GameObject managers)
+        {
+            Add<UIFader>(managers);
+            Wire(Inactive("UILoader", managers.transform).AddComponent<UILoader>(), 1); // it switches its own object off until a loading starts
+            Career3D(managers);
+
+            // The career's health bar: a dot for each of the lives the server gives at most.
+            uiRoot.careerHealthUI = Child<CareerHealthBarHandler>(uiManager, "CareerHealthBar");
+            uiRoot.careerHealthUI.gameObject.SetActive(true);
+            for (int i = 1; i <= 5; i++)
+            {
+                var dot = Inactive("Dot" + i, uiRoot.careerHealthUI.healthBarRoot.transform);
+                dot.AddComponent<Animator>();
+                dot.AddComponent<HealthBarDotHandler>();
+                var fill = Inactive("Fill", dot.transform);
+                fill.AddComponent<Image>();
+                fill.AddComponent<ImageFillerAnimatorScript>();
+            }
+        }
+
+        // Career3DManager with the drag handler, the camera following it, the stadiums (one per chapter, its stage placeholders)
+        // and the stages (one per stage, its medals, padlock and player label placeholder).
+        static void Career3D(GameObject managers)
+        {
+            var root = Inactive("Career3D", managers.transform);
+            var camera = Inactive("Career3DCamera", root.transform);
+            camera.AddComponent<Camera>();
+            camera.SetActive(false);
+
+            var stadium = Prefab<CareerStagesConfigPosExtrapolator>("CareerStadium");
+            var buttons = stadium.GetComponent<CareerStagesConfigPosExtrapolator>().buttonRootTr;
+            for (int i = 0; i < 10; i++) Inactive("Button" + i, buttons).transform.localPosition = new Vector3(i * 10f, 0f, 0f);
+
+            var stage = new GameObject("CareerStage", typeof(MeshRenderer));
+            stage.SetActive(false);
+            Object.DontDestroyOnLoad(stage);
+            var states = stage.AddComponent<StateMaterialChanger>();
+            states.allStateMaterials = new List<StateMaterialChanger.StateMaterial>();
+            foreach (var state in new[] { "Off", "On" })
+                states.allStateMaterials.Add(new StateMaterialChanger.StateMaterial { stateName = state, stateMaterial = new Material((Shader)null) });
+            ((Click3DController)Wire(stage.AddComponent<Click3DController>(), 0)).Caller = stage;
+            var stageInstance = stage.AddComponent<Career3DStageInstance>();
+            stageInstance.stateChanger = states;
+            Wire(stageInstance, 1);
+
+            var manager = root.AddComponent<Career3DManager>();
+            manager.quantizedDragMovementHandler = Add<QuantizedDragMovementHandler>(root);
+            manager.career3DCamera = camera.AddComponent<QuantizedDragMovementFollower>();
+            manager.career3DStadiumHandler = Add<Career3DStadiumHandler>(Inactive("Stadiums", root.transform));
+            manager.career3DStadiumHandler.stadiumPrefab = stadium.GetComponent<CareerStagesConfigPosExtrapolator>();
+            manager.career3DStageHandler = Add<Career3DStageHandler>(Inactive("Stages", root.transform));
+            var instantiator = Add<Career3DStageInstantiator>(Inactive("StageInstances", root.transform));
+            instantiator.stagePrefab = stageInstance;
+            instantiator.careerCamera = camera;
+            manager.career3DStageHandler.instantiator = instantiator;
+            var label = Inactive("PlayerLabelCanvas", root.transform);
+            manager.playerLabelCanvas = label.AddComponent<Canvas>();
+            label.AddComponent<CanvasGroup>();
+            manager.uiPlayerLabel = Add<UIPlayerLabel>(label);
+            Wire(manager, 0);
+        }
+    }
+}
