@@ -14,6 +14,15 @@ namespace Host
             Add<UIFader>(managers);
             Wire(Inactive("UILoader", managers.transform).AddComponent<UILoader>(), 1); // it switches its own object off until a loading starts
             Career3D(managers);
+            uiRoot.careerTierPanel.GetComponent<UICareerTierPanel>().tierItem.btnsEnabled = true; // no scroller picks it: its buttons are on
+            var career = uiRoot.Career3DPage;
+            career.friendsAboveUi = new UICareerFriend[3];
+            career.friendsBellowUi = new UICareerFriend[3];
+            for (int i = 0; i < 3; i++)
+            {
+                career.friendsAboveUi[i] = Child<UICareerFriend>(career.transform, "FriendAbove" + i);
+                career.friendsBellowUi[i] = Child<UICareerFriend>(career.transform, "FriendBelow" + i);
+            }
 
             // The career's health bar: a dot for each of the lives the server gives at most.
             uiRoot.careerHealthUI = Child<CareerHealthBarHandler>(uiManager, "CareerHealthBar");

@@ -50,6 +50,7 @@ namespace Host
             Add<DownloadsManager>(managers);
             Add<CustomizationDownloadsManager>(managers);
             Add<SpecialEventsDownloadsManager>(managers);
+            Add<TiersAndStadiumsDownloadsManager>(managers);
             Add<DynamicImageCacher>(managers);
             Add<SoccerFacebook>(managers);
             Add<ResourcesUnloaderManager>(managers);
@@ -104,7 +105,6 @@ namespace Host
             Add<DevicePerformanceEvaluator>(managers);
             Add<StageGraphicManager>(managers);
             Add<StadiumPersonalization>(managers);
-            Add<TiersAndStadiumsDownloadsManager>(managers);
             Add<CustomViewManager>(managers);
             Add<WclManager>(managers);
             Add<SoccerPromotions>(managers);
