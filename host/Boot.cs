@@ -25,9 +25,10 @@ namespace Host
         }
 
         // Boots the game against a server stand-in started here, or against the one already running on 127.0.0.1:serverPort.
-        public Boot(int? serverPort = null)
+        // tutorial: the server stand-in started here starts a new guest at the tutorial's first state.
+        public Boot(int? serverPort = null, bool tutorial = false)
         {
-            server = serverPort.HasValue ? new GameServerProcess(serverPort.Value) : new GameServerProcess(RepoRoot());
+            server = serverPort.HasValue ? new GameServerProcess(serverPort.Value) : new GameServerProcess(RepoRoot(), tutorial);
             Failure = Start();
         }
 
@@ -61,7 +62,8 @@ namespace Host
                     () => ServerConnection.Instance.currentServerData.url + ":" + ServerConnection.Instance.currentServerData.server_port),
                 ("guest login: user data received", () => PlayerData.Instance != null && !string.IsNullOrEmpty(PlayerData.Instance.userData.id),
                     () => "user id " + PlayerData.Instance.userData.id + ", realm " + PlayerData.Instance.loginData.realm),
-                ("main page shown", () => UIManager.Instance != null && UIManager.Instance.ActivePageName == UIPreloader.DEFAULT_PAGE,
+                ("main page shown", () => UIManager.Instance != null && (UIManager.Instance.ActivePageName == UIPreloader.DEFAULT_PAGE
+                    || UIManager.Instance.ActivePageName == "TutorialInGamePage" && Manager<TutorialManager>.Get().IsInTutorial()), // or the tutorial's first page
                     () => UIManager.Instance.ActivePageName),
             };
             int next = 0;

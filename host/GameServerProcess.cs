@@ -29,7 +29,7 @@ namespace Host
             HttpPort = port + 1;
         }
 
-        public GameServerProcess(string repoRoot)
+        public GameServerProcess(string repoRoot, bool tutorial = false)
         {
             Port = FreePort();
             HttpPort = FreePort();
@@ -39,6 +39,7 @@ namespace Host
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
             foreach (string arg in new[] { dll, Port.ToString(), HttpPort.ToString(), Path.Combine(repoRoot, "stubs", "GameServer", "content") })
                 start.ArgumentList.Add(arg);
+            if (tutorial) start.ArgumentList.Add("--tutorial");
             process = Process.Start(start);
             string thumbprint = null;
             using (var ready = new ManualResetEventSlim())

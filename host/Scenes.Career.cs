@@ -14,6 +14,7 @@ namespace Host
             Add<UIFader>(managers);
             Wire(Inactive("UILoader", managers.transform).AddComponent<UILoader>(), 1); // it switches its own object off until a loading starts
             Career3D(managers);
+            Tutorials(managers);
             uiRoot.careerTierPanel.GetComponent<UICareerTierPanel>().tierItem.btnsEnabled = true; // no scroller picks it: its buttons are on
             var career = uiRoot.Career3DPage;
             career.friendsAboveUi = new UICareerFriend[3];
@@ -35,6 +36,29 @@ namespace Host
                 var fill = Inactive("Fill", dot.transform);
                 fill.AddComponent<Image>();
                 fill.AddComponent<ImageFillerAnimatorScript>();
+            }
+        }
+
+        // The tutorial's states under the TutorialManager, in their order (the id a state goes on to is its own plus one;
+        // FreeKicksUnlocked goes on to FreeKicksMain, 8, as the timed bags tutorials do before the free kicks match), its texts panel.
+        static void Tutorials(GameObject managers)
+        {
+            var tutorials = managers.GetComponent<TutorialManager>();
+            tutorials.hardTutorialsIds = new List<int>();
+            tutorials.uiTexts = Child<TutorialUITexts>(managers.transform, "TutorialTexts");
+            tutorials.uiTexts.gameObject.SetActive(true);
+            tutorials.tutorialUIItems.AddComponent<CanvasGroup>();
+            var states = Inactive("TutorialStates", managers.transform).transform;
+            int id = 5;
+            foreach (var (type, steps) in new (System.Type, int)[] { (typeof(ShootingRaceTutorial), 0), (typeof(MatchWithBotShootingRace), 0),
+                (typeof(FreeKicksUnlocked), 10), (typeof(FreeKicksTutorialMain), 0), (typeof(GoalkeepingTutorial), 0), (typeof(MatchWithBotFreeKicks), 0),
+                (typeof(BeforeTimedBagsTutorial), 0), (typeof(TimedBagsTutorial), 3), (typeof(OpenTimedBagsTutorial), 1) })
+            {
+                var state = (TutorialState)Child(states, type.Name, type, 1);
+                state.id = id++;
+                state.steps = steps;
+                state.saveStateOnServer = true;
+                state.autoStepWhenEntered = type == typeof(ShootingRaceTutorial) || type == typeof(FreeKicksUnlocked) || type == typeof(TimedBagsTutorial);
             }
         }
 

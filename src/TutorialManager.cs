@@ -758,7 +758,7 @@ public class TutorialManager : Manager<TutorialManager>, IConnectionStateListene
         }
     }
 
-    public enum FreeKicksState { FreeKicksMain }
+    public enum FreeKicksState { FreeKicksMain = 8 } // the state the timed bags tutorials go back to before the free kicks match (GoToState(8))
 
     // The ids of named tutorial states: Camp is the first of the hard tutorial's states.
     public static TutorialStateIds TutorialState { get { return new TutorialStateIds(); } }

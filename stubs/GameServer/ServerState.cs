@@ -30,6 +30,7 @@ namespace GameServer
         public DateTimeOffset NextFreeSpin;
         public DateTime DailyBonusCollected;
         public TimedBagSlot[] TimedBags = new TimedBagSlot[4];
+        public tutorial_status Tutorial = new tutorial_status(); // the state shown last and the states done, as the client sent them
     }
 
     // A timed bag's status as the client reads it (its TimedBag.TimedBagState); the protocol names only CLOSED (0).
@@ -68,6 +69,9 @@ namespace GameServer
         private readonly int configVersion;
         private readonly Catalog catalog;
 
+        // The tutorial state a new guest starts at (0: none, the tutorial left out).
+        public int NewGuestTutorialState;
+
         public ServerState(int configVersion, Catalog catalog)
         {
             this.configVersion = configVersion;
@@ -102,6 +106,9 @@ namespace GameServer
                 {
                     case req.type_enum.CREATE_SESSION:
                         CreateSession(session, request.create_session_data);
+                        break;
+                    case req.type_enum.TUTORIAL_SHOWN:
+                        session.User.Tutorial = new tutorial_status { index = request.tutorial_shown_data.state_id, completed_states = request.tutorial_shown_data.completed_states };
                         break;
                     case req.type_enum.PING:
                         session.Send(new req { type = req.type_enum.PING_RESPONSE, pang_data = request.ping_data, rtt_data = request.ping_data != null ? request.ping_data.player_rtt : 0f });
@@ -222,6 +229,7 @@ namespace GameServer
             {
                 user = new User { Id = Guid.NewGuid().ToString(), Token = string.IsNullOrEmpty(token) ? Guid.NewGuid().ToString() : token };
                 user.DisplayName = "Guest" + (usersById.Count + 1);
+                user.Tutorial.index = NewGuestTutorialState;
                 if (data.locale != null && !string.IsNullOrEmpty(data.locale.region_code) && data.locale.region_code.Length >= 2)
                     user.CountryCode = data.locale.region_code.Substring(data.locale.region_code.Length - 2).ToUpperInvariant();
                 usersByToken[user.Token] = user;
@@ -239,7 +247,7 @@ namespace GameServer
                 server_timestamp = Now(),
                 latest_configuration = configVersion,
                 is_first_login_ever = user.FirstLogin,
-                tutorial_data = new tutorial_status(),
+                tutorial_data = user.Tutorial,
                 career_status = CareerStatus(user),
                 shop_card_data = new shop_cards(),
                 free_coins_bonus = new free_coins_bonus(),
