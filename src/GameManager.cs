@@ -326,6 +326,12 @@ public class GameManager : MonoBehaviour
 		GameplayManager.GameType gameType = GameplayManager.GameType.MiniGame;
 		GameplayManager.GameStartFlags flags = GameplayManager.GameStartFlags.SinglePlayer;
 
+		if (CurrentGameplay == GameplayTypes.MiniGame && isInCareerMode && CurrentCareerStageData != null)
+		{
+			// A career stage's minigame: the stage's rules (its type, lives, crossbar) played on the MiniGame tier.
+			tierData.miniGameType = CurrentCareerStageData.minigameData.minigameType;
+			tierData.miniGameData = CurrentCareerStageData.minigameData;
+		}
 		if (CurrentGameplay == GameplayTypes.Practice)
 		{
 			gameType = GameplayTypeForOffgame == GameplayTypes.TargetRace ? GameplayManager.GameType.Targets : GameplayManager.GameType.PenaltyKicks;

@@ -94,6 +94,13 @@ public class UIRewardPage : MonoBehaviour
 	public void ForceClose()
 	{
 		string pageName = GameManager.isInCareerMode ? "Career3DPage" : "MainPage";
+		if (GameManager.isInCareerMode)
+		{
+			// Back to the career: it shows what the stage just played won (Career3DManager.UpdateCareerUpdateData, read when the page shows FromReward).
+			CareerStageData playedStage = GameManager.Instance.CurrentCareerStageData;
+			Manager<Career3DManager>.Get().UpdateCareerUpdateData(playedStage, ServerConnection.Instance.CurrentEndGameStatus.GetGameWon(), playedStage.starsWon);
+			UICareer3DPage.FromReward = true;
+		}
 		GameManager.Instance.OnChangingToPage(pageName);
 		UIManager.Instance.GoToPage(pageName);
 	}

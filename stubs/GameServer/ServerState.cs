@@ -24,6 +24,7 @@ namespace GameServer
         public Dictionary<int, string> Equipped = new Dictionary<int, string>();
         public Dictionary<int, string> BackWriting = new Dictionary<int, string>();
         public Dictionary<int, int> CareerStars = new Dictionary<int, int>();
+        public int CareerLives = 5;
         public Dictionary<int, int> Owned = new Dictionary<int, int>();
         public Dictionary<int, int> Upgrades = new Dictionary<int, int>();
         public int DailySpins;
@@ -106,6 +107,9 @@ namespace GameServer
                 {
                     case req.type_enum.CREATE_SESSION:
                         CreateSession(session, request.create_session_data);
+                        break;
+                    case req.type_enum.CAREER_SP_ENDED:
+                        CareerStageEnded(session, request.career_sp_ended_data);
                         break;
                     case req.type_enum.TUTORIAL_SHOWN:
                         session.User.Tutorial = new tutorial_status { index = request.tutorial_shown_data.state_id, completed_states = request.tutorial_shown_data.completed_states };
@@ -286,7 +290,7 @@ namespace GameServer
 
         private static career_status_data CareerStatus(User user)
         {
-            career_status_data data = new career_status_data { lives = 5, max_lives = 5 };
+            career_status_data data = new career_status_data { lives = (uint)user.CareerLives, max_lives = 5 };
             foreach (KeyValuePair<int, int> stage in user.CareerStars.OrderBy(s => s.Key))
                 data.stages.Add(new career_stage { id = stage.Key, status = stage.Value });
             return data;
@@ -473,6 +477,17 @@ namespace GameServer
             SendWallet(session, user, won, 0);
             if (data.career_stage > -1)
                 session.Send(new req { type = req.type_enum.CAREER_STATUS_UPDATED, career_status_update_data = CareerStatus(user) });
+        }
+
+        // A single player career stage's end: the stars won kept at their best, a lost stage costs a life; the career's new status back.
+        private void CareerStageEnded(ClientSession session, career_sp_ended data)
+        {
+            User user = session.User;
+            if (data.player_win > 0)
+                user.CareerStars[data.stage_id] = Math.Max(user.CareerStars.TryGetValue(data.stage_id, out int stars) ? stars : 0, data.player_win);
+            else
+                user.CareerLives = Math.Max(0, user.CareerLives - 1);
+            session.Send(new req { type = req.type_enum.CAREER_STATUS_UPDATED, career_status_update_data = CareerStatus(user) });
         }
 
         private void ValidateTransaction(ClientSession session, validate_transaction data)
