@@ -13,6 +13,7 @@ namespace Host
         public const int FrameLimit = 600;
 
         readonly GameServerProcess server;
+        readonly bool ownsServer = true;
 
         // Why the boot failed, or null when it reached the main page.
         public string Failure { get; private set; }
@@ -29,6 +30,14 @@ namespace Host
         public Boot(int? serverPort = null, bool tutorial = false)
         {
             server = serverPort.HasValue ? new GameServerProcess(serverPort.Value) : new GameServerProcess(RepoRoot(), tutorial);
+            Failure = Start();
+        }
+
+        // Boots the game against a server stand-in the caller started and keeps running, so that a later boot meets the same guest.
+        public Boot(GameServerProcess server)
+        {
+            this.server = server;
+            ownsServer = false;
             Failure = Start();
         }
 
@@ -90,7 +99,7 @@ namespace Host
 
         public void Dispose()
         {
-            server.Dispose();
+            if (ownsServer) server.Dispose();
         }
     }
 }

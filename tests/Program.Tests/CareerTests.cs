@@ -1,0 +1,95 @@
+using Host;
+using UnityEngine;
+using Xunit;
+
+// Jobs 5, 6 and 8: the tutorials from a new guest's boot, the career's 3D map and its stages, the way back from a stage's reward.
+public class CareerTests
+{
+    public CareerTests()
+    {
+        HeadlessLoop.Reset();
+        if (PlayerData.Instance != null) PlayerData.Instance.userData.id = null; // as a new process starts: the boot waits for this login's user data
+    }
+
+    static void FramesUntil(System.Func<bool> done)
+    {
+        for (int frame = 0; frame < 600 && !done(); frame++) Boot.Frame();
+    }
+
+    [Fact]
+    public void Career_page_shows_the_served_stages_and_a_stage_opens_its_tier_panel()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            Assert.Equal("page Career3DPage, popup none", Steps.Do("UIMainPage.PlayCareerClick"));
+            Assert.True(GameManager.isInCareerMode);
+            Assert.Equal(1, CareerManager.Instance.GetCurrentStageId());
+            Assert.Equal(5, CareerManager.Instance.Health); // as the server's session state gives it
+
+            Steps.Do("Career3DStageInstance.Signal_OnSelected");
+            Assert.True(UIRoot.Instance.careerTierPanel.activeSelf);
+            Assert.False(UICareer3DPage.canTap);
+        }
+    }
+
+    // The way back from a won stage's reward page: the career shows the stars won and moves on to the next stage, and the
+    // server's answer to the stage's end keeps them.
+    [Fact]
+    public void A_won_stage_gives_its_stars_and_the_next_stage_on_the_way_back_from_the_reward()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            Steps.Do("UIMainPage.PlayCareerClick");
+            CareerStageData stage = CareerManager.Instance.GetStageData(1);
+            GameManager.Instance.CurrentCareerStageData = stage;
+            stage.starsWon = 2; // as ShowEndMinigame leaves it
+            ServerConnection.Instance.CurrentEndGameStatus.SetMatchWon(2, 0);
+            ServerConnection.Instance.SendCareerSPEnded(2, stage.ID);
+            UIManager.Instance.GoToPage("RewardPage");
+            Boot.Frame();
+
+            UIRoot.Instance.RewardPage.ForceClose();
+            Steps.Settle();
+            FramesUntil(() => UICareer3DPage.canTap);
+            Assert.Equal("page Career3DPage, popup none", Steps.Where());
+            Assert.Equal(2, stage.stars);
+            Assert.Equal(2, CareerManager.Instance.GetPlayerStars());
+            Assert.Equal(2, CareerManager.Instance.GetCurrentStageId());
+            Assert.Equal(5, CareerManager.Instance.Health);
+        }
+    }
+
+    [Fact]
+    public void A_new_guest_starts_the_tutorial_and_once_it_is_done_the_same_guest_starts_at_the_main_page()
+    {
+        using (var server = new GameServerProcess(Boot.RepoRoot(), tutorial: true))
+        {
+            using (var boot = new Boot(server))
+            {
+                Assert.Null(boot.Failure);
+                TutorialManager tutorials = Manager<TutorialManager>.Get();
+                FramesUntil(() => tutorials.IsInTutorial());
+                Assert.True(tutorials.IsInState(typeof(ShootingRaceTutorial)));
+                Assert.Equal(0, tutorials.GetTutorialStep()); // its first step: the tutorial's in-game page and stage
+
+                tutorials.EndTutorials(); // as the last state's exit does: the server keeps it from TUTORIAL_SHOWN
+                Assert.False(tutorials.IsInTutorial());
+                for (int i = 0; i < 20; i++) Boot.Frame();
+            }
+            HeadlessLoop.Reset();
+            PlayerData.Instance.userData.id = null;
+            AssetBundleDownloadsManager.ResumeAssetBundles(); // the tutorial paused them: a new start has them running
+            using (var again = new Boot(server))
+            {
+                Assert.Null(again.Failure);
+                TutorialManager tutorials = Manager<TutorialManager>.Get();
+                FramesUntil(() => tutorials.GetStateDone(typeof(OpenTimedBagsTutorial))); // the session's completed states
+                Assert.True(tutorials.GetStateDone(typeof(ShootingRaceTutorial)));
+                Assert.False(tutorials.IsInTutorial());
+                Assert.Equal("page MainPage, popup none", Steps.Where());
+            }
+        }
+    }
+}
