@@ -8,7 +8,9 @@ public class CareerTests
     public CareerTests()
     {
         HeadlessLoop.Reset();
-        if (PlayerData.Instance != null) PlayerData.Instance.userData.id = null; // as a new process starts: the boot waits for this login's user data
+        // As a new process starts: the boot waits for this login's user data, and taps are taken from the first frame on.
+        PlayerData.Instance.userData.id = null;
+        UIRoot.lastInputTime = -1;
     }
 
     static void FramesUntil(System.Func<bool> done)
@@ -80,6 +82,7 @@ public class CareerTests
             }
             HeadlessLoop.Reset();
             PlayerData.Instance.userData.id = null;
+            UIRoot.lastInputTime = -1;
             AssetBundleDownloadsManager.ResumeAssetBundles(); // the tutorial paused them: a new start has them running
             using (var again = new Boot(server))
             {
