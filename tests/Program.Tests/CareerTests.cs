@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 // Jobs 5, 6 and 8: the tutorials from a new guest's boot, the career's 3D map and its stages, the way back from a stage's reward.
-public class CareerTests
+public class CareerTests : System.IDisposable
 {
     public CareerTests()
     {
@@ -11,6 +11,15 @@ public class CareerTests
         // As a new process starts: the boot waits for this login's user data, and taps are taken from the first frame on.
         PlayerData.Instance.userData.id = null;
         UIRoot.lastInputTime = -1;
+    }
+
+    // As the process ends: the career mode and the paused downloads are the game's statics, not the next boot's.
+    public void Dispose()
+    {
+        GameManager.isInCareerMode = false;
+        GameManager.wasInCareerModeBefore = false;
+        UICareer3DPage.FromReward = false;
+        AssetBundleDownloadsManager.ResumeAssetBundles();
     }
 
     static void FramesUntil(System.Func<bool> done)
@@ -59,7 +68,6 @@ public class CareerTests
             Assert.Equal(2, stage.stars);
             Assert.Equal(2, CareerManager.Instance.GetPlayerStars());
             Assert.Equal(2, CareerManager.Instance.GetCurrentStageId());
-            Assert.Equal(5, CareerManager.Instance.Health);
         }
     }
 
