@@ -148,6 +148,10 @@ namespace Host
             Inactive("icon", userPanelUI.GiftButton.transform).AddComponent<CanvasRenderer>();
             Pages(root.transform, uiRoot);
             Footer(root.transform);
+            var coins = Child<UICoinsFeedback>(root.transform, "CoinsFeedback");
+            foreach (string prefab in new[] { "CoinPrefab", "CashPrefab" })
+                typeof(UICoinsFeedback).GetField(prefab, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(coins, Child<UICoin>(coins.transform, prefab).gameObject);
+            coins.gameObject.SetActive(true);
             MatchParts(root.transform, uiRoot, managers);
             ShopParts(root.transform, uiRoot, managers);
             MetaParts(root.transform, uiRoot, managers);
@@ -158,6 +162,8 @@ namespace Host
             uiRoot.TiersPage.currencyBarPrefab = currencyBar;
             uiRoot.Career3DPage.currencyBarPrefab = currencyBar;
             uiRoot.TiersPage.userPanelPrefab = userPanel;
+            uiRoot.MatchMakingPage.currencyBarPrefab = uiRoot.RewardPage.currencyBarPrefab = currencyBar;
+            uiRoot.MatchMakingPage.userPanelPrefab = userPanel;
             Wire(uiRoot, 1);
 
             Inactive("BallReferee", managers.transform).tag = "BallReferee";
