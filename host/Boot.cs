@@ -13,6 +13,7 @@ namespace Host
         public const int FrameLimit = 3000;
 
         readonly GameServerProcess server;
+        readonly bool ownsServer = true;
 
         // Why the boot failed, or null when it reached the main page.
         public string Failure { get; private set; }
@@ -25,9 +26,18 @@ namespace Host
         }
 
         // Boots the game against a server stand-in started here, or against the one already running on 127.0.0.1:serverPort.
-        public Boot(int? serverPort = null)
+        // tutorial: the server stand-in started here starts a new guest at the tutorial's first state.
+        public Boot(int? serverPort = null, bool tutorial = false)
         {
-            server = serverPort.HasValue ? new GameServerProcess(serverPort.Value) : new GameServerProcess(RepoRoot());
+            server = serverPort.HasValue ? new GameServerProcess(serverPort.Value) : new GameServerProcess(RepoRoot(), tutorial);
+            Failure = Start();
+        }
+
+        // Boots the game against a server stand-in the caller started and keeps running, so that a later boot meets the same guest.
+        public Boot(GameServerProcess server)
+        {
+            this.server = server;
+            ownsServer = false;
             Failure = Start();
         }
 
@@ -61,7 +71,8 @@ namespace Host
                     () => ServerConnection.Instance.currentServerData.url + ":" + ServerConnection.Instance.currentServerData.server_port),
                 ("guest login: user data received", () => PlayerData.Instance != null && !string.IsNullOrEmpty(PlayerData.Instance.userData.id),
                     () => "user id " + PlayerData.Instance.userData.id + ", realm " + PlayerData.Instance.loginData.realm),
-                ("main page shown", () => UIManager.Instance != null && UIManager.Instance.ActivePageName == UIPreloader.DEFAULT_PAGE,
+                ("main page shown", () => UIManager.Instance != null && (UIManager.Instance.ActivePageName == UIPreloader.DEFAULT_PAGE
+                    || UIManager.Instance.ActivePageName == "TutorialInGamePage" && Manager<TutorialManager>.Get().IsInTutorial()), // or the tutorial's first page
                     () => UIManager.Instance.ActivePageName),
             };
             int next = 0;
@@ -88,7 +99,7 @@ namespace Host
 
         public void Dispose()
         {
-            server.Dispose();
+            if (ownsServer) server.Dispose();
         }
     }
 }

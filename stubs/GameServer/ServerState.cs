@@ -25,12 +25,14 @@ namespace GameServer
         public Dictionary<int, string> Equipped = new Dictionary<int, string>();
         public Dictionary<int, string> BackWriting = new Dictionary<int, string>();
         public Dictionary<int, int> CareerStars = new Dictionary<int, int>();
+        public int CareerLives = 5;
         public Dictionary<int, int> Owned = new Dictionary<int, int>();
         public Dictionary<int, int> Upgrades = new Dictionary<int, int>();
         public int DailySpins;
         public DateTimeOffset NextFreeSpin;
         public DateTime DailyBonusCollected;
         public TimedBagSlot[] TimedBags = new TimedBagSlot[4];
+        public tutorial_status Tutorial = new tutorial_status(); // the state shown last and the states done, as the client sent them
     }
 
     // A timed bag's status as the client reads it (its TimedBag.TimedBagState); the protocol names only CLOSED (0).
@@ -72,6 +74,9 @@ namespace GameServer
         private readonly int configVersion;
         private readonly Catalog catalog;
 
+        // The tutorial state a new guest starts at (0: none, the tutorial left out).
+        public int NewGuestTutorialState;
+
         public ServerState(int configVersion, Catalog catalog)
         {
             this.configVersion = configVersion;
@@ -106,6 +111,12 @@ namespace GameServer
                 {
                     case req.type_enum.CREATE_SESSION:
                         CreateSession(session, request.create_session_data);
+                        break;
+                    case req.type_enum.CAREER_SP_ENDED:
+                        CareerStageEnded(session, request.career_sp_ended_data);
+                        break;
+                    case req.type_enum.TUTORIAL_SHOWN:
+                        session.User.Tutorial = new tutorial_status { index = request.tutorial_shown_data.state_id, completed_states = request.tutorial_shown_data.completed_states };
                         break;
                     case req.type_enum.PING:
                         session.Send(new req { type = req.type_enum.PING_RESPONSE, pang_data = request.ping_data, rtt_data = request.ping_data != null ? request.ping_data.player_rtt : 0f });
@@ -226,6 +237,7 @@ namespace GameServer
             {
                 user = new User { Id = Guid.NewGuid().ToString(), Token = string.IsNullOrEmpty(token) ? Guid.NewGuid().ToString() : token };
                 user.DisplayName = "Guest_" + (usersById.Count + 1);
+                user.Tutorial.index = NewGuestTutorialState;
                 if (data.locale != null && !string.IsNullOrEmpty(data.locale.region_code) && data.locale.region_code.Length >= 2)
                     user.CountryCode = data.locale.region_code.Substring(data.locale.region_code.Length - 2).ToUpperInvariant();
                 usersByToken[user.Token] = user;
@@ -243,7 +255,7 @@ namespace GameServer
                 server_timestamp = Now(),
                 latest_configuration = configVersion,
                 is_first_login_ever = user.FirstLogin,
-                tutorial_data = new tutorial_status(),
+                tutorial_data = user.Tutorial,
                 career_status = CareerStatus(user),
                 shop_card_data = new shop_cards(),
                 free_coins_bonus = new free_coins_bonus(),
@@ -282,7 +294,7 @@ namespace GameServer
 
         private static career_status_data CareerStatus(User user)
         {
-            career_status_data data = new career_status_data { lives = 5, max_lives = 5 };
+            career_status_data data = new career_status_data { lives = (uint)user.CareerLives, max_lives = 5 };
             foreach (KeyValuePair<int, int> stage in user.CareerStars.OrderBy(s => s.Key))
                 data.stages.Add(new career_stage { id = stage.Key, status = stage.Value });
             return data;
@@ -485,6 +497,17 @@ namespace GameServer
             SendWallet(session, user, won, 0);
             if (data.career_stage > -1)
                 session.Send(new req { type = req.type_enum.CAREER_STATUS_UPDATED, career_status_update_data = CareerStatus(user) });
+        }
+
+        // A single player career stage's end: the stars won kept at their best, a lost stage costs a life; the career's new status back.
+        private void CareerStageEnded(ClientSession session, career_sp_ended data)
+        {
+            User user = session.User;
+            if (data.player_win > 0)
+                user.CareerStars[data.stage_id] = Math.Max(user.CareerStars.TryGetValue(data.stage_id, out int stars) ? stars : 0, data.player_win);
+            else
+                user.CareerLives = Math.Max(0, user.CareerLives - 1);
+            session.Send(new req { type = req.type_enum.CAREER_STATUS_UPDATED, career_status_update_data = CareerStatus(user) });
         }
 
         private void ValidateTransaction(ClientSession session, validate_transaction data)
