@@ -145,6 +145,7 @@ public class GameManager : MonoBehaviour
 
 		CurrentGameplay = GameplayTypes.None;
 		SetupForOffgame(true);
+		ConfigurationManager.Instance.ApplyToManagers();
 		StageGraphicManager.Instance.LoadLastStage();
 	}
 
