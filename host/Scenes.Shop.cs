@@ -17,15 +17,36 @@ namespace Host
                 badge.transform.SetParent(Inactive(badge.name + "Badge", hub.transform).transform, false);
             var shop = uiManager.Find("ShopScrollerPage").GetComponent<UIShopScrollerPage>();
             shop.currencyBarPrefab = currencyBar;
+            // The scroller: a screen-high scroll rect, its viewport, the content between its two placeholders.
+            Object.DestroyImmediate(shop.shopScroller.gameObject);
+            var scroller = Rect("ShopScroller", shop.transform, 1080, 1600);
+            shop.shopScroller = scroller.gameObject.AddComponent<UIRoyaleScroller>();
+            shop.shopScroller.myScroller = scroller.gameObject.AddComponent<ControllableScrollRect>();
+            shop.shopScroller.myScrollerContentLayout = Rect("Content", Rect("Viewport", scroller, 1080, 1600), 1080, 0);
+            shop.shopScroller.upperPlaceholder = Rect("UpperPlaceholder", shop.shopScroller.myScrollerContentLayout, 1080, 0);
+            shop.shopScroller.lowerPlaceholder = Rect("LowerPlaceholder", shop.shopScroller.myScrollerContentLayout, 1080, 0);
             // The configuration's sections (shopSections) by their prefab's name, their items by theirs.
-            shop.ShopSectionsPrefabs.Add(Prefab<UIShopDefaultSection>("ShopSection").GetComponent<UIShopDefaultSection>());
-            foreach (var item in new[] { Prefab<UIShopBagItem>("ShopBagItem"), Prefab<UIShopCurrencyItem>("ShopCurrencyItem") })
+            var section = ShopPrefab<UIShopDefaultSection>("ShopSection").GetComponent<UIShopDefaultSection>();
+            foreach (string part in new[] { "titleTransform", "footerTransform", "childContainer" })
+                typeof(UIShopDefaultSection).GetField(part, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(section, Rect(part, section.transform, 1080, 100));
+            shop.ShopSectionsPrefabs.Add(section);
+            foreach (var item in new[] { ShopPrefab<UIShopBagItem>("ShopBagItem"), ShopPrefab<UIShopCurrencyItem>("ShopCurrencyItem") })
                 shop.ShopItemsPrefabs.Add(item.GetComponent<UIShopPurchaseItem>());
             var bagIcon = (Image)typeof(UIShopBagItem).GetField("productCurrencyIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shop.ShopItemsPrefabs[0]);
             bagIcon.transform.SetParent(Inactive("Price", bagIcon.transform.parent).transform, false);
             // The career map's manager, whose rendering the shop pauses (the career's parts may hold it instead).
             if (managers.GetComponentInChildren<Career3DManager>(true) == null)
                 Wire(Inactive("Career3DManager", managers.transform).AddComponent<Career3DManager>(), 1);
+
+            // The bag opening page: its currency bar, and a card for each item the bag gives.
+            var openBag = uiRoot.OpenBagMenu;
+            openBag.currencyBarPrefab = currencyBar;
+            openBag.tokenPrefab = Prefab<Text>("BagCard");
+
+            // Blank art for the bags, currencies and skills that the pages show.
+            var uiData = managers.GetComponent<UIData>();
+            foreach (List<Sprite> icons in new[] { uiData.timedBagsIcons, uiData.softCurrencyIcons, uiData.hardCurrencyIcons, uiData.SkillsIcons })
+                while (icons.Count < 6) icons.Add(Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero));
 
             var background = managers.GetComponentInChildren<UIBackgroundController>(true);
             Inactive("light", Inactive("HubElements", background.hubElementsGO.transform).transform).AddComponent<Image>();
@@ -60,6 +81,31 @@ namespace Host
                 },
             });
             ui3d.allScenes.Add(hubScene);
+        }
+
+        // A prefab that the shop's scroller clones into its content: active, as kept under a switched-off holder outside the scenes.
+        static GameObject ShopPrefab<T>(string name) where T : Component
+        {
+            if (shopPrefabs == null)
+            {
+                shopPrefabs = new GameObject("ShopPrefabs");
+                shopPrefabs.SetActive(false);
+                Object.DontDestroyOnLoad(shopPrefabs);
+            }
+            var go = Rect(name, shopPrefabs.transform, 300, 300).gameObject;
+            Wire(go.AddComponent<T>(), 1);
+            return go;
+        }
+
+        static GameObject shopPrefabs;
+
+        // A UI object of the given size.
+        static RectTransform Rect(string name, Transform parent, float width, float height)
+        {
+            var rect = new GameObject(name, typeof(RectTransform)).GetComponent<RectTransform>();
+            rect.SetParent(parent, false);
+            rect.sizeDelta = new Vector2(width, height);
+            return rect;
         }
         }
 

@@ -88,7 +88,11 @@ public class UIOpenBagPage : MonoBehaviour
 		if (receivedItems != null)
 			StartCoroutine(ShowTokens());
 		else
+		{
+			// A bag of the shop or the wheel: its items come from the server (a timed bag's came with its opening).
+			ServerConnection.Instance.SendBagRequest((soccer.bag_request.bag_type)UIShopPopup.SelectedBagCategory, FromSpinAndWin ? soccer.bag_request.page_type.spin_and_win : soccer.bag_request.page_type.shop);
 			UIRoot.Instance.ShowWaitingPanel(LocalizationManager.Instance.GetLocaleString("feedback_please_wait"), true, 1f);
+		}
 	}
 
 	public void Signal_OnBagTap()

@@ -93,10 +93,15 @@ namespace soccer
     {
         public enum bag_type
         {
+            common = 0,
+            premium = 1,
+            vip = 2,
         }
 
         public enum page_type
         {
+            shop = 0,
+            spin_and_win = 1,
         }
 
         [ProtoMember(1)]

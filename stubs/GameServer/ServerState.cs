@@ -50,6 +50,7 @@ namespace GameServer
     public class ServerState
     {
         private const int DailyBonus = 100;
+        private const int BagCoins = 50; // the coins of a shop or wheel bag, for each step of its category
         private static readonly TimeSpan FreeSpinInterval = TimeSpan.FromHours(24);
         private static readonly SpinPrize[] FallbackSpinPrizes =
         {
@@ -149,6 +150,9 @@ namespace GameServer
                             session.User.Soft += DailyBonus;
                             SendWallet(session, session.User, DailyBonus, 0);
                         }
+                        break;
+                    case req.type_enum.REQ_BAG_REQUEST:
+                        OpenBag(session, request.bag_request_data);
                         break;
                     case req.type_enum.START_TIMED_BAG_FOR_SLOT:
                         StartTimedBag(session, request.timed_bag_slot_data);
@@ -650,6 +654,22 @@ namespace GameServer
                 }
             }
             session.Send(new req { type = forProduct ? req.type_enum.OPEN_TIMED_BAG_FOR_PRODUCT_RESPONSE : req.type_enum.OPEN_TIMED_BAG_FOR_SLOT_RESPONSE, open_timed_bag_for_slot_response_field = forProduct ? null : result, open_timed_bag_for_product_response_field = forProduct ? result : null });
+        }
+
+        // A bag of the shop or the wheel that the user owns, opened: one of them less, its coins.
+        private void OpenBag(ClientSession session, bag_request data)
+        {
+            User user = session.User;
+            bag_response result = new bag_response();
+            Product coins = catalog.OfType("type_coins");
+            if (data != null && catalog.Products.TryGetValue("bag_" + data.type, out Product bag) && user.Owned.TryGetValue(bag.ProductId, out int owned) && owned > 0 && coins != null)
+            {
+                int amount = BagCoins * ((int)data.type + 1);
+                user.Soft += amount;
+                result.items_won.Add(new item_won { items_id = coins.ProductId, quantity = amount });
+                result.products.Add(new user_info_update { type = user_info_update.type_enum.BAG, product_id = bag.ProductId, delta_amount = -1, final_amount = Add(user.Owned, bag.ProductId, -1) });
+            }
+            session.Send(new req { type = req.type_enum.BAG_RESPONSE, bag_response_data = result });
         }
 
         private void RequestMatch(ClientSession session, request_match data)
