@@ -48,6 +48,22 @@ namespace Host
             foreach (List<Sprite> icons in new[] { uiData.timedBagsIcons, uiData.softCurrencyIcons, uiData.hardCurrencyIcons, uiData.SkillsIcons })
                 while (icons.Count < 6) icons.Add(Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero));
 
+            // The wheel: its panel's animations, the currency bar, the wheel's item prefab.
+            var wheel = uiRoot.wheelPanel.GetComponent<UIWheelPanel>();
+            foreach (string clip in new[] { "tier_rot_to_infoes", "tier_rot_to_infoes2" })
+                wheel.panelAnim.AddClip(new AnimationClip { name = clip, length = 0.5f }, clip);
+            wheel.currencyBarPrefab = currencyBar;
+            foreach (GameObject feedback in new[] { wheel.bottomFeedbackFreeGo, wheel.bottomFeedbackGo })
+                Inactive("tfText", feedback.transform).AddComponent<Text>();
+            wheel.arrow.gameObject.AddComponent<Animation>();
+            var footerAnim = wheel.footer.AddComponent<Animation>();
+            footerAnim.clip = new AnimationClip { name = "WheelFooter", length = 0.5f };
+            footerAnim.AddClip(footerAnim.clip, footerAnim.clip.name);
+            wheel.spinAndWinWheel.wheelItemPrefab = Prefab<UIWheelItem>("WheelItem");
+
+            // The minigames panel, whose spin & win button shows the wheel (UIRoot.ShowMinigamesPanel is left empty).
+            Child<UIMinigamesPanel>(uiRoot.wheelPanel.transform.parent, "MinigamesPanel");
+
             var background = managers.GetComponentInChildren<UIBackgroundController>(true);
             Inactive("light", Inactive("HubElements", background.hubElementsGO.transform).transform).AddComponent<Image>();
             hub.gameObject.AddComponent<AnimatorTransition>().Set(hub.anim, "HubPageStart", "entering", "HubPageEnter");

@@ -483,6 +483,17 @@ namespace GameServer
                 purchase_id = string.Empty,
                 in_app_purchase_event_id = Guid.NewGuid().ToString()
             };
+            // A paid in-app product named in the store's receipt: its amount to the wallet.
+            Product product = catalog.Products.Values.FirstOrDefault(p => p.Currency == "matrix" && (data.receipt ?? "").Contains("." + p.Id + "\""));
+            if (paid && product != null)
+            {
+                if (product.Type.Contains("cash"))
+                    session.User.Hard += product.Amount;
+                else
+                    session.User.Soft += product.Amount;
+                result.purchase_id = product.Id;
+                result.product_updates.AddRange(Wallet(session.User));
+            }
             session.Send(new req { type = req.type_enum.VALIDATE_TRANSACTION_RESPONSE, validate_transaction_response_data = result });
         }
 
