@@ -45,8 +45,13 @@ namespace Host
 
             // Blank art for the bags, currencies and skills that the pages show.
             var uiData = managers.GetComponent<UIData>();
-            foreach (List<Sprite> icons in new[] { uiData.timedBagsIcons, uiData.softCurrencyIcons, uiData.hardCurrencyIcons, uiData.SkillsIcons })
-                while (icons.Count < 6) icons.Add(Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero));
+            foreach (var (icons, kind) in new[] { (uiData.timedBagsIcons, "bag"), (uiData.softCurrencyIcons, "coins"), (uiData.hardCurrencyIcons, "cash"), (uiData.SkillsIcons, "skill") })
+                while (icons.Count < 6)
+                {
+                    Sprite icon = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+                    icon.name = "icon_" + kind + "_" + (icons.Count + 1); // the wheel reads a prize's count from its icon's name
+                    icons.Add(icon);
+                }
 
             // The wheel: its panel's animations, the currency bar, the wheel's item prefab.
             var wheel = uiRoot.wheelPanel.GetComponent<UIWheelPanel>();
@@ -54,12 +59,19 @@ namespace Host
                 wheel.panelAnim.AddClip(new AnimationClip { name = clip, length = 0.5f }, clip);
             wheel.currencyBarPrefab = currencyBar;
             foreach (GameObject feedback in new[] { wheel.bottomFeedbackFreeGo, wheel.bottomFeedbackGo })
-                Inactive("tfText", feedback.transform).AddComponent<Text>();
+                foreach (string label in new[] { "tfText", "tfBagsDescr" }) Inactive(label, feedback.transform).AddComponent<Text>();
             wheel.arrow.gameObject.AddComponent<Animation>();
             var footerAnim = wheel.footer.AddComponent<Animation>();
             footerAnim.clip = new AnimationClip { name = "WheelFooter", length = 0.5f };
             footerAnim.AddClip(footerAnim.clip, footerAnim.clip.name);
             wheel.spinAndWinWheel.wheelItemPrefab = Prefab<UIWheelItem>("WheelItem");
+            Object.DestroyImmediate(wheel.spinAndWinWheel.wheelPanel.gameObject);
+            wheel.spinAndWinWheel.wheelPanel = wheel;
+
+            // The coins and cash that fly to the currency bar when a prize is collected.
+            var coins = Wire(Inactive("CoinsFeedback", uiManager).AddComponent<UICoinsFeedback>(), 1);
+            foreach (string prefab in new[] { "CoinPrefab", "CashPrefab" })
+                Wire(((GameObject)typeof(UICoinsFeedback).GetField(prefab, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(coins)).AddComponent<UICoin>(), 1);
 
             // The minigames panel, whose spin & win button shows the wheel (UIRoot.ShowMinigamesPanel is left empty).
             Child<UIMinigamesPanel>(uiRoot.wheelPanel.transform.parent, "MinigamesPanel");
