@@ -62,7 +62,8 @@ public class EconomyTests
             typeof(UIRoot).Assembly.GetType("JalneLio.Validation.Implementations.SoccerServerInappValidator")
                 .GetField("random", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new System.Random(7));
             var next = new System.Random(7);
-            ulong transaction = ((ulong)next.Next() << 32) | (ulong)next.Next();
+            ulong high = (ulong)next.Next(), low = (ulong)next.Next();
+            ulong transaction = high << 32 | low;
             using (var http = new HttpClient())
                 Assert.True(http.PostAsync(PlayerPrefs.GetString("bcd_configuration_data_custom_data") + "/store/paid/" + transaction, null).Result.IsSuccessStatusCode);
 
