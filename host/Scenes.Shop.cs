@@ -13,6 +13,10 @@ namespace Host
             var currencyBar = Prefab<UICurrencyBar>("CurrencyBar");
             var hub = uiRoot.HubPage;
             hub.currencyBarPrefab = currencyBar;
+            // The hub's show signal calls its Signal_OnShow once (its OnShow calls the same).
+            var hubPage = hub.GetComponent<UIPage>();
+            hubPage.onShow = Signal.Create<UIPage>();
+            hubPage.onShow.AddTarget(hub.gameObject, "Signal_OnShow");
             foreach (Text badge in new[] { hub.badgeStatsText, hub.badgeBallsText, hub.badgeKitsText })
                 badge.transform.SetParent(Inactive(badge.name + "Badge", hub.transform).transform, false);
             var shop = uiManager.Find("ShopScrollerPage").GetComponent<UIShopScrollerPage>();
@@ -72,6 +76,17 @@ namespace Host
             var coins = Wire(Inactive("CoinsFeedback", uiManager).AddComponent<UICoinsFeedback>(), 1);
             foreach (string prefab in new[] { "CoinPrefab", "CashPrefab" })
                 Wire(((GameObject)typeof(UICoinsFeedback).GetField(prefab, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(coins)).AddComponent<UICoin>(), 1);
+
+            // The skills panel: a skill item for each skill, from its prefab, under its items.
+            var skills = uiRoot.skillsPanel.GetComponent<UISkillsPanel>();
+            Object.DestroyImmediate(skills.skillItemPrefab.gameObject);
+            skills.skillItemPrefab = ShopPrefab<UISkillItem>("SkillItem").GetComponent<UISkillItem>();
+            skills.itemsParent = Rect("Items", skills.transform, 1080, 1200);
+            var skillItem = skills.skillItemPrefab;
+            skillItem.UpgradeButton.AddComponent<CanvasGroup>();
+            skillItem.SelectedFeedback.AddComponent<CanvasGroup>();
+            var upgradeAnim = Inactive("enter_anim", skillItem.UpgradeButton.transform).AddComponent<Animation>();
+            upgradeAnim.AddClip(new AnimationClip { name = "token_upgrade_show", length = 0.5f }, "token_upgrade_show");
 
             // The minigames panel, whose spin & win button shows the wheel (UIRoot.ShowMinigamesPanel is left empty).
             Child<UIMinigamesPanel>(uiRoot.wheelPanel.transform.parent, "MinigamesPanel");
