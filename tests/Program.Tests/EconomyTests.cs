@@ -5,9 +5,11 @@ using UnityEngine;
 using Xunit;
 
 // Shop and bags (jobs 10, 11), through the host's scenes from the booted main page, against the server stand-in.
-public class EconomyTests
+public class EconomyTests : System.IDisposable
 {
     public EconomyTests() { Restart(); }
+
+    public void Dispose() { UIRoot.lastInputTime = -1; } // left as a new process has it for the tests after these
 
     // A new start of the player in this process: the frame loop, and the input clock the game keeps in a static (a new process starts it at -1).
     internal static void Restart()
@@ -39,6 +41,7 @@ public class EconomyTests
 
             Steps.Do("UIOpenBagPage.Signal_OnBagTap");
             Assert.Equal(coins - 100 + 50, PlayerData.Instance.userData.softCurrency); // the bag's coins, from the server
+            Steps.Do("frames:60"); // its cards shown one by one
             Assert.Single(UIRoot.Instance.OpenBagMenu.getTokenList());
             Assert.Equal("page HubPage, popup none", Steps.Do("UIOpenBagPage.Signal_OnBackRelease"));
         }
