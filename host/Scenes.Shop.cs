@@ -1,0 +1,170 @@
+// The shop's, bags', customization's, skills' and spin & win's parts of the main scene.
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        static partial void ShopParts(Transform uiManager, UIRoot uiRoot, GameObject managers)
+        {
+            var currencyBar = Prefab<UICurrencyBar>("CurrencyBar");
+            var hub = uiRoot.HubPage;
+            hub.currencyBarPrefab = currencyBar;
+            // The hub's show signal calls its Signal_OnShow once (its OnShow calls the same).
+            var hubPage = hub.GetComponent<UIPage>();
+            hubPage.onShow = Signal.Create<UIPage>();
+            hubPage.onShow.AddTarget(hub.gameObject, "Signal_OnShow");
+            foreach (Text badge in new[] { hub.badgeStatsText, hub.badgeBallsText, hub.badgeKitsText })
+                badge.transform.SetParent(Inactive(badge.name + "Badge", hub.transform).transform, false);
+            var shop = uiManager.Find("ShopScrollerPage").GetComponent<UIShopScrollerPage>();
+            shop.currencyBarPrefab = currencyBar;
+            // The scroller: a screen-high scroll rect, its viewport, the content between its two placeholders.
+            Object.DestroyImmediate(shop.shopScroller.gameObject);
+            var scroller = Rect("ShopScroller", shop.transform, 1080, 1600);
+            shop.shopScroller = scroller.gameObject.AddComponent<UIRoyaleScroller>();
+            shop.shopScroller.myScroller = scroller.gameObject.AddComponent<ControllableScrollRect>();
+            shop.shopScroller.myScrollerContentLayout = Rect("Content", Rect("Viewport", scroller, 1080, 1600), 1080, 0);
+            shop.shopScroller.upperPlaceholder = Rect("UpperPlaceholder", shop.shopScroller.myScrollerContentLayout, 1080, 0);
+            shop.shopScroller.lowerPlaceholder = Rect("LowerPlaceholder", shop.shopScroller.myScrollerContentLayout, 1080, 0);
+            // The configuration's sections (shopSections) by their prefab's name, their items by theirs.
+            var section = ShopPrefab<UIShopDefaultSection>("ShopSection").GetComponent<UIShopDefaultSection>();
+            foreach (string part in new[] { "titleTransform", "footerTransform", "childContainer" })
+                typeof(UIShopDefaultSection).GetField(part, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(section, Rect(part, section.transform, 1080, 100));
+            shop.ShopSectionsPrefabs.Add(section);
+            foreach (var item in new[] { ShopPrefab<UIShopBagItem>("ShopBagItem"), ShopPrefab<UIShopCurrencyItem>("ShopCurrencyItem") })
+                shop.ShopItemsPrefabs.Add(item.GetComponent<UIShopPurchaseItem>());
+            var bagIcon = (Image)typeof(UIShopBagItem).GetField("productCurrencyIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shop.ShopItemsPrefabs[0]);
+            bagIcon.transform.SetParent(Inactive("Price", bagIcon.transform.parent).transform, false);
+            // The bag opening page: its currency bar, and a card for each item the bag gives.
+            var openBag = uiRoot.OpenBagMenu;
+            openBag.currencyBarPrefab = currencyBar;
+            openBag.tokenPrefab = Prefab<Text>("BagCard");
+
+            // Blank art for the bags, currencies and skills that the pages show.
+            var uiData = managers.GetComponent<UIData>();
+            foreach (var (icons, kind) in new[] { (uiData.timedBagsIcons, "bag"), (uiData.softCurrencyIcons, "coins"), (uiData.hardCurrencyIcons, "cash"), (uiData.SkillsIcons, "skill") })
+                while (icons.Count < 6)
+                {
+                    Sprite icon = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+                    icon.name = "icon_" + kind + "_" + (icons.Count + 1); // the wheel reads a prize's count from its icon's name
+                    icons.Add(icon);
+                }
+
+            // The wheel: its panel's animations, the currency bar, the wheel's item prefab.
+            var wheel = uiRoot.wheelPanel.GetComponent<UIWheelPanel>();
+            foreach (string clip in new[] { "tier_rot_to_infoes", "tier_rot_to_infoes2" })
+                wheel.panelAnim.AddClip(new AnimationClip { name = clip, length = 0.5f }, clip);
+            wheel.currencyBarPrefab = currencyBar;
+            foreach (GameObject feedback in new[] { wheel.bottomFeedbackFreeGo, wheel.bottomFeedbackGo })
+                foreach (string label in new[] { "tfText", "tfBagsDescr" }) Inactive(label, feedback.transform).AddComponent<Text>();
+            wheel.arrow.gameObject.AddComponent<Animation>();
+            var footerAnim = wheel.footer.AddComponent<Animation>();
+            footerAnim.clip = new AnimationClip { name = "WheelFooter", length = 0.5f };
+            footerAnim.AddClip(footerAnim.clip, footerAnim.clip.name);
+            wheel.spinAndWinWheel.wheelItemPrefab = Prefab<UIWheelItem>("WheelItem");
+            Object.DestroyImmediate(wheel.spinAndWinWheel.wheelPanel.gameObject);
+            wheel.spinAndWinWheel.wheelPanel = wheel;
+
+            // The coins and cash that fly to the currency bar when a prize is collected.
+            var coins = Wire(Inactive("CoinsFeedback", uiManager).AddComponent<UICoinsFeedback>(), 1);
+            foreach (string prefab in new[] { "CoinPrefab", "CashPrefab" })
+                Wire(((GameObject)typeof(UICoinsFeedback).GetField(prefab, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(coins)).AddComponent<UICoin>(), 1);
+
+            // The skills panel: a skill item for each skill, from its prefab, under its items.
+            var skills = uiRoot.skillsPanel.GetComponent<UISkillsPanel>();
+            Object.DestroyImmediate(skills.skillItemPrefab.gameObject);
+            skills.skillItemPrefab = ShopPrefab<UISkillItem>("SkillItem").GetComponent<UISkillItem>();
+            skills.itemsParent = Rect("Items", skills.transform, 1080, 1200);
+            var skillItem = skills.skillItemPrefab;
+            skillItem.UpgradeButton.AddComponent<CanvasGroup>();
+            skillItem.SelectedFeedback.AddComponent<CanvasGroup>();
+            var upgradeAnim = Inactive("enter_anim", skillItem.UpgradeButton.transform).AddComponent<Animation>();
+            upgradeAnim.AddClip(new AnimationClip { name = "token_upgrade_show", length = 0.5f }, "token_upgrade_show");
+
+            // The minigames panel, whose spin & win button shows the wheel (UIRoot.ShowMinigamesPanel is left empty).
+            Child<UIMinigamesPanel>(uiRoot.wheelPanel.transform.parent, "MinigamesPanel");
+
+            var background = managers.GetComponentInChildren<UIBackgroundController>(true);
+            Inactive("light", Inactive("HubElements", background.hubElementsGO.transform).transform).AddComponent<Image>();
+            hub.gameObject.AddComponent<AnimatorTransition>().Set(hub.anim, "HubPageStart", "entering", "HubPageEnter");
+            foreach (Transform stat in new[] { hub.statsIndicator.accuracy, hub.statsIndicator.power, hub.statsIndicator.curve, hub.statsIndicator.goalkeep })
+            {
+                Inactive("name", stat).AddComponent<Text>();
+                var ticks = Inactive("stat_tick_active", stat).transform;
+                for (int i = 0; i < 10; i++) Inactive("tick", ticks).AddComponent<Image>();
+            }
+
+            // UI3DManager's "Hub" scene: the striker walks in when it shows, and out ("end_hub_striker") before a panel of the hub.
+            var ui3d = managers.GetComponent<UI3DManager>();
+            var striker = Inactive("HubStriker", ui3d.transform);
+            var hubScene = new UI3DManagerBase.UI3DSceneDescriptor
+            {
+                SceneName = "Hub",
+                CameraPosition = Inactive("HubCamera", ui3d.transform).transform,
+                CameraSceneData = new UI3DManagerBase.UI3DSceneDescriptor.CameraData(),
+                CharactersData = new List<UI3DManagerBase.UI3DSceneDescriptor.CharacterUI3DSceneData>(),
+                ItemsData = new List<UI3DManagerBase.UI3DSceneDescriptor.ItemUI3DSceneData>(),
+                ObjectsDeactivation = new List<UI3DManagerBase.UI3DSceneDescriptor.ObjectDeactivation>(),
+            };
+            hubScene.CharactersData.Add(new UI3DManagerBase.UI3DSceneDescriptor.CharacterUI3DSceneData
+            {
+                characterObject = striker,
+                desiredPosition = Inactive("HubStrikerPosition", ui3d.transform).transform,
+                allAnimations = new List<UI3DManagerBase.UI3DSceneDescriptor.UI3DTweenAnimation>
+                {
+                    new UI3DManagerBase.UI3DSceneDescriptor.UI3DTweenAnimation { animationId = "start_hub_striker", duration = 0.3f, autoStartAtShow = true },
+                    new UI3DManagerBase.UI3DSceneDescriptor.UI3DTweenAnimation { animationId = "end_hub_striker", duration = 0.3f, autoStartAtHide = true },
+                },
+            });
+            ui3d.allScenes.Add(hubScene);
+        }
+
+        // A prefab that the shop's scroller clones into its content: active, as kept under a switched-off holder outside the scenes.
+        static GameObject ShopPrefab<T>(string name) where T : Component
+        {
+            if (shopPrefabs == null)
+            {
+                shopPrefabs = new GameObject("ShopPrefabs");
+                shopPrefabs.SetActive(false);
+                Object.DontDestroyOnLoad(shopPrefabs);
+            }
+            var go = Rect(name, shopPrefabs.transform, 300, 300).gameObject;
+            Wire(go.AddComponent<T>(), 1);
+            return go;
+        }
+
+        static GameObject shopPrefabs;
+
+        // A UI object of the given size.
+        static RectTransform Rect(string name, Transform parent, float width, float height)
+        {
+            var rect = new GameObject(name, typeof(RectTransform)).GetComponent<RectTransform>();
+            rect.SetParent(parent, false);
+            rect.sizeDelta = new Vector2(width, height);
+            return rect;
+        }
+        }
+
+    // The transition of a page's animator controller that the code waits on: from a state, while a bool parameter holds, to the next.
+    public class AnimatorTransition : MonoBehaviour
+    {
+        Animator anim;
+        string from, parameter, to;
+
+        public void Set(Animator anim, string from, string parameter, string to)
+        {
+            this.anim = anim;
+            this.from = from;
+            this.parameter = parameter;
+            this.to = to;
+        }
+
+        void Update()
+        {
+            if (anim.GetCurrentAnimatorStateInfo(0).IsName(from) && anim.GetBool(parameter)) anim.Play(to, 0, 0f);
+        }
+    }
+}
