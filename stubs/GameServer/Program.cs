@@ -31,8 +31,11 @@ namespace GameServer
             using (X509Store store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
             {
                 store.Open(OpenFlags.ReadWrite);
+                // Leftovers of a stand-in that did not stop cleanly (made over an hour ago: each is valid from a day before it was made);
+                // a running stand-in's certificate stays.
                 foreach (X509Certificate2 old in store.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, Subject, false))
-                    store.Remove(old);
+                    if (old.NotBefore.ToUniversalTime() < DateTime.UtcNow.AddDays(-1).AddHours(-1))
+                        store.Remove(old);
                 store.Add(publicPart);
             }
             using PosixSignalRegistration onTerm = PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => Untrust(publicPart));
