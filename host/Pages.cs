@@ -32,6 +32,8 @@ namespace Host
             ("wcInfoPopup", typeof(UIWCInfoPopup), true),
             ("WclTopContributorsPopup", typeof(WclTopContributorsPopup), true),
             ("AchievementsPanel", typeof(UIAchievementsMenu), true),
+            ("SpecialEventEnterPopup", typeof(UISpecialEventEnterPopup), true),
+            ("SpecialEventProgressPage", typeof(UISpecialEventProgressPage), false),
         };
 
         static void Pages(Transform uiManager, UIRoot uiRoot)

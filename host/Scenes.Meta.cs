@@ -76,6 +76,16 @@ namespace Host
             header.zoomedImageContent.gameObject.AddComponent<CanvasGroup>();
             header.gameObject.SetActive(true);
             uiRoot.UserProfilePanel.userDataContent.gameObject.SetActive(true);
+            // The special event's views for its tag "cup" (CustomViewManager's entry): the enter popup and the progress page.
+            var views = managers.GetComponent<CustomViewManager>();
+            var eventViews = (System.Collections.IList)Private(views, "specialEventsUI");
+            object eventView = System.Activator.CreateInstance(eventViews.GetType().GetGenericArguments()[0]);
+            var enter = uiManager.Find("SpecialEventEnterPopup").GetComponent<UISpecialEventEnterPopup>();
+            enter.eventName.gameObject.AddComponent<Outline>();
+            enter.endTimmer.gameObject.AddComponent<Text>();
+            foreach (var (field, value) in new (string, object)[] { ("tag", "cup"), ("enterPopup", enter), ("progressPage", uiManager.Find("SpecialEventProgressPage").GetComponent<UISpecialEventProgressPage>()) })
+                eventView.GetType().GetField(field).SetValue(eventView, value);
+            eventViews.Add(eventView);
         }
 
         static object Private(object component, string field)

@@ -28,6 +28,7 @@ public class UISpecialEventProgressPage : MonoBehaviour
 		endTimer.SetRemainigTime(activeEvent.secsToUIEnd);
 		specialEventProgressPanel.Setup(AnimateEntrance);
 		AnimateEntrance = true;
+		UIRoot.InputsEnabled = true;
 	}
 
 	public void Signal_OnHide()

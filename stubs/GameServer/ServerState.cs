@@ -31,6 +31,8 @@ namespace GameServer
         public DateTimeOffset NextFreeSpin;
         public DateTime DailyBonusCollected;
         public TimedBagSlot[] TimedBags = new TimedBagSlot[4];
+        public int CupEventStage;
+        public int CupEventAttempts;
     }
 
     // A timed bag's status as the client reads it (its TimedBag.TimedBagState); the protocol names only CLOSED (0).
@@ -164,6 +166,14 @@ namespace GameServer
                     case req.type_enum.REQ_UPGRADE_GUEST:
                         session.Send(new req { type = req.type_enum.UPGRADE_GUEST_RESPONSE, upgrade_guest_response_data = new upgrade_guest_result { result = upgrade_guest_result.result_enum.RESULT_FAIL } });
                         break;
+                    case req.type_enum.MARK_CUP_EVENT:
+                        session.User.CupEventStage = 1;
+                        session.User.CupEventAttempts++;
+                        session.Send(new req { type = req.type_enum.CUP_EVENT_STATUS_UPDATE, cup_event_status_update_data = CupEvent(session.User) });
+                        break;
+                    case req.type_enum.GET_CUP_EVENT:
+                        session.Send(new req { type = req.type_enum.CUP_EVENT_STATUS_UPDATE, cup_event_status_update_data = CupEvent(session.User) });
+                        break;
                     case req.type_enum.SEASONAL_LEADERBOARD_INFO:
                         SeasonalLeaderboard(session);
                         break;
@@ -251,7 +261,8 @@ namespace GameServer
                 seconds_to_competition_end = SecondsToWeekEnd(),
                 secs_until_next_free_bonus_spin = SecondsToFreeSpin(user),
                 daily_bonus_type = session_state.daily_bonus_enum.SOFT_CURRENCY,
-                daily_bonus_quantity = user.DailyBonusCollected < DateTime.UtcNow.Date ? DailyBonus : 0
+                daily_bonus_quantity = user.DailyBonusCollected < DateTime.UtcNow.Date ? DailyBonus : 0,
+                cup_event_status = CupEvent(user)
             };
             if (catalog.TimedBags.Count > 0)
                 state.user_timed_bags.AddRange(TimedBagsState(user));
@@ -264,6 +275,19 @@ namespace GameServer
             user.FirstLogin = false;
             session.Send(new req { type = req.type_enum.SESSION_STATE_RESPONSE, session_state_data = state });
             SendWallet(session, user, 0, 0);
+        }
+
+        // The one cup event of the served configuration (chapter 1), on until the week's end; played from its first stage once entered, the first entry free.
+        // Its attempts count from one, so the badge does not open the enter popup by itself over the first session's pages.
+        private static cup_event_status_data CupEvent(User user)
+        {
+            int left = SecondsToWeekEnd();
+            return new cup_event_status_data
+            {
+                current_chapter_id = 1, is_playing = user.CupEventStage > 0, current_stage_id = user.CupEventStage, max_stage_id = user.CupEventStage, lives = 3,
+                secs_to_coming_soon = -1, secs_to_start = -1, secs_to_end = left, secs_to_end_session = left, secs_to_ui_end = left, secs_to_last_continue = left,
+                free_ticket_available = user.CupEventAttempts == 0, attempt_count = user.CupEventAttempts + 1
+            };
         }
 
         private static int SecondsToWeekEnd()

@@ -71,6 +71,17 @@ namespace UnityEngine
         {
             if (!File.Exists(path)) return null;
             var b = new AssetBundle { name = Path.GetFileName(path) };
+            // Its assets, one a line: "Type field=value ...", a ScriptableObject of that type with those string fields.
+            foreach (string line in File.ReadAllLines(path))
+            {
+                string[] parts = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                Type type = parts.Length == 0 ? null : AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(parts[0])).FirstOrDefault(t => t != null && typeof(ScriptableObject).IsAssignableFrom(t));
+                if (type == null) continue;
+                var asset = ScriptableObject.CreateInstance(type);
+                asset.name = parts[0];
+                foreach (string field in parts.Skip(1)) type.GetField(field.Split('=')[0])?.SetValue(asset, field.Split('=')[1]);
+                b.assets[asset.name] = asset;
+            }
             return b;
         }
         public Object LoadAsset(string name, Type type) { return assets.TryGetValue(name, out var o) && type.IsInstanceOfType(o) ? o : null; }
