@@ -5,13 +5,26 @@ public class UICustomizePage : MonoBehaviour
 {
 	public enum SlotEnum
 	{
-		striker = (int)CustomizationSlotType.Outfit,
-		goalkeaper = (int)CustomizationSlotType.Gloves
+		striker = soccer.PlayerCustomizationDataManager.ProfileEditElementType.KIT,
+		goalkeaper = soccer.PlayerCustomizationDataManager.ProfileEditElementType.GK_KIT
 	}
 
 	public static string prevPage = "MainPage";
 
 	public SlotEnum slotId = SlotEnum.striker;
+
+	public UICustomizationItemData itemPrefab;
+	public Transform itemsParent;
+
+	// The slot's character's items, each from the item prefab.
+	private void Signal_OnShow(UIPage page)
+	{
+		foreach (Transform shownItem in itemsParent)
+			Destroy(shownItem.gameObject);
+		CharacterFilterFlag character = slotId == SlotEnum.striker ? CharacterFilterFlag.Striker : CharacterFilterFlag.Goalkeeper;
+		foreach (CustomizationItemData itemData in Manager<CharacterCustomizationManager>.Get().GetFilteredItems(character, true))
+			Instantiate(itemPrefab, itemsParent).Setup(itemData);
+	}
 
 	public void OnEquipmentItemClick(UICustomizationItemData item)
 	{
@@ -22,6 +35,7 @@ public class UICustomizePage : MonoBehaviour
 			customization.Unequip((int)slotId, itemId);
 		else
 			customization.Equip((int)slotId, itemId);
+		customization.SynchServer();
 
 		foreach (UICustomizationItemData shownItem in GetComponentsInChildren<UICustomizationItemData>())
 			shownItem.UpdateStatus();

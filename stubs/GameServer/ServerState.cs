@@ -273,8 +273,9 @@ namespace GameServer
                 state.user_timed_bags.AddRange(TimedBagsState(user));
             foreach (KeyValuePair<int, string> item in user.Equipped)
                 state.equipped_items.Add(new customization_info { slot_id = item.Key, equipped_items = item.Value });
-            if (user.FirstLogin && !user.Equipped.ContainsKey(1))
-                state.equipped_items.Add(new customization_info { slot_id = 1, equipped_items = string.Empty });
+            for (int slot = 1; slot <= 3; slot++) // the ball, the striker's and the goalkeeper's slots, which the client fills on a first login
+                if (user.FirstLogin && !user.Equipped.ContainsKey(slot))
+                    state.equipped_items.Add(new customization_info { slot_id = slot, equipped_items = string.Empty });
             foreach (KeyValuePair<int, string> item in user.BackWriting)
                 state.back_writing.Add(new customization_info { slot_id = item.Key, equipped_items = item.Value });
             user.FirstLogin = false;

@@ -1,0 +1,48 @@
+using Host;
+using UnityEngine;
+using Xunit;
+
+// Jobs 12, 10 and 18 from the hub and the shop: a kit and a ball equipped and kept by the server, the shop's ball deal, its promotions.
+public class CustomizationTests
+{
+    public CustomizationTests()
+    {
+        HeadlessLoop.Reset();
+        PlayerData.Instance.userData.id = null; // as a new process starts: the boot waits for this login's user data
+        UIRoot.lastInputTime = -1;
+        UIRoot.inputsEnabled = true;
+    }
+
+    static soccer.PlayerCustomizationDataManager Customization => Manager<soccer.PlayerCustomizationDataManager>.Get();
+
+    [Fact]
+    public void A_kit_equipped_on_the_customize_page_comes_back_on_the_next_start()
+    {
+        using (var server = new GameServerProcess(Boot.RepoRoot()))
+        {
+            int striker = (int)UICustomizePage.SlotEnum.striker, kit;
+            using (var boot = new Boot(server))
+            {
+                Assert.Null(boot.Failure);
+                Steps.Do("UIMainPage.Signal_OnCustomizeRelease");
+                Steps.Do("frames:60");
+                Assert.Equal("page CustomizePage, popup none", Steps.Do("UIHubPage.Signal_OnKitsRelease"));
+                UICustomizationItemData item = System.Array.Find(UIRoot.Instance.CustomizePage.GetComponentsInChildren<UICustomizationItemData>(),
+                    shown => !Customization.IsEquipped(striker, shown.GetCustomizationItemData().id));
+                kit = item.GetCustomizationItemData().id;
+                Steps.Do("UICustomizationItemData#" + (item.transform.GetSiblingIndex() + 1) + ".Signal_OnPressed");
+                Assert.True(Customization.IsEquipped(striker, kit));
+                for (int i = 0; i < 20; i++) Boot.Frame();
+            }
+            HeadlessLoop.Reset();
+            PlayerData.Instance.userData.id = null;
+            UIRoot.lastInputTime = -1;
+            using (var again = new Boot(server))
+            {
+                Assert.Null(again.Failure);
+                Assert.Equal(new[] { kit }, Manager<soccer.PlayerCustomizationDataHolder>.Get().GetDataList(striker));
+                Assert.True(Customization.IsEquipped(striker, kit));
+            }
+        }
+    }
+}
