@@ -4,25 +4,6 @@ using UnityEngine.UI;
 
 namespace Host
 {
-    // What an animator controller asset holds of its state machine: from a state, once a bool parameter is set, to the next.
-    public class AnimatorTransitions : MonoBehaviour
-    {
-        public Animator animator;
-        readonly System.Collections.Generic.List<(string from, string parameter, string to)> transitions = new System.Collections.Generic.List<(string, string, string)>();
-
-        public void Add(string from, string parameter, string to)
-        {
-            transitions.Add((from, parameter, to));
-        }
-
-        void Update()
-        {
-            foreach (var (from, parameter, to) in transitions)
-                if (animator.GetCurrentAnimatorStateInfo(0).IsName(from) && animator.GetBool(parameter))
-                    animator.Play(to);
-        }
-    }
-
     public static partial class Scenes
     {
         static partial void MatchParts(Transform uiManager, UIRoot uiRoot, GameObject managers)
@@ -59,9 +40,20 @@ namespace Host
             }
             var elements = managers.GetComponentInChildren<UIBackgroundController>(true).matchmakingElementsGO.transform;
             Inactive("tfTitle", Inactive("title", elements).transform).AddComponent<Text>();
-            var transitions = matchMaking.gameObject.AddComponent<AnimatorTransitions>();
-            transitions.animator = matchMaking.anim;
-            transitions.Add("MatchMakingEnter", "matchMade", "MatchMakingFee");
+            // The official kit logos show or hide their frames (their parents), not the page.
+            foreach (Image logo in new[] { matchMaking.officialKitLogoPlayer, matchMaking.officialKitLogoOpponent })
+                logo.transform.SetParent(Inactive(logo.name + "Frame", matchMaking.transform).transform, false);
+            Inactive("flag", matchMaking.tierImageCareer.transform);
+
+            // The pages' animator controllers: the states their code waits on and the parameters that lead there.
+            Controller(matchMaking.anim, ("MatchMakingEnter", "MatchMakingFee", "matchMade", true), ("MatchMakingFee", "MatchMakingExit", "feeDone", true));
+            Controller(uiRoot.TiersPage.anim, ("TiersPageStart", "TiersPageEnter", "entering", true), ("TiersPageEnter", "TiersPageStart", "entering", false));
+            Controller(uiManager.Find("QuitConfirmPopup").GetComponent<UIQuitConfirmPopup>().anim, ("PopupEnter", "PopupStart", "entering", false));
+        }
+
+        static void Controller(Animator animator, params (string from, string to, string parameter, bool value)[] transitions)
+        {
+            animator.runtimeAnimatorController = new RuntimeAnimatorController { transitions = transitions };
         }
     }
 }

@@ -297,6 +297,9 @@ public class GameManager : MonoBehaviour
 		if (GraphicPerformanceManager.Instance != null)
 			GraphicPerformanceManager.Instance.OnSetupForOffGame(offgame);
 
+		// The stage is shown in game only.
+		StageGraphicManager.Instance.SetStageActive(!offgame);
+
 		if (Manager<GameplayManager>.Get() != null && Manager<GameplayManager>.Get().GetStateData() != null && Manager<GameplayManager>.Get().GetStateData().goalNet != null)
 			Manager<GameplayManager>.Get().IngameElementsHandling(!offgame);
 	}
@@ -332,6 +335,7 @@ public class GameManager : MonoBehaviour
 			flags |= GameplayManager.GameStartFlags.Practice;
 		}
 
+		SetupForOffgame(false);
 		Manager<GameplayManager>.Get().StartGame(gameType, flags, tierData);
 		GoToIngamePage();
 	}
@@ -339,6 +343,7 @@ public class GameManager : MonoBehaviour
 	public void StartMultiplayerGameplayConfirm(GameplayTypes gameplay, bool isStartingPlayer)
 	{
 		CurrentGameplay = gameplay;
+		SetupForOffgame(false);
 		PlayerAttackerDefenderRole = isStartingPlayer ? AttackerDefenderRoleType.Attacker : AttackerDefenderRoleType.Defender;
 
 		GameplayManager.GameType gameType = gameplay == GameplayTypes.TargetRace ? GameplayManager.GameType.Targets : GameplayManager.GameType.PenaltyKicks;
