@@ -45,6 +45,10 @@ namespace Host
                 logo.transform.SetParent(Inactive(logo.name + "Frame", matchMaking.transform).transform, false);
             Inactive("flag", matchMaking.tierImageCareer.transform);
 
+            // The in-game shot speed arrows: slow, medium, fast.
+            UIData data = managers.GetComponent<UIData>();
+            for (int i = 0; i < 3; i++) data.IngameSpeedArrows.Add(Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero));
+
             // The pages' animator controllers: the states their code waits on and the parameters that lead there.
             Controller(matchMaking.anim, ("MatchMakingEnter", "MatchMakingFee", "matchMade", true), ("MatchMakingFee", "MatchMakingExit", "feeDone", true));
             Controller(uiRoot.TiersPage.anim, ("TiersPageStart", "TiersPageEnter", "entering", true), ("TiersPageEnter", "TiersPageStart", "entering", false));

@@ -92,6 +92,7 @@ namespace Host
             net.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
             var goalNet = net.AddComponent<GoalNetPhysics>();
             gameplay.goal = goalRoot.transform;
+            gameplay.net = net;
             goalNet.balls = stage.GetComponentsInChildren<BallPhysics>(true);
 
             var level = Child(stage, "LevelManager").AddComponent<LevelManager>();

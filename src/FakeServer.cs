@@ -30,6 +30,14 @@ public class FakeServer : MonoBehaviour
 
     private int playerShotsScored;
 
+    private int botShotsScored;
+
+    private int turnsPlayed;
+
+    private const int kPenaltyTurnsEach = 5;
+
+    private const int kMaxTurns = 20;
+
     private string botId = string.Empty;
 
     private int turnTimeout;
@@ -112,6 +120,8 @@ public class FakeServer : MonoBehaviour
         turnTimeout = tier != null ? tier.turnTimeout : 0;
         botId = Guid.NewGuid().ToString();
         playerShotsScored = 0;
+        botShotsScored = 0;
+        turnsPlayed = 0;
         isExtraTime = false;
 
         game_starting starting = new game_starting();
@@ -154,23 +164,37 @@ public class FakeServer : MonoBehaviour
                 playerShotsScored++;
             return;
         }
+        // Free kicks, as the server stand-in plays them online: the attacker ends each turn; five shots each, then pairs of
+        // shots until one leads, at most kMaxTurns turns.
         if (scored && GameManager.Instance.PlayerAttackerDefenderRole == GameManager.AttackerDefenderRoleType.Attacker)
             playerShotsScored++;
+        else if (scored)
+            botShotsScored++;
+        turnsPlayed++;
+        if (turnsPlayed >= kMaxTurns || (turnsPlayed % 2 == 0 && turnsPlayed >= 2 * kPenaltyTurnsEach && playerShotsScored != botShotsScored))
+        {
+            EndMatch(playerShotsScored, botShotsScored, false);
+            return;
+        }
         turn_start start = new turn_start();
         start.swap_roles = true;
         start.turn_timeout = turnTimeout;
+        start.player_points = playerShotsScored;
+        start.opponent_points = botShotsScored;
         ServerConnection.Instance.StartTurnReceived(start, 0f, isBot);
     }
 
     public void EndMatch()
     {
-        int playerPoints = UIRoot.Instance.IngamePage.PlayerHits;
-        int botPoints = UIRoot.Instance.IngamePage.OpponentHits;
+        EndMatch(UIRoot.Instance.IngamePage.PlayerHits, UIRoot.Instance.IngamePage.OpponentHits, true);
+    }
 
+    private void EndMatch(int playerPoints, int botPoints, bool extraTimeOnTie)
+    {
         shot_outcome outcome = new shot_outcome();
         outcome.final_player_points = playerPoints;
         outcome.final_opponent_points = botPoints;
-        if (playerPoints == botPoints && !isExtraTime)
+        if (playerPoints == botPoints && extraTimeOnTie && !isExtraTime)
         {
             isExtraTime = true;
             outcome.type = shot_outcome.type_enum.EXTRA_TIME_WINDOW;
