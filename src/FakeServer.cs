@@ -204,6 +204,10 @@ public class FakeServer : MonoBehaviour
         }
         outcome.type = shot_outcome.type_enum.MATCH_ENDED;
         outcome.winner_id = playerPoints > botPoints ? PlayerData.Instance.userData.id : playerPoints < botPoints ? botId : "draw";
+        UIRoot.Instance.IngamePage.PlayerHits = playerPoints;
+        UIRoot.Instance.IngamePage.OpponentHits = botPoints;
+        // The bot match's result goes to the game server, which pays the pot to the winner.
+        ServerConnection.Instance.SendBotMatchEnded(playerPoints > botPoints ? 1 : 0, playerPoints, botPoints, playerPoints, botPoints, false);
         ServerConnection.Instance.OpponentShotOutcome(outcome, 0f);
         ServerConnection.Instance.GameEndedReceived(new game_ended { type = game_ended.type_enum.NORMAL });
         ActivateBot(false);
