@@ -399,6 +399,7 @@ namespace GameServer
             string matchId = Guid.NewGuid().ToString();
             botMatchTier[matchId] = data.tier_id;
             User user = session.User;
+            Pay(user, "coins", catalog.TierFees.TryGetValue(data.tier_id, out int fee) ? fee : 0); // the entry fee, as the client spends it
             float winRate = user.GamesPlayed > 0 ? (float)user.GamesWon / user.GamesPlayed : 0.5f;
             string difficulty = winRate > 0.75f ? "hard" : winRate < 0.25f ? "easy" : "medium";
             bot_match_start start = new bot_match_start { match_id = matchId, type = difficulty, weather_condition = "sunny", position_pattern = random.Next(0, 2), motivation = "queue" };

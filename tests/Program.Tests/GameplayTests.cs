@@ -17,19 +17,33 @@ public class GameplayTests : System.IDisposable
         UIRoot.lastInputTime = -1; // the last tap's time, from a clock that starts again with the next game
     }
 
+    // Free kicks against the bot, shot by swipes at goal, to the end the rules give; the pot reaches the winner's wallet.
     [Fact]
-    public void A_free_kick_tier_left_alone_in_the_queue_gets_a_bot_match_of_that_tier()
+    public void A_free_kick_match_against_the_bot_is_played_to_the_reward_page_and_back()
     {
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
             Assert.Equal("page TiersPage, popup none", Steps.Do("UIMainPage.PlayMultiplayerFreeKicks"));
-            Assert.StartsWith("page MatchMakingPage", Steps.Do("UITierItem.Signal_OnPressed"));
-            for (int frame = 0; frame < 2000 && !GameManager.BotEnabled; frame++) Boot.Frame();
+            ulong coins = PlayerData.Instance.userData.softCurrency;
+            Steps.Do("UITierItem.Signal_OnPressed");
+            for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame();
             Assert.True(GameManager.BotEnabled);
             Assert.Equal(1, GameManager.Instance.CurrentTierId);
-            Assert.Equal(ClientState.Playing, ServerConnection.Instance.CurrentState);
-            ServerConnection.Instance.RemovePendingMatch(ServerConnection.PendingMatch.Bot); // not left for the next start to settle
+            string where = "";
+            for (int shot = 0; shot < 22 && !where.StartsWith("page RewardPage"); shot++)
+            {
+                Steps.Do("swipe:960,150,960,600");
+                where = Steps.Do("frames:300");
+            }
+            Assert.StartsWith("page RewardPage", where);
+            TierData tier = GameManager.Instance.CurrentTierData;
+            bool won = ServerConnection.Instance.CurrentEndGameStatus.GetGameWon();
+            Assert.Equal(won, UIRoot.Instance.IngamePage.PlayerHits > UIRoot.Instance.IngamePage.OpponentHits);
+            ulong expected = coins - (ulong)tier.entryFee + (won ? (ulong)tier.GetTierPrizeWithTaxes() : 0);
+            for (int frame = 0; frame < 1000 && PlayerData.Instance.userData.softCurrency != expected; frame++) Boot.Frame();
+            Assert.Equal(expected, PlayerData.Instance.userData.softCurrency);
+            Assert.Equal("page MainPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
         }
     }
 }
