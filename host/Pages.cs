@@ -55,6 +55,7 @@ namespace Host
                 var p = go.AddComponent<UIPopup>();
                 onShow = p.onShow;
                 onHide = p.onHide;
+                if (type != null && type.GetMethod("OnEnter", BindingFlags.Instance | BindingFlags.NonPublic) != null) p.onEnter.AddTarget(go, "OnEnter");
             }
             else
             {

@@ -331,7 +331,8 @@ public class GameManager : MonoBehaviour
 
 		if (CurrentGameplay == GameplayTypes.Practice)
 		{
-			gameType = GameplayTypeForOffgame == GameplayTypes.TargetRace ? GameplayManager.GameType.Targets : GameplayManager.GameType.PenaltyKicks;
+			// Shots at the targets, alone: a practice free kick would pass the turn to a striker that practice never places.
+			gameType = GameplayManager.GameType.Targets;
 			flags |= GameplayManager.GameStartFlags.Practice;
 		}
 

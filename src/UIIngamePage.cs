@@ -132,6 +132,12 @@ public class UIIngamePage : MonoBehaviour
 		SetText(tfOpponentHits, OpponentHits.ToString());
 	}
 
+	// The pause button: the quit confirmation over the match.
+	public void Signal_OnPauseRelease()
+	{
+		UIManager.Instance.PushPopup("QuitConfirmPopup");
+	}
+
 	public bool IsCountdownActive()
 	{
 		return countdownActive;
