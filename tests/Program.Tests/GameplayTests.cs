@@ -46,4 +46,43 @@ public class GameplayTests : System.IDisposable
             Assert.Equal("page MainPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
         }
     }
+
+    // The shooting race against the bot: shots at the targets until its clock (TurnManager) ends the match.
+    [Fact]
+    public void A_shooting_race_against_the_bot_ends_by_its_clock()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            Steps.Do("UIMainPage.PlayMultiplayerShootingRace");
+            Steps.Do("UITierItem.Signal_OnPressed");
+            for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame();
+            Assert.Equal(GameManager.GameplayTypes.TargetRace, GameManager.Instance.CurrentGameplay);
+            string where = "";
+            for (int shot = 0; shot < 15 && !where.StartsWith("page RewardPage"); shot++)
+            {
+                Steps.Do("swipe:960,150,960,600");
+                where = Steps.Do("frames:200");
+            }
+            Assert.StartsWith("page RewardPage", where);
+            Assert.True(TurnManager.Instance.MatchDuration > 0 && TurnManager.Instance.TogheterTime <= 0f);
+        }
+    }
+
+    // Practice: a tier of its own from the main page, shots alone, left through the quit confirmation.
+    [Fact]
+    public void Practice_is_played_alone_and_left_through_the_quit_confirmation()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            Assert.Equal("page TiersPage, popup none", Steps.Do("UIMainPage.PlayPracticeClick"));
+            Assert.Equal("page IngamePage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
+            Assert.Equal(GameManager.GameplayTypes.Practice, GameManager.Instance.CurrentGameplay);
+            Assert.False(GameManager.BotEnabled);
+            Steps.Do("swipe:960,150,960,600");
+            Assert.Equal("page IngamePage, popup QuitConfirmPopup", Steps.Do("UIIngamePage.Signal_OnPauseRelease"));
+            Assert.Equal("page MainPage, popup none", Steps.Do("UIQuitConfirmPopup.Signal_BtQuitRelease"));
+        }
+    }
 }
