@@ -23,6 +23,8 @@ namespace GameServer
         private int turn;
         private int attacker;
         private Timer clock;
+        private Action<Match> timeUp;
+        private readonly bool[] ready = new bool[2];
         public bool Over;
 
         public Match(ClientSession first, enter_game_queue_request firstRequest, ClientSession second, enter_game_queue_request secondRequest)
@@ -67,6 +69,15 @@ namespace GameServer
                 };
                 Players[i].Send(new req { type = req.type_enum.GAME_STARTING, game_starting_data = starting });
             }
+            this.timeUp = timeUp;
+        }
+
+        // A player's client has loaded the stage and asks to start (start_game): the match starts once both have.
+        public void Ready(ClientSession session)
+        {
+            ready[IndexOf(session)] = true;
+            if (!ready[0] || !ready[1] || clock != null)
+                return;
             for (int i = 0; i < 2; i++)
             {
                 game_started started = new game_started { server_timestamp = ServerState.Now(), starting_player_id = Players[0].User.Id, turn_timeout = TurnTimeout, countdown = Countdown };

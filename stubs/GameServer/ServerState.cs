@@ -131,6 +131,10 @@ namespace GameServer
                     case req.type_enum.ENTER_GAME_QUEUE:
                         EnterGameQueue(session, request.enter_game_queue_request_data);
                         break;
+                    case req.type_enum.start_game:
+                        if (session.Match != null && !session.Match.Over)
+                            session.Match.Ready(session);
+                        break;
                     case req.type_enum.BOT_MATCH_END:
                         BotMatchEnd(session, request.bot_match_end_data);
                         break;

@@ -134,6 +134,8 @@ public class OnlineTests : IDisposable
         return ConfigurationManager.Instance.tiersData[1];
     }
 
+    // Two players of one tier paired by the server stand-in; both load the stage and ask to start (start_game); then turns
+    // by turns, the game's shots by swipes, to the end the server gives and the reward page.
     [Fact]
     public void OnlineMatchPairsTwoPlayersOfATierAndPlaysOverTheServer()
     {
@@ -146,18 +148,26 @@ public class OnlineTests : IDisposable
             opponent.Send(new req { type = req.type_enum.ENTER_GAME_QUEUE, enter_game_queue_request_data = new enter_game_queue_request { tier_id = tier.id, game_type = enter_game_queue_request.game_type_enum.MULTIPLAYER } });
             opponent.Next(req.type_enum.ENTER_GAME_QUEUE_RESPONSE);
             Steps.Do("UITierItem.Signal_OnPressed");
-            Frames(() => ServerConnection.Instance.CurrentState == ClientState.Playing);
-            Assert.False(GameManager.BotEnabled);
-            Assert.Equal(opponent.UserId, TurnManager.Instance.OpponentId);
             game_starting starting = opponent.Next(req.type_enum.GAME_STARTING).game_starting_data;
             Assert.Equal(PlayerData.Instance.userData.id, starting.opponent_id);
             Assert.Equal(tier.id, starting.game_metadata.tier_id);
+            Frames(() => UIMatchMakingPage.StageToLoad != "" && StageGraphicManager.Instance.IsLoaded, 3000);
+            Assert.Null(opponent.Poll(req.type_enum.GAME_STARTED)); // not before both have asked
+            opponent.Send(new req { type = req.type_enum.start_game });
+            Frames(() => UIManager.Instance.ActivePageName == "IngamePage", 3000);
+            Assert.False(GameManager.BotEnabled);
+            Assert.Equal(opponent.UserId, TurnManager.Instance.OpponentId);
 
-            opponent.Send(new req { type = req.type_enum.END_TURN, turn_end_data = new turn_end { type = turn_end.turn_end_type.SCORE } });
-            req next = null;
-            Frames(() => (next = opponent.Poll(req.type_enum.TURN_START)) != null);
-            Assert.True(next.turn_start_data.swap_roles);
-            Assert.Equal(1, next.turn_start_data.player_points);
+            string where = "";
+            for (int turn = 0; turn < 24 && !where.StartsWith("page RewardPage"); turn++)
+            {
+                opponent.Send(new req { type = req.type_enum.END_TURN, turn_end_data = new turn_end { type = turn_end.turn_end_type.NO_SCORE } });
+                Steps.Do("swipe:960,150,960,600");
+                where = Steps.Do("frames:300");
+            }
+            Assert.StartsWith("page RewardPage", where);
+            Assert.NotNull(opponent.Poll(req.type_enum.GAME_ENDED));
+            Assert.Equal("page MainPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
         }
     }
 
