@@ -16,6 +16,9 @@ namespace Host
     {
         public static readonly string[] Names = { UIPreloader.DEFAULT_SCENE };
 
+        // The stage's physics layers, as BallPhysics tells what it hits by its masks.
+        public const int GroundLayer = 8, WallLayer = 9, PoleLayer = 10, NoFeedbackLayer = 11, FakeBallLayer = 12;
+
         public static void Register()
         {
             foreach (string name in Names) HeadlessLoop.RegisterScene(name, () => Build(name));
@@ -56,6 +59,16 @@ namespace Host
             var wallManager = managerGO.AddComponent<WallManager>();
             wallManager.wallTransform = wallGO.transform;
             wallManager.wall = wallGO.AddComponent<Wall>();
+            wallManager.goalCenter = goalCenter;
+            for (int i = 0; i < 5; i++) // the wall's five players, 0.6 m apart, each a capsule 1.8 m tall
+            {
+                var man = Child(wallGO, "WallPlayer" + i);
+                man.layer = WallLayer;
+                man.transform.localPosition = new Vector3((i - 2) * 0.6f, 0.9f, 0f);
+                var body = man.AddComponent<CapsuleCollider>();
+                body.radius = 0.25f;
+                body.height = 1.8f;
+            }
             var targets = managerGO.AddComponent<TargetsManager>();
             TargetPrefabs(managerGO, targets);
             var sounds = managerGO.AddComponent<GameplaySounds>();
@@ -93,6 +106,19 @@ namespace Host
             var goalNet = net.AddComponent<GoalNetPhysics>();
             gameplay.goal = goalRoot.transform;
             gameplay.net = net;
+            GoalFrame(goal, goalCenter.position);
+            var ground = Child(stage, "Ground");
+            ground.layer = GroundLayer;
+            ground.transform.position = new Vector3(0f, -0.5f, 0f);
+            ground.AddComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);
+            foreach (BallPhysics ball in goalNet.balls)
+            {
+                ball.groundMask = 1 << GroundLayer;
+                ball.wallMask = 1 << WallLayer;
+                ball.poleMask = 1 << PoleLayer;
+                ball.noFeedbackMask = 1 << NoFeedbackLayer;
+                ball.collisionsMask = ball.groundMask | ball.wallMask | ball.poleMask | ball.noFeedbackMask;
+            }
             goalNet.balls = stage.GetComponentsInChildren<BallPhysics>(true);
 
             var level = Child(stage, "LevelManager").AddComponent<LevelManager>();
@@ -103,6 +129,20 @@ namespace Host
 
             stage.SetActive(true);
             return stage;
+        }
+
+        // The posts and the crossbar round the goal mouth (7.32 m by 2.44 m), 12 cm thick.
+        static void GoalFrame(GameObject goal, Vector3 center)
+        {
+            float w = GoalkeeperUtils.kGKCellWidth * (int)GKCellColumn.Count * 0.5f, h = GoalkeeperUtils.kGKCellHeight * (int)GKCellRow.Count;
+            foreach (var (name, position, size) in new[] { ("LeftPost", new Vector3(-w - 0.06f, h * 0.5f, 0f), new Vector3(0.12f, h, 0.12f)),
+                ("RightPost", new Vector3(w + 0.06f, h * 0.5f, 0f), new Vector3(0.12f, h, 0.12f)), ("Crossbar", new Vector3(0f, h + 0.06f, 0f), new Vector3(2f * w + 0.24f, 0.12f, 0.12f)) })
+            {
+                var bar = Child(goal, name);
+                bar.layer = PoleLayer;
+                bar.transform.position = center + position;
+                bar.AddComponent<BoxCollider>().size = size;
+            }
         }
 
         static GameObject Child(GameObject parent, string name, string tag = null)
@@ -131,7 +171,16 @@ namespace Host
             gkGraphics.AddComponent<LookAtTarget>();
             gkGraphics.transform.position = goalCenter.position;
             gkGraphics.transform.rotation = goalCenter.rotation;
+            foreach (string hand in new[] { "LeftHand", "RightHand" }) // the hands' colliders, and the ball they are tested against
+            {
+                var handGO = Child(gkGraphics, hand);
+                handGO.SetActive(false);
+                handGO.AddComponent<CapsuleCollider>().radius = 0.1f;
+            }
             var gk = side.AddComponent<GoalkeeperBehaviour>();
+            gk.fakeBall = Child(stage, name + "FakeBall").AddComponent<SphereCollider>();
+            gk.fakeBall.gameObject.layer = FakeBallLayer;
+            gk.fakeBall.gameObject.SetActive(false);
             gk.GKGraphics = gkGraphics.transform;
             gk.GKPlaneCenter = goalCenter;
             Saves(gk);
