@@ -60,15 +60,6 @@ namespace Host
             wallManager.wallTransform = wallGO.transform;
             wallManager.wall = wallGO.AddComponent<Wall>();
             wallManager.goalCenter = goalCenter;
-            for (int i = 0; i < 5; i++) // the wall's five players, 0.6 m apart, each a capsule 1.8 m tall
-            {
-                var man = Child(wallGO, "WallPlayer" + i);
-                man.layer = WallLayer;
-                man.transform.localPosition = new Vector3((i - 2) * 0.6f, 0.9f, 0f);
-                var body = man.AddComponent<CapsuleCollider>();
-                body.radius = 0.25f;
-                body.height = 1.8f;
-            }
             var targets = managerGO.AddComponent<TargetsManager>();
             TargetPrefabs(managerGO, targets);
             var sounds = managerGO.AddComponent<GameplaySounds>();
@@ -111,7 +102,7 @@ namespace Host
             ground.layer = GroundLayer;
             ground.transform.position = new Vector3(0f, -0.5f, 0f);
             ground.AddComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);
-            foreach (BallPhysics ball in goalNet.balls)
+            foreach (BallPhysics ball in stage.GetComponentsInChildren<BallPhysics>(true))
             {
                 ball.groundMask = 1 << GroundLayer;
                 ball.wallMask = 1 << WallLayer;

@@ -1,4 +1,6 @@
+using System;
 using Host;
+using Soccer;
 using UnityEngine;
 using Xunit;
 
@@ -83,6 +85,69 @@ public class GameplayTests : System.IDisposable
             Steps.Do("swipe:960,150,960,600");
             Assert.Equal("page IngamePage, popup QuitConfirmPopup", Steps.Do("UIIngamePage.Signal_OnPauseRelease"));
             Assert.Equal("page MainPage, popup none", Steps.Do("UIQuitConfirmPopup.Signal_BtQuitRelease"));
+        }
+    }
+
+    // A finger swipe up from the ball towards a point, one touch sample a frame: its direction aims, its length (inches) lifts the ball.
+    static void SwipeAt(GameplayManager.StateData state, Vector3 aim, float inches)
+    {
+        Camera cam = state.cameraManager.cam;
+        Vector2 start = cam.WorldToScreenPoint(state.ballPhysics.transform.position);
+        float y = start.y + inches * Screen.dpi;
+        // where the shot heads for a finger lifted at x: the ball's way to the first point of the pitch or goal the finger covers
+        Vector3 ball = state.ballPhysics.transform.position;
+        var field = new Plane(Vector3.up, state.fieldCenter.position + Vector3.up * 0.126f);
+        var goal = new Plane(state.goalCenter.forward, state.goalCenter.position);
+        System.Func<float, float> goalX = x =>
+        {
+            Ray ray = cam.ScreenPointToRay(new Vector3(x, y, 0f));
+            goal.Raycast(ray, out float toGoal);
+            Vector3 dest = field.Raycast(ray, out float toField) ? ray.GetPoint(Mathf.Min(toField, toGoal)) : ray.GetPoint(toGoal);
+            Vector3 dir = dest - ball;
+            dir.y = 0f;
+            goal.Raycast(new Ray(ball, dir.normalized), out float along);
+            return ball.x + dir.normalized.x * along;
+        };
+        float lo = 0f, hi = Screen.width;
+        for (int i = 0; i < 30; i++)
+        {
+            float mid = (lo + hi) * 0.5f;
+            if ((goalX(mid) < aim.x) == (goalX(hi) > goalX(lo))) lo = mid; else hi = mid;
+        }
+        Steps.Do(FormattableString.Invariant($"swipe:{start.x},{start.y},{(lo + hi) * 0.5f},{y}"));
+    }
+
+    // Practice shots on the host's stage: boot, the practice tier, the most accurate ball, inputs ready.
+    static GameplayManager.StateData Practice()
+    {
+        Steps.Do("UIMainPage.PlayPracticeClick");
+        Assert.Equal("page IngamePage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
+        var state = Manager<GameplayManager>.Get().GetStateData();
+        state.playerShots.ballAccuracy = 10;
+        Assert.True(HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled, 600));
+        return state;
+    }
+
+    [Fact]
+    public void A_swipe_aims_the_shot_with_its_direction_and_lifts_it_with_its_length()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            var state = Practice();
+            var shots = new System.Collections.Generic.List<Vector3>();
+            foreach (var (x, inches) in new[] { (-2f, 0.6f), (2f, 1.6f), (0.5f, 2.6f) })
+            {
+                Assert.True(HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled, 600));
+                SwipeAt(state, state.goalCenter.position + new Vector3(x, 0f, 0f), inches);
+                shots.Add(state.playerShots.lastShot.target);
+            }
+            Assert.Equal(-2f, shots[0].x, 0.3f);
+            Assert.Equal(2f, shots[1].x, 0.3f);
+            Assert.Equal(0.5f, shots[2].x, 0.3f);
+            Assert.True(shots[0].y < 0.2f);
+            Assert.True(shots[1].y > 0.8f && shots[1].y < 1.3f);
+            Assert.True(shots[2].y > 1.6f);
         }
     }
 }
