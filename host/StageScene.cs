@@ -98,10 +98,6 @@ namespace Host
             gameplay.goal = goalRoot.transform;
             gameplay.net = net;
             GoalFrame(goal, goalCenter.position);
-            var ground = Child(stage, "Ground");
-            ground.layer = GroundLayer;
-            ground.transform.position = new Vector3(0f, -0.5f, 0f);
-            ground.AddComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);
             foreach (BallPhysics ball in stage.GetComponentsInChildren<BallPhysics>(true))
             {
                 ball.groundMask = 1 << GroundLayer;
