@@ -150,4 +150,31 @@ public class GameplayTests : System.IDisposable
             Assert.True(shots[2].y > 1.6f);
         }
     }
+
+    [Fact]
+    public void Target_waves_hold_four_or_five_targets_in_distinct_cells_their_type_allows()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            var state = Practice();
+            for (int seed = 1; seed <= 30; seed++)
+            {
+                state.targetsManager.cleanAllTarget();
+                state.randomSeed = seed;
+                state.targetsManager.OnStartGame(state);
+                HeadlessLoop.Run(2);
+                var targets = state.targetsManager.GetActiveTargets();
+                Assert.InRange(targets.Count, 4, 5);
+                var cells = new System.Collections.Generic.HashSet<(int, int)>();
+                foreach (var target in targets)
+                {
+                    Assert.True(cells.Add(((int)target.cellColumn, (int)target.cellRow)));
+                    var spawn = target.targetTypeData.spawnData;
+                    Assert.True((spawn.validColumns >> (int)target.cellColumn & 1) == 1, target.targetType + " in column " + target.cellColumn);
+                    Assert.True((spawn.validRows >> (int)target.cellRow & 1) == 1, target.targetType + " in row " + target.cellRow);
+                }
+            }
+        }
+    }
 }
