@@ -298,6 +298,9 @@ public class GameManager : MonoBehaviour
 		if (GraphicPerformanceManager.Instance != null)
 			GraphicPerformanceManager.Instance.OnSetupForOffGame(offgame);
 
+		// The stage is shown in game only.
+		StageGraphicManager.Instance.SetStageActive(!offgame);
+
 		if (Manager<GameplayManager>.Get() != null && Manager<GameplayManager>.Get().GetStateData() != null && Manager<GameplayManager>.Get().GetStateData().goalNet != null)
 			Manager<GameplayManager>.Get().IngameElementsHandling(!offgame);
 	}
@@ -335,10 +338,12 @@ public class GameManager : MonoBehaviour
 		}
 		if (CurrentGameplay == GameplayTypes.Practice)
 		{
-			gameType = GameplayTypeForOffgame == GameplayTypes.TargetRace ? GameplayManager.GameType.Targets : GameplayManager.GameType.PenaltyKicks;
+			// Shots at the targets, alone: a practice free kick would pass the turn to a striker that practice never places.
+			gameType = GameplayManager.GameType.Targets;
 			flags |= GameplayManager.GameStartFlags.Practice;
 		}
 
+		SetupForOffgame(false);
 		Manager<GameplayManager>.Get().StartGame(gameType, flags, tierData);
 		GoToIngamePage();
 	}
@@ -346,6 +351,7 @@ public class GameManager : MonoBehaviour
 	public void StartMultiplayerGameplayConfirm(GameplayTypes gameplay, bool isStartingPlayer)
 	{
 		CurrentGameplay = gameplay;
+		SetupForOffgame(false);
 		PlayerAttackerDefenderRole = isStartingPlayer ? AttackerDefenderRoleType.Attacker : AttackerDefenderRoleType.Defender;
 
 		GameplayManager.GameType gameType = gameplay == GameplayTypes.TargetRace ? GameplayManager.GameType.Targets : GameplayManager.GameType.PenaltyKicks;

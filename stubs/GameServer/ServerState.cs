@@ -145,6 +145,10 @@ namespace GameServer
                     case req.type_enum.ENTER_GAME_QUEUE:
                         EnterGameQueue(session, request.enter_game_queue_request_data);
                         break;
+                    case req.type_enum.start_game:
+                        if (session.Match != null && !session.Match.Over)
+                            session.Match.Ready(session);
+                        break;
                     case req.type_enum.BOT_MATCH_END:
                         BotMatchEnd(session, request.bot_match_end_data);
                         break;
@@ -440,6 +444,7 @@ namespace GameServer
             string matchId = Guid.NewGuid().ToString();
             botMatchTier[matchId] = data.tier_id;
             User user = session.User;
+            Pay(user, "coins", catalog.TierFees.TryGetValue(data.tier_id, out int fee) ? fee : 0); // the entry fee, as the client spends it
             float winRate = user.GamesPlayed > 0 ? (float)user.GamesWon / user.GamesPlayed : 0.5f;
             string difficulty = winRate > 0.75f ? "hard" : winRate < 0.25f ? "easy" : "medium";
             bot_match_start start = new bot_match_start { match_id = matchId, type = difficulty, weather_condition = "sunny", position_pattern = random.Next(0, 2), motivation = "queue" };

@@ -1,4 +1,6 @@
+using System;
 using Host;
+using Soccer;
 using UnityEngine;
 using Xunit;
 
@@ -17,19 +19,162 @@ public class GameplayTests : System.IDisposable
         UIRoot.lastInputTime = -1; // the last tap's time, from a clock that starts again with the next game
     }
 
+    // Free kicks against the bot, shot by swipes at goal, to the end the rules give; the pot reaches the winner's wallet.
     [Fact]
-    public void A_free_kick_tier_left_alone_in_the_queue_gets_a_bot_match_of_that_tier()
+    public void A_free_kick_match_against_the_bot_is_played_to_the_reward_page_and_back()
     {
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
             Assert.Equal("page TiersPage, popup none", Steps.Do("UIMainPage.PlayMultiplayerFreeKicks"));
-            Assert.StartsWith("page MatchMakingPage", Steps.Do("UITierItem.Signal_OnPressed"));
-            for (int frame = 0; frame < 2000 && !GameManager.BotEnabled; frame++) Boot.Frame();
+            ulong coins = PlayerData.Instance.userData.softCurrency;
+            Steps.Do("UITierItem.Signal_OnPressed");
+            for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame();
             Assert.True(GameManager.BotEnabled);
             Assert.Equal(1, GameManager.Instance.CurrentTierId);
-            Assert.Equal(ClientState.Playing, ServerConnection.Instance.CurrentState);
-            ServerConnection.Instance.RemovePendingMatch(ServerConnection.PendingMatch.Bot); // not left for the next start to settle
+            string where = "";
+            for (int shot = 0; shot < 22 && !where.StartsWith("page RewardPage"); shot++)
+            {
+                Steps.Do("swipe:960,150,960,600");
+                where = Steps.Do("frames:300");
+            }
+            Assert.StartsWith("page RewardPage", where);
+            TierData tier = GameManager.Instance.CurrentTierData;
+            bool won = ServerConnection.Instance.CurrentEndGameStatus.GetGameWon();
+            Assert.Equal(won, UIRoot.Instance.IngamePage.PlayerHits > UIRoot.Instance.IngamePage.OpponentHits);
+            ulong expected = coins - (ulong)tier.entryFee + (won ? (ulong)tier.GetTierPrizeWithTaxes() : 0);
+            for (int frame = 0; frame < 1000 && PlayerData.Instance.userData.softCurrency != expected; frame++) Boot.Frame();
+            Assert.Equal(expected, PlayerData.Instance.userData.softCurrency);
+            Assert.Equal("page MainPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
+        }
+    }
+
+    // The shooting race against the bot: shots at the targets until its clock (TurnManager) ends the match.
+    [Fact]
+    public void A_shooting_race_against_the_bot_ends_by_its_clock()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            Steps.Do("UIMainPage.PlayMultiplayerShootingRace");
+            Steps.Do("UITierItem.Signal_OnPressed");
+            for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame();
+            Assert.Equal(GameManager.GameplayTypes.TargetRace, GameManager.Instance.CurrentGameplay);
+            string where = "";
+            for (int shot = 0; shot < 15 && !where.StartsWith("page RewardPage"); shot++)
+            {
+                Steps.Do("swipe:960,150,960,600");
+                where = Steps.Do("frames:200");
+            }
+            Assert.StartsWith("page RewardPage", where);
+            Assert.True(TurnManager.Instance.MatchDuration > 0 && TurnManager.Instance.TogheterTime <= 0f);
+        }
+    }
+
+    // Practice: a tier of its own from the main page, shots alone, left through the quit confirmation.
+    [Fact]
+    public void Practice_is_played_alone_and_left_through_the_quit_confirmation()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            Assert.Equal("page TiersPage, popup none", Steps.Do("UIMainPage.PlayPracticeClick"));
+            Assert.Equal("page IngamePage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
+            Assert.Equal(GameManager.GameplayTypes.Practice, GameManager.Instance.CurrentGameplay);
+            Assert.False(GameManager.BotEnabled);
+            Steps.Do("swipe:960,150,960,600");
+            Assert.Equal("page IngamePage, popup QuitConfirmPopup", Steps.Do("UIIngamePage.Signal_OnPauseRelease"));
+            Assert.Equal("page MainPage, popup none", Steps.Do("UIQuitConfirmPopup.Signal_BtQuitRelease"));
+        }
+    }
+
+    // A finger swipe up from the ball towards a point, one touch sample a frame: its direction aims, its length (inches) lifts the ball.
+    static void SwipeAt(GameplayManager.StateData state, Vector3 aim, float inches)
+    {
+        Camera cam = state.cameraManager.cam;
+        Vector2 start = cam.WorldToScreenPoint(state.ballPhysics.transform.position);
+        float y = start.y + inches * Screen.dpi;
+        // where the shot heads for a finger lifted at x: the ball's way to the first point of the pitch or goal the finger covers
+        Vector3 ball = state.ballPhysics.transform.position;
+        var field = new Plane(Vector3.up, state.fieldCenter.position + Vector3.up * 0.126f);
+        var goal = new Plane(state.goalCenter.forward, state.goalCenter.position);
+        System.Func<float, float> goalX = x =>
+        {
+            Ray ray = cam.ScreenPointToRay(new Vector3(x, y, 0f));
+            goal.Raycast(ray, out float toGoal);
+            Vector3 dest = field.Raycast(ray, out float toField) ? ray.GetPoint(Mathf.Min(toField, toGoal)) : ray.GetPoint(toGoal);
+            Vector3 dir = dest - ball;
+            dir.y = 0f;
+            goal.Raycast(new Ray(ball, dir.normalized), out float along);
+            return ball.x + dir.normalized.x * along;
+        };
+        float lo = 0f, hi = Screen.width;
+        for (int i = 0; i < 30; i++)
+        {
+            float mid = (lo + hi) * 0.5f;
+            if ((goalX(mid) < aim.x) == (goalX(hi) > goalX(lo))) lo = mid; else hi = mid;
+        }
+        Steps.Do(FormattableString.Invariant($"swipe:{start.x},{start.y},{(lo + hi) * 0.5f},{y}"));
+    }
+
+    // Practice shots on the host's stage: boot, the practice tier, the most accurate ball, inputs ready.
+    static GameplayManager.StateData Practice()
+    {
+        Steps.Do("UIMainPage.PlayPracticeClick");
+        Assert.Equal("page IngamePage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
+        var state = Manager<GameplayManager>.Get().GetStateData();
+        state.playerShots.ballAccuracy = 10;
+        Assert.True(HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled, 600));
+        return state;
+    }
+
+    [Fact]
+    public void A_swipe_aims_the_shot_with_its_direction_and_lifts_it_with_its_length()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            var state = Practice();
+            var shots = new System.Collections.Generic.List<Vector3>();
+            foreach (var (x, inches) in new[] { (-2f, 0.6f), (2f, 1.6f), (0.5f, 2.6f) })
+            {
+                Assert.True(HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled, 600));
+                SwipeAt(state, state.goalCenter.position + new Vector3(x, 0f, 0f), inches);
+                shots.Add(state.playerShots.lastShot.target);
+            }
+            Assert.Equal(-2f, shots[0].x, 0.3f);
+            Assert.Equal(2f, shots[1].x, 0.3f);
+            Assert.Equal(0.5f, shots[2].x, 0.3f);
+            Assert.True(shots[0].y < 0.2f);
+            Assert.True(shots[1].y > 0.8f && shots[1].y < 1.3f);
+            Assert.True(shots[2].y > 1.6f);
+        }
+    }
+
+    [Fact]
+    public void Target_waves_hold_four_or_five_targets_in_distinct_cells_their_type_allows()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            var state = Practice();
+            for (int seed = 1; seed <= 30; seed++)
+            {
+                state.targetsManager.cleanAllTarget();
+                state.randomSeed = seed;
+                state.targetsManager.OnStartGame(state);
+                HeadlessLoop.Run(2);
+                var targets = state.targetsManager.GetActiveTargets();
+                Assert.InRange(targets.Count, 4, 5);
+                var cells = new System.Collections.Generic.HashSet<(int, int)>();
+                foreach (var target in targets)
+                {
+                    Assert.True(cells.Add(((int)target.cellColumn, (int)target.cellRow)));
+                    var spawn = target.targetTypeData.spawnData;
+                    Assert.True((spawn.validColumns >> (int)target.cellColumn & 1) == 1, target.targetType + " in column " + target.cellColumn);
+                    Assert.True((spawn.validRows >> (int)target.cellRow & 1) == 1, target.targetType + " in row " + target.cellRow);
+                }
+            }
         }
     }
 }
