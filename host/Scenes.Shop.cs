@@ -43,6 +43,19 @@ namespace Host
             openBag.currencyBarPrefab = currencyBar;
             openBag.tokenPrefab = Prefab<Text>("BagCard");
 
+            // The main page's timed bags bar: a slot for each of the timed bags manager's four, and their info panel (its arrow to each slot).
+            var bagsBar = uiRoot.MainPage.timedBagsBar;
+            bagsBar.slots = new UITimedBagItem[4];
+            var bagInfo = uiRoot.infoTimedBagPanel.GetComponent<UIInfoTimedBagsPanel>();
+            bagInfo.ArrowPosition = new GameObject[bagsBar.slots.Length];
+            for (int i = 0; i < bagsBar.slots.Length; i++)
+            {
+                bagsBar.slots[i] = Child<UITimedBagItem>(bagsBar.transform, "TimedBagSlot" + (i + 1));
+                bagsBar.slots[i].gameObject.SetActive(true);
+                bagInfo.ArrowPosition[i] = Inactive("Arrow" + (i + 1), bagInfo.windowTransform);
+            }
+            bagInfo.anim.runtimeAnimatorController = new RuntimeAnimatorController { transitions = new[] { ("PopupStart", "PopupExitEnd", "entering", false) } };
+
             // Blank art for the bags, currencies and skills that the pages show.
             var uiData = managers.GetComponent<UIData>();
             foreach (var (icons, kind) in new[] { (uiData.timedBagsIcons, "bag"), (uiData.softCurrencyIcons, "coins"), (uiData.hardCurrencyIcons, "cash"), (uiData.SkillsIcons, "skill") })

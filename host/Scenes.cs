@@ -155,7 +155,6 @@ namespace Host
             CareerParts(root.transform, uiRoot, managers);
             CustomizationParts(root.transform, uiRoot, managers);
             uiRoot.MainPage.currencyBarPrefab = currencyBar;
-            uiRoot.MainPage.timedBagsBar.slots = new UITimedBagItem[0];
             uiRoot.MainPage.specialEventBadge = Child<UISpecialEventBadge>(uiRoot.MainPage.transform, "SpecialEventBadge");
             uiRoot.TiersPage.currencyBarPrefab = currencyBar;
             uiRoot.Career3DPage.currencyBarPrefab = currencyBar;

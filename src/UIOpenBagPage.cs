@@ -183,6 +183,9 @@ public class UIOpenBagPage : MonoBehaviour
 		GameAudioManager.Instance.PlaySound("click");
 		Hide();
 
+		if (FromTimedBags)
+			Manager<TimedBagManager>.Get().RemoveBagInSlot(Manager<TimedBagManager>.Get().currentSelectedBag); // its slot free again
+
 		string pageToGo = isInCareer ? "Career3DPage" : prevPage;
 		if (string.IsNullOrEmpty(pageToGo) || pageToGo == "OpenBagPage")
 			pageToGo = "MainPage";

@@ -197,9 +197,13 @@ namespace soccer
     [ProtoContract]
     public partial class user_timed_bag
     {
+        // An empty slot, or a bag's state by the name of the client's TimedBag.TimedBagState (TimedBagManager.Initialize parses it).
         public enum status_enum
         {
-            CLOSED = 0
+            CLOSED = 0,
+            collected = 1,
+            waiting = 2,
+            ready = 3
         }
 
         [ProtoMember(1)]

@@ -35,14 +35,6 @@ namespace GameServer
         public tutorial_status Tutorial = new tutorial_status(); // the state shown last and the states done, as the client sent them
     }
 
-    // A timed bag's status as the client reads it (its TimedBag.TimedBagState); the protocol names only CLOSED (0).
-    public enum TimedBagState
-    {
-        collected,
-        waiting,
-        ready
-    }
-
     public class TimedBagSlot
     {
         public TimedBagKind Kind;
@@ -242,6 +234,9 @@ namespace GameServer
                 user = new User { Id = Guid.NewGuid().ToString(), Token = string.IsNullOrEmpty(token) ? Guid.NewGuid().ToString() : token };
                 user.DisplayName = "Guest_" + (usersById.Count + 1);
                 user.Tutorial.index = NewGuestTutorialState;
+                // One who skips the tutorial holds the first timed bag that its won bot match gives (TimedBagsTutorial needs one).
+                if (NewGuestTutorialState == 0 && catalog.TimedBags.Count > 0)
+                    user.TimedBags[0] = new TimedBagSlot { Kind = catalog.TimedBags[0] };
                 if (data.locale != null && !string.IsNullOrEmpty(data.locale.region_code) && data.locale.region_code.Length >= 2)
                     user.CountryCode = data.locale.region_code.Substring(data.locale.region_code.Length - 2).ToUpperInvariant();
                 usersByToken[user.Token] = user;
@@ -643,8 +638,8 @@ namespace GameServer
             if (slot == null)
                 return new user_timed_bag { slot = index + 1, status = user_timed_bag.status_enum.CLOSED };
             int remaining = slot.Started.HasValue ? Math.Max(0, slot.Kind.Time - (int)(DateTimeOffset.UtcNow - slot.Started.Value).TotalSeconds) : slot.Kind.Time;
-            TimedBagState state = !slot.Started.HasValue ? TimedBagState.collected : remaining > 0 ? TimedBagState.waiting : TimedBagState.ready;
-            return new user_timed_bag { id = slot.Kind.Id, slot = index + 1, status = (user_timed_bag.status_enum)state, seconds_remaining = remaining, expiration_time = remaining };
+            user_timed_bag.status_enum state = !slot.Started.HasValue ? user_timed_bag.status_enum.collected : remaining > 0 ? user_timed_bag.status_enum.waiting : user_timed_bag.status_enum.ready;
+            return new user_timed_bag { id = slot.Kind.Id, slot = index + 1, status = state, seconds_remaining = remaining, expiration_time = remaining };
         }
 
         private static IEnumerable<user_timed_bag> TimedBagsState(User user)

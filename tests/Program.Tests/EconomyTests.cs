@@ -4,7 +4,7 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-// Shop and bags (jobs 10, 11), through the host's scenes from the booted main page, against the server stand-in.
+// Shop, bags and the daily bonus (jobs 10, 11), through the host's scenes from the booted main page, against the server stand-in.
 public class EconomyTests : System.IDisposable
 {
     public EconomyTests() { Restart(); }
@@ -74,6 +74,33 @@ public class EconomyTests : System.IDisposable
             Assert.False(SoccerInApps.Instance.PurchaseIsInProgress);
             Assert.True(SoccerInApps.Instance.UserIsPurchaser);
             Assert.Equal(cash + 100, PlayerData.Instance.userData.hardCurrency);
+        }
+    }
+
+    [Fact]
+    public void Timed_bag_of_the_main_page_unlocked_waited_for_and_opened_gives_its_coins_and_frees_its_slot()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            ulong coins = PlayerData.Instance.userData.softCurrency;
+
+            Steps.Do("UITimedBagItem.Signal_OnBagRelease");
+            Assert.True(UIRoot.Instance.infoTimedBagPanel.activeSelf);
+            Steps.Do("UIInfoTimedBagsPanel.Signal_OnUnlockRelease");
+            Assert.False(UIRoot.Instance.infoTimedBagPanel.activeSelf);
+            Assert.NotNull(Manager<TimedBagManager>.Get().getCurrentOpeningBag());
+            Steps.Do("frames:600"); // its time, on the client's clock and the server's
+            Assert.True(Manager<TimedBagManager>.Get().IsThereBagReady());
+
+            Steps.Do("UITimedBagItem.Signal_OnBagRelease");
+            Assert.Equal("page OpenBagPage, popup none", Steps.Do("UIInfoTimedBagsPanel.Signal_OnOpenRelease"));
+            Steps.Do("UIOpenBagPage.Signal_OnBagTap");
+            Steps.Do("frames:60");
+            Assert.Single(UIRoot.Instance.OpenBagMenu.getTokenList());
+            Assert.Equal(coins + 50, PlayerData.Instance.userData.softCurrency);
+            Assert.Equal("page MainPage, popup none", Steps.Do("UIOpenBagPage.Signal_OnBackRelease"));
+            Assert.Equal(0, Manager<TimedBagManager>.Get().FullSlotsNumber());
         }
     }
 }
