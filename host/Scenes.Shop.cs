@@ -66,6 +66,8 @@ namespace Host
                     icons.Add(icon);
                 }
 
+            foreach (var icons in new[] { uiData.softCurrencyIconGos, uiData.hardCurrencyIconGos })
+                if (icons.Count == 0) icons.Add(Prefab<Image>("CurrencyIcon")); // the daily bonus panel's prize
             // The wheel: its panel's animations, the currency bar, the wheel's item prefab.
             var wheel = uiRoot.wheelPanel.GetComponent<UIWheelPanel>();
             foreach (string clip in new[] { "tier_rot_to_infoes", "tier_rot_to_infoes2" })

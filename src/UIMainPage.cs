@@ -30,6 +30,14 @@ public class UIMainPage : MonoBehaviour
 		SetupElements();
 		ConfigureSpecialEventBadge(false);
 		RefreshButtons();
+
+		// The day's bonus that the server's trigger held back, to collect once.
+		if (GameManager.FirstSessionGiftAvailable)
+		{
+			GameManager.FirstSessionGiftAvailable = false;
+			UIRoot.Instance.ShowDailyBonusPanel(LocalizationManager.Instance.GetLocaleString("daily_comeback_title"), LocalizationManager.Instance.GetLocaleString("daily_comeback_descr"),
+				GameManager.DailyBonusQuantity, GameManager.DailyBonusType == soccer.session_state.daily_bonus_enum.HARD_CURRENCY);
+		}
 	}
 
 	public void SetupElements()

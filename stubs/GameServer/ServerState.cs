@@ -150,13 +150,7 @@ namespace GameServer
                     case req.type_enum.SPIN:
                         Spin(session);
                         break;
-                    case req.type_enum.COLLECT_DAILY_BONUS:
-                        if (session.User.DailyBonusCollected < DateTime.UtcNow.Date)
-                        {
-                            session.User.DailyBonusCollected = DateTime.UtcNow.Date;
-                            session.User.Soft += DailyBonus;
-                            SendWallet(session, session.User, DailyBonus, 0);
-                        }
+                    case req.type_enum.COLLECT_DAILY_BONUS: // the bonus went to the wallet with its trigger at the session's start
                         break;
                     case req.type_enum.REQ_BAG_REQUEST:
                         OpenBag(session, request.bag_request_data);
@@ -248,6 +242,13 @@ namespace GameServer
             session.User = user;
             session.ClientVersion = data.client_version;
 
+            // A returning guest's first session of the day: the day's bonus in the wallet, which the client holds back until it is collected.
+            bool dailyBonus = !user.FirstLogin && user.DailyBonusCollected < DateTime.UtcNow.Date;
+            if (dailyBonus)
+            {
+                user.DailyBonusCollected = DateTime.UtcNow.Date;
+                user.Soft += DailyBonus;
+            }
             session_state state = new session_state
             {
                 user_id = user.Id,
@@ -262,7 +263,7 @@ namespace GameServer
                 seconds_to_competition_end = SecondsToWeekEnd(),
                 secs_until_next_free_bonus_spin = SecondsToFreeSpin(user),
                 daily_bonus_type = session_state.daily_bonus_enum.SOFT_CURRENCY,
-                daily_bonus_quantity = user.DailyBonusCollected < DateTime.UtcNow.Date ? DailyBonus : 0
+                daily_bonus_quantity = dailyBonus ? DailyBonus : 0
             };
             if (catalog.TimedBags.Count > 0)
                 state.user_timed_bags.AddRange(TimedBagsState(user));
@@ -275,6 +276,8 @@ namespace GameServer
             user.FirstLogin = false;
             session.Send(new req { type = req.type_enum.SESSION_STATE_RESPONSE, session_state_data = state });
             SendWallet(session, user, 0, 0);
+            if (dailyBonus)
+                session.Send(new req { type = req.type_enum.UPDATE_COLLECT_DAILY_BONUS });
         }
 
         private static int SecondsToWeekEnd()

@@ -103,4 +103,31 @@ public class EconomyTests : System.IDisposable
             Assert.Equal(0, Manager<TimedBagManager>.Get().FullSlotsNumber());
         }
     }
+
+    [Fact]
+    public void Day_bonus_of_a_returning_guest_is_held_back_until_collected_on_the_main_page_once()
+    {
+        using (var server = new GameServerProcess(Boot.RepoRoot()))
+        {
+            using (var boot = new Boot(server))
+            {
+                Assert.Null(boot.Failure);
+                Assert.False(UIRoot.Instance.dailyBonusPanel.activeSelf); // a new guest's first session
+            }
+            Restart();
+            PlayerData.Instance.userData.id = null;
+            using (var again = new Boot(server))
+            {
+                Assert.Null(again.Failure);
+                Assert.True(UIRoot.Instance.dailyBonusPanel.activeSelf);
+                ulong coins = PlayerData.Instance.userData.softCurrency;
+
+                Assert.Equal("page MainPage, popup none", Steps.Do("UIDailyBonusPanel.Signal_OnCollectRelease"));
+                Assert.False(UIRoot.Instance.dailyBonusPanel.activeSelf);
+                Assert.Equal(coins + 100, PlayerData.Instance.userData.softCurrency);
+                Steps.Do("UIDailyBonusPanel.Signal_OnCollectRelease");
+                Assert.Equal(coins + 100, PlayerData.Instance.userData.softCurrency);
+            }
+        }
+    }
 }
