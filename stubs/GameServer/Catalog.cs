@@ -33,6 +33,7 @@ namespace GameServer
         public int PricePerTime;
         public int TimePerPrice;
         public int Coins;
+        public int Cards;
         public int Cash;
     }
 
@@ -50,6 +51,7 @@ namespace GameServer
         public readonly Dictionary<int, OtherProduct> OtherProducts = new Dictionary<int, OtherProduct>();
         public readonly List<TimedBagKind> TimedBags = new List<TimedBagKind>();
         public readonly List<SpinPrize> SpinPrizes = new List<SpinPrize>();
+        public readonly Dictionary<int, int> SkillsByQuantityId = new Dictionary<int, int>(); // a skill's cards product: the skill
 
         private Dictionary<string, JsonElement> valueMap = new Dictionary<string, JsonElement>();
 
@@ -86,11 +88,13 @@ namespace GameServer
                     Prices = Text(row, "priceList").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(p => int.Parse(p.Trim())).ToArray(),
                     Currencies = Text(row, "currencyList").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(c => c.Trim()).ToArray()
                 };
+            foreach (JsonElement row in Sheet(configuration, "skillsList"))
+                SkillsByQuantityId[Number(row, "quantityId")] = Number(row, "id");
             foreach (JsonElement row in Sheet(configuration, "timedBagsList"))
                 TimedBags.Add(new TimedBagKind
                 {
                     Id = Number(row, "id"), TierId = Number(row, "tierId"), Time = Number(row, "time"), PriceType = Text(row, "priceType"),
-                    PricePerTime = Number(row, "pricePerTime"), TimePerPrice = Number(row, "timePerPrice"), Coins = Number(row, "coinsPrizeDesc"), Cash = Number(row, "cashPrizeDesc")
+                    PricePerTime = Number(row, "pricePerTime"), TimePerPrice = Number(row, "timePerPrice"), Coins = Number(row, "coinsPrizeDesc"), Cash = Number(row, "cashPrizeDesc"), Cards = Number(row, "cardsPrizeDesc")
                 });
             foreach (JsonElement row in Sheet(configuration, "dailySpin"))
                 SpinPrizes.Add(new SpinPrize { Type = Text(row, "type"), Amount = Number(row, "amount"), Gold = Text(row, "isGoldSpinPrize").ToLowerInvariant() == "yes" });

@@ -586,7 +586,11 @@ namespace GameServer
         // A skill or ball upgrade: the next price of the upgrade's price list.
         private void PurchaseOther(ClientSession session, purchase_request data)
         {
-            if (data == null || !int.TryParse(data.product_id, out int id) || !catalog.OtherProducts.TryGetValue(id, out OtherProduct product))
+            if (data == null || !int.TryParse(data.product_id, out int id))
+                return;
+            // A skill's upgrade names the skill's cards product (SkillData.QuantityId): the skill's row.
+            OtherProduct product = catalog.SkillsByQuantityId.TryGetValue(id, out int skill) ? catalog.OtherProducts.Values.FirstOrDefault(p => p.ProductId == skill) : catalog.OtherProducts.GetValueOrDefault(id);
+            if (product == null)
                 return;
             User user = session.User;
             bool ball = product.Type == "ball";
@@ -703,6 +707,8 @@ namespace GameServer
                         user.Hard += slot.Kind.Cash;
                         result.items_won.Add(new item_won { items_id = cash.ProductId, quantity = slot.Kind.Cash });
                     }
+                    if (slot.Kind.Cards > 0 && catalog.SkillsByQuantityId.Count > 0) // its cards: of the first skill
+                        result.items_won.Add(new item_won { items_id = catalog.SkillsByQuantityId.Keys.First(), quantity = slot.Kind.Cards });
                 }
             }
             session.Send(new req { type = forProduct ? req.type_enum.OPEN_TIMED_BAG_FOR_PRODUCT_RESPONSE : req.type_enum.OPEN_TIMED_BAG_FOR_SLOT_RESPONSE, open_timed_bag_for_slot_response_field = forProduct ? null : result, open_timed_bag_for_product_response_field = forProduct ? result : null });

@@ -97,7 +97,7 @@ public class EconomyTests : System.IDisposable
             Assert.Equal("page OpenBagPage, popup none", Steps.Do("UIInfoTimedBagsPanel.Signal_OnOpenRelease"));
             Steps.Do("UIOpenBagPage.Signal_OnBagTap");
             Steps.Do("frames:60");
-            Assert.Single(UIRoot.Instance.OpenBagMenu.getTokenList());
+            Assert.Equal(2, UIRoot.Instance.OpenBagMenu.getTokenList().Count); // its coins and its skill cards
             Assert.Equal(coins + 50, PlayerData.Instance.userData.softCurrency);
             Assert.Equal("page MainPage, popup none", Steps.Do("UIOpenBagPage.Signal_OnBackRelease"));
             Assert.Equal(0, Manager<TimedBagManager>.Get().FullSlotsNumber());
@@ -128,6 +128,28 @@ public class EconomyTests : System.IDisposable
                 Steps.Do("UIDailyBonusPanel.Signal_OnCollectRelease");
                 Assert.Equal(coins + 100, PlayerData.Instance.userData.softCurrency);
             }
+        }
+    }
+
+    [Fact]
+    public void Skill_upgraded_from_the_hub_skills_panel_with_a_timed_bag_s_cards_spends_its_price_and_raises_its_level()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            foreach (string step in new[] { "UITimedBagItem.Signal_OnBagRelease", "UIInfoTimedBagsPanel.Signal_OnUnlockRelease", "frames:600", "UITimedBagItem.Signal_OnBagRelease",
+                "UIInfoTimedBagsPanel.Signal_OnOpenRelease", "UIOpenBagPage.Signal_OnBagTap", "frames:60", "UIOpenBagPage.Signal_OnBackRelease" })
+                Steps.Do(step); // the bag's skill cards
+            Assert.Equal("page HubPage, popup none", Steps.Do("UIMainPage.Signal_OnCustomizeRelease"));
+            Steps.Do("frames:60"); // the hub's entrance
+            Steps.Do("UIHubPage.Signal_OnSkillsRelease");
+            var skill = Soccer.SkillsManager.Instance.GetSkillByType(UIRoot.Instance.skillsPanel.GetComponentInChildren<UISkillItem>().skillItemData.skillType);
+            int level = skill.Level;
+            ulong coins = PlayerData.Instance.userData.softCurrency;
+
+            Steps.Do("UISkillItem.Signal_OnSkillUpgradeRelease");
+            Assert.Equal(level + 1, skill.Level);
+            Assert.Equal(coins - 100, PlayerData.Instance.userData.softCurrency);
         }
     }
 }
