@@ -71,6 +71,7 @@ public class EconomyTests : System.IDisposable
                 Assert.True(http.PostAsync(PlayerPrefs.GetString("bcd_configuration_data_custom_data") + "/store/paid/" + transaction, null).Result.IsSuccessStatusCode);
 
             Steps.Do("UIShopCurrencyItem.Signal_OnBuyRelease");
+            for (int i = 0; i < 900 && SoccerInApps.Instance.PurchaseIsInProgress; i++) Boot.Frame(); // the server's validation, on a loaded machine
             Assert.False(SoccerInApps.Instance.PurchaseIsInProgress);
             Assert.True(SoccerInApps.Instance.UserIsPurchaser);
             Assert.Equal(cash + 100, PlayerData.Instance.userData.hardCurrency);
