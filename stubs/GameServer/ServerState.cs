@@ -37,14 +37,6 @@ namespace GameServer
         public int CupEventAttempts;
     }
 
-    // A timed bag's status as the client reads it (its TimedBag.TimedBagState); the protocol names only CLOSED (0).
-    public enum TimedBagState
-    {
-        collected,
-        waiting,
-        ready
-    }
-
     public class TimedBagSlot
     {
         public TimedBagKind Kind;
@@ -164,13 +156,7 @@ namespace GameServer
                     case req.type_enum.SPIN:
                         Spin(session);
                         break;
-                    case req.type_enum.COLLECT_DAILY_BONUS:
-                        if (session.User.DailyBonusCollected < DateTime.UtcNow.Date)
-                        {
-                            session.User.DailyBonusCollected = DateTime.UtcNow.Date;
-                            session.User.Soft += DailyBonus;
-                            SendWallet(session, session.User, DailyBonus, 0);
-                        }
+                    case req.type_enum.COLLECT_DAILY_BONUS: // the bonus went to the wallet with its trigger at the session's start
                         break;
                     case req.type_enum.REQ_BAG_REQUEST:
                         OpenBag(session, request.bag_request_data);
@@ -256,6 +242,9 @@ namespace GameServer
                 user = new User { Id = Guid.NewGuid().ToString(), Token = string.IsNullOrEmpty(token) ? Guid.NewGuid().ToString() : token };
                 user.DisplayName = "Guest_" + (usersById.Count + 1);
                 user.Tutorial.index = NewGuestTutorialState;
+                // One who skips the tutorial holds the first timed bag that its won bot match gives (TimedBagsTutorial needs one).
+                if (NewGuestTutorialState == 0 && catalog.TimedBags.Count > 0)
+                    user.TimedBags[0] = new TimedBagSlot { Kind = catalog.TimedBags[0] };
                 if (data.locale != null && !string.IsNullOrEmpty(data.locale.region_code) && data.locale.region_code.Length >= 2)
                     user.CountryCode = data.locale.region_code.Substring(data.locale.region_code.Length - 2).ToUpperInvariant();
                 usersByToken[user.Token] = user;
@@ -267,6 +256,13 @@ namespace GameServer
             session.User = user;
             session.ClientVersion = data.client_version;
 
+            // A returning guest's first session of the day: the day's bonus in the wallet, which the client holds back until it is collected.
+            bool dailyBonus = !user.FirstLogin && user.DailyBonusCollected < DateTime.UtcNow.Date;
+            if (dailyBonus)
+            {
+                user.DailyBonusCollected = DateTime.UtcNow.Date;
+                user.Soft += DailyBonus;
+            }
             session_state state = new session_state
             {
                 user_id = user.Id,
@@ -281,7 +277,7 @@ namespace GameServer
                 seconds_to_competition_end = SecondsToWeekEnd(),
                 secs_until_next_free_bonus_spin = SecondsToFreeSpin(user),
                 daily_bonus_type = session_state.daily_bonus_enum.SOFT_CURRENCY,
-                daily_bonus_quantity = user.DailyBonusCollected < DateTime.UtcNow.Date ? DailyBonus : 0,
+                daily_bonus_quantity = dailyBonus ? DailyBonus : 0,
                 cup_event_status = CupEvent(user)
             };
             if (catalog.TimedBags.Count > 0)
@@ -296,6 +292,8 @@ namespace GameServer
             user.FirstLogin = false;
             session.Send(new req { type = req.type_enum.SESSION_STATE_RESPONSE, session_state_data = state });
             SendWallet(session, user, 0, 0);
+            if (dailyBonus)
+                session.Send(new req { type = req.type_enum.UPDATE_COLLECT_DAILY_BONUS });
         }
 
         // The one cup event of the served configuration (chapter 1), on until the week's end; played from its first stage once entered, the first entry free.
@@ -618,7 +616,11 @@ namespace GameServer
         // A skill or ball upgrade: the next price of the upgrade's price list.
         private void PurchaseOther(ClientSession session, purchase_request data)
         {
-            if (data == null || !int.TryParse(data.product_id, out int id) || !catalog.OtherProducts.TryGetValue(id, out OtherProduct product))
+            if (data == null || !int.TryParse(data.product_id, out int id))
+                return;
+            // A skill's upgrade names the skill's cards product (SkillData.QuantityId): the skill's row.
+            OtherProduct product = catalog.SkillsByQuantityId.TryGetValue(id, out int skill) ? catalog.OtherProducts.Values.FirstOrDefault(p => p.ProductId == skill) : catalog.OtherProducts.GetValueOrDefault(id);
+            if (product == null)
                 return;
             User user = session.User;
             bool ball = product.Type == "ball";
@@ -673,8 +675,8 @@ namespace GameServer
             if (slot == null)
                 return new user_timed_bag { slot = index + 1, status = user_timed_bag.status_enum.CLOSED };
             int remaining = slot.Started.HasValue ? Math.Max(0, slot.Kind.Time - (int)(DateTimeOffset.UtcNow - slot.Started.Value).TotalSeconds) : slot.Kind.Time;
-            TimedBagState state = !slot.Started.HasValue ? TimedBagState.collected : remaining > 0 ? TimedBagState.waiting : TimedBagState.ready;
-            return new user_timed_bag { id = slot.Kind.Id, slot = index + 1, status = (user_timed_bag.status_enum)state, seconds_remaining = remaining, expiration_time = remaining };
+            user_timed_bag.status_enum state = !slot.Started.HasValue ? user_timed_bag.status_enum.collected : remaining > 0 ? user_timed_bag.status_enum.waiting : user_timed_bag.status_enum.ready;
+            return new user_timed_bag { id = slot.Kind.Id, slot = index + 1, status = state, seconds_remaining = remaining, expiration_time = remaining };
         }
 
         private static IEnumerable<user_timed_bag> TimedBagsState(User user)
@@ -735,6 +737,8 @@ namespace GameServer
                         user.Hard += slot.Kind.Cash;
                         result.items_won.Add(new item_won { items_id = cash.ProductId, quantity = slot.Kind.Cash });
                     }
+                    if (slot.Kind.Cards > 0 && catalog.SkillsByQuantityId.Count > 0) // its cards: of the first skill
+                        result.items_won.Add(new item_won { items_id = catalog.SkillsByQuantityId.Keys.First(), quantity = slot.Kind.Cards });
                 }
             }
             session.Send(new req { type = forProduct ? req.type_enum.OPEN_TIMED_BAG_FOR_PRODUCT_RESPONSE : req.type_enum.OPEN_TIMED_BAG_FOR_SLOT_RESPONSE, open_timed_bag_for_slot_response_field = forProduct ? null : result, open_timed_bag_for_product_response_field = forProduct ? result : null });

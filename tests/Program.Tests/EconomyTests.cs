@@ -4,7 +4,7 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-// Shop and bags (jobs 10, 11), through the host's scenes from the booted main page, against the server stand-in.
+// Shop, bags and the daily bonus (jobs 10, 11), through the host's scenes from the booted main page, against the server stand-in.
 public class EconomyTests : System.IDisposable
 {
     public EconomyTests() { Restart(); }
@@ -71,9 +71,86 @@ public class EconomyTests : System.IDisposable
                 Assert.True(http.PostAsync(PlayerPrefs.GetString("bcd_configuration_data_custom_data") + "/store/paid/" + transaction, null).Result.IsSuccessStatusCode);
 
             Steps.Do("UIShopCurrencyItem.Signal_OnBuyRelease");
+            for (int i = 0; i < 900 && SoccerInApps.Instance.PurchaseIsInProgress; i++) Boot.Frame(); // the server's validation, on a loaded machine
             Assert.False(SoccerInApps.Instance.PurchaseIsInProgress);
             Assert.True(SoccerInApps.Instance.UserIsPurchaser);
             Assert.Equal(cash + 100, PlayerData.Instance.userData.hardCurrency);
+        }
+    }
+
+    [Fact]
+    public void Timed_bag_of_the_main_page_unlocked_waited_for_and_opened_gives_its_coins_and_frees_its_slot()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            ulong coins = PlayerData.Instance.userData.softCurrency;
+
+            Steps.Do("UITimedBagItem.Signal_OnBagRelease");
+            Assert.True(UIRoot.Instance.infoTimedBagPanel.activeSelf);
+            Steps.Do("UIInfoTimedBagsPanel.Signal_OnUnlockRelease");
+            Assert.False(UIRoot.Instance.infoTimedBagPanel.activeSelf);
+            Assert.NotNull(Manager<TimedBagManager>.Get().getCurrentOpeningBag());
+            Steps.Do("frames:600"); // its time, on the client's clock and the server's
+            Assert.True(Manager<TimedBagManager>.Get().IsThereBagReady());
+
+            Steps.Do("UITimedBagItem.Signal_OnBagRelease");
+            Assert.Equal("page OpenBagPage, popup none", Steps.Do("UIInfoTimedBagsPanel.Signal_OnOpenRelease"));
+            Steps.Do("UIOpenBagPage.Signal_OnBagTap");
+            Steps.Do("frames:60");
+            Assert.Equal(2, UIRoot.Instance.OpenBagMenu.getTokenList().Count); // its coins and its skill cards
+            Assert.Equal(coins + 50, PlayerData.Instance.userData.softCurrency);
+            Assert.Equal("page MainPage, popup none", Steps.Do("UIOpenBagPage.Signal_OnBackRelease"));
+            Assert.Equal(0, Manager<TimedBagManager>.Get().FullSlotsNumber());
+        }
+    }
+
+    [Fact]
+    public void Day_bonus_of_a_returning_guest_is_held_back_until_collected_on_the_main_page_once()
+    {
+        using (var server = new GameServerProcess(Boot.RepoRoot()))
+        {
+            using (var boot = new Boot(server))
+            {
+                Assert.Null(boot.Failure);
+                Assert.False(UIRoot.Instance.dailyBonusPanel.activeSelf); // a new guest's first session
+            }
+            Restart();
+            PlayerData.Instance.userData.id = null;
+            using (var again = new Boot(server))
+            {
+                Assert.Null(again.Failure);
+                Assert.True(UIRoot.Instance.dailyBonusPanel.activeSelf);
+                ulong coins = PlayerData.Instance.userData.softCurrency;
+
+                Assert.Equal("page MainPage, popup none", Steps.Do("UIDailyBonusPanel.Signal_OnCollectRelease"));
+                Assert.False(UIRoot.Instance.dailyBonusPanel.activeSelf);
+                Assert.Equal(coins + 100, PlayerData.Instance.userData.softCurrency);
+                Steps.Do("UIDailyBonusPanel.Signal_OnCollectRelease");
+                Assert.Equal(coins + 100, PlayerData.Instance.userData.softCurrency);
+            }
+        }
+    }
+
+    [Fact]
+    public void Skill_upgraded_from_the_hub_skills_panel_with_a_timed_bag_s_cards_spends_its_price_and_raises_its_level()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            foreach (string step in new[] { "UITimedBagItem.Signal_OnBagRelease", "UIInfoTimedBagsPanel.Signal_OnUnlockRelease", "frames:600", "UITimedBagItem.Signal_OnBagRelease",
+                "UIInfoTimedBagsPanel.Signal_OnOpenRelease", "UIOpenBagPage.Signal_OnBagTap", "frames:60", "UIOpenBagPage.Signal_OnBackRelease" })
+                Steps.Do(step); // the bag's skill cards
+            Assert.Equal("page HubPage, popup none", Steps.Do("UIMainPage.Signal_OnCustomizeRelease"));
+            Steps.Do("frames:60"); // the hub's entrance
+            Steps.Do("UIHubPage.Signal_OnSkillsRelease");
+            var skill = Soccer.SkillsManager.Instance.GetSkillByType(UIRoot.Instance.skillsPanel.GetComponentInChildren<UISkillItem>().skillItemData.skillType);
+            int level = skill.Level;
+            ulong coins = PlayerData.Instance.userData.softCurrency;
+
+            Steps.Do("UISkillItem.Signal_OnSkillUpgradeRelease");
+            Assert.Equal(level + 1, skill.Level);
+            Assert.Equal(coins - 100, PlayerData.Instance.userData.softCurrency);
         }
     }
 }
