@@ -97,8 +97,10 @@ namespace Host
             Thread.Sleep(5);
         }
 
+        // The player's end: its connection closed as the process's end closes it, then the server stand-in it started stopped.
         public void Dispose()
         {
+            if (ServerConnection.Instance != null) ServerConnection.Instance.DisconnectFromServer();
             if (ownsServer) server.Dispose();
         }
     }

@@ -5,7 +5,7 @@ using Xunit;
 // Job 1: the start, through the host's scenes, against the server stand-in; then a player's first tap.
 public class BootTests
 {
-    public BootTests() { HeadlessLoop.Reset(); }
+    public BootTests() { FreshStart.Reset(); }
 
     [Fact]
     public void Start_boots_through_configuration_and_guest_login_to_the_main_page_and_a_play_button_shows_the_tiers()

@@ -7,7 +7,7 @@ using Xunit;
 // Shop, bags and the daily bonus (jobs 10, 11), through the host's scenes from the booted main page, against the server stand-in.
 public class EconomyTests : System.IDisposable
 {
-    public EconomyTests() { Restart(); }
+    public EconomyTests() { FreshStart.Reset(); }
 
     public void Dispose() { UIRoot.lastInputTime = -1; } // left as a new process has it for the tests after these
 

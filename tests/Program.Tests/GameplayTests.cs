@@ -9,7 +9,7 @@ public class GameplayTests : System.IDisposable
 {
     public GameplayTests()
     {
-        HeadlessLoop.Reset();
+        FreshStart.Reset();
     }
 
     // A bot match left unfinished keeps the game's requests away from the server: back as a fresh start has it.

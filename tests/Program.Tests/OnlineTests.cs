@@ -34,7 +34,7 @@ public class OnlineTests : IDisposable
     // The boot as the host runs it (Boot.Run), stopped at the guest session with the server kept running.
     static GameServerProcess BootToGuestSession()
     {
-        HeadlessLoop.Reset();
+        FreshStart.Reset();
         typeof(PlayerData).GetField("instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
         var server = new GameServerProcess(Boot.RepoRoot());
         foreach (string id in ContentSettings)

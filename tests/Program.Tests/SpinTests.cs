@@ -5,7 +5,7 @@ using Xunit;
 // Spin and win (job 15), through the host's scenes from the booted main page, against the server stand-in.
 public class SpinTests : System.IDisposable
 {
-    public SpinTests() { EconomyTests.Restart(); }
+    public SpinTests() { FreshStart.Reset(); }
 
     public void Dispose() { UIRoot.lastInputTime = -1; }
 
