@@ -50,6 +50,7 @@ namespace GameServer
         public readonly Dictionary<int, OtherProduct> OtherProducts = new Dictionary<int, OtherProduct>();
         public readonly List<TimedBagKind> TimedBags = new List<TimedBagKind>();
         public readonly List<SpinPrize> SpinPrizes = new List<SpinPrize>();
+        public readonly List<int> StarterBalls = new List<int>(); // the quantity ids of the balls a new player owns: those open from level 0
 
         private Dictionary<string, JsonElement> valueMap = new Dictionary<string, JsonElement>();
 
@@ -92,6 +93,9 @@ namespace GameServer
                     Id = Number(row, "id"), TierId = Number(row, "tierId"), Time = Number(row, "time"), PriceType = Text(row, "priceType"),
                     PricePerTime = Number(row, "pricePerTime"), TimePerPrice = Number(row, "timePerPrice"), Coins = Number(row, "coinsPrizeDesc"), Cash = Number(row, "cashPrizeDesc")
                 });
+            foreach (JsonElement row in Sheet(configuration, "ballsList"))
+                if (Number(row, "quantityId") > 0 && Number(row, "level") == 0)
+                    StarterBalls.Add(Number(row, "quantityId"));
             foreach (JsonElement row in Sheet(configuration, "dailySpin"))
                 SpinPrizes.Add(new SpinPrize { Type = Text(row, "type"), Amount = Number(row, "amount"), Gold = Text(row, "isGoldSpinPrize").ToLowerInvariant() == "yes" });
         }

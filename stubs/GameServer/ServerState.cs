@@ -252,6 +252,8 @@ namespace GameServer
                 user = new User { Id = Guid.NewGuid().ToString(), Token = string.IsNullOrEmpty(token) ? Guid.NewGuid().ToString() : token };
                 user.DisplayName = "Guest_" + (usersById.Count + 1);
                 user.Tutorial.index = NewGuestTutorialState;
+                foreach (int ball in catalog.StarterBalls)
+                    user.Owned[ball] = 1;
                 if (data.locale != null && !string.IsNullOrEmpty(data.locale.region_code) && data.locale.region_code.Length >= 2)
                     user.CountryCode = data.locale.region_code.Substring(data.locale.region_code.Length - 2).ToUpperInvariant();
                 usersByToken[user.Token] = user;
@@ -292,6 +294,9 @@ namespace GameServer
             user.FirstLogin = false;
             session.Send(new req { type = req.type_enum.SESSION_STATE_RESPONSE, session_state_data = state });
             SendWallet(session, user, 0, 0);
+            foreach (int ball in catalog.StarterBalls) // the balls' quantities, each as a ball's product
+                if (user.Owned.TryGetValue(ball, out int owned))
+                    session.Send(new req { type = req.type_enum.USER_INFO_UPDATE, user_info_update_data = new user_info_update { type = user_info_update.type_enum.pq, product_id = ball, final_amount = owned } });
         }
 
         // The one cup event of the served configuration (chapter 1), on until the week's end; played from its first stage once entered, the first entry free.

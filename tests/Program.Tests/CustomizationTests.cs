@@ -45,4 +45,35 @@ public class CustomizationTests
             }
         }
     }
+    [Fact]
+    public void A_ball_equipped_on_the_balls_panel_is_saved_to_the_server()
+    {
+        using (var server = new GameServerProcess(Boot.RepoRoot()))
+        {
+            int ball;
+            using (var boot = new Boot(server))
+            {
+                Assert.Null(boot.Failure);
+                Steps.Do("UIMainPage.Signal_OnCustomizeRelease");
+                Steps.Do("frames:60");
+                Steps.Do("UIHubPage.Signal_OnBallsRelease");
+                Steps.Do("frames:60");
+                Assert.True(UIRoot.Instance.ballsPanel.activeSelf);
+                UIBallItem[] shown = System.Array.FindAll(UIRoot.Instance.ballsPanel.GetComponentsInChildren<UIBallItem>(), item => item.ballObj != null);
+                int other = System.Array.FindIndex(shown, item => item.ballObj != BallsManager.Get().CurrentBall);
+                ball = shown[other].ballObj.ID;
+                Steps.Do("UIBallItem#" + (other + 1) + ".Signal_OnEquipRelease");
+                Assert.Equal(ball, BallsManager.Get().CurrentBall.ID);
+                for (int i = 0; i < 20; i++) Boot.Frame();
+            }
+            HeadlessLoop.Reset();
+            PlayerData.Instance.userData.id = null;
+            UIRoot.lastInputTime = -1;
+            using (var again = new Boot(server))
+            {
+                Assert.Null(again.Failure);
+                Assert.Equal(ball, BallsManager.Get().CurrentBall.ID);
+            }
+        }
+    }
 }
