@@ -245,6 +245,8 @@ namespace GameServer
                 // One who skips the tutorial holds the first timed bag that its won bot match gives (TimedBagsTutorial needs one).
                 if (NewGuestTutorialState == 0 && catalog.TimedBags.Count > 0)
                     user.TimedBags[0] = new TimedBagSlot { Kind = catalog.TimedBags[0] };
+                foreach (int ball in catalog.StarterBalls)
+                    user.Owned[ball] = 1;
                 if (data.locale != null && !string.IsNullOrEmpty(data.locale.region_code) && data.locale.region_code.Length >= 2)
                     user.CountryCode = data.locale.region_code.Substring(data.locale.region_code.Length - 2).ToUpperInvariant();
                 usersByToken[user.Token] = user;
@@ -294,6 +296,9 @@ namespace GameServer
             SendWallet(session, user, 0, 0);
             if (dailyBonus)
                 session.Send(new req { type = req.type_enum.UPDATE_COLLECT_DAILY_BONUS });
+            foreach (int ball in catalog.StarterBalls) // the balls' quantities, each as a ball's product
+                if (user.Owned.TryGetValue(ball, out int owned))
+                    session.Send(new req { type = req.type_enum.USER_INFO_UPDATE, user_info_update_data = new user_info_update { type = user_info_update.type_enum.pq, product_id = ball, final_amount = owned } });
         }
 
         // The one cup event of the served configuration (chapter 1), on until the week's end; played from its first stage once entered, the first entry free.
