@@ -163,6 +163,11 @@ namespace AssetBundles2
 
 		static void Poll(string key)
 		{
+			AssetBundle unloaded;
+			if (loaded.TryGetValue(key, out unloaded) && unloaded == null)
+			{
+				loaded.Remove(key); // unloaded by the engine (a new start)
+			}
 			AssetBundleDownloadOperation operation;
 			if (!operations.TryGetValue(key, out operation) || !operation.IsDone())
 			{

@@ -65,12 +65,14 @@ namespace UnityEngine
 
     public sealed class AssetBundle : Object
     {
+        static readonly List<AssetBundle> all = new List<AssetBundle>();
         readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
 
         public static AssetBundle LoadFromFile(string path)
         {
             if (!File.Exists(path)) return null;
             var b = new AssetBundle { name = Path.GetFileName(path) };
+            all.Add(b);
             // Its assets, one a line: "Type field=value ...", a ScriptableObject of that type with those string fields.
             foreach (string line in File.ReadAllLines(path))
             {
@@ -92,6 +94,11 @@ namespace UnityEngine
         {
             if (unloadAllLoadedObjects) foreach (var o in assets.Values) Engine.DestroyNow(o);
             Engine.DestroyNow(this);
+            all.Remove(this);
+        }
+        public static void UnloadAllAssetBundles(bool unloadAllObjects)
+        {
+            foreach (var b in all.ToArray()) b.Unload(unloadAllObjects);
         }
     }
 }

@@ -179,4 +179,20 @@ public class MetaTests
             Assert.Empty(popup.itemsContainer.GetComponentsInChildren<UILeaderboardItem>(true)); // the server ranks players with games played
         }
     }
+
+    [Fact]
+    public void Special_event_entered_from_the_main_page_badge_is_played_from_its_first_stage()
+    {
+        using (var boot = new Host.Boot())
+        {
+            Assert.Null(boot.Failure);
+            Assert.Equal("page MainPage, popup SpecialEventEnterPopup", Host.Steps.Do("UISpecialEventBadge.Signal_OnEventTap"));
+            Assert.Equal("page SpecialEventProgressPage, popup none", Host.Steps.Do("UISpecialEventEnterPopup.Signal_OnEnterRelease"));
+            var events = Object.FindObjectOfType(typeof(UIRoot).Assembly.GetType("SpecialEventsManager")); // internal to the game
+            var cupEvent = (ActiveEventState)events.GetType().GetMethod("GetActiveEvent").Invoke(events, new object[] { false });
+            Assert.True(cupEvent.IsPlaying());
+            Assert.Equal(1, cupEvent.currentProgress.currentStageId);
+            Assert.Equal("page MainPage, popup none", Host.Steps.Do("UISpecialEventProgressPage.Signal_OnBackRelease"));
+        }
+    }
 }

@@ -26,6 +26,7 @@ namespace UnityEngine
         public static void RegisterScene(string name, Action build) { SceneManagement.SceneManager.scenes[name] = build; }
         public static void Reset()
         {
+            AssetBundle.UnloadAllAssetBundles(true); // as a new process: no bundle loaded
             Engine.DestroyAll(true);
             SceneManagement.SceneManager.scenes.Clear();
             SceneManagement.SceneManager.Reset();
