@@ -29,7 +29,7 @@ namespace Host
             HttpPort = port + 1;
         }
 
-        public GameServerProcess(string repoRoot, bool tutorial = false)
+        public GameServerProcess(string repoRoot, bool tutorial = false, bool competition = false)
         {
             Port = FreePort();
             HttpPort = FreePort();
@@ -40,6 +40,7 @@ namespace Host
             foreach (string arg in new[] { dll, Port.ToString(), HttpPort.ToString(), Path.Combine(repoRoot, "stubs", "GameServer", "content") })
                 start.ArgumentList.Add(arg);
             if (tutorial) start.ArgumentList.Add("--tutorial");
+            if (competition) start.ArgumentList.Add("--competition");
             process = Process.Start(start);
             string thumbprint = null;
             using (var ready = new ManualResetEventSlim())

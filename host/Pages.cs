@@ -34,6 +34,7 @@ namespace Host
             ("AchievementsPanel", typeof(UIAchievementsMenu), true),
             ("SpecialEventEnterPopup", typeof(UISpecialEventEnterPopup), true),
             ("SpecialEventProgressPage", typeof(UISpecialEventProgressPage), false),
+            ("SpecialEventEnterPage", typeof(UISpecialEventEnterPage), false),
         };
 
         static void Pages(Transform uiManager, UIRoot uiRoot)

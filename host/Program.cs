@@ -9,15 +9,16 @@ namespace Host
         public static int Main(string[] args)
         {
             int? serverPort = null;
-            bool tutorial = false;
+            bool tutorial = false, competition = false;
             var steps = new List<string>();
             for (int i = 0; i < args.Length; i++)
                 if (args[i] == "--server" && i + 1 < args.Length) serverPort = int.Parse(args[++i]);
                 else if (args[i] == "--data" && i + 1 < args.Length) UnityEngine.Application.persistentDataPath = args[++i]; // the same player data (and guest) across runs
                 else if (args[i] == "--tutorial") tutorial = true;
+                else if (args[i] == "--competition") competition = true; // the server stand-in's special event: the weekly competition
                 else steps.Add(args[i]);
 
-            using (var boot = new Boot(serverPort, tutorial))
+            using (var boot = new Boot(serverPort, tutorial, competition))
             {
                 if (boot.Failure != null)
                 {

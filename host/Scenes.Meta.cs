@@ -86,6 +86,51 @@ namespace Host
             foreach (var (field, value) in new (string, object)[] { ("tag", "cup"), ("enterPopup", enter), ("progressPage", uiManager.Find("SpecialEventProgressPage").GetComponent<UISpecialEventProgressPage>()) })
                 eventView.GetType().GetField(field).SetValue(eventView, value);
             eventViews.Add(eventView);
+
+            // The weekly competition (tag "world_group_phase"): its own badge on the main page, its enter page with the country ranks,
+            // the top contributors popup a country row opens; its progress page is the event's.
+            var wclBadge = Child<UIWclBadge>(uiRoot.MainPage.transform, "WclBadge");
+            var enterPage = uiManager.Find("SpecialEventEnterPage").GetComponent<UISpecialEventEnterPage>();
+            enterPage.eventName.gameObject.AddComponent<Outline>();
+            enterPage.endTimer.gameObject.AddComponent<Text>();
+            enterPage.currencyBarPrefab = Prefab<UICurrencyBar>("CompetitionCurrencyBar");
+            for (int i = 0; i < 2; i++) enterPage.elasticIn.Add(Inactive("elastic" + i, enterPage.transform).AddComponent<RectTransform>().gameObject.AddComponent<UIElasticInAndOut>());
+            var rankPanel = (WclCountryRankPanel)Private(enterPage, "rankPanel");
+            rankPanel.controller = SmartScroller<UI.SmartScroller.SScrollerController>(rankPanel.transform);
+            rankPanel.prefab = ScrollItem<WclCountryRankItem>("CountryRankItem");
+            rankPanel.prefab.moveAnims = new[] { "move_in", "move_out", "idle" };
+            foreach (string clip in rankPanel.prefab.moveAnims) rankPanel.prefab.animation.AddClip(new AnimationClip { name = clip, length = 0.3f }, clip);
+            var contributors = uiManager.Find("WclTopContributorsPopup").GetComponent<WclTopContributorsPopup>();
+            contributors.prefab = ScrollItem<WclTopContributorItem>("TopContributorItem");
+            contributors.footer.mainScroller = contributors.controller;
+            foreach (var scroller in new UI.SmartScroller.SScrollerController[] { contributors.controller, contributors.footer }) Sizes(scroller);
+            object wclView = System.Activator.CreateInstance(eventViews.GetType().GetGenericArguments()[0]);
+            foreach (var (field, value) in new (string, object)[] { ("tag", "world_group_phase"), ("enterBadge", wclBadge), ("enterPage", enterPage), ("progressPage", uiManager.Find("SpecialEventProgressPage").GetComponent<UISpecialEventProgressPage>()) })
+                wclView.GetType().GetField(field).SetValue(wclView, value);
+            eventViews.Add(wclView);
+        }
+
+        // A smart scroller: its viewport ("parent") and content sized as a scene's layout gives them.
+        static T SmartScroller<T>(Transform parent) where T : UI.SmartScroller.SScrollerController
+        {
+            T scroller = Child<T>(parent, "scroller");
+            scroller.gameObject.SetActive(true);
+            return Sizes(scroller);
+        }
+
+        static T Sizes<T>(T scroller) where T : UI.SmartScroller.SScrollerController
+        {
+            scroller.parent.sizeDelta = new Vector2(600f, 1000f);
+            scroller.content.sizeDelta = new Vector2(600f, 0f);
+            return scroller;
+        }
+
+        // A smart scroller's item prefab, a row of its height.
+        static T ScrollItem<T>(string name) where T : Component
+        {
+            var item = Prefab<T>(name).GetComponent<T>();
+            ((RectTransform)item.transform).sizeDelta = new Vector2(600f, 100f);
+            return item;
         }
 
         static object Private(object component, string field)

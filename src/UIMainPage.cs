@@ -47,9 +47,15 @@ public class UIMainPage : MonoBehaviour
 	{
 		SpecialEventsManager events = Manager<SpecialEventsManager>.Get();
 		bool show = events.HasActiveEvent() || events.HasVisibleEvent();
-		specialEventBadge.gameObject.SetActive(show);
+		// the event's own badge when its views have one (CustomViewManager), else the page's
+		UISpecialEventBadgeBase badge = events.HasActiveEvent() ? Manager<CustomViewManager>.Get().GetSpecialEventBadge(events.GetActiveEvent(false).thisEvent.customEventTag) : null;
+		if (badge == null)
+			badge = specialEventBadge;
+		if (badge != specialEventBadge)
+			specialEventBadge.gameObject.SetActive(false);
+		badge.gameObject.SetActive(show);
 		if (show)
-			specialEventBadge.OnShow();
+			badge.OnShow();
 	}
 
 	public void RefreshButtons()

@@ -13,6 +13,7 @@ public class WclCountryRankPanel : MonoBehaviour
 		while (Manager<WclManager>.Get().GetLeadearboardCountryAt(count) != null)
 			count++;
 
+		controller.OnItemClick = (item, index) => Manager<WclManager>.Get().OnCountryTapped(index);
 		controller.Setup(prefab, count, 0, 0);
 	}
 }

@@ -25,13 +25,21 @@ public class WclManager : Manager<WclManager>
     private seasonal_leaderboard_result lastResult;
     private bool updateGraphic;
     private float lastLeaderboardRequestTime = -1f;
+    private bool countryRequested;
+    private leaderboard_country_entry tappedCountry;
 
     void Update()
     {
-        if (updateGraphic && !leaderboardUpdateRequested && MainPageLoaded
-            && lastLeaderboardRequestTime >= 0f && TimeManager.time - lastLeaderboardRequestTime > LeaderboardRefreshSecs)
+        // the ranks once the main page is loaded, then each minute while a competition page shows them
+        if (!leaderboardUpdateRequested && MainPageLoaded && (lastLeaderboardRequestTime < 0f
+            || updateGraphic && TimeManager.time - lastLeaderboardRequestTime > LeaderboardRefreshSecs))
         {
             OnRequestLeaderboardUpdate();
+        }
+        if (countryRequested)
+        {
+            countryRequested = false;
+            ServerConnection.Instance.SeasonalLeaderboardTopContributorsRequest((tappedCountry ?? userCountry).country_code);
         }
     }
 
@@ -83,9 +91,15 @@ public class WclManager : Manager<WclManager>
         }
     }
 
+    // Sent at the next frame: the country row tapped tells its country after it opens the popup that asks.
     public void OnCountryLeaderboardRequest()
     {
-        ServerConnection.Instance.SeasonalLeaderboardTopContributorsRequest(userCountry.country_code);
+        countryRequested = true;
+    }
+
+    public void OnCountryTapped(int index)
+    {
+        tappedCountry = GetLeadearboardCountryAt(index);
     }
 
     public void OnCountryLeaderboardReceived(seasonal_leaderboard_country_result response)

@@ -19,12 +19,12 @@ namespace GameServer
         {
             if (args.Length < 1 || !int.TryParse(args[0], out int port))
             {
-                Console.Error.WriteLine("usage: GameServer <port> [http-port] [content-dir] [config-version] [--tutorial]");
+                Console.Error.WriteLine("usage: GameServer <port> [http-port] [content-dir] [config-version] [--tutorial] [--competition]");
                 return 2;
             }
             int httpPort = args.Length > 1 ? int.Parse(args[1]) : port + 1;
             string contentDir = args.Length > 2 ? args[2] : Path.Combine(Directory.GetCurrentDirectory(), "content");
-            int configVersion = args.Length > 3 && args[3] != "--tutorial" ? int.Parse(args[3]) : 1;
+            int configVersion = args.Length > 3 && !args[3].StartsWith("--") ? int.Parse(args[3]) : 1;
 
             X509Certificate2 certificate = MakeCertificate();
             X509Certificate2 publicPart = X509CertificateLoader.LoadCertificate(certificate.Export(X509ContentType.Cert));
@@ -44,6 +44,8 @@ namespace GameServer
             ServerState state = new ServerState(configVersion, Catalog.Load(contentDir));
             if (Array.IndexOf(args, "--tutorial") > 0)
                 state.NewGuestTutorialState = 5; // new guests start the tutorial at its first state (the shooting race tutorial)
+            if (Array.IndexOf(args, "--competition") > 0)
+                state.EventId = 2; // the weekly competition is the special event on, in place of the cup
 
             FileServer files = new FileServer(httpPort, contentDir, state);
             files.Start();

@@ -79,6 +79,7 @@ namespace GameServer
 
         // The tutorial state a new guest starts at (0: none, the tutorial left out).
         public int NewGuestTutorialState;
+        public int EventId = 1; // the special event on (the client has one at a time): 1 the cup, 2 the weekly competition
 
         public ServerState(int configVersion, Catalog catalog)
         {
@@ -293,14 +294,14 @@ namespace GameServer
             SendWallet(session, user, 0, 0);
         }
 
-        // The one cup event of the served configuration (chapter 1), on until the week's end; played from its first stage once entered, the first entry free.
+        // The special event on (the cup, chapter 1, or the weekly competition, chapter 2, of the served configuration), on until the week's end; played from its first stage once entered, the first entry free.
         // Its attempts count from one, so the badge does not open the enter popup by itself over the first session's pages.
-        private static cup_event_status_data CupEvent(User user)
+        private cup_event_status_data CupEvent(User user)
         {
             int left = SecondsToWeekEnd();
             return new cup_event_status_data
             {
-                current_chapter_id = 1, is_playing = user.CupEventStage > 0, current_stage_id = user.CupEventStage, max_stage_id = user.CupEventStage, lives = 3,
+                current_chapter_id = EventId, is_playing = user.CupEventStage > 0, current_stage_id = user.CupEventStage, max_stage_id = user.CupEventStage, lives = 3,
                 secs_to_coming_soon = -1, secs_to_start = -1, secs_to_end = left, secs_to_end_session = left, secs_to_ui_end = left, secs_to_last_continue = left,
                 free_ticket_available = user.CupEventAttempts == 0, attempt_count = user.CupEventAttempts + 1
             };
@@ -372,7 +373,7 @@ namespace GameServer
         {
             List<leaderboard_country_entry> entries = new List<leaderboard_country_entry>();
             uint rank = 1;
-            foreach (IGrouping<string, User> country in usersById.Values.Where(u => u.GamesPlayed > 0).GroupBy(u => u.CountryCode).OrderByDescending(g => g.Sum(u => (decimal)u.TotalWinnings)))
+            foreach (IGrouping<string, User> country in usersById.Values.GroupBy(u => u.CountryCode).OrderByDescending(g => g.Sum(u => (decimal)u.TotalWinnings)))
                 entries.Add(new leaderboard_country_entry { country_code = country.Key, rank = rank++, winnings = (ulong)country.Sum(u => (decimal)u.TotalWinnings) });
             return entries;
         }
