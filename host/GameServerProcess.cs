@@ -80,7 +80,7 @@ namespace Host
                 store.Open(OpenFlags.ReadOnly);
                 found = store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false);
             }
-            for (int attempt = 0; found.Count == 1 && attempt < 100; attempt++)
+            for (int attempt = 0; found.Count == 1 && attempt < 300; attempt++) // 30 s at most on a loaded machine
             {
                 using (var chain = new X509Chain())
                 {

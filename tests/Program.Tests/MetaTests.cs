@@ -12,6 +12,7 @@ public class MetaTests
         HeadlessLoop.Reset();
         UIRoot.lastInputTime = -1; // a fresh start's input state: this process boots once per test
         UIRoot.inputsEnabled = true;
+        WclManager.MainPageLoaded = false;
     }
 
     static readonly string[] sheets = { "AISkillsGoalkeeper", "AISkillsStrikerFK", "AISkillsStrikerSR", "achievementsList", "bagsList", "ballsBonusList", "ballsList", "credits", "customItemsModifiers", "customizationBadgesList", "customizationBotConfig", "customizationItemGroup", "customizationItemTemplates", "customizationItemType", "customizationList", "dailySpin", "leaderboardsPrizesBonus", "leagues", "levelsList", "playerMatchesList", "playerMatchesListAdd", "pomProductsList", "pomRewards", "promoData", "promoExtraData", "purchasesExtraProducts", "purchasesList", "purchasesOtherList", "seasonalLeaderboardsCountries", "seasonalLeaderboardsPrizes", "shopSections", "skillsList", "specialPacks", "stadiumConfig", "stadiumSceneCareer", "targetsData", "tiersThreeAdd", "timedBagsList", "userRanks", "versionMatrixList", "videoAds", "wallsConfigurationList", "weatherCareer", "weatherFallbacks", "wheelItemsDistribution" };
@@ -193,6 +194,22 @@ public class MetaTests
             Assert.True(cupEvent.IsPlaying());
             Assert.Equal(1, cupEvent.currentProgress.currentStageId);
             Assert.Equal("page MainPage, popup none", Host.Steps.Do("UISpecialEventProgressPage.Signal_OnBackRelease"));
+        }
+    }
+
+    [Fact]
+    public void Weekly_competition_from_its_badge_ranks_the_countries_and_a_country_row_opens_that_countrys_top_contributors()
+    {
+        using (var boot = new Host.Boot(competition: true))
+        {
+            Assert.Null(boot.Failure);
+            Assert.Equal("page SpecialEventEnterPage, popup none", Host.Steps.Do("UIWclBadge.Signal_OnEventTap"));
+            var competition = Manager<WclManager>.Get();
+            string country = competition.GetLeadearboardCountryAt(0).country_code; // the guest's, ranked by the server
+            Assert.Equal("page SpecialEventEnterPage, popup WclTopContributorsPopup", Host.Steps.Do("WclCountryRankItem.OnItemClick"));
+            Assert.Equal(country, competition.topContributorsData.country_code);
+            Host.Steps.Do("WclTopContributorsPopup.OnBackButtonAction");
+            Assert.Equal("page SpecialEventProgressPage, popup none", Host.Steps.Do("UISpecialEventEnterPage.Signal_OnEnterRelease"));
         }
     }
 }
