@@ -21,6 +21,7 @@ static class FreshStart
         GameManager.wasInCareerModeBefore = false;
         UICareer3DPage.FromReward = false;
         TimedBagManager.AreTimedBagsEnabled = true;
+        WclManager.MainPageLoaded = false;
         AssetBundleDownloadsManager.ResumeAssetBundles();
         ServerConnection.initSessionStateArrived = ServerConnection.initPlayerDataArrived = false;
         ServerConnection.resumeFromPause = ServerConnection.tokenHasChanged = ServerConnection.retryUpgrade = false;

@@ -7,13 +7,7 @@ using Xunit;
 // Meta jobs: career (8); achievements (14), leaderboards (16) and profile (22) through the host's scenes from the booted main page.
 public class MetaTests
 {
-    public MetaTests()
-    {
-        HeadlessLoop.Reset();
-        UIRoot.lastInputTime = -1; // a fresh start's input state: this process boots once per test
-        UIRoot.inputsEnabled = true;
-        WclManager.MainPageLoaded = false;
-    }
+    public MetaTests() { FreshStart.Reset(); }
 
     static readonly string[] sheets = { "AISkillsGoalkeeper", "AISkillsStrikerFK", "AISkillsStrikerSR", "achievementsList", "bagsList", "ballsBonusList", "ballsList", "credits", "customItemsModifiers", "customizationBadgesList", "customizationBotConfig", "customizationItemGroup", "customizationItemTemplates", "customizationItemType", "customizationList", "dailySpin", "leaderboardsPrizesBonus", "leagues", "levelsList", "playerMatchesList", "playerMatchesListAdd", "pomProductsList", "pomRewards", "promoData", "promoExtraData", "purchasesExtraProducts", "purchasesList", "purchasesOtherList", "seasonalLeaderboardsCountries", "seasonalLeaderboardsPrizes", "shopSections", "skillsList", "specialPacks", "stadiumConfig", "stadiumSceneCareer", "targetsData", "tiersThreeAdd", "timedBagsList", "userRanks", "versionMatrixList", "videoAds", "wallsConfigurationList", "weatherCareer", "weatherFallbacks", "wheelItemsDistribution" };
 

@@ -19,9 +19,7 @@ public class ServicesTests : IDisposable
 
     public ServicesTests()
     {
-        HeadlessLoop.Reset();
-        UIRoot.lastInputTime = -1; // a fresh start's input state: this process boots once per test
-        UIRoot.inputsEnabled = true;
+        FreshStart.Reset();
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "Program-services-" + Guid.NewGuid().ToString("N"));
     }
 
