@@ -82,6 +82,11 @@ namespace Host
             wheel.spinAndWinWheel.wheelItemPrefab = Prefab<UIWheelItem>("WheelItem");
             Object.DestroyImmediate(wheel.spinAndWinWheel.wheelPanel.gameObject);
             wheel.spinAndWinWheel.wheelPanel = wheel;
+            wheel.spinAndWinWheel.gameObject.SetActive(true); // it turns in its Update while the panel shows
+            var prizeAnim = wheel.prizeFeedbackGo.AddComponent<Animation>();
+            foreach (string clip in new[] { "wheel_prize_panel_enter", "wheel_prize_panel_exit" })
+                prizeAnim.AddClip(new AnimationClip { name = clip, length = 0.5f }, clip);
+            foreach (Animation pulse in new[] { wheel.raysPulseAnim, wheel.panelStrokePulseAnim }) pulse.gameObject.AddComponent<CanvasGroup>();
 
             // The coins and cash that fly to the currency bar when a prize is collected.
             var coins = Wire(Inactive("CoinsFeedback", uiManager).AddComponent<UICoinsFeedback>(), 1);

@@ -10,7 +10,7 @@ public class SpinTests : System.IDisposable
     public void Dispose() { UIRoot.lastInputTime = -1; }
 
     [Fact]
-    public void Free_spin_from_the_minigames_panel_reaches_the_wallet_and_the_next_free_spin_waits_its_time()
+    public void Free_spin_from_the_minigames_panel_reaches_the_wallet_is_collected_and_the_next_free_spin_waits_its_time()
     {
         using (var boot = new Boot())
         {
@@ -25,6 +25,14 @@ public class SpinTests : System.IDisposable
             Assert.True(PlayerData.Instance.userData.softCurrency > coins || PlayerData.Instance.userData.hardCurrency > cash);
             Assert.False(GameManager.FreeSpinAvailable);
             Assert.True(ServerConnection.Instance.FreeSpinSecsUntilNext > 0);
+
+            // The wheel turns at least 4 s, slows down on the prize and shows it; collected, the prize panel goes.
+            var wheel = UIRoot.Instance.wheelPanel.GetComponent<UIWheelPanel>();
+            Steps.Do("frames:600");
+            Assert.True(wheel.prizeFeedbackGo.activeSelf);
+            Steps.Do("UIWheelPanel.Signal_OnCollectPrizeRelease");
+            Steps.Do("frames:600");
+            Assert.False(wheel.prizeFeedbackGo.activeSelf);
         }
     }
 }
