@@ -34,6 +34,18 @@ namespace Host
             foreach (string part in new[] { "titleTransform", "footerTransform", "childContainer" })
                 typeof(UIShopDefaultSection).GetField(part, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(section, Rect(part, section.transform, 1080, 100));
             shop.ShopSectionsPrefabs.Add(section);
+            // The deals' section (DealsManager's ball cards), its ball item: a background for each ball category, its exp animation.
+            var deals = ShopPrefab<UIShopDealSection>("ShopDealSection").GetComponent<UIShopDealSection>();
+            foreach (string part in new[] { "titleTransform", "reducedTitleTransform", "footerTransform", "childContainer" })
+                typeof(UIShopDealSection).GetField(part, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(deals, Rect(part, deals.transform, 1080, 100));
+            Object.DestroyImmediate(deals.shopBallItemPrefab.gameObject);
+            var ballItem = deals.shopBallItemPrefab = ShopPrefab<UIShopBallItem>("ShopBallItem").GetComponent<UIShopBallItem>();
+            typeof(UIShopBallItem).GetField("soldOutPanel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ballItem, Rect("soldOutPanel", ballItem.transform, 300, 300));
+            ballItem.ballBGs = new[] { Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero), Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero), Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero) };
+            var expAnim = ballItem.gameObject.AddComponent<Animation>();
+            expAnim.clip = new AnimationClip { name = "token_increase_exp_text", length = 0.3f };
+            expAnim.AddClip(expAnim.clip, expAnim.clip.name);
+            shop.ShopSectionsPrefabs.Add(deals);
             foreach (var item in new[] { ShopPrefab<UIShopBagItem>("ShopBagItem"), ShopPrefab<UIShopCurrencyItem>("ShopCurrencyItem") })
                 shop.ShopItemsPrefabs.Add(item.GetComponent<UIShopPurchaseItem>());
             var bagIcon = (Image)typeof(UIShopBagItem).GetField("productCurrencyIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shop.ShopItemsPrefabs[0]);

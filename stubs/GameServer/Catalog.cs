@@ -53,6 +53,7 @@ namespace GameServer
         public readonly List<SpinPrize> SpinPrizes = new List<SpinPrize>();
         public readonly Dictionary<int, int> TierFees = new Dictionary<int, int>();
         public readonly Dictionary<int, int> SkillsByQuantityId = new Dictionary<int, int>(); // a skill's cards product: the skill
+        public readonly List<(int Id, int QuantityId)> Balls = new List<(int, int)>(); // the served balls, whose cards the shop's deals sell
         public readonly List<int> StarterBalls = new List<int>(); // the quantity ids of the balls a new player owns: those open from level 0
 
         private Dictionary<string, JsonElement> valueMap = new Dictionary<string, JsonElement>();
@@ -101,8 +102,11 @@ namespace GameServer
             foreach (JsonElement row in Sheet(configuration, "playerMatchesList"))
                 TierFees[Number(row, "id")] = Number(row, "price");
             foreach (JsonElement row in Sheet(configuration, "ballsList"))
+            {
                 if (Number(row, "quantityId") > 0 && Number(row, "level") == 0)
                     StarterBalls.Add(Number(row, "quantityId"));
+                Balls.Add((Number(row, "id"), Number(row, "quantityId")));
+            }
             foreach (JsonElement row in Sheet(configuration, "dailySpin"))
                 SpinPrizes.Add(new SpinPrize { Type = Text(row, "type"), Amount = Number(row, "amount"), Gold = Text(row, "isGoldSpinPrize").ToLowerInvariant() == "yes" });
         }

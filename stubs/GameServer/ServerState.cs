@@ -35,6 +35,7 @@ namespace GameServer
         public tutorial_status Tutorial = new tutorial_status(); // the state shown last and the states done, as the client sent them
         public int CupEventStage;
         public int CupEventAttempts;
+        public Dictionary<int, int> DealsBought = new Dictionary<int, int>();
     }
 
     public class TimedBagSlot
@@ -273,7 +274,7 @@ namespace GameServer
                 is_first_login_ever = user.FirstLogin,
                 tutorial_data = user.Tutorial,
                 career_status = CareerStatus(user),
-                shop_card_data = new shop_cards(),
+                shop_card_data = Deals(user),
                 free_coins_bonus = new free_coins_bonus(),
                 competition_id = (uint)(DateTime.UtcNow.DayOfYear / 7 + 1),
                 seconds_to_competition_end = SecondsToWeekEnd(),
@@ -596,6 +597,38 @@ namespace GameServer
             yield return new user_info_update { type = user_info_update.type_enum.ws, final_amount = user.Hard };
         }
 
+        // The shop's deals: a card of each served ball (three at most, deal_common, deal_premium, deal_vip), 5 of its cards each time, 3 times a day at rising prices.
+        private static readonly string[] DealNames = { "deal_common", "deal_premium", "deal_vip" };
+        private static readonly int[] DealPrices = { 100, 200, 400 };
+        private const int DealCards = 5;
+
+        private shop_cards Deals(User user)
+        {
+            shop_cards deals = new shop_cards { seconds_remaining = (int)(DateTime.UtcNow.Date.AddDays(1) - DateTime.UtcNow).TotalSeconds };
+            for (int i = 0; i < Math.Min(DealNames.Length, catalog.Balls.Count); i++)
+            {
+                shop_card card = new shop_card { id = catalog.Balls[i].Id, quantity = DealCards, max_buyable = DealPrices.Length, remaining = DealPrices.Length - user.DealsBought.GetValueOrDefault(i) };
+                card.prizes.AddRange(DealPrices);
+                card.currencies.AddRange(DealPrices.Select(price => "coins"));
+                deals.cards.Add(card);
+            }
+            return deals;
+        }
+
+        private void BuyDeal(ClientSession session, int deal, purchase_product_result result)
+        {
+            User user = session.User;
+            int bought = user.DealsBought.GetValueOrDefault(deal);
+            if (deal < catalog.Balls.Count && bought < DealPrices.Length && Pay(user, "coins", DealPrices[bought]))
+            {
+                user.DealsBought[deal] = bought + 1;
+                int ball = catalog.Balls[deal].QuantityId;
+                result.product_updates.Add(new user_info_update { type = user_info_update.type_enum.BALL, product_id = ball, delta_amount = DealCards, final_amount = Add(user.Owned, ball, DealCards) });
+                result.product_updates.AddRange(Wallet(user));
+            }
+            session.Send(new req { type = req.type_enum.PURCHASE_PRODUCT_RESPONSE, purchase_product_response_data = result });
+        }
+
         // Coins and cash products are bought with the other currency at the configuration's price; in-app ones ("matrix") only through the app store.
         private void PurchaseProduct(ClientSession session, purchase_request data)
         {
@@ -603,6 +636,11 @@ namespace GameServer
                 return;
             User user = session.User;
             purchase_product_result result = new purchase_product_result { purchase_id = data.product_id };
+            if (Array.IndexOf(DealNames, data.product_id) >= 0)
+            {
+                BuyDeal(session, Array.IndexOf(DealNames, data.product_id), result);
+                return;
+            }
             if (catalog.Products.TryGetValue(data.product_id, out Product product) && Pay(user, product.Currency, product.Price))
             {
                 if (product.Type.StartsWith("type_coins"))

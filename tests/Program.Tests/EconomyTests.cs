@@ -4,7 +4,7 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-// Shop, bags and the daily bonus (jobs 10, 11), through the host's scenes from the booted main page, against the server stand-in.
+// Shop (bags, ball deals, cash), bags and the daily bonus (jobs 10, 11), through the host's scenes from the booted main page, against the server stand-in.
 public class EconomyTests : System.IDisposable
 {
     public EconomyTests() { FreshStart.Reset(); }
@@ -44,6 +44,28 @@ public class EconomyTests : System.IDisposable
             Steps.Do("frames:60"); // its cards shown one by one
             Assert.Single(UIRoot.Instance.OpenBagMenu.getTokenList());
             Assert.Equal("page HubPage, popup none", Steps.Do("UIOpenBagPage.Signal_OnBackRelease"));
+        }
+    }
+
+    [Fact]
+    public void Ball_deal_of_the_shop_bought_with_coins_gives_its_cards_and_is_one_fewer()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            OpenShop();
+            ulong coins = PlayerData.Instance.userData.softCurrency;
+            var card = Manager<DealsManager>.Get().GetThisDealCard(0);
+            BallObj ball = Manager<BallsManager>.Get().GetBall(card.GetProductId());
+            int cards = ball.Quantity, remaining = card.GetRemaining();
+
+            Steps.Do("UIShopBallItem.Signal_OnBuyRelease");
+            Assert.True(UIRoot.Instance.shopBallsDescriptionPanel.activeSelf);
+            Steps.Do("UIShopBallsDescriptionPanel.Signal_OnBuyRelease");
+            Assert.False(UIRoot.Instance.shopBallsDescriptionPanel.activeSelf);
+            Assert.Equal(coins - 100, PlayerData.Instance.userData.softCurrency);
+            Assert.Equal(cards + card.GetQuantity(), ball.Quantity);
+            Assert.Equal(remaining - 1, card.GetRemaining());
         }
     }
 
