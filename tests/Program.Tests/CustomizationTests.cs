@@ -5,13 +5,7 @@ using Xunit;
 // Jobs 12, 10 and 18 from the hub and the shop: a kit and a ball equipped and kept by the server, the shop's ball deal, its promotions.
 public class CustomizationTests
 {
-    public CustomizationTests()
-    {
-        HeadlessLoop.Reset();
-        PlayerData.Instance.userData.id = null; // as a new process starts: the boot waits for this login's user data
-        UIRoot.lastInputTime = -1;
-        UIRoot.inputsEnabled = true;
-    }
+    public CustomizationTests() { FreshStart.Reset(); }
 
     static soccer.PlayerCustomizationDataManager Customization => Manager<soccer.PlayerCustomizationDataManager>.Get();
 
@@ -34,9 +28,7 @@ public class CustomizationTests
                 Assert.True(Customization.IsEquipped(striker, kit));
                 for (int i = 0; i < 20; i++) Boot.Frame();
             }
-            HeadlessLoop.Reset();
-            PlayerData.Instance.userData.id = null;
-            UIRoot.lastInputTime = -1;
+            FreshStart.Reset(samePlayer: true);
             using (var again = new Boot(server))
             {
                 Assert.Null(again.Failure);
@@ -66,9 +58,7 @@ public class CustomizationTests
                 Assert.Equal(ball, BallsManager.Get().CurrentBall.ID);
                 for (int i = 0; i < 20; i++) Boot.Frame();
             }
-            HeadlessLoop.Reset();
-            PlayerData.Instance.userData.id = null;
-            UIRoot.lastInputTime = -1;
+            FreshStart.Reset(samePlayer: true);
             using (var again = new Boot(server))
             {
                 Assert.Null(again.Failure);

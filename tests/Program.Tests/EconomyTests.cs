@@ -5,18 +5,9 @@ using UnityEngine;
 using Xunit;
 
 // Shop (bags, ball deals, cash), bags and the daily bonus (jobs 10, 11), through the host's scenes from the booted main page, against the server stand-in.
-public class EconomyTests : System.IDisposable
+public class EconomyTests
 {
     public EconomyTests() { FreshStart.Reset(); }
-
-    public void Dispose() { UIRoot.lastInputTime = -1; } // left as a new process has it for the tests after these
-
-    // A new start of the player in this process: the frame loop, and the input clock the game keeps in a static (a new process starts it at -1).
-    internal static void Restart()
-    {
-        HeadlessLoop.Reset();
-        UIRoot.lastInputTime = -1;
-    }
 
     static void OpenShop()
     {
@@ -137,7 +128,7 @@ public class EconomyTests : System.IDisposable
                 Assert.Null(boot.Failure);
                 Assert.False(UIRoot.Instance.dailyBonusPanel.activeSelf); // a new guest's first session
             }
-            Restart();
+            FreshStart.Reset(samePlayer: true);
             PlayerData.Instance.userData.id = null;
             using (var again = new Boot(server))
             {

@@ -5,18 +5,11 @@ using UnityEngine;
 using Xunit;
 
 // The match jobs from the booted main page, through the host's scenes and the server stand-in.
-public class GameplayTests : System.IDisposable
+public class GameplayTests
 {
     public GameplayTests()
     {
         FreshStart.Reset();
-    }
-
-    // A bot match left unfinished keeps the game's requests away from the server: back as a fresh start has it.
-    public void Dispose()
-    {
-        GameManager.BotEnabled = false;
-        UIRoot.lastInputTime = -1; // the last tap's time, from a clock that starts again with the next game
     }
 
     // Free kicks against the bot, shot by swipes at goal, to the end the rules give; the pot reaches the winner's wallet.

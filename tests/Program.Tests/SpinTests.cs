@@ -3,11 +3,9 @@ using Host;
 using Xunit;
 
 // Spin and win (job 15), through the host's scenes from the booted main page, against the server stand-in.
-public class SpinTests : System.IDisposable
+public class SpinTests
 {
     public SpinTests() { FreshStart.Reset(); }
-
-    public void Dispose() { UIRoot.lastInputTime = -1; }
 
     [Fact]
     public void Free_spin_from_the_minigames_panel_reaches_the_wallet_is_collected_and_the_next_free_spin_waits_its_time()
