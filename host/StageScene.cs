@@ -83,7 +83,6 @@ namespace Host
             var crossbar = Child(stage, "CrossbarChallenge").AddComponent<CrossbarChallengeManager>();
             crossbar.CrossbarChallengeSetContainer = crossbar.transform;
             crossbar.CrossbarChallengeSetPrefab = CrossbarSet(crossbar.gameObject, goalCenter);
-            crossbar.crossbarColliders = new Collider[] { crossbar.CrossbarChallengeSetPrefab.GetComponent<Collider>() };
             crossbar.prolongationScaleFactor = 1f;
             crossbar.CrossbarProlongationFadeDuration = 0.5f;
             Child(stage, "Crowd").AddComponent<CrowdManager>();
@@ -98,6 +97,7 @@ namespace Host
             gameplay.goal = goalRoot.transform;
             gameplay.net = net;
             GoalFrame(goal, goalCenter.position);
+            crossbar.crossbarColliders = new Collider[] { goal.transform.Find("Crossbar").GetComponent<Collider>() }; // the challenge's hits: the goal's crossbar
             foreach (BallPhysics ball in stage.GetComponentsInChildren<BallPhysics>(true))
             {
                 ball.groundMask = 1 << GroundLayer;
@@ -105,6 +105,7 @@ namespace Host
                 ball.poleMask = 1 << PoleLayer;
                 ball.noFeedbackMask = 1 << NoFeedbackLayer;
                 ball.collisionsMask = ball.groundMask | ball.wallMask | ball.poleMask | ball.noFeedbackMask;
+                ball.material = new PhysicMaterial { bounciness = 0.6f, dynamicFriction = 0.4f }; // what a hit on the frame reads
             }
             goalNet.balls = stage.GetComponentsInChildren<BallPhysics>(true);
 

@@ -487,7 +487,7 @@ public class GameManager : MonoBehaviour
 		}
 
 		IsInCutScene = false;
-		SetupForOffgame(true);
+		// Offgame comes with the callers' change to RewardPage: a minigame's end runs this on the stage, which offgame switches off.
 		CheckUserInfoUpdateDataDelayed();
 	}
 

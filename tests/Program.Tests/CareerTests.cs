@@ -44,30 +44,33 @@ public class CareerTests : System.IDisposable
         }
     }
 
-    // The way back from a won stage's reward page: the career shows the stars won and moves on to the next stage, and the
-    // server's answer to the stage's end keeps them.
+    // The first stage, the crossbar challenge, won by play: three swipes that hit the crossbar give its three stars; on the way
+    // back from the reward page the career shows them and moves on to the next stage, as the server's answer has it.
     [Fact]
-    public void A_won_stage_gives_its_stars_and_the_next_stage_on_the_way_back_from_the_reward()
+    public void A_stage_won_through_play_gives_its_stars_and_the_next_stage()
     {
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
             Steps.Do("UIMainPage.PlayCareerClick");
-            CareerStageData stage = CareerManager.Instance.GetStageData(1);
-            GameManager.Instance.CurrentCareerStageData = stage;
-            stage.starsWon = 2; // as ShowEndMinigame leaves it
-            ServerConnection.Instance.CurrentEndGameStatus.SetMatchWon(2, 0);
-            ServerConnection.Instance.SendCareerSPEnded(2, stage.ID);
-            UIManager.Instance.GoToPage("RewardPage");
-            Boot.Frame();
+            Steps.Do("Career3DStageInstance.Signal_OnSelected");
+            Assert.Equal("page IngamePage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
+            Assert.Equal(GameManager.GameplayTypes.MiniGame, GameManager.Instance.CurrentGameplay);
+            foreach (string swipe in new[] { "swipe:960,150,960,1200", "swipe:960,150,960,1200", "swipe:960,150,960,1170" })
+            {
+                Steps.Do(swipe);
+                Steps.Do("frames:300");
+            }
+            Assert.Equal(3, UIRoot.Instance.IngamePage.PlayerHits);
+            FramesUntil(() => UIManager.Instance.ActivePageName == "RewardPage");
+            Assert.Equal("page RewardPage, popup none", Steps.Where());
 
-            UIRoot.Instance.RewardPage.ForceClose();
-            Steps.Settle();
+            Assert.Equal("page Career3DPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
             FramesUntil(() => UICareer3DPage.canTap);
-            Assert.Equal("page Career3DPage, popup none", Steps.Where());
-            Assert.Equal(2, stage.stars);
-            Assert.Equal(2, CareerManager.Instance.GetPlayerStars());
+            Assert.Equal(3, CareerManager.Instance.GetStageData(1).stars);
+            Assert.Equal(3, CareerManager.Instance.GetPlayerStars());
             Assert.Equal(2, CareerManager.Instance.GetCurrentStageId());
+            Assert.Equal(5, CareerManager.Instance.Health); // a won stage costs no life
         }
     }
 
