@@ -74,6 +74,36 @@ public class CareerTests : System.IDisposable
         }
     }
 
+    // The crossbar challenge lost: each shot under the crossbar takes a life; with none left and no star, the player gives up,
+    // and the career is back with no star for the stage and a life less, as the server's answer has it.
+    [Fact]
+    public void A_crossbar_stage_without_lives_is_given_up_and_costs_a_life()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            Steps.Do("UIMainPage.PlayCareerClick");
+            Steps.Do("Career3DStageInstance.Signal_OnSelected");
+            Steps.Do("UITierItem.Signal_OnPressed");
+            for (int shot = 0; shot < 3; shot++)
+            {
+                Steps.Do("swipe:960,150,960,600");
+                Steps.Do("frames:300");
+            }
+            Assert.Equal(0, UIRoot.Instance.IngamePage.PlayerHits);
+            Assert.True(UIRoot.Instance.continuePlayPanel.activeInHierarchy);
+
+            Steps.Do("UIContinuePlayPanel.Signal_OnGiveUpRelease");
+            FramesUntil(() => UIManager.Instance.ActivePageName == "RewardPage");
+            Assert.False(ServerConnection.Instance.CurrentEndGameStatus.GetGameWon());
+            Assert.Equal("page Career3DPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
+            FramesUntil(() => UICareer3DPage.canTap);
+            Assert.Equal(0, CareerManager.Instance.GetPlayerStars());
+            Assert.Equal(1, CareerManager.Instance.GetCurrentStageId());
+            Assert.Equal(4, CareerManager.Instance.Health);
+        }
+    }
+
     [Fact]
     public void A_new_guest_starts_the_tutorial_and_once_it_is_done_the_same_guest_starts_at_the_main_page()
     {
