@@ -59,6 +59,7 @@ namespace Host
                 state.steps = steps;
                 state.saveStateOnServer = true;
                 state.autoStepWhenEntered = type == typeof(ShootingRaceTutorial) || type == typeof(FreeKicksUnlocked) || type == typeof(TimedBagsTutorial);
+                if (state is ShootingRaceTutorial race) race.brokenTargetPrefab.gameObject.AddComponent<Soccer.Targets.BrokenTarget>(); // preloaded at the start
             }
         }
 
