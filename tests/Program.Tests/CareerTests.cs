@@ -3,24 +3,9 @@ using UnityEngine;
 using Xunit;
 
 // Jobs 5, 6 and 8: the tutorials from a new guest's boot, the career's 3D map and its stages, the way back from a stage's reward.
-public class CareerTests : System.IDisposable
+public class CareerTests
 {
-    public CareerTests()
-    {
-        HeadlessLoop.Reset();
-        // As a new process starts: the boot waits for this login's user data, and taps are taken from the first frame on.
-        PlayerData.Instance.userData.id = null;
-        UIRoot.lastInputTime = -1;
-    }
-
-    // As the process ends: the career mode and the paused downloads are the game's statics, not the next boot's.
-    public void Dispose()
-    {
-        GameManager.isInCareerMode = false;
-        GameManager.wasInCareerModeBefore = false;
-        UICareer3DPage.FromReward = false;
-        AssetBundleDownloadsManager.ResumeAssetBundles();
-    }
+    public CareerTests() { FreshStart.Reset(); }
 
     static void FramesUntil(System.Func<bool> done)
     {
@@ -121,9 +106,7 @@ public class CareerTests : System.IDisposable
                 Assert.False(tutorials.IsInTutorial());
                 for (int i = 0; i < 20; i++) Boot.Frame();
             }
-            HeadlessLoop.Reset();
-            PlayerData.Instance.userData.id = null;
-            UIRoot.lastInputTime = -1;
+            FreshStart.Reset(samePlayer: true);
             AssetBundleDownloadsManager.ResumeAssetBundles(); // the tutorial paused them: a new start has them running
             using (var again = new Boot(server))
             {
