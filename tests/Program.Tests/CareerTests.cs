@@ -106,7 +106,7 @@ public class CareerTests
                 Assert.False(tutorials.IsInTutorial());
                 for (int i = 0; i < 20; i++) Boot.Frame();
             }
-            FreshStart.Reset(samePlayer: true);
+            FreshStart.Reset();
             AssetBundleDownloadsManager.ResumeAssetBundles(); // the tutorial paused them: a new start has them running
             using (var again = new Boot(server))
             {

@@ -28,7 +28,7 @@ public class CustomizationTests
                 Assert.True(Customization.IsEquipped(striker, kit));
                 for (int i = 0; i < 20; i++) Boot.Frame();
             }
-            FreshStart.Reset(samePlayer: true);
+            FreshStart.Reset();
             using (var again = new Boot(server))
             {
                 Assert.Null(again.Failure);
@@ -58,7 +58,7 @@ public class CustomizationTests
                 Assert.Equal(ball, BallsManager.Get().CurrentBall.ID);
                 for (int i = 0; i < 20; i++) Boot.Frame();
             }
-            FreshStart.Reset(samePlayer: true);
+            FreshStart.Reset();
             using (var again = new Boot(server))
             {
                 Assert.Null(again.Failure);

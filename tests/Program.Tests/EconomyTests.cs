@@ -128,7 +128,7 @@ public class EconomyTests
                 Assert.Null(boot.Failure);
                 Assert.False(UIRoot.Instance.dailyBonusPanel.activeSelf); // a new guest's first session
             }
-            FreshStart.Reset(samePlayer: true);
+            FreshStart.Reset();
             PlayerData.Instance.userData.id = null;
             using (var again = new Boot(server))
             {
