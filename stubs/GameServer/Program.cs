@@ -13,6 +13,8 @@ namespace GameServer
 {
     public static class Program
     {
+        // Each stand-in's certificate has a name of its own (its port): the chain builder finds a root by its name, so two running
+        // stand-ins under one name would each fail the other's certificate.
         private const string Subject = "CN=127.0.0.1, O=GameServer stand-in";
 
         public static int Main(string[] args)
@@ -26,15 +28,15 @@ namespace GameServer
             string contentDir = args.Length > 2 ? args[2] : Path.Combine(Directory.GetCurrentDirectory(), "content");
             int configVersion = args.Length > 3 && !args[3].StartsWith("--") ? int.Parse(args[3]) : 1;
 
-            X509Certificate2 certificate = MakeCertificate();
+            X509Certificate2 certificate = MakeCertificate(Subject + ", OU=" + port);
             X509Certificate2 publicPart = X509CertificateLoader.LoadCertificate(certificate.Export(X509ContentType.Cert));
             using (X509Store store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
             {
                 store.Open(OpenFlags.ReadWrite);
                 // Leftovers of a stand-in that did not stop cleanly (made over an hour ago: each is valid from a day before it was made);
                 // a running stand-in's certificate stays.
-                foreach (X509Certificate2 old in store.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, Subject, false))
-                    if (old.NotBefore.ToUniversalTime() < DateTime.UtcNow.AddDays(-1).AddHours(-1))
+                foreach (X509Certificate2 old in store.Certificates)
+                    if (old.Subject.Contains("O=GameServer stand-in") && old.NotBefore.ToUniversalTime() < DateTime.UtcNow.AddDays(-1).AddHours(-1))
                         store.Remove(old);
                 store.Add(publicPart);
             }
@@ -61,11 +63,11 @@ namespace GameServer
             }
         }
 
-        private static X509Certificate2 MakeCertificate()
+        private static X509Certificate2 MakeCertificate(string subject)
         {
             using (RSA rsa = RSA.Create(2048))
             {
-                CertificateRequest request = new CertificateRequest(Subject, rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                CertificateRequest request = new CertificateRequest(subject, rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
                 SubjectAlternativeNameBuilder names = new SubjectAlternativeNameBuilder();
                 names.AddIpAddress(IPAddress.Loopback);
                 names.AddDnsName("localhost");

@@ -72,12 +72,12 @@ public class OnlineTests
             throw new TimeoutException("no " + type);
         }
 
-        // The next answer of a type if it has come, for waiting on the frame loop.
-        public req Poll(req.type_enum type)
+        // The next answer of these types if it has come, for waiting on the frame loop.
+        public req Poll(params req.type_enum[] types)
         {
             req request;
             while (received.TryTake(out request))
-                if (request.type == type) return request;
+                if (Array.IndexOf(types, request.type) >= 0) return request;
             return null;
         }
 
@@ -95,7 +95,7 @@ public class OnlineTests
 
     // Two players of one tier paired by the server stand-in; both load the stage and ask to start (start_game); then turns
     // by turns, the game's shots by swipes, to the end the server gives and the reward page.
-    [Fact(Skip = "Fails since the jobs' branches were merged (the match branch alone passes it): the game stops taking its turns online, and a friend's challenge no longer reaches the inbox. To be mended.")]
+    [Fact]
     public void OnlineMatchPairsTwoPlayersOfATierAndPlaysOverTheServer()
     {
         using (var server = new GameServerProcess(Boot.RepoRoot()))
@@ -118,20 +118,30 @@ public class OnlineTests
             Assert.False(GameManager.BotEnabled);
             Assert.Equal(opponent.UserId, TurnManager.Instance.OpponentId);
 
-            string where = "";
-            for (int turn = 0; turn < 24 && !where.StartsWith("page RewardPage"); turn++)
+            // Each turn as two clients play it: the attacker shoots once its turn is on (the game by a swipe), the keeper ends
+            // its turn after the shot; the next turn starts once both have ended theirs.
+            bool over = false;
+            for (int turn = 0; turn < 24 && !over; turn++)
             {
+                Frames(() => !ServerConnection.Instance.TurnEnded, 3000);
+                if (GameManager.Instance.PlayerAttackerDefenderRole == GameManager.AttackerDefenderRoleType.Attacker)
+                {
+                    Steps.Do("swipe:960,150,960,600");
+                    Frames(() => opponent.Poll(req.type_enum.SHOT_TAKEN) != null, 3000);
+                }
                 opponent.Send(new req { type = req.type_enum.END_TURN, turn_end_data = new turn_end { type = turn_end.turn_end_type.NO_SCORE } });
-                Steps.Do("swipe:960,150,960,600");
-                where = Steps.Do("frames:300");
+                Frames(() => ServerConnection.Instance.TurnEnded, 3000);
+                req next = null;
+                Frames(() => (next = opponent.Poll(req.type_enum.TURN_START, req.type_enum.GAME_ENDED)) != null, 3000);
+                over = next.type == req.type_enum.GAME_ENDED;
             }
-            Assert.StartsWith("page RewardPage", where);
-            Assert.NotNull(opponent.Poll(req.type_enum.GAME_ENDED));
+            Assert.True(over);
+            Frames(() => UIManager.Instance.ActivePageName == "RewardPage", 3000);
             Assert.Equal("page MainPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
         }
     }
 
-    [Fact(Skip = "Fails since the jobs' branches were merged (the match branch alone passes it): the game stops taking its turns online, and a friend's challenge no longer reaches the inbox. To be mended.")]
+    [Fact]
     public void FriendChallengesGoBothWaysThroughTheServerAndADeclineFromTheInboxReachesTheChallenger()
     {
         using (var server = new GameServerProcess(Boot.RepoRoot()))
