@@ -321,7 +321,6 @@ public partial class ServerConnection : MonoBehaviour
 
 	public void OpponentShotOutcome (shot_outcome outcome, float rttOpp)
 	{
-		Debug.Log("DBG OpponentShotOutcome " + outcome.type + " matchEnded=" + matchEnded + " TurnEnded=" + TurnEnded);
 		if(outcome.type == shot_outcome.type_enum.SHOT_RESOLVED && !matchEnded)
 		{
 			lastOpponentRTT_Raw = rttOpp;
@@ -629,7 +628,6 @@ public partial class ServerConnection : MonoBehaviour
 			}
 		}
 		
-		Debug.Log("DBG SendEndTurn " + reason + " TurnEnded=" + TurnEnded);
 		if(TurnEnded)
 			return;
 		#if !DORLERIA_UNITY_WEBGL
@@ -708,7 +706,6 @@ public partial class ServerConnection : MonoBehaviour
 	IEnumerator StartTurnReceivedDelayed(turn_start data, float waitTime)
 	{
         currentTurn++;
-		Debug.Log("DBG StartTurnReceivedDelayed " + currentTurn + " wait=" + waitTime);
 
 		if(!multiplayerMatchActive && data != null)
 			yield break;
@@ -795,7 +792,6 @@ public partial class ServerConnection : MonoBehaviour
             OpponentPositionAlternative(data);
 
         TurnEnded = false;
-		Debug.Log("DBG turn started");
 
         if (!Manager<GameplayManager>.Get().GetStateData().aiEnabled)
             UIRoot.Instance.RemoveWaitingMiniPanel(LocalizationManager.Instance.GetLocaleString("ingame_waiting_opponent"));

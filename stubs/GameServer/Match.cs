@@ -89,7 +89,7 @@ namespace GameServer
         public void ShotTaken(ClientSession session, req request)
         {
             if (request.shot_taken_data != null)
-                TargetRace = request.shot_taken_data.game_type == TargetsGameType; Console.WriteLine("DEBUG game_type " + (request.shot_taken_data == null ? "null" : request.shot_taken_data.game_type.ToString()));
+                TargetRace = request.shot_taken_data.game_type == TargetsGameType;
             Opponent(session).Send(new req { type = req.type_enum.SHOT_TAKEN, shot_taken_data = request.shot_taken_data, rtt_data = request.rtt_data });
         }
 

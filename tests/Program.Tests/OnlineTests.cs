@@ -142,7 +142,7 @@ public class OnlineTests
     }
 
     [Fact]
-    public void FriendChallengesGoBothWaysThroughTheServerAndADeclineFromTheInboxReachesTheChallenger()
+    public void FriendChallengesGoBothWaysThroughTheServerAndADeclineFromItsNoticeReachesTheChallenger()
     {
         using (var server = new GameServerProcess(Boot.RepoRoot()))
         using (var boot = new Boot(server))
@@ -160,14 +160,14 @@ public class OnlineTests
             Assert.Equal(me, sent.opponent_id);
             Assert.Equal(tier.id, sent.tier_id);
 
-            var inbox = (System.Collections.Generic.List<PlayWithFriendsManager.FriendsChallengesRequestData>)typeof(PlayWithFriendsManager)
-                .GetField("friendsChallengesRequestsList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(friends);
+            // The friend's challenge comes in as a notice over the main page; declined from it, the friend hears of it.
             friend.Send(new req { type = req.type_enum.REQUEST_MATCH, request_match_data = new request_match { opponent_id = me, tier_id = tier.id } });
-            Frames(() => inbox.Exists(d => d.matchRequestData != null));
-            PlayWithFriendsManager.FriendsChallengesRequestData challenge = inbox.Find(d => d.matchRequestData != null);
+            UIFriendChallengeNotice notice = null;
+            Frames(() => (notice = UnityEngine.Object.FindObjectOfType<UIFriendChallengeNotice>()) != null && notice.GetData() != null);
+            PlayWithFriendsManager.FriendsChallengesRequestData challenge = notice.GetData();
             Assert.Equal(friend.UserId, challenge.matchRequestData.opponent_id);
             Assert.True(challenge.accepting);
-            challenge.DeclineCallback(challenge.matchRequestData);
+            Steps.Do("UIFriendChallengeNotice.Signal_OnDeclineRelease");
             Assert.Equal(me, friend.Next(req.type_enum.MATCH_REQUEST_DECLINED).match_request_declined_data.opponent_id);
         }
     }
