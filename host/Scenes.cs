@@ -154,6 +154,7 @@ namespace Host
             MetaParts(root.transform, uiRoot, managers);
             CareerParts(root.transform, uiRoot, managers);
             CustomizationParts(root.transform, uiRoot, managers);
+            ChatParts(root.transform, uiRoot, managers);
             uiRoot.MainPage.currencyBarPrefab = currencyBar;
             uiRoot.MainPage.specialEventBadge = Child<UISpecialEventBadge>(uiRoot.MainPage.transform, "SpecialEventBadge");
             uiRoot.TiersPage.currencyBarPrefab = currencyBar;
@@ -171,12 +172,13 @@ namespace Host
             managers.SetActive(true);
         }
 
-        // Each job's parts of the main scene, in a file of their own (Scenes.Match.cs, Scenes.Shop.cs, Scenes.Meta.cs, Scenes.Career.cs, Scenes.Customization.cs).
+        // Each job's parts of the main scene, in a file of their own (Scenes.Match.cs, Scenes.Shop.cs, Scenes.Meta.cs, Scenes.Career.cs, Scenes.Customization.cs, Scenes.Chat.cs).
         static partial void MatchParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
         static partial void ShopParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
         static partial void MetaParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
         static partial void CareerParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
         static partial void CustomizationParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
+        static partial void ChatParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
 
         static readonly Dictionary<string, System.Type> PanelTypes = new Dictionary<string, System.Type>
         {

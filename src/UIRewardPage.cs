@@ -36,6 +36,10 @@ public class UIRewardPage : MonoBehaviour
 		rematchRequestedGo.SetActive(false);
 		rematchRefusedGo.SetActive(false);
 		btContinue.interactable = true;
+		bool chatOff = !ChatManager.CHAT_ENABLED;
+		chatMenu.Setup(chatOff);
+		chatMenu.SetChatButtonActive(!chatOff);
+		ServerConnection.Instance.CheckChatMsgOutsideReward();
 		ResetComingBackFromShop();
 	}
 

@@ -25,6 +25,9 @@ namespace GameServer
 
         public Match Match;
 
+        // The match played last, kept after its end: the players chat on the result page.
+        public Match LastMatch;
+
         public ClientSession(ServerState state, TcpClient client, X509Certificate2 certificate)
         {
             this.state = state;

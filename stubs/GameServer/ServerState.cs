@@ -202,8 +202,8 @@ namespace GameServer
                             EndMatch(session.Match);
                         break;
                     case req.type_enum.CHAT_MESSAGE:
-                        if (session.Match != null && request.chat_message_data != null)
-                            session.Match.Opponent(session).Send(new req { type = req.type_enum.CHAT_MESSAGE_OUTSIDE_GAME, chat_message_notification_data = new chat_message_notification { message_category = request.chat_message_data.message_category, message_type = request.chat_message_data.message_type } });
+                        if (session.LastMatch != null && request.chat_message_data != null)
+                            session.LastMatch.Opponent(session).Send(new req { type = req.type_enum.CHAT_MESSAGE_OUTSIDE_GAME, chat_message_notification_data = new chat_message_notification { message_category = request.chat_message_data.message_category, message_type = request.chat_message_data.message_type } });
                         break;
                     case req.type_enum.REQ_MINIMIZE_GAME:
                         if (session.Match != null && request.minimize_game_data != null)
@@ -421,8 +421,8 @@ namespace GameServer
                     enter_game_queue_request otherRequest = queued[other];
                     LeaveQueue(other);
                     Match match = new Match(other, otherRequest, session, data);
-                    other.Match = match;
-                    session.Match = match;
+                    other.Match = other.LastMatch = match;
+                    session.Match = session.LastMatch = match;
                     match.Start(random, TimeUp);
                 }
                 else

@@ -3,11 +3,13 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Net.Security;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Host;
 using ProtoBuf;
 using soccer;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // The online jobs through the booted game and the server stand-in: the game's guest session and a second player on a plain TLS client.
@@ -94,7 +96,7 @@ public class OnlineTests
     }
 
     // Two players of one tier paired by the server stand-in; both load the stage and ask to start (start_game); then turns
-    // by turns, the game's shots by swipes, to the end the server gives and the reward page.
+    // by turns, the game's shots by swipes, to the end the server gives and the reward page, where the two chat.
     [Fact]
     public void OnlineMatchPairsTwoPlayersOfATierAndPlaysOverTheServer()
     {
@@ -137,6 +139,16 @@ public class OnlineTests
             }
             Assert.True(over);
             Frames(() => UIManager.Instance.ActivePageName == "RewardPage", 3000);
+
+            // The chat of the result page: a balloon tapped reaches the other player, whose answer shows in the opponent's balloon.
+            Steps.Do("UIChatMenu.OnChatShowClick");
+            Steps.Do("UIChatBaloon.OnBalloonClick");
+            chat_message_notification said = opponent.Next(req.type_enum.CHAT_MESSAGE_OUTSIDE_GAME).chat_message_notification_data;
+            Assert.Equal((int)ChatManager.ChatIDs.chat_fk_1, said.message_type);
+            opponent.Send(new req { type = req.type_enum.CHAT_MESSAGE, chat_message_data = new chat_message { message_category = said.message_category, message_type = (int)ChatManager.ChatIDs.chat_fk_2 } });
+            Text answer = (Text)typeof(UIChat).GetField("ChatText", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(typeof(UIChatMenu).GetField("opponentChatGo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UIRoot.Instance.RewardPage.chatMenu));
+            Frames(() => answer.text == LocalizationManager.Instance.GetLocaleString("chat_fk_2"));
             Assert.Equal("page MainPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
         }
     }
