@@ -46,6 +46,17 @@ namespace Host
             expAnim.clip = new AnimationClip { name = "token_increase_exp_text", length = 0.3f };
             expAnim.AddClip(expAnim.clip, expAnim.clip.name);
             shop.ShopSectionsPrefabs.Add(deals);
+            // The special offers section: the promotions' carousel, the badge of the promo it shows (a tap on it is the promo's action).
+            var offers = ShopPrefab<UIShopOfferSection>("ShopOfferSection").GetComponent<UIShopOfferSection>();
+            Rect("Layout", offers.transform, 1080, 400);
+            shop.ShopSectionsPrefabs.Add(offers);
+            // A promo bundle's "data" prefab, as the bundle holds it: the big badge that the shop's carousel shows.
+            AssetBundle.RegisterPrefab("promo_starter", "data", () =>
+            {
+                var data = Rect("data", shopPrefabs.transform, 600, 400);
+                Rect("McBadgeBig", data, 600, 400);
+                return data.gameObject;
+            });
             foreach (var item in new[] { ShopPrefab<UIShopBagItem>("ShopBagItem"), ShopPrefab<UIShopCurrencyItem>("ShopCurrencyItem") })
                 shop.ShopItemsPrefabs.Add(item.GetComponent<UIShopPurchaseItem>());
             var bagIcon = (Image)typeof(UIShopBagItem).GetField("productCurrencyIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shop.ShopItemsPrefabs[0]);
@@ -152,6 +163,19 @@ namespace Host
                 },
             });
             ui3d.allScenes.Add(hubScene);
+        }
+
+        // The promo systems' data as the build holds it (ConfigurationManager.mcPromoSystems): the promotions, one promo a day from the
+        // session's start, in the shop's carousel, its action the cash pack's in-app purchase.
+        static List<ConfigurationManager.PromoSystemData> PromoSystems()
+        {
+            return new List<ConfigurationManager.PromoSystemData>
+            {
+                new ConfigurationManager.PromoSystemData { PromoSystemID = "Promotions", PromoTextAsset = new TextAsset(
+                    "{\"promos\": [{\"id\": \"starter_pack\", \"bundle\": \"promo_starter\", \"product\": \"cash_pack_5\", \"startEvent\": \"SESSION_STARTED\", " +
+                    "\"priority\": 1, \"cooldown\": 10, \"duration\": 86400, \"timer\": true, " +
+                    "\"actions\": [{\"type\": \"in_app_purchase\", \"parameter\": \"cash_pack_5\"}]}]}") },
+            };
         }
 
         // A prefab that the shop's scroller clones into its content: active, as kept under a switched-off holder outside the scenes.

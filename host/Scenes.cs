@@ -46,7 +46,7 @@ namespace Host
             }
             Add<CareerManager>(managers);
             Add<BallsManager>(managers);
-            Add<ConfigurationManager>(managers);
+            Add<ConfigurationManager>(managers).mcPromoSystems = PromoSystems();
             Add<DownloadsManager>(managers);
             Add<CustomizationDownloadsManager>(managers);
             Add<SpecialEventsDownloadsManager>(managers);

@@ -73,10 +73,16 @@ namespace UnityEngine
             if (!File.Exists(path)) return null;
             var b = new AssetBundle { name = Path.GetFileName(path) };
             all.Add(b);
-            // Its assets, one a line: "Type field=value ...", a ScriptableObject of that type with those string fields.
+            // Its assets, one a line: "Type field=value ...", a ScriptableObject of that type with those string fields;
+            // "GameObject name", a prefab of the bundle, built as registered for it (RegisterPrefab: what the editor put in the bundle).
             foreach (string line in File.ReadAllLines(path))
             {
                 string[] parts = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length == 2 && parts[0] == "GameObject" && prefabs.TryGetValue(b.name + "/" + parts[1], out var build))
+                {
+                    b.assets[parts[1]] = build();
+                    continue;
+                }
                 Type type = parts.Length == 0 ? null : AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(parts[0])).FirstOrDefault(t => t != null && typeof(ScriptableObject).IsAssignableFrom(t));
                 if (type == null) continue;
                 var asset = ScriptableObject.CreateInstance(type);
@@ -86,6 +92,8 @@ namespace UnityEngine
             }
             return b;
         }
+        static readonly Dictionary<string, Func<GameObject>> prefabs = new Dictionary<string, Func<GameObject>>();
+        public static void RegisterPrefab(string bundleName, string assetName, Func<GameObject> build) { prefabs[bundleName + "/" + assetName] = build; }
         public Object LoadAsset(string name, Type type) { return assets.TryGetValue(name, out var o) && type.IsInstanceOfType(o) ? o : null; }
         public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
         public Object[] LoadAllAssets() { return assets.Values.ToArray(); }
