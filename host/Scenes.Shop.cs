@@ -61,6 +61,28 @@ namespace Host
                 shop.ShopItemsPrefabs.Add(item.GetComponent<UIShopPurchaseItem>());
             var bagIcon = (Image)typeof(UIShopBagItem).GetField("productCurrencyIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(shop.ShopItemsPrefabs[0]);
             bagIcon.transform.SetParent(Inactive("Price", bagIcon.transform.parent).transform, false);
+            // The POM section: the active POM promo's items (from its bundle), each bought through the promo's action.
+            var pom = ShopPrefab<UIPOMSection>("ShopPomSection").GetComponent<UIPOMSection>();
+            pom.gameObject.AddComponent<CanvasGroup>();
+            Object.DestroyImmediate(pom.pomItemPrefab.gameObject);
+            pom.pomItemPrefab = ShopPrefab<UIPOMItem>("POMItem").GetComponent<UIPOMItem>();
+            pom.pomItemPrefab.contentParent = Rect("Content", pom.pomItemPrefab.transform, 300, 300);
+            shop.ShopSectionsPrefabs.Add(pom);
+            // The POM bundle's "data" prefab: its header, prize, and an icon and a content for each of its items.
+            AssetBundle.RegisterPrefab("pom_gold", "data", () =>
+            {
+                var data = Rect("data", shopPrefabs.transform, 1080, 800).gameObject.AddComponent<POMBundleContainer>();
+                data.header = Rect("Header", data.transform, 1080, 100).gameObject;
+                data.prize = Rect("Prize", data.transform, 1080, 300).gameObject;
+                data.itemsUIData = new List<Sprite>();
+                data.itemsCotent = new List<GameObject>();
+                for (int i = 0; i < 3; i++)
+                {
+                    data.itemsUIData.Add(Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero));
+                    data.itemsCotent.Add(Rect("Item" + (i + 1), data.transform, 300, 300).gameObject);
+                }
+                return data.gameObject;
+            });
             // The bag opening page: its currency bar, and a card for each item the bag gives.
             var openBag = uiRoot.OpenBagMenu;
             openBag.currencyBarPrefab = currencyBar;
@@ -166,7 +188,7 @@ namespace Host
         }
 
         // The promo systems' data as the build holds it (ConfigurationManager.mcPromoSystems): the promotions, one promo a day from the
-        // session's start, in the shop's carousel, its action the cash pack's in-app purchase.
+        // session's start, in the shop's carousel, its action the cash pack's in-app purchase; the POM, its three items bought in the same way.
         static List<ConfigurationManager.PromoSystemData> PromoSystems()
         {
             return new List<ConfigurationManager.PromoSystemData>
@@ -175,6 +197,9 @@ namespace Host
                     "{\"promos\": [{\"id\": \"starter_pack\", \"bundle\": \"promo_starter\", \"product\": \"cash_pack_5\", \"startEvent\": \"SESSION_STARTED\", " +
                     "\"priority\": 1, \"cooldown\": 10, \"duration\": 86400, \"timer\": true, " +
                     "\"actions\": [{\"type\": \"in_app_purchase\", \"parameter\": \"cash_pack_5\"}]}]}") },
+                new ConfigurationManager.PromoSystemData { PromoSystemID = SoccerPom.POM_PROMO_SYSTEM_ID, PromoTextAsset = new TextAsset(
+                    "{\"promos\": [{\"id\": \"pom_gold\", \"bundle\": \"pom_gold\", \"startEvent\": \"SESSION_STARTED\", \"duration\": 86400, \"timer\": true, \"actions\": [" +
+                    string.Join(", ", System.Linq.Enumerable.Repeat("{\"type\": \"in_app_purchase\", \"parameter\": \"cash_pack_5\"}", 3)) + "]}]}") },
             };
         }
 

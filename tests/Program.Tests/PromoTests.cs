@@ -2,13 +2,13 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-// Job 18: the promotions, from the promo system's data to the shop's carousel and a promo's action in the store.
+// Job 18: the promotions, from the promo systems' data to the shop's carousel and POM section and a promo's action in the store.
 public class PromoTests
 {
     public PromoTests() { FreshStart.Reset(); }
 
     [Fact]
-    public void Promo_of_the_session_shows_in_the_shop_carousel_and_its_action_reaches_the_store_unpaid()
+    public void Promos_of_the_session_show_in_the_shop_carousel_and_POM_section_and_their_actions_reach_the_store_unpaid()
     {
         using (var boot = new Boot())
         {
@@ -20,10 +20,15 @@ public class PromoTests
             Assert.True(offers.transform.Find("promoGo/starter_pack").gameObject.activeInHierarchy);
             ulong cash = PlayerData.Instance.userData.hardCurrency;
 
-            Steps.Do("UIShopOfferSection.Signal_OnPurchaseButtonRelease");
-            Assert.False(SoccerInApps.Instance.PurchaseIsInProgress);
+            Assert.Equal(3, Object.FindObjectsOfType<UIPOMItem>().Length);
+
+            foreach (string tap in new[] { "UIShopOfferSection.Signal_OnPurchaseButtonRelease", "UIPOMItem#2.Signal_OnBuyRelease" })
+            {
+                Steps.Do(tap);
+                Assert.False(SoccerInApps.Instance.PurchaseIsInProgress);
+            }
             Assert.Equal(cash, PlayerData.Instance.userData.hardCurrency);
-            Assert.Contains("starter_pack", SoccerPromotions.Instance.GetAllActivePromoIds());
+            Assert.Equal(new[] { "starter_pack", "pom_gold" }, SoccerPromotions.Instance.GetAllActivePromoIds());
         }
     }
 }
