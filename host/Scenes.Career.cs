@@ -14,7 +14,7 @@ namespace Host
             Add<UIFader>(managers);
             Wire(Inactive("UILoader", managers.transform).AddComponent<UILoader>(), 1); // it switches its own object off until a loading starts
             Career3D(managers);
-            Tutorials(managers);
+            Tutorials(managers, uiRoot);
             uiRoot.careerTierPanel.GetComponent<UICareerTierPanel>().tierItem.btnsEnabled = true; // no scroller picks it: its buttons are on
             var career = uiRoot.Career3DPage;
             career.friendsAboveUi = new UICareerFriend[3];
@@ -41,13 +41,14 @@ namespace Host
 
         // The tutorial's states under the TutorialManager, in their order (the id a state goes on to is its own plus one;
         // FreeKicksUnlocked goes on to FreeKicksMain, 8, as the timed bags tutorials do before the free kicks match), its texts panel.
-        static void Tutorials(GameObject managers)
+        static void Tutorials(GameObject managers, UIRoot uiRoot)
         {
             var tutorials = managers.GetComponent<TutorialManager>();
-            tutorials.hardTutorialsIds = new List<int>();
+            tutorials.hardTutorialsIds = new List<int> { 5 }; // the shooting race tutorial, loaded behind the wait connection panel (its Camp)
             tutorials.uiTexts = Child<TutorialUITexts>(managers.transform, "TutorialTexts");
             tutorials.uiTexts.gameObject.SetActive(true);
             tutorials.tutorialUIItems.AddComponent<CanvasGroup>();
+            uiRoot.TutorialPage.button.onClick.AddListener(tutorials.Step); // the tutorial page's continue button: the state's next step
             var states = Inactive("TutorialStates", managers.transform).transform;
             int id = 5;
             foreach (var (type, steps) in new (System.Type, int)[] { (typeof(ShootingRaceTutorial), 0), (typeof(MatchWithBotShootingRace), 0),
@@ -59,6 +60,7 @@ namespace Host
                 state.steps = steps;
                 state.saveStateOnServer = true;
                 state.autoStepWhenEntered = type == typeof(ShootingRaceTutorial) || type == typeof(FreeKicksUnlocked) || type == typeof(TimedBagsTutorial);
+                state.autoNextStateWhenExited = type == typeof(ShootingRaceTutorial); // its exit starts the shooting race match against the bot
                 if (state is ShootingRaceTutorial race) race.brokenTargetPrefab.gameObject.AddComponent<Soccer.Targets.BrokenTarget>(); // preloaded at the start
             }
         }

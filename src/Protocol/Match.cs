@@ -463,10 +463,10 @@ namespace soccer
     {
         public enum class_enum
         {
-            Ball = 0,
             Fixed = 1,
             Movable = 2,
-            Placeable = 3
+            Placeable = 3,
+            Ball = Placeable // the tutorial's ball target, placed at its goal position as the client's UpdateState places it
         }
 
         public enum type_enum
