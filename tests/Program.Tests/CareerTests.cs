@@ -89,32 +89,50 @@ public class CareerTests
         }
     }
 
+    // A new guest's tutorial by taps and swipes, as far as the first commit's code goes: the shooting race tutorial's target hit,
+    // its bot match played to the reward page, then FreeKicksUnlocked at the main page, where it stops (nothing steps that state
+    // to its popup). The server keeps the progress: the same guest's next start is at the main page in that state.
     [Fact]
-    public void A_new_guest_starts_the_tutorial_and_once_it_is_done_the_same_guest_starts_at_the_main_page()
+    public void A_new_guest_plays_the_tutorial_to_free_kicks_unlocked_and_the_same_guest_starts_again_at_the_main_page()
     {
         using (var server = new GameServerProcess(Boot.RepoRoot(), tutorial: true))
         {
             using (var boot = new Boot(server))
             {
                 Assert.Null(boot.Failure);
+                Assert.Equal("page TutorialInGamePage, popup none", Steps.Where());
                 TutorialManager tutorials = Manager<TutorialManager>.Get();
-                FramesUntil(() => tutorials.IsInTutorial());
                 Assert.True(tutorials.IsInState(typeof(ShootingRaceTutorial)));
-                Assert.Equal(0, tutorials.GetTutorialStep()); // its first step: the tutorial's in-game page and stage
+                Steps.Do("frames:300"); // the hand shows the swipe to the target
+                Assert.Equal(1, tutorials.GetTutorialStep());
 
-                tutorials.EndTutorials(); // as the last state's exit does: the server keeps it from TUTORIAL_SHOWN
-                Assert.False(tutorials.IsInTutorial());
+                Steps.Do("swipe:960,432,1060,1067");
+                Steps.Do("frames:150");
+                Assert.Equal(2, tutorials.GetTutorialStep()); // the target hit: the end tooltip and the continue button
+                Assert.True(UIRoot.Instance.TutorialPage.button.gameObject.activeSelf);
+
+                Steps.Do("TutorialManager.Step");
+                Assert.True(tutorials.IsInState(typeof(MatchWithBotShootingRace)));
+                for (int shot = 0; shot < 30 && UIManager.Instance.ActivePageName != "RewardPage"; shot++)
+                {
+                    Steps.Do("swipe:960,150,960,600");
+                    Steps.Do("frames:200");
+                }
+                Assert.Equal("page RewardPage, popup none", Steps.Where());
+
+                Assert.Equal("page MainPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
+                FramesUntil(() => tutorials.IsInState(typeof(FreeKicksUnlocked)));
+                Assert.True(tutorials.GetStateDone(typeof(MatchWithBotShootingRace)));
+                Assert.Equal("page MainPage, popup none", Steps.Where());
                 for (int i = 0; i < 20; i++) Boot.Frame();
             }
             FreshStart.Reset();
-            AssetBundleDownloadsManager.ResumeAssetBundles(); // the tutorial paused them: a new start has them running
             using (var again = new Boot(server))
             {
                 Assert.Null(again.Failure);
                 TutorialManager tutorials = Manager<TutorialManager>.Get();
-                FramesUntil(() => tutorials.GetStateDone(typeof(OpenTimedBagsTutorial))); // the session's completed states
+                FramesUntil(() => tutorials.IsInState(typeof(FreeKicksUnlocked))); // the session's state
                 Assert.True(tutorials.GetStateDone(typeof(ShootingRaceTutorial)));
-                Assert.False(tutorials.IsInTutorial());
                 Assert.Equal("page MainPage, popup none", Steps.Where());
             }
         }
