@@ -27,9 +27,10 @@ namespace Host
 
         // Boots the game against a server stand-in started here, or against the one already running on 127.0.0.1:serverPort.
         // tutorial: the server stand-in started here starts a new guest at the tutorial's first state; competition: its special event is the weekly competition.
-        public Boot(int? serverPort = null, bool tutorial = false, bool competition = false)
+        // eventLength: the special event ends that many seconds after the guest's first login.
+        public Boot(int? serverPort = null, bool tutorial = false, bool competition = false, int eventLength = 0)
         {
-            server = serverPort.HasValue ? new GameServerProcess(serverPort.Value) : new GameServerProcess(RepoRoot(), tutorial, competition);
+            server = serverPort.HasValue ? new GameServerProcess(serverPort.Value) : new GameServerProcess(RepoRoot(), tutorial, competition, eventLength);
             Failure = Start();
         }
 

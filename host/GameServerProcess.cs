@@ -29,7 +29,7 @@ namespace Host
             HttpPort = port + 1;
         }
 
-        public GameServerProcess(string repoRoot, bool tutorial = false, bool competition = false)
+        public GameServerProcess(string repoRoot, bool tutorial = false, bool competition = false, int eventLength = 0)
         {
             Port = FreePort();
             HttpPort = FreePort();
@@ -41,6 +41,7 @@ namespace Host
                 start.ArgumentList.Add(arg);
             if (tutorial) start.ArgumentList.Add("--tutorial");
             if (competition) start.ArgumentList.Add("--competition");
+            if (eventLength > 0) foreach (string arg in new[] { "--event-length", eventLength.ToString() }) start.ArgumentList.Add(arg);
             process = Process.Start(start);
             string thumbprint = null;
             using (var ready = new ManualResetEventSlim())

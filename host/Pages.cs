@@ -35,6 +35,7 @@ namespace Host
             ("SpecialEventEnterPopup", typeof(UISpecialEventEnterPopup), true),
             ("SpecialEventProgressPage", typeof(UISpecialEventProgressPage), false),
             ("SpecialEventEnterPage", typeof(UISpecialEventEnterPage), false),
+            ("WCEndRewardPage", typeof(UIWCEndRewardPage), false),
         };
 
         static void Pages(Transform uiManager, UIRoot uiRoot)

@@ -104,8 +104,26 @@ namespace Host
             contributors.prefab = ScrollItem<WclTopContributorItem>("TopContributorItem");
             contributors.footer.mainScroller = contributors.controller;
             foreach (var scroller in new UI.SmartScroller.SScrollerController[] { contributors.controller, contributors.footer }) Sizes(scroller);
+            // Its end reward page: the top three countries, the player's contribution, the prize to collect and the ranks again.
+            var endPage = uiManager.Find("WCEndRewardPage").GetComponent<UIWCEndRewardPage>();
+            endPage.eventName.gameObject.AddComponent<Outline>();
+            endPage.endTimer.gameObject.AddComponent<Text>();
+            endPage.currencyBarPrefab = Prefab<UICurrencyBar>("EndRewardCurrencyBar");
+            endPage.downfallEffect = endPage.downfallWithFireworksEffect = null; // none but the fireworks
+            foreach (UIElasticInAndOut move in new[] { endPage.inAndOutAnimation, endPage.btBackAnimation }) move.gameObject.AddComponent<RectTransform>();
+            var top3 = (System.Array)Private(endPage, "top3Info");
+            for (int i = 0; i < top3.Length; i++)
+            {
+                object info = top3.GetValue(i);
+                info.GetType().GetField("flag").SetValue(info, Inactive("flag" + i, endPage.transform).AddComponent<Image>());
+                info.GetType().GetField("countryName").SetValue(info, Inactive("country" + i, endPage.transform).AddComponent<LocalizedText>());
+                top3.SetValue(info, i);
+            }
+            var endRanks = (WclCountryRankPanel)Private(endPage, "rankPanel");
+            endRanks.controller = SmartScroller<UI.SmartScroller.SScrollerController>(endRanks.transform);
+            endRanks.prefab = rankPanel.prefab;
             object wclView = System.Activator.CreateInstance(eventViews.GetType().GetGenericArguments()[0]);
-            foreach (var (field, value) in new (string, object)[] { ("tag", "world_group_phase"), ("enterBadge", wclBadge), ("enterPage", enterPage), ("progressPage", uiManager.Find("SpecialEventProgressPage").GetComponent<UISpecialEventProgressPage>()) })
+            foreach (var (field, value) in new (string, object)[] { ("tag", "world_group_phase"), ("enterBadge", wclBadge), ("enterPage", enterPage), ("endRewardPage", endPage), ("progressPage", uiManager.Find("SpecialEventProgressPage").GetComponent<UISpecialEventProgressPage>()) })
                 wclView.GetType().GetField(field).SetValue(wclView, value);
             eventViews.Add(wclView);
         }

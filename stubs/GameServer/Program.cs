@@ -19,7 +19,7 @@ namespace GameServer
         {
             if (args.Length < 1 || !int.TryParse(args[0], out int port))
             {
-                Console.Error.WriteLine("usage: GameServer <port> [http-port] [content-dir] [config-version] [--tutorial] [--competition]");
+                Console.Error.WriteLine("usage: GameServer <port> [http-port] [content-dir] [config-version] [--tutorial] [--competition] [--event-length SECONDS]");
                 return 2;
             }
             int httpPort = args.Length > 1 ? int.Parse(args[1]) : port + 1;
@@ -46,6 +46,9 @@ namespace GameServer
                 state.NewGuestTutorialState = 5; // new guests start the tutorial at its first state (the shooting race tutorial)
             if (Array.IndexOf(args, "--competition") > 0)
                 state.EventId = 2; // the weekly competition is the special event on, in place of the cup
+            int lengthAt = Array.IndexOf(args, "--event-length");
+            if (lengthAt > 0 && lengthAt + 1 < args.Length)
+                state.EventLength = int.Parse(args[lengthAt + 1]); // the special event ends this many seconds after a guest's first login
 
             FileServer files = new FileServer(httpPort, contentDir, state);
             files.Start();

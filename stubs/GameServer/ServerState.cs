@@ -35,6 +35,8 @@ namespace GameServer
         public tutorial_status Tutorial = new tutorial_status(); // the state shown last and the states done, as the client sent them
         public int CupEventStage;
         public int CupEventAttempts;
+        public DateTime EventEnds; // the special event's end for this guest with an event length set
+        public bool EventRewarded;
         public Dictionary<int, int> DealsBought = new Dictionary<int, int>();
     }
 
@@ -73,6 +75,8 @@ namespace GameServer
         // The tutorial state a new guest starts at (0: none, the tutorial left out).
         public int NewGuestTutorialState;
         public int EventId = 1; // the special event on (the client has one at a time): 1 the cup, 2 the weekly competition
+        public int EventLength; // seconds from a guest's first login to the special event's end (0: on until the week's end)
+        private const int EventPrize = 5; // the cash a guest's country wins at the weekly competition's end
 
         public ServerState(int configVersion, Catalog catalog)
         {
@@ -181,6 +185,9 @@ namespace GameServer
                     case req.type_enum.GET_CUP_EVENT:
                         session.Send(new req { type = req.type_enum.CUP_EVENT_STATUS_UPDATE, cup_event_status_update_data = CupEvent(session.User) });
                         break;
+                    case req.type_enum.SEASONAL_LEADERBOARD_CLAIM_REWARD:
+                        ClaimEventReward(session);
+                        break;
                     case req.type_enum.SEASONAL_LEADERBOARD_INFO:
                         SeasonalLeaderboard(session);
                         break;
@@ -282,7 +289,8 @@ namespace GameServer
                 secs_until_next_free_bonus_spin = SecondsToFreeSpin(user),
                 daily_bonus_type = session_state.daily_bonus_enum.SOFT_CURRENCY,
                 daily_bonus_quantity = dailyBonus ? DailyBonus : 0,
-                cup_event_status = CupEvent(user)
+                cup_event_status = CupEvent(user),
+                cup_event_visibility = new cup_event_visibility { visible_chapter_id = EventId, secs_to_end_visibility = SecondsToWeekEnd() + 86400 }
             };
             if (catalog.TimedBags.Count > 0)
                 state.user_timed_bags.AddRange(TimedBagsState(user));
@@ -305,15 +313,32 @@ namespace GameServer
 
         // The special event on (the cup, chapter 1, or the weekly competition, chapter 2, of the served configuration), on until the week's end; played from its first stage once entered, the first entry free.
         // Its attempts count from one, so the badge does not open the enter popup by itself over the first session's pages.
+        // With an event length, it ends that long after the guest's first login: then there is no status (the event's end) and its reward is claimed once.
         private cup_event_status_data CupEvent(User user)
         {
-            int left = SecondsToWeekEnd();
+            if (EventLength > 0 && user.EventEnds == default(DateTime))
+                user.EventEnds = DateTime.UtcNow.AddSeconds(EventLength);
+            int left = EventLength > 0 ? (int)Math.Ceiling((user.EventEnds - DateTime.UtcNow).TotalSeconds) : SecondsToWeekEnd();
+            if (left <= 0)
+                return null;
             return new cup_event_status_data
             {
                 current_chapter_id = EventId, is_playing = user.CupEventStage > 0, current_stage_id = user.CupEventStage, max_stage_id = user.CupEventStage, lives = 3,
                 secs_to_coming_soon = -1, secs_to_start = -1, secs_to_end = left, secs_to_end_session = left, secs_to_ui_end = left, secs_to_last_continue = left,
                 free_ticket_available = user.CupEventAttempts == 0, attempt_count = user.CupEventAttempts + 1
             };
+        }
+
+        private void ClaimEventReward(ClientSession session)
+        {
+            seasonal_leaderboard_result result = new seasonal_leaderboard_result();
+            if (CupEvent(session.User) == null && !session.User.EventRewarded)
+            {
+                session.User.EventRewarded = true;
+                session.User.Hard += EventPrize; // the client adds it to its wallet when the player collects it
+                result.award = new leaderboard_award { type = leaderboard_award.result_type.CASH, amount = EventPrize };
+            }
+            session.Send(new req { type = req.type_enum.SPECIAL_EVENT_AWARD_RESPONSE, seasonal_leaderboard_result_data = result });
         }
 
         private static int SecondsToWeekEnd()

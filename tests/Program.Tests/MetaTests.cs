@@ -206,4 +206,25 @@ public class MetaTests
             Assert.Equal("page SpecialEventProgressPage, popup none", Host.Steps.Do("UISpecialEventEnterPage.Signal_OnEnterRelease"));
         }
     }
+
+    [Fact]
+    public void Weekly_competition_entered_and_ended_by_the_server_pays_its_prize_on_its_end_reward_page_and_goes_back_to_the_main_page()
+    {
+        using (var boot = new Host.Boot(competition: true, eventLength: 10))
+        {
+            Assert.Null(boot.Failure);
+            Host.Steps.Do("UIWclBadge.Signal_OnEventTap");
+            Assert.Equal("page SpecialEventEnterPage, popup YesOrNoPopup", Host.Steps.Do("UISpecialEventEnterPage.Signal_OnEnterRelease")); // less than 10 min to go: entry confirmed
+            Assert.Equal("page SpecialEventProgressPage, popup none", Host.Steps.Do("UIYesOrNoPopup.Signal_OnYesRelease"));
+            Host.Steps.Do("UISpecialEventProgressPage.Signal_OnBackRelease");
+            var events = Object.FindObjectOfType(typeof(UIRoot).Assembly.GetType("SpecialEventsManager")); // internal to the game
+            for (int i = 0; i < 10 && (bool)events.GetType().GetMethod("HasActiveEvent").Invoke(events, null); i++)
+                Host.Steps.Do("frames:600"); // the competition's clock runs out; the server answers the game's status request with its end
+            Assert.Equal("page WCEndRewardPage, popup none", Host.Steps.Do("UIWclBadge.Signal_OnEventTap"));
+            ulong cash = PlayerData.Instance.userData.hardCurrency;
+            Host.Steps.Do("UIWCEndRewardPage.Signal_OnCollectRelease");
+            Assert.Equal(cash + 5, PlayerData.Instance.userData.hardCurrency);
+            Assert.Equal("page MainPage, popup none", Host.Steps.Do("UIWCEndRewardPage.Signal_OnBackRelease"));
+        }
+    }
 }
