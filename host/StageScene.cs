@@ -59,6 +59,7 @@ namespace Host
             var wallManager = managerGO.AddComponent<WallManager>();
             wallManager.wallTransform = wallGO.transform;
             wallManager.wall = wallGO.AddComponent<Wall>();
+            WallPlayers(wallGO);
             wallManager.goalCenter = goalCenter;
             var targets = managerGO.AddComponent<TargetsManager>();
             TargetPrefabs(managerGO, targets);
@@ -130,6 +131,26 @@ namespace Host
                 bar.layer = PoleLayer;
                 bar.transform.position = center + position;
                 bar.AddComponent<BoxCollider>().size = size;
+            }
+        }
+
+        // The wall's five players side by side, in the order of the configuration's slots (WallManager switches child i by slot i):
+        // each one's body on the wall layer that the ball meets, its graphics under it with the animation a hit plays.
+        static void WallPlayers(GameObject wall)
+        {
+            for (int i = 0; i < 5; i++)
+            {
+                var player = Child(wall, "WallPlayer" + i);
+                player.layer = WallLayer;
+                player.transform.localPosition = new Vector3((i - 2) * 0.55f, 0f, 0f);
+                var body = player.AddComponent<CapsuleCollider>();
+                body.radius = 0.25f;
+                body.height = 1.85f;
+                body.center = new Vector3(0f, 0.925f, 0f);
+                var graphics = Child(player, "Graphics");
+                graphics.AddComponent<MeshRenderer>();
+                graphics.AddComponent<Animation>().AddClip(new AnimationClip { name = "Take 001", length = 1f }, "Take 001");
+                player.AddComponent<BarrierAnimation>();
             }
         }
 
