@@ -121,6 +121,85 @@ public class GameplayTests
         return state;
     }
 
+    // Free kicks against the bot from the tiers page (the second free-kick tier: walls always), until the match is on.
+    static GameplayManager.StateData FreeKicksAgainstTheBot(bool walls)
+    {
+        Steps.Do("UIMainPage.PlayMultiplayerFreeKicks");
+        if (walls) Steps.Do("UITiersScroller.Signal_OnRightRelease");
+        Steps.Do(walls ? "UITierItem#2.Signal_OnPressed" : "UITierItem.Signal_OnPressed");
+        for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame();
+        Assert.True(GameManager.BotEnabled);
+        return Manager<GameplayManager>.Get().GetStateData();
+    }
+
+    // The player's turns to shoot, until the match ends: each one's shot, its start (the bot's keeper has chosen), the end of its flight.
+    static int Shots(GameplayManager.StateData state, int most, Action shoot, Action started, Action<Soccer.Ball.BallPhysics> after)
+    {
+        int shots = 0;
+        for (; shots < most && UIManager.Instance.ActivePageName == "IngamePage"; shots++)
+        {
+            if (!HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled, 1500)) break;
+            shoot();
+            Assert.True(HeadlessLoop.RunUntil(() => state.ballPhysics.physicsEnabled, 300));
+            started();
+            Assert.True(HeadlessLoop.RunUntil(() => !state.ballPhysics.physicsEnabled, 900));
+            after(state.ballPhysics);
+        }
+        return shots;
+    }
+
+    // The wall of a free kick stands in the ball's way: a low shot through one of its players is blocked, never a goal.
+    [Fact]
+    public void A_low_shot_into_the_wall_is_blocked()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            var state = FreeKicksAgainstTheBot(true);
+            int intoTheWall = 0;
+            bool aimed = false;
+            Shots(state, 6, () =>
+            {
+                Transform wall = state.wallManager.wallTransform, player = null;
+                foreach (Transform child in wall) if (child.gameObject.activeSelf) player = child;
+                aimed = state.wallManager.showWall && wall.gameObject.activeInHierarchy && player != null;
+                if (!aimed) { Steps.Do("swipe:960,150,960,600"); return; }
+                // the goal line's point on the way from the ball through the player
+                Vector3 ball = state.ballPhysics.transform.position, way = player.position - ball;
+                SwipeAt(state, ball + way * ((state.goalCenter.position.z - ball.z) / way.z), 0.6f);
+                intoTheWall++;
+            }, () => { }, ball =>
+            {
+                if (!aimed) return;
+                Assert.Equal(1, ball.willHitWall);
+                Assert.True(ball.wallCollided);
+                Assert.False(ball.isGoal);
+            });
+            Assert.True(intoTheWall > 0);
+        }
+    }
+
+    // The bot's goalkeeper that means to catch a shot at him holds it: his save's hitbox meets the ball, never a goal.
+    [Fact]
+    public void A_shot_at_the_goalkeeper_that_he_goes_to_catch_is_saved()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            var state = FreeKicksAgainstTheBot(false);
+            int caught = 0;
+            bool catching = false;
+            Shots(state, 10, () => SwipeAt(state, state.goalCenter.position, 1.6f), () => catching = state.otherGoalkeeper.willBlock, ball =>
+            {
+                if (!catching) return;
+                caught++;
+                Assert.True(ball.gkCollided);
+                Assert.False(ball.isGoal);
+            });
+            Assert.True(caught > 0);
+        }
+    }
+
     [Fact]
     public void A_swipe_aims_the_shot_with_its_direction_and_lifts_it_with_its_length()
     {
