@@ -116,7 +116,7 @@ namespace Host
             // The wheel: its panel's animations, the currency bar, the wheel's item prefab.
             var wheel = uiRoot.wheelPanel.GetComponent<UIWheelPanel>();
             foreach (string clip in new[] { "tier_rot_to_infoes", "tier_rot_to_infoes2" })
-                wheel.panelAnim.AddClip(new AnimationClip { name = clip, length = 0.5f }, clip);
+                wheel.panelAnim.AddClip(new AnimationClip { name = clip, length = 0.5f, wrapMode = WrapMode.ClampForever }, clip); // the panel waits on their last frame
             wheel.currencyBarPrefab = currencyBar;
             foreach (GameObject feedback in new[] { wheel.bottomFeedbackFreeGo, wheel.bottomFeedbackGo })
                 foreach (string label in new[] { "tfText", "tfBagsDescr" }) Inactive(label, feedback.transform).AddComponent<Text>();

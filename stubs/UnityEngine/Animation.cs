@@ -15,10 +15,13 @@ namespace UnityEngine
         public float time { get; set; }
     }
 
+    public enum WrapMode { Default, ClampForever }
+
     public sealed class AnimationClip : Object
     {
         readonly List<AnimationEvent> eventList = new List<AnimationEvent>();
         public float length { get; set; }
+        public WrapMode wrapMode { get; set; } // ClampForever: the clip stays playing on its last frame
         public AnimationEvent[] events { get { return eventList.ToArray(); } set { eventList.Clear(); eventList.AddRange(value); } }
         public void AddEvent(AnimationEvent evt) { eventList.Add(evt); }
 
@@ -90,7 +93,8 @@ namespace UnityEngine
                 float from = s.time;
                 s.time += Time.deltaTime * s.speed;
                 if (s.clip != null) s.clip.Fire(gameObject, from, s.time);
-                if (s.time >= s.length) s.enabled = false;
+                if (s.time >= s.length && s.clip != null && s.clip.wrapMode == WrapMode.ClampForever) s.time = s.length;
+                else if (s.time >= s.length) s.enabled = false;
             }
         }
     }

@@ -8,7 +8,7 @@ public class SpinTests
     public SpinTests() { FreshStart.Reset(); }
 
     [Fact]
-    public void Free_spin_from_the_minigames_panel_reaches_the_wallet_is_collected_and_the_next_free_spin_waits_its_time()
+    public void Free_spin_from_the_minigames_panel_reaches_the_wallet_is_collected_and_the_gold_wheel_after_it_is_bought_in_the_store_unpaid()
     {
         using (var boot = new Boot())
         {
@@ -31,6 +31,16 @@ public class SpinTests
             Steps.Do("UIWheelPanel.Signal_OnCollectPrizeRelease");
             Steps.Do("frames:600");
             Assert.False(wheel.prizeFeedbackGo.activeSelf);
+
+            // The panel turns to the gold wheel, whose spin is bought in the store: unpaid, no spin and nothing given.
+            Assert.True(wheel.btSpin.interactable);
+            Assert.False(wheel.btSpinFree.interactable);
+            coins = PlayerData.Instance.userData.softCurrency;
+            cash = PlayerData.Instance.userData.hardCurrency;
+            Steps.Do("UIWheelPanel.Signal_OnSpinRelease");
+            Assert.False(SoccerInApps.Instance.PurchaseIsInProgress);
+            Assert.Equal(coins, PlayerData.Instance.userData.softCurrency);
+            Assert.Equal(cash, PlayerData.Instance.userData.hardCurrency);
         }
     }
 }
