@@ -155,6 +155,7 @@ namespace Host
             CareerParts(root.transform, uiRoot, managers);
             CustomizationParts(root.transform, uiRoot, managers);
             ChatParts(root.transform, uiRoot, managers);
+            UserDataParts(root.transform, uiRoot, managers);
             uiRoot.MainPage.currencyBarPrefab = currencyBar;
             uiRoot.MainPage.specialEventBadge = Child<UISpecialEventBadge>(uiRoot.MainPage.transform, "SpecialEventBadge");
             uiRoot.TiersPage.currencyBarPrefab = currencyBar;
@@ -172,13 +173,14 @@ namespace Host
             managers.SetActive(true);
         }
 
-        // Each job's parts of the main scene, in a file of their own (Scenes.Match.cs, Scenes.Shop.cs, Scenes.Meta.cs, Scenes.Career.cs, Scenes.Customization.cs, Scenes.Chat.cs).
+        // Each job's parts of the main scene, in a file of their own (Scenes.Match.cs, Scenes.Shop.cs, Scenes.Meta.cs, Scenes.Career.cs, Scenes.Customization.cs, Scenes.Chat.cs, Scenes.UserData.cs).
         static partial void MatchParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
         static partial void ShopParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
         static partial void MetaParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
         static partial void CareerParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
         static partial void CustomizationParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
         static partial void ChatParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
+        static partial void UserDataParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
 
         static readonly Dictionary<string, System.Type> PanelTypes = new Dictionary<string, System.Type>
         {

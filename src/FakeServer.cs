@@ -110,6 +110,8 @@ public class FakeServer : MonoBehaviour
                     EndTurn(r.turn_end_data, isBot);
                 break;
             default:
+                // Not the match's: the game server answers it (the game stays in bot mode after a bot match, until its next queue).
+                ServerConnection.Instance.SendRequest(r, isBot, true);
                 break;
         }
     }

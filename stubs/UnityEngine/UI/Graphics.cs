@@ -12,7 +12,7 @@ namespace UnityEngine
 
 namespace UnityEngine.UI
 {
-    [RequireComponent(typeof(CanvasRenderer))]
+    [RequireComponent(typeof(RectTransform), typeof(CanvasRenderer))]
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField] Color m_Color = Color.white;
