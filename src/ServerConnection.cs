@@ -1515,7 +1515,7 @@ public partial class ServerConnection : MonoBehaviour
             playerDataHasBeenReceived = true;
             UIManager.Instance.BroadcastMessage("OnPlayerDataReceived", SendMessageOptions.DontRequireReceiver);
         }
-        else if (UIRoot.Instance != null && UIRoot.Instance.userDataPanel.activeSelf)
+        if (UIRoot.Instance != null && UIRoot.Instance.userDataPanel.activeSelf) // the panel shows any player, the player too (its own leaderboard row)
         {
             UIRoot.Instance.userDataPanel.GetComponent<UIUserDataPanel>().OnDataReceived(data, data.equipped_ball);
         }

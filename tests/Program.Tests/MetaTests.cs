@@ -175,6 +175,39 @@ public class MetaTests
         }
     }
 
+    // After a match the player is ranked: the row tapped shows that player's data panel, filled with the server's answer, and closes.
+    [Fact]
+    public void A_leaderboard_row_after_a_match_shows_that_players_data_from_the_server_and_closes()
+    {
+        using (var boot = new Host.Boot())
+        {
+            Assert.Null(boot.Failure);
+            Host.Steps.Do("UIMainPage.PlayMultiplayerFreeKicks");
+            Host.Steps.Do("UITierItem.Signal_OnPressed");
+            for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Host.Boot.Frame();
+            string where = "";
+            for (int shot = 0; shot < 22 && !where.StartsWith("page RewardPage"); shot++)
+            {
+                Host.Steps.Do("swipe:960,150,960,600");
+                where = Host.Steps.Do("frames:300");
+            }
+            Assert.Equal("page MainPage, popup none", Host.Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
+
+            Host.Steps.Do("UIMainPage.PlayMultiplayerFreeKicks");
+            Host.Steps.Do("UIUserPanel.Signal_OnLeaderboardsClick");
+            Host.Steps.Do("frames:120");
+            Host.Steps.Do("UILeaderboardItem.Signal_OnClickRelease");
+            var panel = UIRoot.Instance.userDataPanel.GetComponent<UIUserDataPanel>();
+            Assert.True(panel.gameObject.activeSelf);
+            for (int frame = 0; frame < 300 && panel.userDataHeader.tfName.text == ""; frame++) Host.Boot.Frame();
+            Assert.Equal(PlayerData.Instance.userData.diplay_name, panel.userDataHeader.tfName.text);
+            Assert.NotEqual("", panel.userDataContent.tfWinRate.text); // the content filled too (its reset empties it)
+            Host.Steps.Do("UIUserDataPanel.Signal_OnCloseRelease:false");
+            Host.Steps.Do("frames:60");
+            Assert.False(panel.gameObject.activeSelf);
+        }
+    }
+
     [Fact]
     public void Special_event_entered_from_the_main_page_badge_is_played_from_its_first_stage()
     {
