@@ -16,8 +16,7 @@ namespace Host
             // Its header and content wired deeper (their labels), active under the panel as in its prefab, so they wake when it shows.
             var header = (UIUserDataHeader)Wire(panel.userDataHeader, 2);
             Wire(panel.userDataContent, 2);
-            foreach (Component part in new Component[] { header.cupsCountText, header.rightShadow.transform })
-                part.gameObject.AddComponent<RectTransform>();
+            header.rightShadow.AddComponent<RectTransform>(); // the cups count, a text, has its own
             Wire(header.scrollerRoot.AddComponent<UISliderComponent>(), 1); // the cups slider
             header.zoomedImageContent.gameObject.AddComponent<CanvasGroup>();
             header.gameObject.SetActive(true);

@@ -93,8 +93,9 @@ namespace UnityEngine
                 float from = s.time;
                 s.time += Time.deltaTime * s.speed;
                 if (s.clip != null) s.clip.Fire(gameObject, from, s.time);
-                if (s.time >= s.length && s.clip != null && s.clip.wrapMode == WrapMode.ClampForever) s.time = s.length;
-                else if (s.time >= s.length) s.enabled = false;
+                if (s.time < s.length) continue;
+                if (s.clip != null && s.clip.wrapMode == WrapMode.ClampForever) s.time = s.length;
+                else s.enabled = false;
             }
         }
     }
