@@ -15,7 +15,11 @@ namespace Host
             var menuAnim = menu.AddComponent<Animation>();
             foreach (string clip in new[] { "gamemode_enter", "gamemode_exit" })
                 menuAnim.AddClip(new AnimationClip { name = clip, length = 0.5f }, clip);
-            Wire(menu.AddComponent<UIStartPageMenu>(), 1);
+            var startMenu = (UIStartPageMenu)Wire(menu.AddComponent<UIStartPageMenu>(), 1);
+            foreach (Button button in new[] { startMenu.btSpecial, startMenu.btFreeKicks, startMenu.btShootingRace, startMenu.btCareer })
+                Inactive("tfLabel", button.transform).AddComponent<Text>();
+            startMenu.btSpecial.gameObject.AddComponent<TutorialButton>();
+            uiRoot.MainPage.startPageMenu = startMenu;
 
             // The language panel's buttons, each named by the language it picks.
             var languages = uiRoot.languagePanel.GetComponent<UILanguagePanel>();

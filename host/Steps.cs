@@ -51,7 +51,7 @@ namespace Host
             }
         }
 
-        // "Type.Method", "Type#N.Method" (the N-th, from 1) or "Type.Method:arg,arg": the method on that component, active ones first.
+        // "Type.Method", "Type#N.Method" (the N-th active one, from 1) or "Type.Method:arg,arg": the method on that component, on an object the player can see.
         static void Tap(string step)
         {
             int colon = step.IndexOf(':');
@@ -69,8 +69,8 @@ namespace Host
             Type type = typeof(UIRoot).Assembly.GetTypes().FirstOrDefault(t => t.FullName == typeName)
                 ?? typeof(UIRoot).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeName && typeof(Component).IsAssignableFrom(t));
             if (type == null) throw new StepFailed("no component type " + typeName);
-            var found = UnityEngine.Object.FindObjectsOfType(type, true);
-            if (found.Length < nth) throw new StepFailed("no " + typeName + (nth > 1 ? " #" + nth : "") + " in the scenes");
+            var found = UnityEngine.Object.FindObjectsOfType(type, false);
+            if (found.Length < nth) throw new StepFailed("no active " + typeName + (nth > 1 ? " #" + nth : "") + " in the scenes");
             Component component = (Component)found[nth - 1];
             MethodInfo method = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                 .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length);

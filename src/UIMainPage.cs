@@ -9,6 +9,7 @@ public class UIMainPage : MonoBehaviour
 	public GameObject facebookLoginButtonGo;
 	public GameObject currencyBarPrefab;
 	public RectTransform currencyBarPlaceholder;
+	public UIStartPageMenu startPageMenu; // the play menu's buttons, switched off by its Awake until the page shows it
 
 	[HideInInspector]
 	public bool exiting;
@@ -26,6 +27,8 @@ public class UIMainPage : MonoBehaviour
 			currencyBar = go.GetComponent<UICurrencyBar>();
 		}
 
+		startPageMenu.gameObject.SetActive(true);
+		startPageMenu.EnterStartPageMenu();
 		timedBagsBar.OnShow();
 		SetupElements();
 		ConfigureSpecialEventBadge(false);
@@ -157,7 +160,7 @@ public class UIMainPage : MonoBehaviour
 
 	bool CanLeave()
 	{
-		if (exiting || !UIRoot.IsInputValid)
+		if (exiting) // the button's handler (UIStartPageMenu) asked UIRoot.IsInputValid already this frame
 			return false;
 
 		GameAudioManager.Instance.PlaySound("click", false);

@@ -17,7 +17,7 @@ public class BootTests
             Assert.False(string.IsNullOrEmpty(PlayerData.Instance.userData.id));
             Assert.NotNull(Manager<Soccer.GameplayManager>.Get()); // the stage the boot loads
 
-            Assert.Equal("page TiersPage, popup none", Steps.Do("UIMainPage.PlayMultiplayerFreeKicks"));
+            Assert.Equal("page TiersPage, popup none", Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease"));
             Assert.Equal(GameManager.GameplayTypes.Penaltykick, GameManager.Instance.GameplayTypeForOffgame);
             Assert.Throws<StepFailed>(() => Steps.Do("UICareer3DPage#9.Signal_OnBackRelease"));
         }

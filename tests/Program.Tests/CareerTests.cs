@@ -18,7 +18,7 @@ public class CareerTests
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
-            Assert.Equal("page Career3DPage, popup none", Steps.Do("UIMainPage.PlayCareerClick"));
+            Assert.Equal("page Career3DPage, popup none", Steps.Do("UIStartPageMenu.Signal_OnPlayCareerRelease"));
             Assert.True(GameManager.isInCareerMode);
             Assert.Equal(1, CareerManager.Instance.GetCurrentStageId());
             Assert.Equal(5, CareerManager.Instance.Health); // as the server's session state gives it
@@ -37,7 +37,7 @@ public class CareerTests
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
-            Steps.Do("UIMainPage.PlayCareerClick");
+            Steps.Do("UIStartPageMenu.Signal_OnPlayCareerRelease");
             Steps.Do("Career3DStageInstance.Signal_OnSelected");
             Assert.Equal("page IngamePage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
             Assert.Equal(GameManager.GameplayTypes.MiniGame, GameManager.Instance.CurrentGameplay);
@@ -67,7 +67,7 @@ public class CareerTests
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
-            Steps.Do("UIMainPage.PlayCareerClick");
+            Steps.Do("UIStartPageMenu.Signal_OnPlayCareerRelease");
             Steps.Do("Career3DStageInstance.Signal_OnSelected");
             Steps.Do("UITierItem.Signal_OnPressed");
             for (int shot = 0; shot < 3; shot++)

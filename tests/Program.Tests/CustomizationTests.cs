@@ -18,7 +18,7 @@ public class CustomizationTests
             using (var boot = new Boot(server))
             {
                 Assert.Null(boot.Failure);
-                Steps.Do("UIMainPage.Signal_OnCustomizeRelease");
+                Steps.Do("UIStartPageMenu.Signal_OnTeamRelease");
                 Steps.Do("frames:60");
                 Assert.Equal("page CustomizePage, popup none", Steps.Do("UIHubPage.Signal_OnKitsRelease"));
                 UICustomizationItemData item = System.Array.Find(UIRoot.Instance.CustomizePage.GetComponentsInChildren<UICustomizationItemData>(),
@@ -46,7 +46,7 @@ public class CustomizationTests
             using (var boot = new Boot(server))
             {
                 Assert.Null(boot.Failure);
-                Steps.Do("UIMainPage.Signal_OnCustomizeRelease");
+                Steps.Do("UIStartPageMenu.Signal_OnTeamRelease");
                 Steps.Do("frames:60");
                 Steps.Do("UIHubPage.Signal_OnBallsRelease");
                 Steps.Do("frames:60");

@@ -11,7 +11,7 @@ public class EconomyTests
 
     static void OpenShop()
     {
-        Assert.Equal("page HubPage, popup none", Steps.Do("UIMainPage.Signal_OnCustomizeRelease"));
+        Assert.Equal("page HubPage, popup none", Steps.Do("UIStartPageMenu.Signal_OnTeamRelease"));
         Steps.Do("frames:60"); // the hub's entrance
         Assert.Equal("page HubPage, popup ShopScrollerPage", Steps.Do("UIHubPage.Signal_OnShopRelease"));
     }
@@ -154,7 +154,7 @@ public class EconomyTests
             foreach (string step in new[] { "UITimedBagItem.Signal_OnBagRelease", "UIInfoTimedBagsPanel.Signal_OnUnlockRelease", "frames:600", "UITimedBagItem.Signal_OnBagRelease",
                 "UIInfoTimedBagsPanel.Signal_OnOpenRelease", "UIOpenBagPage.Signal_OnBagTap", "frames:60", "UIOpenBagPage.Signal_OnBackRelease" })
                 Steps.Do(step); // the bag's skill cards
-            Assert.Equal("page HubPage, popup none", Steps.Do("UIMainPage.Signal_OnCustomizeRelease"));
+            Assert.Equal("page HubPage, popup none", Steps.Do("UIStartPageMenu.Signal_OnTeamRelease"));
             Steps.Do("frames:60"); // the hub's entrance
             Steps.Do("UIHubPage.Signal_OnSkillsRelease");
             var skill = Soccer.SkillsManager.Instance.GetSkillByType(UIRoot.Instance.skillsPanel.GetComponentInChildren<UISkillItem>().skillItemData.skillType);

@@ -19,7 +19,7 @@ public class GameplayTests
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
-            Assert.Equal("page TiersPage, popup none", Steps.Do("UIMainPage.PlayMultiplayerFreeKicks"));
+            Assert.Equal("page TiersPage, popup none", Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease"));
             ulong coins = PlayerData.Instance.userData.softCurrency;
             Steps.Do("UITierItem.Signal_OnPressed");
             for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame();
@@ -49,7 +49,7 @@ public class GameplayTests
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
-            Steps.Do("UIMainPage.PlayMultiplayerShootingRace");
+            Steps.Do("UIStartPageMenu.Signal_OnPlayShootingRaceRelease");
             Steps.Do("UITierItem.Signal_OnPressed");
             for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame();
             Assert.Equal(GameManager.GameplayTypes.TargetRace, GameManager.Instance.CurrentGameplay);
@@ -124,7 +124,7 @@ public class GameplayTests
     // Free kicks against the bot from the tiers page (the second free-kick tier: walls always), until the match is on.
     static GameplayManager.StateData FreeKicksAgainstTheBot(bool walls)
     {
-        Steps.Do("UIMainPage.PlayMultiplayerFreeKicks");
+        Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
         if (walls) Steps.Do("UITiersScroller.Signal_OnRightRelease");
         Steps.Do(walls ? "UITierItem#2.Signal_OnPressed" : "UITierItem.Signal_OnPressed");
         for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame();

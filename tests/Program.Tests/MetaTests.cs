@@ -146,7 +146,7 @@ public class MetaTests
         using (var boot = new Host.Boot())
         {
             Assert.Null(boot.Failure);
-            Assert.Equal("page TiersPage, popup none", Host.Steps.Do("UIMainPage.PlayMultiplayerFreeKicks"));
+            Assert.Equal("page TiersPage, popup none", Host.Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease"));
             Host.Steps.Do("UIUserPanel.Signal_OnUserProfileClick");
             Assert.True(UIRoot.Instance.UserProfilePanel.gameObject.activeSelf);
             Assert.Equal("page TiersPage, popup AchievementsPanel", Host.Steps.Do("UIUserProfilePanel.Signal_OnAchiRelease"));
@@ -168,7 +168,7 @@ public class MetaTests
         using (var boot = new Host.Boot())
         {
             Assert.Null(boot.Failure);
-            Host.Steps.Do("UIMainPage.PlayMultiplayerFreeKicks");
+            Host.Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
             Assert.Equal("page TiersPage, popup LeaderboardPopup", Host.Steps.Do("UIUserPanel.Signal_OnLeaderboardsClick"));
             var popup = UIManager.Instance.FrontPopup.GetComponent<UILeaderboardPopup>();
             Assert.Empty(popup.itemsContainer.GetComponentsInChildren<UILeaderboardItem>(true)); // the server ranks players with games played
@@ -182,7 +182,7 @@ public class MetaTests
         using (var boot = new Host.Boot())
         {
             Assert.Null(boot.Failure);
-            Host.Steps.Do("UIMainPage.PlayMultiplayerFreeKicks");
+            Host.Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
             Host.Steps.Do("UITierItem.Signal_OnPressed");
             for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Host.Boot.Frame();
             string where = "";
@@ -193,7 +193,7 @@ public class MetaTests
             }
             Assert.Equal("page MainPage, popup none", Host.Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
 
-            Host.Steps.Do("UIMainPage.PlayMultiplayerFreeKicks");
+            Host.Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
             Host.Steps.Do("UIUserPanel.Signal_OnLeaderboardsClick");
             Host.Steps.Do("frames:120");
             Host.Steps.Do("UILeaderboardItem.Signal_OnClickRelease");

@@ -106,7 +106,7 @@ public class OnlineTests
         {
             Assert.Null(boot.Failure);
             TierData tier = Tier();
-            Steps.Do("UIMainPage.PlayMultiplayerFreeKicks");
+            Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
             opponent.Send(new req { type = req.type_enum.ENTER_GAME_QUEUE, enter_game_queue_request_data = new enter_game_queue_request { tier_id = tier.id, game_type = enter_game_queue_request.game_type_enum.MULTIPLAYER } });
             opponent.Next(req.type_enum.ENTER_GAME_QUEUE_RESPONSE);
             Steps.Do("UITierItem.Signal_OnPressed");

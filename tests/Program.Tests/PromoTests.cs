@@ -13,7 +13,7 @@ public class PromoTests
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
-            Steps.Do("UIMainPage.Signal_OnCustomizeRelease");
+            Steps.Do("UIStartPageMenu.Signal_OnTeamRelease");
             Steps.Do("frames:60");
             Assert.Equal("page HubPage, popup ShopScrollerPage", Steps.Do("UIHubPage.Signal_OnShopRelease"));
             var offers = Object.FindObjectOfType<UIShopOfferSection>();

@@ -363,7 +363,7 @@ public class ServicesTests : IDisposable
         using (var boot = new Host.Boot())
         {
             Assert.Null(boot.Failure);
-            Assert.Equal("page MainPage, popup none", Host.Steps.Do("UIMainPage.PlayWithFriendsClick"));
+            Assert.Equal("page MainPage, popup none", Host.Steps.Do("UIUserPanel.Signal_OnGiftClick"));
             Assert.True(UIRoot.Instance.facebookInviteLoginPanel.activeSelf);
             Assert.Equal("page MainPage, popup none", Host.Steps.Do("UIFacebookInviteLoginPanel.Signal_OnLoginRelease"));
             Assert.False(UIRoot.Instance.facebookInviteLoginPanel.activeSelf);
@@ -394,7 +394,7 @@ public class ServicesTests : IDisposable
         using (var boot = new Host.Boot())
         {
             Assert.Null(boot.Failure);
-            Host.Steps.Do("UIMainPage.PlayMultiplayerFreeKicks");
+            Host.Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
             for (int tap = 0; tap < 2; tap++)
             {
                 Host.Steps.Do("UIUserPanel.Signal_OnFreeCashClick");
