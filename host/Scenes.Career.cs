@@ -15,7 +15,10 @@ namespace Host
             Wire(Inactive("UILoader", managers.transform).AddComponent<UILoader>(), 1); // it switches its own object off until a loading starts
             Career3D(managers);
             Tutorials(managers, uiRoot);
-            uiRoot.careerTierPanel.GetComponent<UICareerTierPanel>().tierItem.btnsEnabled = true; // no scroller picks it: its buttons are on
+            UITierItem careerTier = uiRoot.careerTierPanel.GetComponent<UICareerTierPanel>().tierItem;
+            careerTier.btnsEnabled = true; // no scroller picks it: its buttons are on
+            TierClips(careerTier);
+            careerTier.gameObject.SetActive(true); // a part of the panel, shown with it
             var career = uiRoot.Career3DPage;
             career.friendsAboveUi = new UICareerFriend[3];
             career.friendsBellowUi = new UICareerFriend[3];

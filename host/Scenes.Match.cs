@@ -22,8 +22,8 @@ namespace Host
             tiers.scrollerController.itemSize = 400f;
             tiers.scrollerController.onActualItemIdxChanged.AddTarget(tiers.gameObject, "Signal_OnActualItemChanged");
             tiers.tierItemPrefab = Prefab<UITierItem>("TierItem");
-            foreach (string clip in new[] { "tier_rot_to_infoes", "tier_rot_to_infoes2" })
-                tiers.tierItemPrefab.GetComponent<UITierItem>().anim.AddClip(new AnimationClip { name = clip, length = 0.5f }, clip);
+            tiers.tierItemPrefab.SetActive(false); // saved switched off: the scroller counts its active items and switches on those it shows
+            TierClips(tiers.tierItemPrefab.GetComponent<UITierItem>());
 
             // Matchmaking: the opponent slot's and the jackpot's animations, the fee and jackpot coins, the title over the background,
             // and its animator controller's way from the entry to the fee once a match is made.
@@ -53,6 +53,13 @@ namespace Host
             Controller(matchMaking.anim, ("MatchMakingEnter", "MatchMakingFee", "matchMade", true), ("MatchMakingFee", "MatchMakingExit", "feeDone", true));
             Controller(uiRoot.TiersPage.anim, ("TiersPageStart", "TiersPageEnter", "entering", true), ("TiersPageEnter", "TiersPageStart", "entering", false));
             Controller(uiManager.Find("QuitConfirmPopup").GetComponent<UIQuitConfirmPopup>().anim, ("PopupEnter", "PopupStart", "entering", false));
+        }
+
+        // A tier item's card turns (to its infoes and back).
+        static void TierClips(UITierItem item)
+        {
+            foreach (string clip in new[] { "tier_rot_to_infoes", "tier_rot_to_infoes2" })
+                item.anim.AddClip(new AnimationClip { name = clip, length = 0.5f }, clip);
         }
 
         static void Controller(Animator animator, params (string from, string to, string parameter, bool value)[] transitions)

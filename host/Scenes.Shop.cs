@@ -148,6 +148,10 @@ namespace Host
             skillItem.SelectedFeedback.AddComponent<CanvasGroup>();
             var upgradeAnim = Inactive("enter_anim", skillItem.UpgradeButton.transform).AddComponent<Animation>();
             upgradeAnim.AddClip(new AnimationClip { name = "token_upgrade_show", length = 0.5f }, "token_upgrade_show");
+            upgradeAnim.gameObject.AddComponent<CanvasGroup>(); // its label, faded in
+            skillItem.levelAnim.clip = new AnimationClip { name = "skill_level_up", length = 1f }; // the level's bump once upgraded
+            skillItem.levelAnim.AddClip(skillItem.levelAnim.clip, skillItem.levelAnim.clip.name);
+            skills.PerkFeedback.AddComponent<ParticleSystem>(); // the perk flying from an upgraded skill
 
             // The minigames panel, whose spin & win button shows the wheel (UIRoot.ShowMinigamesPanel is left empty).
             Child<UIMinigamesPanel>(uiRoot.wheelPanel.transform.parent, "MinigamesPanel");

@@ -171,6 +171,9 @@ namespace Host
             foreach (var go in new[] { canvas, managers }) Object.DontDestroyOnLoad(go);
             canvas.SetActive(true);
             managers.SetActive(true);
+            // The scene opens on its login page, where the game waits for its login (no challenge notice, no connection error there)
+            // until the login's end goes to the main page.
+            UIManager.Instance.GoToPage("LoginPage");
         }
 
         // Each job's parts of the main scene, in a file of their own (Scenes.Match.cs, Scenes.Shop.cs, Scenes.Meta.cs, Scenes.Career.cs, Scenes.Customization.cs, Scenes.Chat.cs, Scenes.UserData.cs).
@@ -286,14 +289,22 @@ namespace Host
                 Inactive("tfValue", button.transform).AddComponent<Text>();
         }
 
-        // A prefab: kept switched off outside the scenes' hierarchy, its component wired, cloned by the code that shows it.
+        // A prefab: active, as saved, under a switched-off holder outside the scenes' hierarchy (so it runs nothing itself), its
+        // component wired, cloned by the code that shows it.
         static GameObject Prefab<T>(string name) where T : Component
         {
+            if (prefabs == null)
+            {
+                prefabs = new GameObject("Prefabs");
+                prefabs.SetActive(false);
+                Object.DontDestroyOnLoad(prefabs);
+            }
             var go = new GameObject(name, typeof(RectTransform));
-            go.SetActive(false);
+            go.transform.SetParent(prefabs.transform, false);
             Wire(go.AddComponent<T>(), 1);
-            Object.DontDestroyOnLoad(go);
             return go;
         }
+
+        static GameObject prefabs;
     }
 }

@@ -92,15 +92,6 @@ public class UIMainPage : MonoBehaviour
 		GoToPageInternal("TiersPage");
 	}
 
-	public void PlayPracticeClick()
-	{
-		if (!CanLeave())
-			return;
-
-		GameManager.Instance.GameplayTypeForOffgame = GameManager.GameplayTypes.Practice;
-		GoToPageInternal("TiersPage");
-	}
-
 	public void PlayMultiplayer1VS1Click()
 	{
 		if (!CanLeave())

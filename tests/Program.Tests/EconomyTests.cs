@@ -139,7 +139,9 @@ public class EconomyTests
                 Assert.Equal("page MainPage, popup none", Steps.Do("UIDailyBonusPanel.Signal_OnCollectRelease"));
                 Assert.False(UIRoot.Instance.dailyBonusPanel.activeSelf);
                 Assert.Equal(coins + 100, PlayerData.Instance.userData.softCurrency);
-                Steps.Do("UIDailyBonusPanel.Signal_OnCollectRelease");
+                Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
+                Assert.Equal("page MainPage, popup none", Steps.Do("UITiersPage.Signal_OnBackRelease"));
+                Assert.False(UIRoot.Instance.dailyBonusPanel.activeSelf); // the main page shown again: no second bonus
                 Assert.Equal(coins + 100, PlayerData.Instance.userData.softCurrency);
             }
         }
@@ -157,13 +159,20 @@ public class EconomyTests
             Assert.Equal("page HubPage, popup none", Steps.Do("UIStartPageMenu.Signal_OnTeamRelease"));
             Steps.Do("frames:60"); // the hub's entrance
             Steps.Do("UIHubPage.Signal_OnSkillsRelease");
-            var skill = Soccer.SkillsManager.Instance.GetSkillByType(UIRoot.Instance.skillsPanel.GetComponentInChildren<UISkillItem>().skillItemData.skillType);
+            // Every skill shown, the one the cards make upgradable with its upgrade button.
+            UISkillItem[] items = UIRoot.Instance.skillsPanel.GetComponentsInChildren<UISkillItem>();
+            Assert.Equal(Soccer.SkillsManager.Instance.GetSkillsTypesList().Count, items.Length);
+            Assert.All(items, item => Assert.NotNull(item.skillItemData));
+            Assert.True(items[0].UpgradeButton.activeSelf);
+            var skill = Soccer.SkillsManager.Instance.GetSkillByType(items[0].skillItemData.skillType);
             int level = skill.Level;
             ulong coins = PlayerData.Instance.userData.softCurrency;
 
             Steps.Do("UISkillItem.Signal_OnSkillUpgradeRelease");
             Assert.Equal(level + 1, skill.Level);
             Assert.Equal(coins - 100, PlayerData.Instance.userData.softCurrency);
+            Steps.Do("frames:300"); // the upgrade's animation, to the new level shown
+            Assert.Equal((level + 1).ToString(), items[0].tfLevel.text);
         }
     }
 }

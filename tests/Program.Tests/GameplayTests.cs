@@ -64,20 +64,24 @@ public class GameplayTests
         }
     }
 
-    // Practice: a tier of its own from the main page, shots alone, left through the quit confirmation.
+    // Practice: the served career's second stage is a practice tier, open once the crossbar challenge is won; shots alone,
+    // left through the quit confirmation back to the career.
     [Fact]
     public void Practice_is_played_alone_and_left_through_the_quit_confirmation()
     {
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
-            Assert.Equal("page TiersPage, popup none", Steps.Do("UIMainPage.PlayPracticeClick"));
+            foreach (string step in new[] { "UIStartPageMenu.Signal_OnPlayCareerRelease", "Career3DStageInstance.Signal_OnSelected", "UITierItem.Signal_OnPressed",
+                "swipe:960,150,960,1200", "frames:300", "swipe:960,150,960,1200", "frames:300", "swipe:960,150,960,1170", "frames:300", "UIRewardPage.Signal_OnContinueRelease", "frames:300" })
+                Steps.Do(step); // the crossbar challenge won: the second stage open
+            Steps.Do("Career3DStageInstance#2.Signal_OnSelected");
             Assert.Equal("page IngamePage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
             Assert.Equal(GameManager.GameplayTypes.Practice, GameManager.Instance.CurrentGameplay);
             Assert.False(GameManager.BotEnabled);
             Steps.Do("swipe:960,150,960,600");
             Assert.Equal("page IngamePage, popup QuitConfirmPopup", Steps.Do("UIIngamePage.Signal_OnPauseRelease"));
-            Assert.Equal("page MainPage, popup none", Steps.Do("UIQuitConfirmPopup.Signal_BtQuitRelease"));
+            Assert.Equal("page Career3DPage, popup none", Steps.Do("UIQuitConfirmPopup.Signal_BtQuitRelease"));
         }
     }
 
@@ -110,11 +114,12 @@ public class GameplayTests
         Steps.Do(FormattableString.Invariant($"swipe:{start.x},{start.y},{(lo + hi) * 0.5f},{y}"));
     }
 
-    // Practice shots on the host's stage: boot, the practice tier, the most accurate ball, inputs ready.
-    static GameplayManager.StateData Practice()
+    // The player's shots on the host's stage: the shooting race against the bot, the most accurate ball, inputs ready.
+    static GameplayManager.StateData ShootingRace()
     {
-        Steps.Do("UIMainPage.PlayPracticeClick");
-        Assert.Equal("page IngamePage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
+        Steps.Do("UIStartPageMenu.Signal_OnPlayShootingRaceRelease");
+        Steps.Do("UITierItem.Signal_OnPressed");
+        for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame();
         var state = Manager<GameplayManager>.Get().GetStateData();
         state.playerShots.ballAccuracy = 10;
         Assert.True(HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled, 600));
@@ -206,7 +211,7 @@ public class GameplayTests
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
-            var state = Practice();
+            var state = ShootingRace();
             var shots = new System.Collections.Generic.List<Vector3>();
             foreach (var (x, inches) in new[] { (-2f, 0.6f), (2f, 1.6f), (0.5f, 2.6f) })
             {
@@ -229,7 +234,7 @@ public class GameplayTests
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
-            var state = Practice();
+            var state = ShootingRace();
             for (int seed = 1; seed <= 30; seed++)
             {
                 state.targetsManager.cleanAllTarget();

@@ -225,6 +225,21 @@ public class MetaTests
     }
 
     [Fact]
+    public void Special_event_notice_shows_on_the_main_page_a_minute_before_the_events_end()
+    {
+        using (var boot = new Host.Boot(eventLength: 70))
+        {
+            Assert.Null(boot.Failure);
+            var notice = (UISpecialEventNotice)Object.FindObjectsOfType(typeof(UISpecialEventNotice), true)[0];
+            for (int i = 0; i < 20 && !notice.gameObject.activeSelf; i++)
+                Host.Steps.Do("frames:60"); // the event's clock to its last minute
+            Assert.True(notice.gameObject.activeSelf);
+            Assert.Equal(LocalizationManager.Instance.GetLocaleString("special_event_notice_title"), notice.titleText.text);
+            Assert.Equal(LocalizationManager.Instance.GetLocaleString("special_event_notice_ends_soon"), notice.descText.text);
+        }
+    }
+
+    [Fact]
     public void Weekly_competition_from_its_badge_ranks_the_countries_and_a_country_row_opens_that_countrys_top_contributors()
     {
         using (var boot = new Host.Boot(competition: true))
