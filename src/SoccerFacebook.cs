@@ -1,4 +1,4 @@
-// The game's Facebook wrapper over the Facebook library: sign-in (a failure leaves the game on as a guest), like button, feed, invites, app requests, purchase events.
+// The game's Facebook wrapper over the Facebook library: sign-in (its token kept as the facebook realm's credential; a failure leaves the game on as a guest), like button, feed, invites, app requests, purchase events.
 using System;
 using System.Collections.Generic;
 using Mit_Facebook;
@@ -51,13 +51,17 @@ public class SoccerFacebook : Manager<SoccerFacebook>
 		LoginManager.Instance.isLoggingingFacebook = true;
 		Facebook.LogIn(success =>
 		{
+			// The sign-in is over: the session state that answers the login below is the Facebook user's (while the flag is on,
+			// ServerConnection.SessionStateReceived logs in again instead of taking it).
+			LoginManager.Instance.isLoggingingFacebook = false;
 			if (success)
 			{
+				// The facebook realm's credential, which LoginWithCredentials sends and CheckLastLoginCredentials finds on the next start.
+				PlayerPrefs.SetString(ServerConnection.tokenFBID, Facebook.AccessToken);
 				ServerConnection.Instance.LoginWithCredentials(soccer.create_session.realm_enum.facebook);
 			}
 			else
 			{
-				LoginManager.Instance.isLoggingingFacebook = false;
 				UIWaitConnectionPanel waitPanel = FindObjectOfType<UIWaitConnectionPanel>();
 				if (waitPanel != null && waitPanel.gameObject.activeInHierarchy)
 					waitPanel.OnFacebookLoginError();

@@ -1,4 +1,4 @@
-// The notice of a friend's challenge: who challenges, accept or decline; it goes away when the challenge is no longer valid or times out.
+// The notice of a friend's challenge (who challenges, accept or decline) or of a friend's decline; it goes away when the challenge is no longer valid or times out.
 using SoccerNotification;
 using UnityEngine;
 using UnityEngine.UI;
@@ -19,9 +19,10 @@ public class UIFriendChallengeNotice : Notification
 		base.OnShow(notifData);
 		data = ((FriendChallangeNotifData)notifData).data;
 
-		soccer.friend_info friend = PlayWithFriendsManager.Instance.GetFriend(data.matchRequestData.opponent_id);
+		// A challenge (its request), or the friend's decline of the player's own challenge, which there is nothing to accept of.
+		soccer.friend_info friend = PlayWithFriendsManager.Instance.GetFriend(data.matchRequestData != null ? data.matchRequestData.opponent_id : data.declinedData.opponent_id);
 		tfName.text = friend != null ? friend.display_name : string.Empty;
-		btAccept.interactable = true;
+		btAccept.interactable = data.matchRequestData != null;
 		timeout = notifData.timeout > 0f ? notifData.timeout : defaultTimeout;
 		shownTime = Time.realtimeSinceStartup;
 		closing = false;

@@ -150,14 +150,18 @@ public class GiftingManager : MonoBehaviour
             ServerConnection.Instance.EnableConnectionTimeout();
             if (success && !requestingGift && sentIds != null)
             {
+                gift_action gift = new gift_action { request_id = requestId };
                 for (int i = 0; i < sentIds.Count; i++)
                 {
                     gifting_exchange_party party;
                     if (parties.TryGetValue(sentIds[i], out party))
                     {
                         giftRequests.Remove(party.user_id);
+                        gift.to.Add(party);
                     }
                 }
+                // The gifts sent, told to the game server, which hands each to its friend (GIFT_BROADCAST).
+                ServerConnection.Instance.SendRequest(new req { type = req.type_enum.GIFT_ACTION, gift_action_request_data = gift });
             }
             OnSendFinished(success);
         });
@@ -358,8 +362,13 @@ public class GiftingManager : MonoBehaviour
         GameManager.Instance.UpdateUIForGifts();
     }
 
+    // A friend's gift, handed on by the game server: into the inbox, from the friend's Facebook id.
     public void OnGiftReceived(gift_action data)
     {
+        if (data != null && data.from != null)
+        {
+            UpdateGift(data.request_id, PlayWithFriendsManager.Instance.GetFbIdFromUserId(data.from.user_id), data.from.display_name);
+        }
         GameManager.Instance.UpdateUIForGifts();
     }
 

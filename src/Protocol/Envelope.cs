@@ -142,7 +142,8 @@ namespace soccer
             CLIENT_STATE = 108,
             BUNDLE_STATUS = 109,
             COLLECT_DAILY_BONUS = 110,
-            OPEN_TIMED_BAG_FOR_SLOT = 111
+            OPEN_TIMED_BAG_FOR_SLOT = 111,
+            GIFT_ACTION = 112
         }
 
         [ProtoMember(1)]

@@ -144,9 +144,18 @@ namespace soccer
         public string display_name { get; set; }
     }
 
+    // A gift sent (GIFT_ACTION: the Facebook request that carries it and the friends it goes to), or received (GIFT_BROADCAST: the request and who sent it).
     [ProtoContract]
     public partial class gift_action
     {
+        [ProtoMember(1)]
+        public string request_id { get; set; }
+
+        [ProtoMember(2)]
+        public List<gifting_exchange_party> to { get; set; } = new List<gifting_exchange_party>();
+
+        [ProtoMember(3)]
+        public gifting_exchange_party from { get; set; }
     }
 
     [ProtoContract]

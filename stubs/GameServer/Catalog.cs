@@ -55,6 +55,7 @@ namespace GameServer
         public readonly Dictionary<int, int> SkillsByQuantityId = new Dictionary<int, int>(); // a skill's cards product: the skill
         public readonly List<(int Id, int QuantityId)> Balls = new List<(int, int)>(); // the served balls, whose cards the shop's deals sell
         public readonly List<int> StarterBalls = new List<int>(); // the quantity ids of the balls a new player owns: those open from level 0
+        public int GiftAmount; // the coins of a friend's gift (general: giftAmount)
 
         private Dictionary<string, JsonElement> valueMap = new Dictionary<string, JsonElement>();
 
@@ -107,6 +108,8 @@ namespace GameServer
                     StarterBalls.Add(Number(row, "quantityId"));
                 Balls.Add((Number(row, "id"), Number(row, "quantityId")));
             }
+            foreach (JsonElement row in Sheet(configuration, "general"))
+                GiftAmount = Number(row, "giftAmount");
             foreach (JsonElement row in Sheet(configuration, "dailySpin"))
                 SpinPrizes.Add(new SpinPrize { Type = Text(row, "type"), Amount = Number(row, "amount"), Gold = Text(row, "isGoldSpinPrize").ToLowerInvariant() == "yes" });
         }

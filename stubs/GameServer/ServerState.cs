@@ -10,6 +10,7 @@ namespace GameServer
     {
         public string Id;
         public string Token;
+        public string FacebookId; // a Facebook user's (null for a guest)
         public string DisplayName;
         public string CountryCode = "US";
         public int Level = 1;
@@ -38,6 +39,7 @@ namespace GameServer
         public DateTime EventEnds; // the special event's end for this guest with an event length set
         public bool EventRewarded;
         public Dictionary<int, int> DealsBought = new Dictionary<int, int>();
+        public List<gift_action> Gifts = new List<gift_action>(); // friends' gifts not yet handed to the user
     }
 
     public class TimedBagSlot
@@ -46,7 +48,9 @@ namespace GameServer
         public DateTimeOffset? Started;
     }
 
-    // What the stand-in keeps: users (guests), sessions, bot matches, queues, paid transactions, wallets, timed bags, spins.
+    // What the stand-in keeps: users (guests and Facebook users), sessions, bot matches, queues, friends' challenges and gifts, paid
+    // transactions, wallets, timed bags, spins. A Facebook user's friends are the other Facebook users it knows (the stand-in's rule:
+    // it has no Facebook friend lists).
     public class ServerState
     {
         private const int DailyBonus = 100;
@@ -67,6 +71,7 @@ namespace GameServer
         private readonly Dictionary<string, int> botMatchTier = new Dictionary<string, int>();
         private readonly Dictionary<string, ClientSession> waiting = new Dictionary<string, ClientSession>();
         private readonly Dictionary<ClientSession, enter_game_queue_request> queued = new Dictionary<ClientSession, enter_game_queue_request>();
+        private readonly Dictionary<(string from, string to), int> challenges = new Dictionary<(string, string), int>(); // sent, not yet answered: their tier
         private readonly HashSet<ulong> paidTransactions = new HashSet<ulong>();
         private readonly Random random = new Random();
         private readonly int configVersion;
@@ -132,7 +137,10 @@ namespace GameServer
                         session.Send(new req { type = req.type_enum.GET_LEADERBOARD_RESPONSE, get_leaderboard_response_data = Leaderboard(usersById.Values) });
                         break;
                     case req.type_enum.FRIENDS_REQUEST:
-                        session.Send(new req { type = req.type_enum.GET_FRIENDS_RESPONSE });
+                        Friends(session);
+                        break;
+                    case req.type_enum.GIFT_ACTION:
+                        Gift(session, request.gift_action_request_data);
                         break;
                     case req.type_enum.SEND_EQUIPPED:
                         session.User.Equipped[request.equipped_items_slot] = request.equipped_items_data;
@@ -197,6 +205,9 @@ namespace GameServer
                     case req.type_enum.REQUEST_MATCH:
                         RequestMatch(session, request.request_match_data);
                         break;
+                    case req.type_enum.REPLY_MATCH:
+                        ReplyMatch(session, request.match_request_data);
+                        break;
                     case req.type_enum.DECLINE_MATCH_REQUEST:
                         DeclineMatch(session, request.decline_match_request_data);
                         break;
@@ -237,19 +248,23 @@ namespace GameServer
             return realm == create_session.realm_enum.GUEST_REALM;
         }
 
+        // A guest signs in with its token or its device id; a Facebook user with its Facebook token (the Facebook stand-in's "id|name"),
+        // the same Facebook id being the same user.
         private void CreateSession(ClientSession session, create_session data)
         {
-            if (data == null || !IsGuestRealm(data.realm))
+            string[] facebook = data != null && data.realm == create_session.realm_enum.FACEBOOK && data.authentication_token != null ? data.authentication_token.Split('|', 2) : null;
+            if (data == null || (!IsGuestRealm(data.realm) && (facebook == null || facebook.Length < 2 || facebook[0].Length == 0)))
             {
                 session.Send(new req { type = req.type_enum.CLIENT_DISCONNECT, disconnect_data = new disconnect { reason = disconnect.reason_enum.LOGIN_PROBLEM } });
                 return;
             }
-            string token = !string.IsNullOrEmpty(data.authentication_token) ? data.authentication_token : data.openuid;
+            string token = facebook != null ? "facebook " + facebook[0] : !string.IsNullOrEmpty(data.authentication_token) ? data.authentication_token : data.openuid;
             User user;
             if (string.IsNullOrEmpty(token) || !usersByToken.TryGetValue(token, out user))
             {
                 user = new User { Id = Guid.NewGuid().ToString(), Token = string.IsNullOrEmpty(token) ? Guid.NewGuid().ToString() : token };
-                user.DisplayName = "Guest_" + (usersById.Count + 1);
+                user.DisplayName = facebook != null ? facebook[1] : "Guest_" + (usersById.Count + 1);
+                user.FacebookId = facebook != null ? facebook[0] : null;
                 user.Tutorial.index = NewGuestTutorialState;
                 // One who skips the tutorial holds the first timed bag that its won bot match gives (TimedBagsTutorial needs one).
                 if (NewGuestTutorialState == 0 && catalog.TimedBags.Count > 0)
@@ -263,6 +278,8 @@ namespace GameServer
             }
             if (online.TryGetValue(user.Id, out ClientSession previous) && previous != session)
                 previous.Send(new req { type = req.type_enum.CLIENT_DISCONNECT, disconnect_data = new disconnect { reason = disconnect.reason_enum.SECONDARY_CONN_KILLS_FIRST } });
+            if (session.User != null && session.User != user && online.TryGetValue(session.User.Id, out ClientSession was) && was == session)
+                online.Remove(session.User.Id); // the connection's guest signed in as another user
             online[user.Id] = session;
             session.User = user;
             session.ClientVersion = data.client_version;
@@ -309,6 +326,55 @@ namespace GameServer
             foreach (int ball in catalog.StarterBalls) // the balls' quantities, each as a ball's product
                 if (user.Owned.TryGetValue(ball, out int owned))
                     session.Send(new req { type = req.type_enum.USER_INFO_UPDATE, user_info_update_data = new user_info_update { type = user_info_update.type_enum.pq, product_id = ball, final_amount = owned } });
+            // A Facebook user's friends online hear that it is.
+            if (user.FacebookId != null)
+                foreach (ClientSession friend in online.Values.Where(s => s != session && s.User.FacebookId != null))
+                    friend.Send(new req { type = req.type_enum.FRIEND_ONLINE, friend_online_data = new friend_online { user_id = user.Id, display_name = user.DisplayName } });
+        }
+
+        // A Facebook user's friends, each online or not (a friend can be challenged while online); then the friends' gifts not yet handed on.
+        private void Friends(ClientSession session)
+        {
+            req response = new req { type = req.type_enum.GET_FRIENDS_RESPONSE };
+            if (session.User.FacebookId != null)
+                foreach (User friend in usersById.Values.Where(u => u.FacebookId != null && u != session.User))
+                {
+                    bool isOnline = online.ContainsKey(friend.Id);
+                    response.get_friend_response_data.Add(new friend_info
+                    {
+                        user_id = friend.Id, facebook_id = friend.FacebookId, display_name = friend.DisplayName, country_code = friend.CountryCode,
+                        level = friend.Level, total_winnings = (long)friend.TotalWinnings, is_online = isOnline, challengeable = isOnline
+                    });
+                }
+            session.Send(response);
+            HandGifts(session);
+        }
+
+        // Gifts sent to friends (the parties of the game's gift action, by their user ids): each kept for its friend and handed on
+        // (GIFT_BROADCAST) while the friend is online, else after its next friends request.
+        private void Gift(ClientSession session, gift_action data)
+        {
+            if (data != null && session.User.FacebookId != null)
+                foreach (gifting_exchange_party party in data.to)
+                    if (party.user_id != null && usersById.TryGetValue(party.user_id, out User friend) && friend.FacebookId != null && friend != session.User)
+                    {
+                        friend.Gifts.Add(new gift_action { request_id = data.request_id, from = new gifting_exchange_party { user_id = session.User.Id, display_name = session.User.DisplayName } });
+                        if (online.TryGetValue(friend.Id, out ClientSession friendSession))
+                            HandGifts(friendSession);
+                    }
+            session.Send(new req { type = req.type_enum.GIFT_ACTION_RESPONSE, gift_action_response_data = new gift_action_result() });
+        }
+
+        // A gift handed on pays its amount (the configuration's giftAmount, which the client reads) into the wallet; the client adds
+        // it to its own when the player accepts the gift.
+        private void HandGifts(ClientSession session)
+        {
+            foreach (gift_action gift in session.User.Gifts)
+            {
+                session.User.Soft += catalog.GiftAmount;
+                session.Send(new req { type = req.type_enum.GIFT_BROADCAST, gift_action_request_data = gift });
+            }
+            session.User.Gifts.Clear();
         }
 
         // The special event on (the cup, chapter 1, or the weekly competition, chapter 2, of the served configuration), on until the week's end; played from its first stage once entered, the first entry free.
@@ -454,6 +520,8 @@ namespace GameServer
                 {
                     waiting[key] = session;
                     queued[session] = data;
+                    if (data.is_challenge)
+                        return; // a friend's challenge waits for the friend (the client gives up after its own wait)
                     // Left alone in the queue for a while: a bot match instead.
                     botTimers[session] = new Timer(s =>
                     {
@@ -837,10 +905,24 @@ namespace GameServer
                 return;
             }
             opponent.Send(new req { type = req.type_enum.MATCH_REQUEST, match_request_data = new match_request { opponent_id = session.User.Id, opponent_name = session.User.DisplayName, tier_id = data.tier_id, is_all_in = data.is_all_in } });
+            challenges[(session.User.Id, data.opponent_id)] = data.tier_id;
+        }
+
+        // A challenge accepted (REPLY_MATCH names the challenger): the challenger hears the answer as the friend's request of the
+        // same tier, which its client meets as the answer to its own. The challenger's reply to that closes nothing more; both then
+        // queue for each other (ENTER_GAME_QUEUE, is_challenge) and are paired.
+        private void ReplyMatch(ClientSession session, match_request data)
+        {
+            if (data == null || data.opponent_id == null || !challenges.Remove((data.opponent_id, session.User.Id)))
+                return;
+            if (online.TryGetValue(data.opponent_id, out ClientSession challenger))
+                challenger.Send(new req { type = req.type_enum.MATCH_REQUEST, match_request_data = new match_request { opponent_id = session.User.Id, opponent_name = session.User.DisplayName, tier_id = data.tier_id } });
         }
 
         private void DeclineMatch(ClientSession session, decline_match_request data)
         {
+            if (data != null && data.opponent_id != null)
+                challenges.Remove((data.opponent_id, session.User.Id));
             if (data != null && data.opponent_id != null && online.TryGetValue(data.opponent_id, out ClientSession opponent))
                 opponent.Send(new req { type = req.type_enum.MATCH_REQUEST_DECLINED, match_request_declined_data = new match_request_declined { opponent_id = session.User.Id, is_rematch = data.is_rematch } });
         }
