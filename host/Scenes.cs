@@ -142,7 +142,7 @@ namespace Host
             uiRoot.rttLabel = Child<Text>(panels, "RttLabel");
 
             var currencyBar = Prefab<UICurrencyBar>("CurrencyBar");
-            var userPanel = Prefab<UIUserPanel>("UserPanel");
+            var userPanel = ShopPrefab<UIUserPanel>("UserPanel"); // active in its prefab: the pages' clones show where they put them
             var userPanelUI = userPanel.GetComponent<UIUserPanel>();
             userPanelUI.baloonComingSoon.gameObject.AddComponent<CanvasGroup>();
             Inactive("tfValue", userPanelUI.baloonComingSoon.transform).AddComponent<Text>();
@@ -156,11 +156,12 @@ namespace Host
             CustomizationParts(root.transform, uiRoot, managers);
             ChatParts(root.transform, uiRoot, managers);
             UserDataParts(root.transform, uiRoot, managers);
+            FriendsParts(root.transform, uiRoot, managers);
             uiRoot.MainPage.currencyBarPrefab = currencyBar;
             uiRoot.MainPage.specialEventBadge = Child<UISpecialEventBadge>(uiRoot.MainPage.transform, "SpecialEventBadge");
             uiRoot.TiersPage.currencyBarPrefab = currencyBar;
             uiRoot.Career3DPage.currencyBarPrefab = currencyBar;
-            uiRoot.TiersPage.userPanelPrefab = userPanel;
+            uiRoot.TiersPage.userPanelPrefab = uiRoot.MainPage.userPanelPrefab = userPanel;
             uiRoot.MatchMakingPage.currencyBarPrefab = uiRoot.RewardPage.currencyBarPrefab = currencyBar;
             uiRoot.MatchMakingPage.userPanelPrefab = userPanel;
             Wire(uiRoot, 1);
@@ -173,7 +174,7 @@ namespace Host
             managers.SetActive(true);
         }
 
-        // Each job's parts of the main scene, in a file of their own (Scenes.Match.cs, Scenes.Shop.cs, Scenes.Meta.cs, Scenes.Career.cs, Scenes.Customization.cs, Scenes.Chat.cs, Scenes.UserData.cs).
+        // Each job's parts of the main scene, in a file of their own (Scenes.Match.cs, Scenes.Shop.cs, Scenes.Meta.cs, Scenes.Career.cs, Scenes.Customization.cs, Scenes.Chat.cs, Scenes.UserData.cs, Scenes.Friends.cs).
         static partial void MatchParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
         static partial void ShopParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
         static partial void MetaParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
@@ -181,6 +182,7 @@ namespace Host
         static partial void CustomizationParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
         static partial void ChatParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
         static partial void UserDataParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
+        static partial void FriendsParts(Transform uiManager, UIRoot uiRoot, GameObject managers);
 
         static readonly Dictionary<string, System.Type> PanelTypes = new Dictionary<string, System.Type>
         {

@@ -14,13 +14,15 @@ namespace Host
 
     public static class Steps
     {
-        const int SettleFrames = 30, SettleLimit = 900;
+        const int SettleFrames = 30, SettleLimit = 900, UntilLimit = 6000;
 
         // Does one step, lets what it started settle, and says where the game is: "page X, popup Y".
         public static string Do(string step)
         {
             if (step.StartsWith("frames:"))
                 for (int i = int.Parse(step.Substring(7)); i > 0; i--) Boot.Frame();
+            else if (step.StartsWith("until:"))
+                Until(step.Substring(6));
             else if (step.StartsWith("swipe:"))
                 Swipe(step.Substring(6).Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray());
             else
@@ -51,6 +53,25 @@ namespace Host
             }
         }
 
+        // Frames until an active component of the type shows (what another player's doing brings, as a friend's challenge notice).
+        static void Until(string typeName)
+        {
+            Type type = ComponentType(typeName);
+            for (int frame = 0; UnityEngine.Object.FindObjectsOfType(type, false).Length == 0; frame++)
+            {
+                if (frame == UntilLimit) throw new StepFailed("no active " + typeName + " within " + UntilLimit + " frames");
+                Boot.Frame();
+            }
+        }
+
+        static Type ComponentType(string typeName)
+        {
+            Type type = typeof(UIRoot).Assembly.GetTypes().FirstOrDefault(t => t.FullName == typeName)
+                ?? typeof(UIRoot).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeName && typeof(Component).IsAssignableFrom(t));
+            if (type == null) throw new StepFailed("no component type " + typeName);
+            return type;
+        }
+
         // "Type.Method", "Type#N.Method" (the N-th active one, from 1) or "Type.Method:arg,arg": the method on that component, on an object the player can see.
         static void Tap(string step)
         {
@@ -66,9 +87,7 @@ namespace Host
                 nth = int.Parse(typeName.Substring(hash + 1));
                 typeName = typeName.Substring(0, hash);
             }
-            Type type = typeof(UIRoot).Assembly.GetTypes().FirstOrDefault(t => t.FullName == typeName)
-                ?? typeof(UIRoot).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeName && typeof(Component).IsAssignableFrom(t));
-            if (type == null) throw new StepFailed("no component type " + typeName);
+            Type type = ComponentType(typeName);
             var found = UnityEngine.Object.FindObjectsOfType(type, false);
             if (found.Length < nth) throw new StepFailed("no active " + typeName + (nth > 1 ? " #" + nth : "") + " in the scenes");
             Component component = (Component)found[nth - 1];

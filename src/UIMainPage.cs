@@ -1,4 +1,4 @@
-// The main page: play buttons (free kicks, shooting race, career, friends), customization, the timed bags bar and the special event badge.
+// The main page: play buttons (free kicks, shooting race, career, friends), the user panel, customization, the timed bags bar and the special event badge.
 using UnityEngine;
 
 public class UIMainPage : MonoBehaviour
@@ -9,12 +9,15 @@ public class UIMainPage : MonoBehaviour
 	public GameObject facebookLoginButtonGo;
 	public GameObject currencyBarPrefab;
 	public RectTransform currencyBarPlaceholder;
+	public GameObject userPanelPrefab; // the user panel (profile, leaderboards, free cash, gifts), as the tiers page has it
+	public RectTransform userPanelPlaceholder;
 	public UIStartPageMenu startPageMenu; // the play menu's buttons, switched off by its Awake until the page shows it
 
 	[HideInInspector]
 	public bool exiting;
 
 	private UICurrencyBar currencyBar;
+	private UIUserPanel userPanel;
 
 	private void Signal_OnShow(UIPage page)
 	{
@@ -27,8 +30,18 @@ public class UIMainPage : MonoBehaviour
 			currencyBar = go.GetComponent<UICurrencyBar>();
 		}
 
+		if (userPanel == null)
+		{
+			GameObject go = Instantiate(userPanelPrefab);
+			go.GetComponent<RectTransform>().SetParent(userPanelPlaceholder, false);
+			userPanel = go.GetComponent<UIUserPanel>();
+		}
+		userPanel.SetupUserPanel();
+		userPanel.SetupAvatar();
+
 		startPageMenu.gameObject.SetActive(true);
 		startPageMenu.EnterStartPageMenu();
+		UIBackgroundController.Instance.EnterGameModeMenu(); // the menu's inputs on (its Facebook sign-in turned them off)
 		timedBagsBar.OnShow();
 		SetupElements();
 		ConfigureSpecialEventBadge(false);
@@ -41,6 +54,13 @@ public class UIMainPage : MonoBehaviour
 			UIRoot.Instance.ShowDailyBonusPanel(LocalizationManager.Instance.GetLocaleString("daily_comeback_title"), LocalizationManager.Instance.GetLocaleString("daily_comeback_descr"),
 				GameManager.DailyBonusQuantity, GameManager.DailyBonusType == soccer.session_state.daily_bonus_enum.HARD_CURRENCY);
 		}
+	}
+
+	// The user's data changed (UIManager's broadcast): its panel again.
+	public void UpdateInterface()
+	{
+		if (userPanel != null)
+			userPanel.SetupUserPanel();
 	}
 
 	public void SetupElements()

@@ -1,0 +1,95 @@
+// The main scene's parts for friends: the play-with-friends page with its play, send and inbox sections, the friend item and gift
+// item prefabs, the challenge tiers page, the send gifts panel and the invite panels, with what their code reads.
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        static partial void FriendsParts(Transform uiManager, UIRoot uiRoot, GameObject managers)
+        {
+            // The page: its tabs' labels in each state, the sections' titles, its currency bar.
+            UIPlayWithFriendsPage page = uiRoot.PlayWithFriendsPage;
+            foreach (ButtonStateSwapper tab in new[] { page.btChallenge, page.btSend, page.btInbox })
+                StateLabels(tab.transform);
+            foreach (string title in new[] { "content/SendGifts/tfTitle", "content/RequestGifts/tfTitle", "content/InviteFriends/tfTitle" })
+                Path(page.sendSection.transform, title).AddComponent<Text>();
+            page.currencyBarPrefab = Prefab<UICurrencyBar>("FriendsCurrencyBar");
+
+            // The play section's friends scroller (each item scrolled to tells the page) and its friend item prefab.
+            page.ScrollSection.transform.SetParent(page.playSection.transform, false);
+            Scroller(page.ScrollSection.transform).onActualItemIdxChanged.AddTarget(page.gameObject, "Signal_OnActualItemChanged");
+            page.FriendItemPrefab = Prefab<UIFriendItem>("FriendItem");
+            var item = page.FriendItemPrefab.GetComponent<UIFriendItem>();
+            item.giftButtonGo.AddComponent<Image>();
+            item.giftButtonGo.AddComponent<Button>();
+
+            // The inbox section: its bottom bar's labels, its buttons' labels, its scroller of gifts and their item prefab.
+            UIPlayWithFriendsInboxSection inbox = page.inboxSection;
+            foreach (string label in new[] { "bottomBar/btRequestGifts/tfLabel", "bottomBar/btInviteFriends/tfLabel" })
+                Path(inbox.transform, label).AddComponent<Text>();
+            foreach (GameObject button in new[] { inbox.acceptAllButton, inbox.inviteButton })
+                Inactive("tfLabel", button.transform).AddComponent<Text>();
+            ScrollerController gifts = Scroller(inbox.transform);
+            gifts.onActualItemIdxChanged.AddTarget(inbox.gameObject, "Signal_OnActualItemChanged");
+            inbox.scrollerController = gifts;
+            inbox.scrollerContentTransform = gifts.scrollerContent.transform;
+            inbox.requestItemPrefab = Prefab<UIGiftRequestItem>("GiftRequestItem").GetComponent<UIGiftRequestItem>();
+
+            // The send gifts panel: its tabs' labels, its scroller of friends in couples (the couple prefab, both items on), its scroll
+            // bar's handle, its own rect (the screen it sizes its list on) and its animator's enter and exit.
+            var send = uiRoot.sendGiftsPanel.GetComponent<UISendGiftsPanel>();
+            foreach (ButtonStateSwapper tab in new[] { send.btFriendsTab, send.btAllFriendsTab })
+                StateLabels(tab.transform);
+            uiRoot.sendGiftsPanel.AddComponent<RectTransform>();
+            ScrollerController friends = Scroller(send.itemsParent.transform);
+            send.scrollerController = friends;
+            send.itemsParent = (RectTransform)friends.scrollerContent.transform;
+            Path(send.scrollBar.transform, "Sliding Area/Handle");
+            send.FriendInviteCouplePrefab = Prefab<UISendGiftCouple>("SendGiftCouple");
+            var couple = send.FriendInviteCouplePrefab.GetComponent<UISendGiftCouple>();
+            foreach (UISendGiftItem friend in new[] { couple.SendGiftItem1, couple.SendGiftItem2 })
+                friend.gameObject.SetActive(true);
+            Controller(send.anim, ("PopupStart", "PopupEnter", "entering", true), ("PopupEnter", "PopupStart", "entering", false));
+
+            // The challenge tiers page: its scroller of the tiers a friend can be challenged in, their item prefab.
+            UIChallengeTiersPage challenge = uiManager.Find("ChallengeTiersPage").GetComponent<UIChallengeTiersPage>();
+            foreach (ButtonStateSwapper mode in new[] { challenge.attackerDefender, challenge.shootingRace })
+                StateLabels(mode.transform);
+            UITiersScroller tiers = challenge.tiersScroller;
+            tiers.IsForChallenge = true;
+            var tiersView = new GameObject("Scroller", typeof(RectTransform));
+            tiersView.transform.SetParent(tiers.transform, false);
+            tiersView.AddComponent<ScrollRect>();
+            var tiersContent = new GameObject("Content", typeof(RectTransform));
+            tiersContent.transform.SetParent(tiersView.transform, false);
+            tiers.scrollerContent = tiersContent;
+            tiers.scrollerController = (ScrollerController)Wire(tiersView.AddComponent<ScrollerController>(), 0);
+            tiers.scrollerController.scrollerContent = tiersContent;
+            tiers.scrollerController.initOnStart = false;
+            tiers.scrollerController.itemSize = 400f;
+            tiers.scrollerController.onActualItemIdxChanged.AddTarget(tiers.gameObject, "Signal_OnActualItemChanged");
+            tiers.tierItemPrefab = Prefab<UITierItem>("ChallengeTierItem");
+            var tierItem = tiers.tierItemPrefab.GetComponent<UITierItem>();
+            tierItem.IsForChallenge = true;
+            foreach (string clip in new[] { "tier_rot_to_infoes", "tier_rot_to_infoes2" })
+                tierItem.anim.AddClip(new AnimationClip { name = clip, length = 0.5f }, clip);
+        }
+
+        // A button's states (ButtonStateSwapper), each with its label.
+        static void StateLabels(Transform button)
+        {
+            foreach (string state in new[] { "normal", "over", "selected" })
+                Path(button, state + "/tfLabel").AddComponent<Text>();
+        }
+
+        // The object at a path under a parent, made where missing.
+        static GameObject Path(Transform parent, string path)
+        {
+            foreach (string name in path.Split('/'))
+                parent = parent.Find(name) ?? Inactive(name, parent).transform;
+            return parent.gameObject;
+        }
+    }
+}
