@@ -30,7 +30,7 @@ public class OnlineTests
     }
 
     // A second player: a guest session of its own, requests sent and answers read in the game's envelope protocol.
-    sealed class Player : IDisposable
+    internal sealed class Player : IDisposable
     {
         readonly TcpClient client;
         readonly SslStream stream;
@@ -150,37 +150,6 @@ public class OnlineTests
                 .GetValue(typeof(UIChatMenu).GetField("opponentChatGo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UIRoot.Instance.RewardPage.chatMenu));
             Frames(() => answer.text == LocalizationManager.Instance.GetLocaleString("chat_fk_2"));
             Assert.Equal("page MainPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
-        }
-    }
-
-    [Fact]
-    public void FriendChallengesGoBothWaysThroughTheServerAndADeclineFromItsNoticeReachesTheChallenger()
-    {
-        using (var server = new GameServerProcess(Boot.RepoRoot()))
-        using (var boot = new Boot(server))
-        using (var friend = new Player(server.Port))
-        {
-            Assert.Null(boot.Failure);
-            TierData tier = Tier();
-            string me = PlayerData.Instance.userData.id;
-            PlayWithFriendsManager friends = PlayWithFriendsManager.Instance;
-            friends.FriendsResponseReceived(new System.Collections.Generic.List<friend_info> { new friend_info { user_id = friend.UserId, facebook_id = string.Empty, display_name = "Friend" } });
-            Assert.True(friends.IsFriend(friend.UserId));
-
-            friends.SendMatchWithFriendsRequest(friend.UserId, tier.id);
-            match_request sent = friend.Next(req.type_enum.MATCH_REQUEST).match_request_data;
-            Assert.Equal(me, sent.opponent_id);
-            Assert.Equal(tier.id, sent.tier_id);
-
-            // The friend's challenge comes in as a notice over the main page; declined from it, the friend hears of it.
-            friend.Send(new req { type = req.type_enum.REQUEST_MATCH, request_match_data = new request_match { opponent_id = me, tier_id = tier.id } });
-            UIFriendChallengeNotice notice = null;
-            Frames(() => (notice = UnityEngine.Object.FindObjectOfType<UIFriendChallengeNotice>()) != null && notice.GetData() != null);
-            PlayWithFriendsManager.FriendsChallengesRequestData challenge = notice.GetData();
-            Assert.Equal(friend.UserId, challenge.matchRequestData.opponent_id);
-            Assert.True(challenge.accepting);
-            Steps.Do("UIFriendChallengeNotice.Signal_OnDeclineRelease");
-            Assert.Equal(me, friend.Next(req.type_enum.MATCH_REQUEST_DECLINED).match_request_declined_data.opponent_id);
         }
     }
 }

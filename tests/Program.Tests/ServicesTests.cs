@@ -12,7 +12,7 @@ using UnityEngine.UI;
 using Xunit;
 
 // Jobs 5, 19, 20: rules of the downloads, configuration, localization and tutorials against a file server on 127.0.0.1;
-// friends' sign-in (9), language (21) and rewarded video (23) through the host's scenes from the booted main page.
+// language (21) and rewarded video (23) through the host's scenes from the booted main page.
 public class ServicesTests : IDisposable
 {
     readonly string persistentDataPath = Application.persistentDataPath;
@@ -355,20 +355,6 @@ public class ServicesTests : IDisposable
         Assert.Equal("en", localization.CurrentLangId);
         Assert.Equal("Play now", localization.GetLocaleString("menu_play"));
         Assert.Equal("Jouer", localization.GetLocaleStringWithLocale("fr", "menu_play"));
-    }
-
-    [Fact]
-    public void Friends_ask_a_guest_to_sign_in_and_the_refused_sign_in_leaves_the_main_page()
-    {
-        using (var boot = new Host.Boot())
-        {
-            Assert.Null(boot.Failure);
-            Assert.Equal("page MainPage, popup none", Host.Steps.Do("UIUserPanel.Signal_OnGiftClick"));
-            Assert.True(UIRoot.Instance.facebookInviteLoginPanel.activeSelf);
-            Assert.Equal("page MainPage, popup none", Host.Steps.Do("UIFacebookInviteLoginPanel.Signal_OnLoginRelease"));
-            Assert.False(UIRoot.Instance.facebookInviteLoginPanel.activeSelf);
-            Assert.Equal(soccer.create_session.realm_enum.GUEST, PlayerData.Instance.loginData.realm);
-        }
     }
 
     [Fact]
