@@ -19,7 +19,7 @@ public class UIFriendChallengeNotice : Notification
 		base.OnShow(notifData);
 		data = ((FriendChallangeNotifData)notifData).data;
 
-		// A challenge (its request), or the friend's decline of the player's own challenge, which there is nothing to accept of.
+		// A challenge (its request), or a friend's decline of the player's own challenge, with nothing to accept.
 		soccer.friend_info friend = PlayWithFriendsManager.Instance.GetFriend(data.matchRequestData != null ? data.matchRequestData.opponent_id : data.declinedData.opponent_id);
 		tfName.text = friend != null ? friend.display_name : string.Empty;
 		btAccept.interactable = data.matchRequestData != null;
