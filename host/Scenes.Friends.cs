@@ -1,5 +1,5 @@
 // The main scene's parts for friends: the play-with-friends page with its play, send and inbox sections, the friend item and gift
-// item prefabs, the challenge tiers page, the send gifts panel and the invite panels, with what their code reads.
+// item prefabs, the challenge tiers page and the send gifts panel, with what their code reads.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -14,7 +14,7 @@ namespace Host
             foreach (ButtonStateSwapper tab in new[] { page.btChallenge, page.btSend, page.btInbox })
                 StateLabels(tab.transform);
             foreach (string title in new[] { "content/SendGifts/tfTitle", "content/RequestGifts/tfTitle", "content/InviteFriends/tfTitle" })
-                Path(page.sendSection.transform, title).AddComponent<Text>();
+                Descendant(page.sendSection.transform, title).AddComponent<Text>();
             page.currencyBarPrefab = Prefab<UICurrencyBar>("FriendsCurrencyBar");
 
             // The play section's friends scroller (each item scrolled to tells the page) and its friend item prefab.
@@ -28,7 +28,7 @@ namespace Host
             // The inbox section: its bottom bar's labels, its buttons' labels, its scroller of gifts and their item prefab.
             UIPlayWithFriendsInboxSection inbox = page.inboxSection;
             foreach (string label in new[] { "bottomBar/btRequestGifts/tfLabel", "bottomBar/btInviteFriends/tfLabel" })
-                Path(inbox.transform, label).AddComponent<Text>();
+                Descendant(inbox.transform, label).AddComponent<Text>();
             foreach (GameObject button in new[] { inbox.acceptAllButton, inbox.inviteButton })
                 Inactive("tfLabel", button.transform).AddComponent<Text>();
             ScrollerController gifts = Scroller(inbox.transform);
@@ -46,7 +46,7 @@ namespace Host
             ScrollerController friends = Scroller(send.itemsParent.transform);
             send.scrollerController = friends;
             send.itemsParent = (RectTransform)friends.scrollerContent.transform;
-            Path(send.scrollBar.transform, "Sliding Area/Handle");
+            Descendant(send.scrollBar.transform, "Sliding Area/Handle");
             send.FriendInviteCouplePrefab = Prefab<UISendGiftCouple>("SendGiftCouple");
             var couple = send.FriendInviteCouplePrefab.GetComponent<UISendGiftCouple>();
             foreach (UISendGiftItem friend in new[] { couple.SendGiftItem1, couple.SendGiftItem2 })
@@ -81,11 +81,11 @@ namespace Host
         static void StateLabels(Transform button)
         {
             foreach (string state in new[] { "normal", "over", "selected" })
-                Path(button, state + "/tfLabel").AddComponent<Text>();
+                Descendant(button, state + "/tfLabel").AddComponent<Text>();
         }
 
         // The object at a path under a parent, made where missing.
-        static GameObject Path(Transform parent, string path)
+        static GameObject Descendant(Transform parent, string path)
         {
             foreach (string name in path.Split('/'))
                 parent = parent.Find(name) ?? Inactive(name, parent).transform;

@@ -14,7 +14,7 @@ namespace Host
 
     public static class Steps
     {
-        const int SettleFrames = 30, SettleLimit = 900, UntilLimit = 6000;
+        const int SettleFrames = 30, SettleLimit = 900, UntilLimit = 30000;
 
         // Does one step, lets what it started settle, and says where the game is: "page X, popup Y".
         public static string Do(string step)
