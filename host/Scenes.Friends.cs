@@ -59,22 +59,7 @@ namespace Host
                 StateLabels(mode.transform);
             UITiersScroller tiers = challenge.tiersScroller;
             tiers.IsForChallenge = true;
-            var tiersView = new GameObject("Scroller", typeof(RectTransform));
-            tiersView.transform.SetParent(tiers.transform, false);
-            tiersView.AddComponent<ScrollRect>();
-            var tiersContent = new GameObject("Content", typeof(RectTransform));
-            tiersContent.transform.SetParent(tiersView.transform, false);
-            tiers.scrollerContent = tiersContent;
-            tiers.scrollerController = (ScrollerController)Wire(tiersView.AddComponent<ScrollerController>(), 0);
-            tiers.scrollerController.scrollerContent = tiersContent;
-            tiers.scrollerController.initOnStart = false;
-            tiers.scrollerController.itemSize = 400f;
-            tiers.scrollerController.onActualItemIdxChanged.AddTarget(tiers.gameObject, "Signal_OnActualItemChanged");
-            tiers.tierItemPrefab = Prefab<UITierItem>("ChallengeTierItem");
-            var tierItem = tiers.tierItemPrefab.GetComponent<UITierItem>();
-            tierItem.IsForChallenge = true;
-            foreach (string clip in new[] { "tier_rot_to_infoes", "tier_rot_to_infoes2" })
-                tierItem.anim.AddClip(new AnimationClip { name = clip, length = 0.5f }, clip);
+            TiersScroller(tiers, "ChallengeTierItem").IsForChallenge = true;
         }
 
         // A button's states (ButtonStateSwapper), each with its label.

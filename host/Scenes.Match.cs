@@ -8,22 +8,7 @@ namespace Host
     {
         static partial void MatchParts(Transform uiManager, UIRoot uiRoot, GameObject managers)
         {
-            // The tiers scroller: a scroll rect over its content, one tier item cloned per tier shown; each item snapped to tells the scroller.
-            UITiersScroller tiers = uiRoot.TiersPage.tiersScroller;
-            var scroller = new GameObject("Scroller", typeof(RectTransform));
-            scroller.transform.SetParent(tiers.transform, false);
-            scroller.AddComponent<ScrollRect>();
-            var content = new GameObject("Content", typeof(RectTransform));
-            content.transform.SetParent(scroller.transform, false);
-            tiers.scrollerContent = content;
-            tiers.scrollerController = (ScrollerController)Wire(scroller.AddComponent<ScrollerController>(), 0);
-            tiers.scrollerController.scrollerContent = content;
-            tiers.scrollerController.initOnStart = false;
-            tiers.scrollerController.itemSize = 400f;
-            tiers.scrollerController.onActualItemIdxChanged.AddTarget(tiers.gameObject, "Signal_OnActualItemChanged");
-            tiers.tierItemPrefab = Prefab<UITierItem>("TierItem");
-            tiers.tierItemPrefab.SetActive(false); // saved switched off: the scroller counts its active items and switches on those it shows
-            TierClips(tiers.tierItemPrefab.GetComponent<UITierItem>());
+            TiersScroller(uiRoot.TiersPage.tiersScroller, "TierItem");
 
             // Matchmaking: the opponent slot's and the jackpot's animations, the fee and jackpot coins, the title over the background,
             // and its animator controller's way from the entry to the fee once a match is made.
@@ -53,6 +38,27 @@ namespace Host
             Controller(matchMaking.anim, ("MatchMakingEnter", "MatchMakingFee", "matchMade", true), ("MatchMakingFee", "MatchMakingExit", "feeDone", true));
             Controller(uiRoot.TiersPage.anim, ("TiersPageStart", "TiersPageEnter", "entering", true), ("TiersPageEnter", "TiersPageStart", "entering", false));
             Controller(uiManager.Find("QuitConfirmPopup").GetComponent<UIQuitConfirmPopup>().anim, ("PopupEnter", "PopupStart", "entering", false));
+        }
+
+        // A tiers scroller: a scroll rect over its content, one tier item cloned per tier shown; each item snapped to tells the scroller.
+        static UITierItem TiersScroller(UITiersScroller tiers, string itemName)
+        {
+            var scroller = new GameObject("Scroller", typeof(RectTransform));
+            scroller.transform.SetParent(tiers.transform, false);
+            scroller.AddComponent<ScrollRect>();
+            var content = new GameObject("Content", typeof(RectTransform));
+            content.transform.SetParent(scroller.transform, false);
+            tiers.scrollerContent = content;
+            tiers.scrollerController = (ScrollerController)Wire(scroller.AddComponent<ScrollerController>(), 0);
+            tiers.scrollerController.scrollerContent = content;
+            tiers.scrollerController.initOnStart = false;
+            tiers.scrollerController.itemSize = 400f;
+            tiers.scrollerController.onActualItemIdxChanged.AddTarget(tiers.gameObject, "Signal_OnActualItemChanged");
+            tiers.tierItemPrefab = Prefab<UITierItem>(itemName);
+            tiers.tierItemPrefab.SetActive(false); // saved switched off: the scroller counts its active items and switches on those it shows
+            var item = tiers.tierItemPrefab.GetComponent<UITierItem>();
+            TierClips(item);
+            return item;
         }
 
         // A tier item's card turns (to its infoes and back).

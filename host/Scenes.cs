@@ -142,7 +142,7 @@ namespace Host
             uiRoot.rttLabel = Child<Text>(panels, "RttLabel");
 
             var currencyBar = Prefab<UICurrencyBar>("CurrencyBar");
-            var userPanel = ShopPrefab<UIUserPanel>("UserPanel"); // active in its prefab: the pages' clones show where they put them
+            var userPanel = Prefab<UIUserPanel>("UserPanel");
             var userPanelUI = userPanel.GetComponent<UIUserPanel>();
             userPanelUI.baloonComingSoon.gameObject.AddComponent<CanvasGroup>();
             Inactive("tfValue", userPanelUI.baloonComingSoon.transform).AddComponent<Text>();
