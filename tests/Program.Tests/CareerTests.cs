@@ -109,11 +109,12 @@ public class CareerTests
                 Steps.Do("swipe:960,432,1060,1067");
                 Steps.Do("frames:150");
                 Assert.Equal(2, tutorials.GetTutorialStep()); // the target hit: the end tooltip and the continue button
-                Assert.True(UIRoot.Instance.TutorialPage.button.gameObject.activeSelf);
+                Assert.True(UIRoot.Instance.TutorialPage.button.gameObject.activeInHierarchy);
 
-                Steps.Do("TutorialManager.Step");
+                Steps.Do("TutorialManager.Step"); // the continue button's listener
                 Assert.True(tutorials.IsInState(typeof(MatchWithBotShootingRace)));
-                for (int shot = 0; shot < 30 && UIManager.Instance.ActivePageName != "RewardPage"; shot++)
+                Assert.Equal(GameManager.GameplayTypes.TargetRace, GameManager.Instance.CurrentGameplay); // tier 1, the shooting race, ended by its clock
+                for (int shot = 0; shot < 15 && UIManager.Instance.ActivePageName != "RewardPage"; shot++) // as the README's line
                 {
                     Steps.Do("swipe:960,150,960,600");
                     Steps.Do("frames:200");

@@ -24,7 +24,7 @@ public class GameplayTests
             Steps.Do("UITierItem.Signal_OnPressed");
             for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame();
             Assert.True(GameManager.BotEnabled);
-            Assert.Equal(1, GameManager.Instance.CurrentTierId);
+            Assert.Equal(2, GameManager.Instance.CurrentTierId); // the served free-kick tier (1 is the shooting race, as the tutorial reads it)
             string where = "";
             for (int shot = 0; shot < 22 && !where.StartsWith("page RewardPage"); shot++)
             {

@@ -92,7 +92,7 @@ public class OnlineTests
     // The served free-kick tier.
     static TierData Tier()
     {
-        return ConfigurationManager.Instance.tiersData[1];
+        return ConfigurationManager.Instance.tiersData[2];
     }
 
     // Two players of one tier paired by the server stand-in; both load the stage and ask to start (start_game); then turns
