@@ -10,6 +10,7 @@ static class FreshStart
         PlayerData.Instance.userData.id = null;
         UIRoot.lastInputTime = -1;
         UIRoot.inputsEnabled = true;
+        UIRoot.AvoidChallenges = false;
         GameManager.BotEnabled = false;
         GameManager.isInCareerMode = false;
         GameManager.wasInCareerModeBefore = false;
