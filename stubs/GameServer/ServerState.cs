@@ -204,6 +204,10 @@ namespace GameServer
                         if (session.Match != null)
                             session.Match.ShotTaken(session, request);
                         break;
+                    case req.type_enum.GOALKEEPER_OUTCOME: // the keeper's dive (or none) at the shot: the attacker's game plays its shot out against it
+                        if (session.Match != null)
+                            session.Match.Opponent(session).Send(new req { type = req.type_enum.GOALKEEPER_OUTCOME, goalkeeper_outcome_data = request.goalkeeper_outcome_data, rtt_data = request.rtt_data });
+                        break;
                     case req.type_enum.END_TURN:
                         if (session.Match != null && session.Match.TurnEnded(session, request.turn_end_data, request.rtt_data))
                             EndMatch(session.Match);

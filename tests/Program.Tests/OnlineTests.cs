@@ -95,6 +95,43 @@ public class OnlineTests
         return ConfigurationManager.Instance.tiersData[1];
     }
 
+    // A turn nobody shoots: the other player's time runs out (END_TURN TIMEOUT); the game, its keeper, hears the miss and
+    // ends its turn too, and the next turn starts with the roles swapped. The game's shot then ends its turn on the keeper's
+    // answer (its dive, here none), not on its own clock.
+    [Fact]
+    public void OnlineTurnWithoutAShotTimesOutAndTheNextShotEndsOnTheKeepersAnswer()
+    {
+        using (var server = new GameServerProcess(Boot.RepoRoot()))
+        using (var boot = new Boot(server))
+        using (var opponent = new Player(server.Port))
+        {
+            Assert.Null(boot.Failure);
+            Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
+            opponent.Send(new req { type = req.type_enum.ENTER_GAME_QUEUE, enter_game_queue_request_data = new enter_game_queue_request { tier_id = Tier().id, game_type = enter_game_queue_request.game_type_enum.MULTIPLAYER } });
+            opponent.Next(req.type_enum.ENTER_GAME_QUEUE_RESPONSE);
+            Steps.Do("UITierItem.Signal_OnPressed");
+            opponent.Next(req.type_enum.GAME_STARTING);
+            Frames(() => UIMatchMakingPage.StageToLoad != "" && StageGraphicManager.Instance.IsLoaded, 3000);
+            opponent.Send(new req { type = req.type_enum.start_game });
+            Frames(() => ServerConnection.Instance.IsMultiplayerMatchPlaying() && !ServerConnection.Instance.TurnEnded, 3000);
+            Assert.Equal(GameManager.AttackerDefenderRoleType.Defender, GameManager.Instance.PlayerAttackerDefenderRole);
+
+            opponent.Send(new req { type = req.type_enum.END_TURN, turn_end_data = new turn_end { type = turn_end.turn_end_type.TIMEOUT } });
+            Frames(() => ServerConnection.Instance.TurnEnded, 3000);
+            opponent.Next(req.type_enum.TURN_START);
+            Frames(() => GameManager.Instance.PlayerAttackerDefenderRole == GameManager.AttackerDefenderRoleType.Attacker && !ServerConnection.Instance.TurnEnded, 3000);
+
+            Steps.Do("swipe:960,150,960,600");
+            Frames(() => opponent.Poll(req.type_enum.SHOT_TAKEN) != null, 3000);
+            opponent.Send(new req { type = req.type_enum.GOALKEEPER_OUTCOME, goalkeeper_outcome_data = new goalkeeper_outcome { animation_id = -1, timestamp = float.MaxValue } });
+            opponent.Send(new req { type = req.type_enum.END_TURN, turn_end_data = new turn_end { type = turn_end.turn_end_type.NO_SCORE } });
+            Frames(() => ServerConnection.Instance.TurnEnded, 3000);
+            Assert.False(ServerConnection.Instance.isTimeoutExpired);
+            Assert.Equal(shot_outcome.type_enum.SHOT_RESOLVED, opponent.Next(req.type_enum.SHOT_OUTCOME).shot_outcome_data.type);
+            opponent.Next(req.type_enum.TURN_START);
+        }
+    }
+
     // Two players of one tier paired by the server stand-in; both load the stage and ask to start (start_game); then turns
     // by turns, the game's shots by swipes, to the end the server gives and the reward page, where the two chat.
     [Fact]
