@@ -293,6 +293,10 @@ public class ServicesTests : IDisposable
         finally
         {
             Application.internetReachability = reachability;
+            // The next start in this process loads the game's own manifest and tiers, as a new process would.
+            foreach (string bundle in new[] { "arena_2", "arena_3", "arena_5" })
+                AssetBundleManager2.UnloadAssetBundle(DownloadsManager.kManifestName, bundle);
+            AssetBundleManager2.SetAssetBundleManifest(DownloadsManager.kManifestName, null);
         }
     }
 
