@@ -94,6 +94,17 @@ public class FriendsTests : IDisposable
         }
     }
 
+    // The gift button's page, its play section, the friend item's challenge in the first tier of the challenge tiers page: the
+    // request the friend gets.
+    static match_request Challenge(OnlineTests.Player friend)
+    {
+        Steps.Do("UIUserPanel.Signal_OnGiftClick");
+        Steps.Do("UIPlayWithFriendsPage.Signal_OnPlaySectionRelease");
+        Assert.Equal("page ChallengeTiersPage, popup none", Steps.Do("UIFriendItem.Signal_OnChallengeRelease"));
+        Assert.Equal("page PlayWithFriendsPage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
+        return friend.Next(req.type_enum.MATCH_REQUEST).match_request_data;
+    }
+
     // The friend item's challenge in a tier of the challenge tiers page reaches the friend; its acceptance comes back as the notice
     // of the answer, which accepted pairs the two in the challenged tier.
     [Fact]
@@ -107,11 +118,7 @@ public class FriendsTests : IDisposable
             string friendId = SignIn(friend, "Friend");
             SignInTheGame();
             string me = PlayerData.Instance.userData.id;
-            Steps.Do("UIUserPanel.Signal_OnGiftClick");
-            Steps.Do("UIPlayWithFriendsPage.Signal_OnPlaySectionRelease");
-            Assert.Equal("page ChallengeTiersPage, popup none", Steps.Do("UIFriendItem.Signal_OnChallengeRelease"));
-            Assert.Equal("page PlayWithFriendsPage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
-            match_request challenge = friend.Next(req.type_enum.MATCH_REQUEST).match_request_data;
+            match_request challenge = Challenge(friend);
             Assert.Equal(me, challenge.opponent_id);
 
             friend.Send(new req { type = req.type_enum.REPLY_MATCH, match_request_data = new match_request { opponent_id = me, tier_id = challenge.tier_id } });
@@ -141,11 +148,7 @@ public class FriendsTests : IDisposable
             SignIn(friend, "Friend");
             SignInTheGame();
             string me = PlayerData.Instance.userData.id;
-            Steps.Do("UIUserPanel.Signal_OnGiftClick");
-            Steps.Do("UIPlayWithFriendsPage.Signal_OnPlaySectionRelease");
-            Steps.Do("UIFriendItem.Signal_OnChallengeRelease");
-            Steps.Do("UITierItem.Signal_OnPressed");
-            friend.Next(req.type_enum.MATCH_REQUEST);
+            Challenge(friend);
 
             friend.Send(new req { type = req.type_enum.DECLINE_MATCH_REQUEST, decline_match_request_data = new decline_match_request { opponent_id = me } });
             UIFriendChallengeNotice notice = null;
