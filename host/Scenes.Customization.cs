@@ -47,7 +47,7 @@ namespace Host
             scroller.gameObject.AddComponent<Canvas>();
             scroller.gameObject.AddComponent<CanvasGroup>();
             balls.newScroller = (ContentScrollerUI)Wire(scroller.gameObject.AddComponent<ContentScrollerUI>(), 0);
-            var row = Rect("BallsRow", shopPrefabs.transform, 1080, 400);
+            var row = Rect("BallsRow", Prefabs, 1080, 400);
             for (int i = 0; i < 3; i++)
             {
                 var slot = Rect("Slot" + i, row, 360, 400);

@@ -53,7 +53,7 @@ namespace Host
             // A promo bundle's "data" prefab, as the bundle holds it: the big badge that the shop's carousel shows.
             AssetBundle.RegisterPrefab("promo_starter", "data", () =>
             {
-                var data = Rect("data", shopPrefabs.transform, 600, 400);
+                var data = Rect("data", Prefabs, 600, 400);
                 Rect("McBadgeBig", data, 600, 400);
                 return data.gameObject;
             });
@@ -71,7 +71,7 @@ namespace Host
             // The POM bundle's "data" prefab: its header, prize, and an icon and a content for each of its items.
             AssetBundle.RegisterPrefab("pom_gold", "data", () =>
             {
-                var data = Rect("data", shopPrefabs.transform, 1080, 800).gameObject.AddComponent<POMBundleContainer>();
+                var data = Rect("data", Prefabs, 1080, 800).gameObject.AddComponent<POMBundleContainer>();
                 data.header = Rect("Header", data.transform, 1080, 100).gameObject;
                 data.prize = Rect("Prize", data.transform, 1080, 300).gameObject;
                 data.itemsUIData = new List<Sprite>();
@@ -207,21 +207,13 @@ namespace Host
             };
         }
 
-        // A prefab that the shop's scroller clones into its content: active, as kept under a switched-off holder outside the scenes.
+        // A prefab that the shop's scroller clones into its content, of an item's size.
         static GameObject ShopPrefab<T>(string name) where T : Component
         {
-            if (shopPrefabs == null)
-            {
-                shopPrefabs = new GameObject("ShopPrefabs");
-                shopPrefabs.SetActive(false);
-                Object.DontDestroyOnLoad(shopPrefabs);
-            }
-            var go = Rect(name, shopPrefabs.transform, 300, 300).gameObject;
-            Wire(go.AddComponent<T>(), 1);
+            var go = Prefab<T>(name);
+            ((RectTransform)go.transform).sizeDelta = new Vector2(300, 300);
             return go;
         }
-
-        static GameObject shopPrefabs;
 
         // A UI object of the given size.
         static RectTransform Rect(string name, Transform parent, float width, float height)

@@ -295,16 +295,25 @@ namespace Host
         // component wired, cloned by the code that shows it.
         static GameObject Prefab<T>(string name) where T : Component
         {
-            if (prefabs == null)
-            {
-                prefabs = new GameObject("Prefabs");
-                prefabs.SetActive(false);
-                Object.DontDestroyOnLoad(prefabs);
-            }
             var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(prefabs.transform, false);
+            go.transform.SetParent(Prefabs, false);
             Wire(go.AddComponent<T>(), 1);
             return go;
+        }
+
+        // The prefabs' holder, switched off outside the scenes.
+        static Transform Prefabs
+        {
+            get
+            {
+                if (prefabs == null)
+                {
+                    prefabs = new GameObject("Prefabs");
+                    prefabs.SetActive(false);
+                    Object.DontDestroyOnLoad(prefabs);
+                }
+                return prefabs.transform;
+            }
         }
 
         static GameObject prefabs;
