@@ -86,8 +86,8 @@ public class UIManager : Manager<UIManager>
 		}
 		if (OnChangingPage != null)
 			OnChangingPage(this, new OnChangingPageEventArgs());
-		if (activePage != null && activePage != page)
-			activePage.Hide();
+		if (activePage != null)
+			activePage.Hide(); // the active page too: going to it again shows it anew (as the shop's back does)
 		previousPage = activePage;
 		activePage = page;
 		page.enabled = true;

@@ -4,7 +4,7 @@ using Host;
 using UnityEngine;
 using Xunit;
 
-// Shop (bags, ball deals, cash), bags and the daily bonus (jobs 10, 11), through the host's scenes from the booted main page, against the server stand-in.
+// Shop (bags, ball deals, cash, its areas, the hub after it), bags, the daily bonus and skills (jobs 10, 11, 13), through the host's scenes from the booted main page, against the server stand-in.
 public class EconomyTests
 {
     public EconomyTests() { FreshStart.Reset(); }
@@ -57,6 +57,50 @@ public class EconomyTests
             Assert.Equal(coins - 100, PlayerData.Instance.userData.softCurrency);
             Assert.Equal(cards + card.GetQuantity(), ball.Quantity);
             Assert.Equal(remaining - 1, card.GetRemaining());
+
+            // Its next prices, 200 then 400: the third is more than the coins left, and the shop scrolls to its coins.
+            for (int deal = 0; deal < 2; deal++)
+            {
+                Steps.Do("UIShopBallItem.Signal_OnBuyRelease");
+                Steps.Do("UIShopBallsDescriptionPanel.Signal_OnBuyRelease");
+            }
+            Assert.Equal(coins - 300, PlayerData.Instance.userData.softCurrency);
+            Assert.Equal(ShopAreaPosition("Coins"), ShopContent.anchoredPosition.y);
+        }
+    }
+
+    static RectTransform ShopContent => UIRoot.Instance.ShopScrollerPage.shopScroller.myScrollerContentLayout;
+
+    // Where the shop's scroller puts its area of that name (which it must have; the host lays out no content, so that is its top).
+    static float ShopAreaPosition(string area)
+    {
+        UIRoyaleScroller scroller = UIRoot.Instance.ShopScrollerPage.shopScroller;
+        object Own(string field) => typeof(UIRoyaleScroller).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scroller);
+        object state = ((System.Collections.IList)Own("createdScrollableAreas"))[(int)((System.Collections.IDictionary)Own("nameToScrollableAreas"))[area]];
+        return (float)typeof(UIRoyaleScroller).GetMethod("GetScrollPositionForArea", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(scroller, new[] { state });
+    }
+
+    [Fact]
+    public void Hub_after_the_shop_s_back_opens_its_balls_panel_whose_bag_button_shows_the_shop_s_bags_and_comes_back_to_it()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            OpenShop();
+            Assert.Equal("page HubPage, popup none", Steps.Do("UIShopScrollerPage.Signal_OnBackRelease"));
+            Steps.Do("frames:60"); // the hub's entrance again, its 3D scene back
+            Steps.Do("UIHubPage.Signal_OnBallsRelease");
+            Assert.True(UIRoot.Instance.ballsPanel.activeSelf);
+
+            Assert.Equal("page HubPage, popup ShopScrollerPage", Steps.Do("UIBallsPanel.Signal_OnShopBagRelease"));
+            Assert.Equal(ShopAreaPosition("Bags"), ShopContent.anchoredPosition.y);
+            Assert.Equal("page HubPage, popup none", Steps.Do("UIShopScrollerPage.Signal_OnBackRelease"));
+            Steps.Do("frames:60"); // the balls panel's entrance again
+            Assert.True(UIRoot.Instance.ballsPanel.activeSelf);
+            Steps.Do("UIBallsPanel.Signal_OnBackRelease");
+            Steps.Do("frames:60"); // its exit
+            Assert.False(UIRoot.Instance.ballsPanel.activeSelf);
+            Assert.Equal("page MainPage, popup none", Steps.Do("UIHubPage.Signal_OnHomeRelease"));
         }
     }
 
