@@ -282,11 +282,13 @@ namespace Host
             return component;
         }
 
-        // The footer bar under the UI root beside the pages (the footer goes just after the page that shows it), its buttons labelled.
+        // The footer bar under the UI root beside the pages (the footer goes just after the page that shows it), its buttons labelled;
+        // saved switched on, as its Start switches it off until a page sets it up.
         static void Footer(Transform uiManager)
         {
             var footer = Inactive("FooterManager", uiManager).AddComponent<FooterManager>();
             footer.Footer = Child<FooterBar>(uiManager, "FooterBar");
+            footer.Footer.gameObject.SetActive(true);
             foreach (Button button in new[] { footer.Footer.BtnMain, footer.Footer.BtnFriend, footer.Footer.BtnCustomize, footer.Footer.BtnShop })
                 Inactive("tfValue", button.transform).AddComponent<Text>();
         }
