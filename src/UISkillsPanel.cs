@@ -1,4 +1,5 @@
-// The skills panel: one item per player skill (the selected one shows its upgrade), and the perk feedback flying from an upgraded skill.
+// The skills panel: one item per player skill (the selected one shows its upgrade), the perk feedback flying from an upgraded skill,
+// and its back to the hub.
 using System.Collections.Generic;
 using Soccer;
 using UnityEngine;
@@ -43,11 +44,24 @@ public class UISkillsPanel : MonoBehaviour
 		GameAudioManager.Instance.PlaySound("menu_panel", false);
 	}
 
+	// Gone, it gives the hub its elements back, as the balls panel does.
 	public void OnHide()
 	{
 		selectedSkill = null;
 		upgradingStat = false;
 		PerkFeedback.SetActive(false);
+		UIHubPage.goingToCustomizePanel = false;
+		UIHubPage hubPage = UIManager.Instance.ActivePage.GetComponent<UIHubPage>();
+		if (hubPage != null)
+			hubPage.EnableElementsAfterPanel();
+	}
+
+	public void Signal_OnBackRelease()
+	{
+		if (!UIRoot.IsInputValid)
+			return;
+		GameAudioManager.Instance.PlaySound("click");
+		UIRoot.Instance.RemoveSkillsPanel();
 	}
 
 	public void ShowPerkFeedback(Vector3 position, SkillTypes skillType)

@@ -217,6 +217,13 @@ public class EconomyTests
             Assert.Equal(coins - 100, PlayerData.Instance.userData.softCurrency);
             Steps.Do("frames:300"); // the upgrade's animation, to the new level shown
             Assert.Equal((level + 1).ToString(), items[0].tfLevel.text);
+
+            Steps.Do("UISkillItem.Signal_OnInfoStatRelease");
+            Assert.Equal("Power", UIRoot.Instance.infoSingleStatPanel.GetComponent<UIInfoSingleStat>().tfName.text);
+            Steps.Do("UIInfoSingleStat.Signal_OnCloseRelease");
+            Steps.Do("UISkillsPanel.Signal_OnBackRelease");
+            Assert.False(UIRoot.Instance.skillsPanel.activeSelf);
+            Assert.Equal("page MainPage, popup none", Steps.Do("UIHubPage.Signal_OnHomeRelease"));
         }
     }
 }
