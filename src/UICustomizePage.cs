@@ -1,4 +1,5 @@
-// The customization page: the slot being dressed (striker or goalkeeper), equipping and unequipping items, and the way to the bags.
+// The customization page: the slot being dressed (striker or goalkeeper), equipping and unequipping items, the way to the bags,
+// and the way back.
 using UnityEngine;
 
 public class UICustomizePage : MonoBehaviour
@@ -39,6 +40,16 @@ public class UICustomizePage : MonoBehaviour
 
 		foreach (UICustomizationItemData shownItem in GetComponentsInChildren<UICustomizationItemData>())
 			shownItem.UpdateStatus();
+	}
+
+	// Back to the page the customization was entered from.
+	public void Signal_OnBackRelease()
+	{
+		if (!UIRoot.IsInputValid)
+			return;
+		GameAudioManager.Instance.PlaySound("click");
+		UIManager.Instance.GoToPage(prevPage);
+		GameManager.Instance.OnChangingToPage(prevPage);
 	}
 
 	public void OnCustomizeBagClick(UICustomizeBagButton bagButton)

@@ -26,6 +26,7 @@ public class CustomizationTests
                 kit = item.GetCustomizationItemData().id;
                 Steps.Do("UICustomizationItemData#" + (item.transform.GetSiblingIndex() + 1) + ".Signal_OnPressed");
                 Assert.True(Customization.IsEquipped(striker, kit));
+                Assert.Equal("page MainPage, popup none", Steps.Do("UICustomizePage.Signal_OnBackRelease")); // where the hub was entered from
                 for (int i = 0; i < 20; i++) Boot.Frame();
             }
             FreshStart.Reset();
