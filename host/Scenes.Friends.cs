@@ -9,13 +9,14 @@ namespace Host
     {
         static partial void FriendsParts(Transform uiManager, UIRoot uiRoot, GameObject managers)
         {
-            // The page: its tabs' labels in each state, the sections' titles, its currency bar.
+            // The page: its tabs' labels in each state, the sections' titles, its currency bar, its animator's enter and exit.
             UIPlayWithFriendsPage page = uiRoot.PlayWithFriendsPage;
             foreach (ButtonStateSwapper tab in new[] { page.btChallenge, page.btSend, page.btInbox })
                 StateLabels(tab.transform);
             foreach (string title in new[] { "content/SendGifts/tfTitle", "content/RequestGifts/tfTitle", "content/InviteFriends/tfTitle" })
                 Descendant(page.sendSection.transform, title).AddComponent<Text>();
             page.currencyBarPrefab = Prefab<UICurrencyBar>("FriendsCurrencyBar");
+            Controller(page.anim, ("PopupStart", "PopupEnter", "entering", true), ("PopupEnter", "PopupStart", "entering", false));
 
             // The play section's friends scroller (each item scrolled to tells the page) and its friend item prefab.
             page.ScrollSection.transform.SetParent(page.playSection.transform, false);

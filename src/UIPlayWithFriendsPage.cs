@@ -758,6 +758,7 @@ public class UIPlayWithFriendsPage : MonoBehaviour, FooterHandlerInterface {
                 SoccerPromotions promoDatas = SoccerPromotions.Instance;
                 if (promoDatas != null) promoDatas.TriggerPromotionEvent("LEAVE_PLAY_WITH_FRIENDS");
                 UIRoot.Instance.RemovePlayWithFriendsPanel();
+                GoToPageInternal("MainPage"); // the page removed as the panel was: the main page, as its Home
             }
         }
     }

@@ -58,7 +58,8 @@ public class FriendsTests : IDisposable
     }
 
     // A guest asked to sign in for its friends signs in with Facebook: the play-with-friends page lists its friend online, who
-    // hears that the player is; the next start signs in as the same Facebook user.
+    // hears that the player is; its back and its footer's home lead to the main page; the next start signs in as the same
+    // Facebook user.
     [Fact]
     public void AGuestSignsInWithFacebookAndFindsItsFriendOnlineOnThePlayWithFriendsPage()
     {
@@ -83,6 +84,9 @@ public class FriendsTests : IDisposable
                 Assert.Equal("Friend", item.tfUserName.text);
                 Assert.True(item.onlineStatusObj.activeSelf);
                 Assert.True(item.btChallenge.gameObject.activeSelf);
+                Assert.Equal("page MainPage, popup none", Steps.Do("UIPlayWithFriendsPage.Signal_OnBackRelease"));
+                Assert.Equal("page PlayWithFriendsPage, popup none", Steps.Do("UIUserPanel.Signal_OnGiftClick"));
+                Assert.Equal("page MainPage, popup none", Steps.Do("FooterBar.Signal_OnHomeButtonRelease"));
             }
             FreshStart.Reset();
             using (var boot = new Boot(server))
