@@ -18,9 +18,9 @@ namespace Host
             page.currencyBarPrefab = Prefab<UICurrencyBar>("FriendsCurrencyBar");
             Controller(page.anim, ("PopupStart", "PopupEnter", "entering", true), ("PopupEnter", "PopupStart", "entering", false));
 
-            // The play section's friends scroller (each item scrolled to tells the page) and its friend item prefab.
+            // The play section's friends scroller and its friend item prefab.
             page.ScrollSection.transform.SetParent(page.playSection.transform, false);
-            Scroller(page.ScrollSection.transform).onActualItemIdxChanged.AddTarget(page.gameObject, "Signal_OnActualItemChanged");
+            ListScroller(page.ScrollSection.transform, page.gameObject);
             page.FriendItemPrefab = Prefab<UIFriendItem>("FriendItem");
             var item = page.FriendItemPrefab.GetComponent<UIFriendItem>();
             item.giftButtonGo.AddComponent<Image>();
@@ -32,22 +32,23 @@ namespace Host
                 Descendant(inbox.transform, label).AddComponent<Text>();
             foreach (GameObject button in new[] { inbox.acceptAllButton, inbox.inviteButton })
                 Inactive("tfLabel", button.transform).AddComponent<Text>();
-            ScrollerController gifts = Scroller(inbox.transform);
-            gifts.onActualItemIdxChanged.AddTarget(inbox.gameObject, "Signal_OnActualItemChanged");
+            ScrollerController gifts = ListScroller(inbox.transform, inbox.gameObject);
             inbox.scrollerController = gifts;
             inbox.scrollerContentTransform = gifts.scrollerContent.transform;
             inbox.requestItemPrefab = Prefab<UIGiftRequestItem>("GiftRequestItem").GetComponent<UIGiftRequestItem>();
 
             // The send gifts panel: its tabs' labels, its scroller of friends in couples (the couple prefab, both items on), its scroll
-            // bar's handle, its own rect (the screen it sizes its list on) and its animator's enter and exit.
+            // bar's handle, its own rect (the screen it sizes its list on), its select all check (which ticks or unticks every friend)
+            // and its animator's enter and exit.
             var send = uiRoot.sendGiftsPanel.GetComponent<UISendGiftsPanel>();
             foreach (ButtonStateSwapper tab in new[] { send.btFriendsTab, send.btAllFriendsTab })
                 StateLabels(tab.transform);
             uiRoot.sendGiftsPanel.AddComponent<RectTransform>();
-            ScrollerController friends = Scroller(send.itemsParent.transform);
+            ScrollerController friends = ListScroller(send.itemsParent.transform, uiRoot.sendGiftsPanel);
             send.scrollerController = friends;
             send.itemsParent = (RectTransform)friends.scrollerContent.transform;
             Descendant(send.scrollBar.transform, "Sliding Area/Handle");
+            send.selectAllCheck.OnToggleSignal.AddTarget(uiRoot.sendGiftsPanel, "Signal_OnSelectAllSwitch");
             send.FriendInviteCouplePrefab = Prefab<UISendGiftCouple>("SendGiftCouple");
             var couple = send.FriendInviteCouplePrefab.GetComponent<UISendGiftCouple>();
             foreach (UISendGiftItem friend in new[] { couple.SendGiftItem1, couple.SendGiftItem2 })
@@ -61,6 +62,17 @@ namespace Host
             UITiersScroller tiers = challenge.tiersScroller;
             tiers.IsForChallenge = true;
             TiersScroller(tiers, "ChallengeTierItem").IsForChallenge = true;
+        }
+
+        // A list's scroller: the list sets up its items and switches them on or off as they are scrolled to (each item scrolled to
+        // tells it); the scroller's own off-screen switch is off, as in the host's small scroller it turned back on the items the list
+        // had put away (the send gifts panel listed its blank couples).
+        static ScrollerController ListScroller(Transform section, GameObject list)
+        {
+            ScrollerController scroller = Scroller(section);
+            scroller.onActualItemIdxChanged.AddTarget(list, "Signal_OnActualItemChanged");
+            scroller.disactivateItemsOutOfScroll = false;
+            return scroller;
         }
 
         // A button's states (ButtonStateSwapper), each with its label.

@@ -137,7 +137,7 @@ public class GiftingManager : MonoBehaviour
         if (!SoccerFacebook.Instance.IsLoggedIn)
         {
             Debug.Log("[Gifting] not signed in to Facebook: " + facebookIds.Count + (requestingGift ? " gift requests" : " gifts") + " not sent");
-            OnSendFinished(false);
+            OnSendFinished(false, facebookIds);
             return;
         }
 
@@ -154,6 +154,8 @@ public class GiftingManager : MonoBehaviour
                 for (int i = 0; i < sentIds.Count; i++)
                 {
                     gifting_exchange_party party;
+                    // No other gift to that friend before the cooldown ends (the send gifts panel sets it for its own too).
+                    SetGiftEndDate(DateTime.Now.AddSeconds(GiftCooldownSecs), sentIds[i], false);
                     if (parties.TryGetValue(sentIds[i], out party))
                     {
                         giftRequests.Remove(party.user_id);
@@ -163,12 +165,14 @@ public class GiftingManager : MonoBehaviour
                 // The gifts sent, told to the game server, which hands each to its friend (GIFT_BROADCAST).
                 ServerConnection.Instance.SendRequest(new req { type = req.type_enum.GIFT_ACTION, gift_action_request_data = gift });
             }
-            OnSendFinished(success);
+            OnSendFinished(success, sentIds);
         });
     }
 
-    private void OnSendFinished(bool success)
+    private void OnSendFinished(bool success, List<string> sentIds)
     {
+        // The play-with-friends page's items of those friends set up again (their gift button off), or its failure.
+        UIRoot.Instance.PlayWithFriendsPage.SendMessage(success ? "OnGiftSent" : "OnGiftSendingFailed", sentIds, SendMessageOptions.DontRequireReceiver);
         if (UIRoot.Instance.sendGiftsPanel.activeInHierarchy)
         {
             UISendGiftsPanel panel = UIRoot.Instance.sendGiftsPanel.GetComponent<UISendGiftsPanel>();
@@ -346,6 +350,14 @@ public class GiftingManager : MonoBehaviour
         }
 
         GameManager.Instance.UpdateUIForGifts();
+
+        // The inbox section's coins and its list again, whose end lets the next accept-all in (ResetCoroutineData).
+        UIPlayWithFriendsInboxSection inbox = UIRoot.Instance.PlayWithFriendsPage.inboxSection;
+        if (coins > 0)
+        {
+            inbox.StartAcceptAllCoinsAnim();
+        }
+        inbox.RefillScroller();
     }
 
     public void ResetCoroutineData()

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Host;
 using soccer;
@@ -39,9 +40,9 @@ public class FriendsTests : IDisposable
     }
 
     // The friend: a client's session signed in as a Facebook user (the Facebook stand-in's token, "id|name"); its user id.
-    static string SignIn(OnlineTests.Player friend, string name)
+    static string SignIn(OnlineTests.Player friend, string name, string facebookId = "200000000000001")
     {
-        friend.Send(new req { type = req.type_enum.CREATE_SESSION, create_session_data = new create_session { realm = create_session.realm_enum.FACEBOOK, authentication_token = "200000000000001|" + name, client_version = ServerConnection.CLIENT_VERSION } });
+        friend.Send(new req { type = req.type_enum.CREATE_SESSION, create_session_data = new create_session { realm = create_session.realm_enum.FACEBOOK, authentication_token = facebookId + "|" + name, client_version = ServerConnection.CLIENT_VERSION } });
         return friend.Next(req.type_enum.SESSION_STATE_RESPONSE).session_state_data.user_id;
     }
 
@@ -164,40 +165,67 @@ public class FriendsTests : IDisposable
         }
     }
 
-    // A friend's gift reaches the inbox section, whose acceptance pays its coins; a gift from the send section reaches the friend.
+    // Two friends' gifts reach the inbox section: one accepted pays its coins, accept all the other's and empties the list. The
+    // friend item's gift reaches that friend once (its gift button dimmed, the friend gone from the send gifts panel); the panel's
+    // select all unticks the other friend, whom its send then misses, and ticks it again: its gift reaches it.
     [Fact]
-    public void AFriendsGiftIsAcceptedFromTheInboxAndAGiftSentReachesTheFriend()
+    public void FriendsGiftsAreAcceptedFromTheInboxAndAFriendIsSentOneGift()
     {
         using (var server = new GameServerProcess(Boot.RepoRoot()))
         using (var friend = new OnlineTests.Player(server.Port))
+        using (var other = new OnlineTests.Player(server.Port))
         using (var boot = new Boot(server))
         {
             Assert.Null(boot.Failure);
             string friendId = SignIn(friend, "Friend");
+            SignIn(other, "Other", "200000000000002");
             SignInTheGame();
             string me = PlayerData.Instance.userData.id;
-            friend.Send(new req { type = req.type_enum.GIFT_ACTION, gift_action_request_data = new gift_action { request_id = "gift1", to = { new gifting_exchange_party { user_id = me, display_name = "Me" } } } });
-            friend.Next(req.type_enum.GIFT_ACTION_RESPONSE);
-            Frames(() => GiftingManager.Instance.GetInboxGiftsBadgeCount() == 1);
+            foreach (OnlineTests.Player sender in new[] { friend, other })
+            {
+                sender.Send(new req { type = req.type_enum.GIFT_ACTION, gift_action_request_data = new gift_action { request_id = "gift" + sender.UserId, to = { new gifting_exchange_party { user_id = me, display_name = "Me" } } } });
+                sender.Next(req.type_enum.GIFT_ACTION_RESPONSE);
+            }
+            Frames(() => GiftingManager.Instance.GetInboxGiftsBadgeCount() == 2);
 
             Assert.Equal("page PlayWithFriendsPage, popup none", Steps.Do("UIUserPanel.Signal_OnGiftClick"));
-            Assert.True(UIRoot.Instance.PlayWithFriendsPage.inboxSection.gameObject.activeInHierarchy);
-            UIGiftRequestItem gift = UnityEngine.Object.FindObjectOfType<UIGiftRequestItem>();
-            Assert.Equal("Friend", gift.tfName.text);
+            UIPlayWithFriendsInboxSection inbox = UIRoot.Instance.PlayWithFriendsPage.inboxSection;
+            Assert.True(inbox.gameObject.activeInHierarchy);
+            UIGiftRequestItem[] gifts = UnityEngine.Object.FindObjectsOfType<UIGiftRequestItem>();
+            Assert.Equal(new[] { "Friend", "Other" }, Array.ConvertAll(gifts, gift => gift.tfName.text).OrderBy(name => name));
             int amount = ConfigurationManager.Instance.GetGeneralParameter("giftAmount", 0);
-            Assert.Equal(amount.ToString(), gift.tfAmount.text);
+            Assert.Equal(amount.ToString(), gifts[0].tfAmount.text);
             ulong coins = PlayerData.Instance.userData.softCurrency;
             Steps.Do("UIGiftRequestItem.Signal_OnAcceptRelease");
             Assert.Equal(coins + (ulong)amount, PlayerData.Instance.userData.softCurrency);
+            Steps.Do("UIPlayWithFriendsInboxSection.Signal_OnAcceptAllRelease");
+            Assert.Equal(coins + 2 * (ulong)amount, PlayerData.Instance.userData.softCurrency);
             Assert.Equal(0, GiftingManager.Instance.GetInboxGiftsBadgeCount());
+            Assert.Empty(UnityEngine.Object.FindObjectsOfType<UIGiftRequestItem>());
+            Assert.False(inbox.acceptAllButton.activeSelf);
+
+            Steps.Do("UIPlayWithFriendsPage.Signal_OnPlaySectionRelease");
+            UIFriendItem item = FriendItem(friendId);
+            string tap = "UIFriendItem#" + (Array.IndexOf(UnityEngine.Object.FindObjectsOfType<UIFriendItem>(), item) + 1) + ".Signal_OnSendGiftRelease";
+            Steps.Do(tap);
+            Assert.Equal(me, friend.Next(req.type_enum.GIFT_BROADCAST).gift_action_request_data.from.user_id);
+            Assert.False(item.giftButtonGo.GetComponent<Button>().interactable);
+            Steps.Do(tap);
 
             Steps.Do("UIPlayWithFriendsPage.Signal_OnSendSectionRelease");
             Steps.Do("UIPlayWithFriendsSendSection.Signal_OnSendClick");
             Steps.Do("frames:150"); // the panel's entrance, before which its list is not filled
+            UISendGiftItem listed = Assert.Single(UnityEngine.Object.FindObjectsOfType<UISendGiftItem>());
+            Assert.Equal("Other", listed.tfUserName.text);
+            Steps.Do("UIToggleGameObjectSwapper.OnToggleClick");
+            Assert.False(listed.check.isOn);
             Steps.Do("UISendGiftsPanel.Signal_OnSendRequestRelease");
-            gift_action sent = friend.Next(req.type_enum.GIFT_BROADCAST).gift_action_request_data;
-            Assert.Equal(me, sent.from.user_id);
-            Assert.False(GiftingManager.Instance.IsFriendEnabledForGift(PlayWithFriendsManager.Instance.GetFbIdFromUserId(friendId)));
+            Assert.True(GiftingManager.Instance.IsFriendEnabledForGift("200000000000002"));
+            Steps.Do("UIToggleGameObjectSwapper.OnToggleClick");
+            Steps.Do("UISendGiftsPanel.Signal_OnSendRequestRelease");
+            Assert.Equal(me, other.Next(req.type_enum.GIFT_BROADCAST).gift_action_request_data.from.user_id);
+            Assert.False(GiftingManager.Instance.IsFriendEnabledForGift("200000000000002"));
+            Assert.Null(friend.Poll(req.type_enum.GIFT_BROADCAST));
         }
     }
 }
