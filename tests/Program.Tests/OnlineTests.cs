@@ -97,9 +97,10 @@ public class OnlineTests
 
     // A turn nobody shoots: the other player's time runs out (END_TURN TIMEOUT); the game, its keeper, hears the miss and
     // ends its turn too, and the next turn starts with the roles swapped. The game's shot then ends its turn on the keeper's
-    // answer (its dive, here none), not on its own clock.
+    // answer (its dive, here none), not on its own clock. Then the game quits: the other wins by forfeit, the game has lost,
+    // its match ended as any other (its result page).
     [Fact]
-    public void OnlineTurnWithoutAShotTimesOutAndTheNextShotEndsOnTheKeepersAnswer()
+    public void OnlineTurnWithoutAShotTimesOutTheNextShotEndsOnTheKeepersAnswerAndAQuitterLoses()
     {
         using (var server = new GameServerProcess(Boot.RepoRoot()))
         using (var boot = new Boot(server))
@@ -129,6 +130,11 @@ public class OnlineTests
             Assert.False(ServerConnection.Instance.isTimeoutExpired);
             Assert.Equal(shot_outcome.type_enum.SHOT_RESOLVED, opponent.Next(req.type_enum.SHOT_OUTCOME).shot_outcome_data.type);
             opponent.Next(req.type_enum.TURN_START);
+
+            Steps.Do("UIIngamePage.Signal_OnPauseRelease");
+            Assert.Equal("page RewardPage, popup none", Steps.Do("UIQuitConfirmPopup.Signal_BtQuitRelease"));
+            Assert.Equal(game_ended.type_enum.FORFAIT, opponent.Next(req.type_enum.GAME_ENDED).game_ended_data.type);
+            Assert.False(ServerConnection.Instance.CurrentEndGameStatus.GetGameWon());
         }
     }
 
