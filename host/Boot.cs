@@ -30,14 +30,14 @@ namespace Host
         // eventLength: the special event ends that many seconds after the guest's first login.
         public Boot(int? serverPort = null, bool tutorial = false, bool competition = false, int eventLength = 0)
         {
-            server = serverPort.HasValue ? new GameServerProcess(serverPort.Value) : new GameServerProcess(RepoRoot(), tutorial, competition, eventLength);
+            Steps.Server = server = serverPort.HasValue ? new GameServerProcess(serverPort.Value) : new GameServerProcess(RepoRoot(), tutorial, competition, eventLength);
             Failure = Start();
         }
 
         // Boots the game against a server stand-in the caller started and keeps running, so that a later boot meets the same guest.
         public Boot(GameServerProcess server)
         {
-            this.server = server;
+            Steps.Server = this.server = server;
             ownsServer = false;
             Failure = Start();
         }
@@ -77,7 +77,8 @@ namespace Host
                     () => UIManager.Instance.ActivePageName),
             };
             int next = 0;
-            for (int frame = 0; frame < FrameLimit && next < steps.Count; frame++)
+            bool networkError = false;
+            for (int frame = 0; frame < FrameLimit && next < steps.Count && !networkError; frame++)
             {
                 Frame();
                 while (next < steps.Count && steps[next].done())
@@ -85,8 +86,11 @@ namespace Host
                     Debug.Log("boot: " + steps[next].name + " (" + steps[next].detail() + ") at frame " + Time.frameCount);
                     next++;
                 }
+                networkError = next < steps.Count && UIRoot.Instance != null && UIRoot.Instance.networkErrorGo.activeInHierarchy; // the server not reached: the boot ends there
+                if (networkError)
+                    Debug.Log("boot: network error shown (" + UINetworkError.NetworkErrorType + ") at frame " + Time.frameCount + ", before: " + steps[next].name);
             }
-            if (next < steps.Count) return "not reached within " + FrameLimit + " frames: " + steps[next].name;
+            if (next < steps.Count && !networkError) return "not reached within " + FrameLimit + " frames: " + steps[next].name;
             Steps.Settle();
             return null;
         }

@@ -17,7 +17,8 @@ namespace Host
         [DllImport("libc", SetLastError = true)]
         static extern int kill(int pid, int sig);
 
-        readonly Process process;
+        readonly ProcessStartInfo start;
+        Process process;
 
         public int Port { get; }
         public int HttpPort { get; }
@@ -36,12 +37,21 @@ namespace Host
             string dll = Path.Combine(repoRoot, "stubs", "GameServer", "bin", Configuration, "net10.0", "GameServer.dll");
             if (!File.Exists(dll))
                 throw new FileNotFoundException("server stand-in not built", dll);
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+            start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
             foreach (string arg in new[] { dll, Port.ToString(), HttpPort.ToString(), Path.Combine(repoRoot, "stubs", "GameServer", "content") })
                 start.ArgumentList.Add(arg);
             if (tutorial) start.ArgumentList.Add("--tutorial");
             if (competition) start.ArgumentList.Add("--competition");
             if (eventLength > 0) foreach (string arg in new[] { "--event-length", eventLength.ToString() }) start.ArgumentList.Add(arg);
+            Start();
+        }
+
+        // Whether this host started the stand-in (and so can stop and restart it).
+        public bool Started => start != null;
+
+        // Starts the stand-in, again on the same ports after Stop (its state new, a new certificate), and waits until it is trusted.
+        public void Start()
+        {
             process = Process.Start(start);
             string thumbprint = null;
             using (var ready = new ManualResetEventSlim())
@@ -60,7 +70,7 @@ namespace Host
                 process.BeginErrorReadLine();
                 if (!ready.Wait(TimeSpan.FromSeconds(30)) || process.HasExited || !Trusted(thumbprint))
                 {
-                    Dispose();
+                    Stop();
                     throw new InvalidOperationException("server stand-in did not start");
                 }
             }
@@ -102,7 +112,9 @@ namespace Host
             return port;
         }
 
-        public void Dispose()
+        public void Dispose() => Stop();
+
+        public void Stop()
         {
             if (process == null || process.HasExited) return;
             kill(process.Id, SIGTERM);

@@ -16,6 +16,9 @@ namespace Host
     {
         const int SettleFrames = 30, SettleLimit = 900, UntilLimit = 30000;
 
+        // The server stand-in of this host's boot, which server:stop and server:start stop and start again when the host started it.
+        public static GameServerProcess Server;
+
         // Does one step, lets what it started settle, and says where the game is: "page X, popup Y".
         public static string Do(string step)
         {
@@ -23,6 +26,8 @@ namespace Host
                 for (int i = int.Parse(step.Substring(7)); i > 0; i--) Boot.Frame();
             else if (step.StartsWith("until:"))
                 Until(step.Substring(6));
+            else if (step == "server:stop" || step == "server:start")
+                ServerStep(step == "server:start");
             else if (step.StartsWith("swipe:"))
                 Swipe(step.Substring(6).Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray());
             else
@@ -37,7 +42,16 @@ namespace Host
         {
             UIManager ui = UIManager.Instance;
             return "page " + (ui == null || ui.ActivePageName == "" ? "none" : ui.ActivePageName)
-                + ", popup " + (ui == null || ui.FrontPopup == null ? "none" : ui.FrontPopup.name);
+                + ", popup " + (ui == null || ui.FrontPopup == null ? "none" : ui.FrontPopup.name)
+                + (UIRoot.Instance != null && UIRoot.Instance.networkErrorGo.activeInHierarchy ? ", network error" : "");
+        }
+
+        // The player loses the server mid-session (the stand-in stopped), or it is back (started again on its ports).
+        static void ServerStep(bool start)
+        {
+            if (Server == null || !Server.Started) throw new StepFailed("the server stand-in was started apart (--server), not by this host");
+            if (start) Server.Start();
+            else Server.Stop();
         }
 
         // Frames until the page and the front popup have stood still for a moment.

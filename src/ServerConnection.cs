@@ -1167,7 +1167,7 @@ public partial class ServerConnection : MonoBehaviour
         if (ClientIsConnectedSafe())
             CreateSession();
         else
-            StartServer();
+            LoginToServer(); // a new connection, its last one's lost state (exceptionCatched) cleared
     }
 
     public void DisableConnectionTimeout()

@@ -108,7 +108,9 @@ public class UIMainPage : MonoBehaviour
 		if (!CanLeave())
 			return;
 
-		GameManager.Instance.GameplayTypeForOffgame = GameManager.GameplayTypes.TargetRace;
+		// Offline the button reads "practice" (UIStartPageMenu): the practice tier, played alone, not the race's queue.
+		bool connected = ServerConnection.Instance.IsConnected() && !PlayerData.Instance.loginData.offlineMode;
+		GameManager.Instance.GameplayTypeForOffgame = connected ? GameManager.GameplayTypes.TargetRace : GameManager.GameplayTypes.Practice;
 		GoToPageInternal("TiersPage");
 	}
 

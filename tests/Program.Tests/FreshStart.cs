@@ -8,6 +8,7 @@ static class FreshStart
     {
         HeadlessLoop.Reset();
         PlayerData.Instance.userData.id = null;
+        PlayerData.Instance.loginData = new PlayerData.LoginData(); // not offline
         UIRoot.lastInputTime = -1;
         UIRoot.inputsEnabled = true;
         UIRoot.AvoidChallenges = false;

@@ -138,6 +138,39 @@ public class OnlineTests
         }
     }
 
+    // The server lost mid-session (the host's server:stop): a request (a timed bag's unlock) meets the network error. Its retry,
+    // the server still gone, meets it again on the login page (a connection that fails, as at a start that can't reach its
+    // server); with the server back the retry logs in again. Lost once more (a tier's request): its practice offline leaves the
+    // main page offline, whose shooting race button reads "practice" and starts the practice tier, played alone, quit to the main page.
+    [Fact]
+    public void LostServerShowsTheNetworkErrorWhoseRetryReconnectsAndWhosePracticeOfflinePlaysAlone()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            foreach (string step in new[] { "server:stop", "frames:600", "UITimedBagItem.Signal_OnBagRelease" })
+                Steps.Do(step);
+            Assert.Equal("page MainPage, popup none, network error", Steps.Do("UIInfoTimedBagsPanel.Signal_OnUnlockRelease"));
+            Assert.Equal("page LoginPage, popup none, network error", Steps.Do("UINetworkError.Signal_OnRetryRelease"));
+            Steps.Do("server:start");
+            Steps.Do("UINetworkError.Signal_OnRetryRelease");
+            Assert.Equal("page MainPage, popup none", Steps.Do("frames:300"));
+            Assert.True(ServerConnection.Instance.IsConnected());
+
+            foreach (string step in new[] { "server:stop", "frames:600", "UIStartPageMenu.Signal_OnPlayFreeKicksRelease" })
+                Steps.Do(step);
+            Assert.Equal("page MatchMakingPage, popup none, network error", Steps.Do("UITierItem.Signal_OnPressed"));
+            Assert.Equal("page MainPage, popup none", Steps.Do("UINetworkError.Signal_OnPracticeOfflineRelease"));
+            Assert.True(PlayerData.Instance.loginData.offlineMode);
+            Assert.Equal(LocalizationManager.Instance.GetLocaleString("menu_practice"), UnityEngine.Object.FindObjectOfType<UIStartPageMenu>().btShootingRace.GetComponentInChildren<Text>().text);
+            Steps.Do("UIStartPageMenu.Signal_OnPlayShootingRaceRelease");
+            Assert.Equal("page IngamePage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
+            Assert.Equal(GameManager.GameplayTypes.Practice, GameManager.Instance.CurrentGameplay);
+            Steps.Do("UIIngamePage.Signal_OnPauseRelease");
+            Assert.Equal("page MainPage, popup none", Steps.Do("UIQuitConfirmPopup.Signal_BtQuitRelease"));
+        }
+    }
+
     // Two players of one tier paired by the server stand-in; both load the stage and ask to start (start_game); then turns
     // by turns, the game's shots by swipes, to the end the server gives and the reward page, where the two chat.
     [Fact]
