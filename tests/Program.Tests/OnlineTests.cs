@@ -97,9 +97,10 @@ public class OnlineTests
 
     // A turn nobody shoots: the other player's time runs out (END_TURN TIMEOUT); the game, its keeper, hears the miss and
     // ends its turn too, and the next turn starts with the roles swapped. The game's shot then ends its turn on the keeper's
-    // answer (its dive, here none), not on its own clock.
+    // answer (its dive, here none), not on its own clock. Then the game quits: the other wins by forfeit, the game has lost,
+    // its match ended as any other (its result page).
     [Fact]
-    public void OnlineTurnWithoutAShotTimesOutAndTheNextShotEndsOnTheKeepersAnswer()
+    public void OnlineTurnWithoutAShotTimesOutTheNextShotEndsOnTheKeepersAnswerAndAQuitterLoses()
     {
         using (var server = new GameServerProcess(Boot.RepoRoot()))
         using (var boot = new Boot(server))
@@ -129,6 +130,44 @@ public class OnlineTests
             Assert.False(ServerConnection.Instance.isTimeoutExpired);
             Assert.Equal(shot_outcome.type_enum.SHOT_RESOLVED, opponent.Next(req.type_enum.SHOT_OUTCOME).shot_outcome_data.type);
             opponent.Next(req.type_enum.TURN_START);
+
+            Steps.Do("UIIngamePage.Signal_OnPauseRelease");
+            Assert.Equal("page RewardPage, popup none", Steps.Do("UIQuitConfirmPopup.Signal_BtQuitRelease"));
+            Assert.Equal(game_ended.type_enum.FORFAIT, opponent.Next(req.type_enum.GAME_ENDED).game_ended_data.type);
+            Assert.False(ServerConnection.Instance.CurrentEndGameStatus.GetGameWon());
+        }
+    }
+
+    // The server lost mid-session (the host's server:stop): a request (a timed bag's unlock) meets the network error. Its retry,
+    // the server still gone, meets it again on the login page (a connection that fails, as at a start that can't reach its
+    // server); with the server back the retry logs in again. Lost once more (a tier's request): its practice offline leaves the
+    // main page offline, whose shooting race button reads "practice" and starts the practice tier, played alone, quit to the main page.
+    [Fact]
+    public void LostServerShowsTheNetworkErrorWhoseRetryReconnectsAndWhosePracticeOfflinePlaysAlone()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            foreach (string step in new[] { "server:stop", "frames:600", "UITimedBagItem.Signal_OnBagRelease" })
+                Steps.Do(step);
+            Assert.Equal("page MainPage, popup none, network error", Steps.Do("UIInfoTimedBagsPanel.Signal_OnUnlockRelease"));
+            Assert.Equal("page LoginPage, popup none, network error", Steps.Do("UINetworkError.Signal_OnRetryRelease"));
+            Steps.Do("server:start");
+            Steps.Do("UINetworkError.Signal_OnRetryRelease");
+            Assert.Equal("page MainPage, popup none", Steps.Do("frames:300"));
+            Assert.True(ServerConnection.Instance.IsConnected());
+
+            foreach (string step in new[] { "server:stop", "frames:600", "UIStartPageMenu.Signal_OnPlayFreeKicksRelease" })
+                Steps.Do(step);
+            Assert.Equal("page MatchMakingPage, popup none, network error", Steps.Do("UITierItem.Signal_OnPressed"));
+            Assert.Equal("page MainPage, popup none", Steps.Do("UINetworkError.Signal_OnPracticeOfflineRelease"));
+            Assert.True(PlayerData.Instance.loginData.offlineMode);
+            Assert.Equal(LocalizationManager.Instance.GetLocaleString("menu_practice"), UnityEngine.Object.FindObjectOfType<UIStartPageMenu>().btShootingRace.GetComponentInChildren<Text>().text);
+            Steps.Do("UIStartPageMenu.Signal_OnPlayShootingRaceRelease");
+            Assert.Equal("page IngamePage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
+            Assert.Equal(GameManager.GameplayTypes.Practice, GameManager.Instance.CurrentGameplay);
+            Steps.Do("UIIngamePage.Signal_OnPauseRelease");
+            Assert.Equal("page MainPage, popup none", Steps.Do("UIQuitConfirmPopup.Signal_BtQuitRelease"));
         }
     }
 
