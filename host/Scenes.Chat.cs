@@ -18,6 +18,7 @@ namespace Host
                 Rect(state, chat.ChatPointPrefab.transform, 20, 20);
             // The balloons' scroller is in the menu that the chat button opens.
             chat.chatScrollerController.transform.SetParent(chat.transform.Find("ChatMenuGo"), false);
+            chat.chatScrollerController.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(1000, 300); // its scroll rect's viewport, a box of balloons
             chat.chatScrollerController.gameObject.SetActive(true);
             RectTransform content = Rect("chatScrollerContent", chat.chatScrollerController.transform, 1000, 300);
             chat.chatScrollerContentTransform = content;

@@ -45,6 +45,7 @@ namespace Host
         {
             var scroller = new GameObject("Scroller", typeof(RectTransform));
             scroller.transform.SetParent(tiers.transform, false);
+            ((RectTransform)scroller.transform).sizeDelta = new Vector2(Screen.width, 400f); // the viewport, the screen wide: the items off it are switched off
             scroller.AddComponent<ScrollRect>();
             var content = new GameObject("Content", typeof(RectTransform));
             content.transform.SetParent(scroller.transform, false);
@@ -61,11 +62,11 @@ namespace Host
             return item;
         }
 
-        // A tier item's card turns (to its infoes and back).
+        // A tier item's card turns (to its infoes and back): UpdateRotation waits on each clip playing at its last frame.
         static void TierClips(UITierItem item)
         {
             foreach (string clip in new[] { "tier_rot_to_infoes", "tier_rot_to_infoes2" })
-                item.anim.AddClip(new AnimationClip { name = clip, length = 0.5f }, clip);
+                item.anim.AddClip(new AnimationClip { name = clip, length = 0.5f, wrapMode = WrapMode.ClampForever }, clip);
         }
 
         static void Controller(Animator animator, params (string from, string to, string parameter, bool value)[] transitions)

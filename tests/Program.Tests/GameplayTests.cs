@@ -13,6 +13,7 @@ public class GameplayTests
     }
 
     // Free kicks against the bot, shot by swipes at goal, to the end the rules give; the pot reaches the winner's wallet.
+    // The tier's card first turns to its info side and back; the tiers page is left and visited again, as after the match.
     [Fact]
     public void A_free_kick_match_against_the_bot_is_played_to_the_reward_page_and_back()
     {
@@ -20,8 +21,17 @@ public class GameplayTests
         {
             Assert.Null(boot.Failure);
             Assert.Equal("page TiersPage, popup none", Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease"));
+            UITierItem tier1 = UnityEngine.Object.FindObjectOfType<UITierItem>();
+            Steps.Do("UITierItem.Signal_OnInfoPressed");
+            Steps.Do("frames:60");
+            Assert.False(tier1.rootGo.activeSelf); // the info side shows
+            Steps.Do("UITierItem.Signal_OnCloseInfoPressed");
+            Steps.Do("frames:60");
+            Assert.True(tier1.rootGo.activeSelf);
+            Assert.Equal("page MainPage, popup none", Steps.Do("UITiersPage.Signal_OnBackRelease"));
+            Assert.Equal("page TiersPage, popup none", Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease"));
             ulong coins = PlayerData.Instance.userData.softCurrency;
-            Steps.Do("UITierItem.Signal_OnPressed");
+            Assert.Equal("page MatchMakingPage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
             for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame();
             Assert.True(GameManager.BotEnabled);
             Assert.Equal(2, GameManager.Instance.CurrentTierId); // the served free-kick tier (1 is the shooting race, as the tutorial reads it)
@@ -38,7 +48,15 @@ public class GameplayTests
             ulong expected = coins - (ulong)tier.entryFee + (won ? (ulong)tier.GetTierPrizeWithTaxes() : 0);
             for (int frame = 0; frame < 1000 && PlayerData.Instance.userData.softCurrency != expected; frame++) Boot.Frame();
             Assert.Equal(expected, PlayerData.Instance.userData.softCurrency);
+            var log = new System.IO.StringWriter(); // the chat menu opens with no fault on its frames
+            System.IO.TextWriter stderr = Console.Error;
+            Console.SetError(log);
+            try { Steps.Do("UIChatMenu.OnChatShowClick"); } finally { Console.SetError(stderr); }
+            Assert.DoesNotContain("[Exception]", log.ToString());
+            Assert.False(UIRoot.Instance.RewardPage.chatMenu.btShowChat.activeSelf);
             Assert.Equal("page MainPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
+            Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
+            Assert.Equal("page MatchMakingPage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
         }
     }
 
