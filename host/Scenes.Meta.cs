@@ -57,10 +57,11 @@ namespace Host
             foreach (string field in new[] { "CoinPrefab", "CashPrefab" })
                 typeof(UICoinsFeedback).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(coinsFeedback, Prefab<UICoin>(field));
 
-            // The leaderboard popup's item prefab.
+            // The leaderboard popup's item prefab and its animator.
             var leaderboard = uiManager.Find("LeaderboardPopup").GetComponent<UILeaderboardPopup>();
             leaderboard.itemPrefab = Prefab<UILeaderboardItem>("LeaderboardItem");
             leaderboard.itemsContainer.gameObject.SetActive(true);
+            Controller(leaderboard.anim, ("PopupStart", "PopupEnter", "entering", true), ("PopupEnter", "PopupStart", "entering", false)); // its close: the exit, back to the start
 
             // The notices over the pages, one per notice type (a friend online and a challenge sent have none), each hidden until shown.
             var notices = new GameObject[System.Enum.GetValues(typeof(SoccerNotification.NotificationType)).Length];
@@ -76,7 +77,7 @@ namespace Host
             var header = uiRoot.UserProfilePanel.userDataHeader;
             foreach (Component part in new Component[] { header.cupsCountText, header.rightShadow.transform })
                 part.gameObject.AddComponent<RectTransform>();
-            header.scrollerRoot.AddComponent<UISliderComponent>();
+            Wire(header.scrollerRoot.AddComponent<UISliderComponent>(), 1); // the cups slider
             header.zoomedImageContent.gameObject.AddComponent<CanvasGroup>();
             header.gameObject.SetActive(true);
             uiRoot.UserProfilePanel.userDataContent.gameObject.SetActive(true);

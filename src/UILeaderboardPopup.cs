@@ -1,4 +1,4 @@
-// The leaderboards popup: the category shown (friends, world, country, league) and its entries from the server, whose friends' online status it keeps current.
+// The leaderboards popup: the category shown (friends, world, country, league) and its entries from the server, whose friends' online status it keeps current; its close leaves by its exit animation.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -19,12 +19,36 @@ public class UILeaderboardPopup : MonoBehaviour
 	public GameObject itemPrefab;
 	public LeaderboardCategories category = LeaderboardCategories.World;
 
+	private static readonly int pageExitId = Animator.StringToHash("Base Layer.PopupStart");
+	private bool exiting;
+
 	private void OnShow(UIPopup popup)
 	{
-		if (!NoEnterAnim && anim != null)
+		if (!NoEnterAnim)
 			anim.Play("PopupStart");
+		anim.SetBool("entering", true);
+		exiting = false;
 		NoEnterAnim = false;
 		ServerConnection.Instance.GetLeaderboardRequest();
+	}
+
+	// Its close button: the exit animation, then the popup goes.
+	public void Signal_OnCloseRelease()
+	{
+		if (exiting)
+			return;
+		GameAudioManager.Instance.PlaySound("click");
+		exiting = true;
+		anim.SetBool("entering", false);
+	}
+
+	private void Update()
+	{
+		if (exiting && anim.GetCurrentAnimatorStateInfo(0).fullPathHash == pageExitId)
+		{
+			exiting = false;
+			UIManager.Instance.PopPopup();
+		}
 	}
 
 	// The server's answer (ServerConnection sends it to the front popup): one item per entry, the player's own marked.

@@ -149,6 +149,9 @@ public class MetaTests
             Assert.Equal("page TiersPage, popup none", Host.Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease"));
             Host.Steps.Do("UIUserPanel.Signal_OnUserProfileClick");
             Assert.True(UIRoot.Instance.UserProfilePanel.gameObject.activeSelf);
+            Host.Steps.Do("UIUserProfilePanel.Signal_OnBackRelease:false"); // left by its back, and opened again
+            Assert.False(UIRoot.Instance.UserProfilePanel.gameObject.activeSelf);
+            Host.Steps.Do("UIUserPanel.Signal_OnUserProfileClick");
             Assert.Equal("page TiersPage, popup AchievementsPanel", Host.Steps.Do("UIUserProfilePanel.Signal_OnAchiRelease"));
             Assert.Equal(1, AchievementsManager.Instance.GetTotalAchievementsCount(false));
             Assert.NotEmpty(UIManager.Instance.FrontPopup.GetComponentsInChildren<UIAchievementItem>(true));
@@ -172,6 +175,9 @@ public class MetaTests
             Assert.Equal("page TiersPage, popup LeaderboardPopup", Host.Steps.Do("UIUserPanel.Signal_OnLeaderboardsClick"));
             var popup = UIManager.Instance.FrontPopup.GetComponent<UILeaderboardPopup>();
             Assert.Empty(popup.itemsContainer.GetComponentsInChildren<UILeaderboardItem>(true)); // the server ranks players with games played
+            Assert.Equal("page TiersPage, popup none", Host.Steps.Do("UILeaderboardPopup.Signal_OnCloseRelease"));
+            Host.Steps.Do("UIUserPanel.Signal_OnUserProfileClick"); // with no popup in front, the user panel's buttons work again
+            Assert.True(UIRoot.Instance.UserProfilePanel.gameObject.activeSelf);
         }
     }
 
