@@ -44,6 +44,8 @@ namespace Host
 
         // The tutorial's states under the TutorialManager, in their order (the id a state goes on to is its own plus one;
         // FreeKicksUnlocked goes on to FreeKicksMain, 8, as the timed bags tutorials do before the free kicks match), its texts panel.
+        // The free kicks tier's press enters the goalkeeping tutorial, whose exit plays the bot match; the match's end steps it on to
+        // the timed bags tutorials, which go on by their pointer's taps, the bag's tap and unlock, and the bag's cooldown.
         static void Tutorials(GameObject managers, UIRoot uiRoot)
         {
             var tutorials = managers.GetComponent<TutorialManager>();
@@ -52,18 +54,22 @@ namespace Host
             tutorials.uiTexts.gameObject.SetActive(true);
             tutorials.tutorialUIItems.AddComponent<CanvasGroup>();
             uiRoot.TutorialPage.button.onClick.AddListener(tutorials.Step); // the tutorial page's continue button: the state's next step
+            tutorials.tutorialUIItems.AddComponent<Image>();
+            tutorials.tutorialUIItems.AddComponent<Button>().onClick.AddListener(tutorials.Step); // the pointer its animations show: a tap on it, the next step
             var states = Inactive("TutorialStates", managers.transform).transform;
             int id = 5;
             foreach (var (type, steps) in new (System.Type, int)[] { (typeof(ShootingRaceTutorial), 0), (typeof(MatchWithBotShootingRace), 0),
                 (typeof(FreeKicksUnlocked), 10), (typeof(FreeKicksTutorialMain), 0), (typeof(GoalkeepingTutorial), 0), (typeof(MatchWithBotFreeKicks), 0),
-                (typeof(BeforeTimedBagsTutorial), 0), (typeof(TimedBagsTutorial), 3), (typeof(OpenTimedBagsTutorial), 1) })
+                (typeof(BeforeTimedBagsTutorial), 0), (typeof(TimedBagsTutorial), 3), (typeof(OpenTimedBagsTutorial), 2) })
             {
                 var state = (TutorialState)Child(states, type.Name, type, 1);
                 state.id = id++;
                 state.steps = steps;
                 state.saveStateOnServer = true;
-                state.autoStepWhenEntered = type == typeof(ShootingRaceTutorial) || type == typeof(FreeKicksUnlocked) || type == typeof(TimedBagsTutorial);
-                state.autoNextStateWhenExited = type == typeof(ShootingRaceTutorial); // its exit starts the shooting race match against the bot
+                state.autoStepWhenEntered = type == typeof(ShootingRaceTutorial) || type == typeof(FreeKicksUnlocked) || type == typeof(GoalkeepingTutorial)
+                    || type == typeof(TimedBagsTutorial) || type == typeof(OpenTimedBagsTutorial);
+                // The shooting race tutorial's exit starts its match against the bot; the timed bags tutorials go on to the next.
+                state.autoNextStateWhenExited = type == typeof(ShootingRaceTutorial) || type == typeof(BeforeTimedBagsTutorial) || type == typeof(TimedBagsTutorial);
                 if (state is ShootingRaceTutorial race) race.brokenTargetPrefab.gameObject.AddComponent<Soccer.Targets.BrokenTarget>(); // preloaded at the start
             }
         }

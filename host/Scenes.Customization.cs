@@ -11,11 +11,15 @@ namespace Host
         {
             // The characters dressed: the striker in slot 2 and the goalkeeper in slot 3, as the player's data holder reads them.
             var slots = managers.GetComponent<soccer.PlayerCustomizationDataManager>().AllCustomizationHandlerSlots;
+            var opponentSlots = managers.GetComponent<soccer.OpponentCustomizationDataManager>().AllCustomizationHandlerSlots; // the opponent's too: the goalkeeping tutorial dresses its striker
             foreach (var (slot, character) in new[] { ((int)UICustomizePage.SlotEnum.striker, CharacterFilterFlag.Striker), ((int)UICustomizePage.SlotEnum.goalkeaper, CharacterFilterFlag.Goalkeeper) })
             {
                 var handler = Add<CharacterCustomizationHandler>(Inactive(character + "Customization", managers.transform));
                 handler.ThisCharacter = character;
                 slots.Add(new CustomizationHandlerSlot { slotId = slot, customizationHandler = handler });
+                var opponent = Add<CharacterCustomizationHandler>(Inactive("Opponent" + character + "Customization", managers.transform));
+                opponent.ThisCharacter = character;
+                opponentSlots.Add(new CustomizationHandlerSlot { slotId = slot, customizationHandler = opponent });
             }
             // The models of the served items (configuration's customizationList), by their tags: blank, as the art is missing.
             var characters = managers.GetComponent<CharacterCustomizationManager>();

@@ -180,6 +180,7 @@ namespace Host
             gkGraphics.AddComponent<LookAtTarget>();
             gkGraphics.transform.position = goalCenter.position;
             gkGraphics.transform.rotation = goalCenter.rotation;
+            Child(gkGraphics, "Back1Joint").transform.localPosition = new Vector3(0f, 1f, 0f); // the rig's back, where the goalkeeping tutorial's hand starts
             foreach (string hand in new[] { "LeftHand", "RightHand" }) // the hands' colliders, and the ball they are tested against
             {
                 var handGO = Child(gkGraphics, hand);
@@ -319,7 +320,9 @@ namespace Host
             var group = groupGO.AddComponent<ShootPositionsGroup>();
             group.distance = distance;
             group.gameType = type;
-            float range = 18f + 6f * (int)distance;
+            // Free kicks from 18, 20 and 22 m: from 20 m, where a match starts, the keeper's camera (CameraManager's goalkeeper
+            // config: 20 m from the kicker toward the goal) stands behind the keeper, 1.2 m before the goal line, as his swipes read it.
+            float range = type == GameplayManager.GameType.PenaltyKicks ? 18f + 2f * (int)distance : 18f + 6f * (int)distance;
             ShootPosition prev = null;
             for (int i = 0; i < 3; i++)
             {

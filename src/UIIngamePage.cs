@@ -98,6 +98,13 @@ public class UIIngamePage : MonoBehaviour
 		UpdateTexts();
 	}
 
+	// The countdown's coroutine stops with the page: a match left in its countdown (the shooting race's end) must not hold the
+	// goalkeeper's inputs off after it (GoalkeeperInputs reads IsCountdownActive).
+	void OnDisable()
+	{
+		countdownActive = false;
+	}
+
 	void HideNotices()
 	{
 		SetActive(generalNoticePositiveGo, false);

@@ -549,6 +549,8 @@ namespace GameServer
             Pay(user, "coins", catalog.TierFees.TryGetValue(data.tier_id, out int fee) ? fee : 0); // the entry fee, as the client spends it
             float winRate = user.GamesPlayed > 0 ? (float)user.GamesWon / user.GamesPlayed : 0.5f;
             string difficulty = winRate > 0.75f ? "hard" : winRate < 0.25f ? "easy" : "medium";
+            if (user.Tutorial.index > 0 && user.GamesWon == 0)
+                difficulty = "very_easy"; // one in the tutorial, until its first win: its free-kick match gives the bag the timed bags tutorial opens
             bot_match_start start = new bot_match_start { match_id = matchId, type = difficulty, weather_condition = "sunny", position_pattern = random.Next(0, 2), motivation = "queue" };
             session.Send(new req { type = req.type_enum.BOT_MATCH_START_RESPONSE, bot_match_start_data = start, stat_data = random.Next(100000, 999999).ToString() });
         }

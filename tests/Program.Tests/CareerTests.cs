@@ -89,11 +89,13 @@ public class CareerTests
         }
     }
 
-    // A new guest's tutorial by taps and swipes, as far as the first commit's code goes: the shooting race tutorial's target hit,
-    // its bot match played to the reward page, then FreeKicksUnlocked at the main page, where it stops (nothing steps that state
-    // to its popup). The server keeps the progress: the same guest's next start is at the main page in that state.
+    // A new guest's tutorial by taps and swipes, to its end: the shooting race tutorial's target hit, its bot match played to the
+    // reward page, FreeKicksUnlocked at the main page; the free kicks tier's press starts the goalkeeping tutorial, whose dive (the
+    // swipe its hand shows) and continue play the bot free-kick match on tier 5; that match won gives the timed bag that the timed
+    // bags tutorials have tapped (their pointer), unlocked and waited for, and the tutorials end. The server keeps the progress:
+    // the same guest's next start is at the main page, the tutorial done.
     [Fact]
-    public void A_new_guest_plays_the_tutorial_to_free_kicks_unlocked_and_the_same_guest_starts_again_at_the_main_page()
+    public void A_new_guest_plays_the_tutorial_to_its_end_and_the_same_guest_starts_again_at_the_main_page()
     {
         using (var server = new GameServerProcess(Boot.RepoRoot(), tutorial: true))
         {
@@ -124,17 +126,59 @@ public class CareerTests
                 Assert.Equal("page MainPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
                 FramesUntil(() => tutorials.IsInState(typeof(FreeKicksUnlocked)));
                 Assert.True(tutorials.GetStateDone(typeof(MatchWithBotShootingRace)));
-                Assert.Equal("page MainPage, popup none", Steps.Where());
+
+                Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
+                Assert.Equal("page TutorialInGamePage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
+                Assert.True(tutorials.IsInState(typeof(GoalkeepingTutorial)));
+                Assert.True(UIRoot.Instance.TutorialPage.button.gameObject.activeInHierarchy);
+                Steps.Do("TutorialManager.Step"); // the opponent shoots; the time stops before the ball, the hand shows the dive
+                Steps.Do("frames:60");
+                Assert.True(UIRoot.Instance.TutorialPage.hand.gameObject.activeInHierarchy);
+                Steps.Do("swipe:960,432,1154,786");
+                Steps.Do("frames:300");
+                Assert.Equal(4, tutorials.GetTutorialStep()); // the ball saved: the end tooltip and the continue button
+                Assert.Equal("page MatchMakingPage, popup none", Steps.Do("TutorialManager.Step"));
+                Assert.True(tutorials.IsInState(typeof(MatchWithBotFreeKicks)));
+                Assert.Equal(5, GameManager.Instance.CurrentTierId);
+                for (int shot = 0; shot < 22 && UIManager.Instance.ActivePageName != "RewardPage"; shot++)
+                {
+                    Steps.Do(shot == 0 ? "frames:1200" : "frames:300");
+                    Steps.Do("swipe:960,150,960,600");
+                }
+                FramesUntil(() => UIManager.Instance.ActivePageName == "RewardPage");
+                Assert.True(ServerConnection.Instance.CurrentEndGameStatus.GetGameWon());
+                Assert.True(tutorials.IsInState(typeof(BeforeTimedBagsTutorial)));
+                Assert.Equal(1, Manager<TimedBagManager>.Get().FullSlotsNumber()); // the won match's timed bag
+
+                Assert.True(tutorials.tutorialUIItems.activeInHierarchy); // the pointer
+                Steps.Do("TutorialManager.Step");
+                Assert.True(tutorials.IsInState(typeof(TimedBagsTutorial)));
+                Assert.Equal("page MainPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
+                Steps.Do("TutorialManager.Step");
+                Assert.Equal(1, tutorials.GetTutorialStep()); // the pointer on the bag
+                Steps.Do("UITimedBagItem.Signal_OnBagRelease");
+                Assert.Equal(2, tutorials.GetTutorialStep()); // the pointer on its unlock
+                Steps.Do("UIInfoTimedBagsPanel.Signal_OnUnlockRelease");
+                Assert.True(tutorials.IsInState(typeof(OpenTimedBagsTutorial)));
+                Steps.Do("frames:600");
+                Assert.Equal(1, tutorials.GetTutorialStep()); // the bag ready: the pointer on it
+                Steps.Do("TutorialManager.Step");
+                Assert.False(tutorials.IsInTutorial());
+                Assert.True(tutorials.GetStateDone(typeof(OpenTimedBagsTutorial)));
+
+                foreach (string step in new[] { "UITimedBagItem.Signal_OnBagRelease", "UIInfoTimedBagsPanel.Signal_OnOpenRelease", "UIOpenBagPage.Signal_OnBagTap", "frames:60" })
+                    Steps.Do(step);
+                Assert.Equal("page MainPage, popup none", Steps.Do("UIOpenBagPage.Signal_OnBackRelease"));
+                Assert.Equal(0, Manager<TimedBagManager>.Get().FullSlotsNumber()); // the bag opened
                 for (int i = 0; i < 20; i++) Boot.Frame();
             }
             FreshStart.Reset();
             using (var again = new Boot(server))
             {
                 Assert.Null(again.Failure);
-                TutorialManager tutorials = Manager<TutorialManager>.Get();
-                FramesUntil(() => tutorials.IsInState(typeof(FreeKicksUnlocked))); // the session's state
-                Assert.True(tutorials.GetStateDone(typeof(ShootingRaceTutorial)));
                 Assert.Equal("page MainPage, popup none", Steps.Where());
+                Assert.False(Manager<TutorialManager>.Get().IsInTutorial());
+                Assert.True(Manager<TutorialManager>.Get().GetStateDone(typeof(OpenTimedBagsTutorial)));
             }
         }
     }

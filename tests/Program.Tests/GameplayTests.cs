@@ -24,7 +24,7 @@ public class GameplayTests
             Steps.Do("UITierItem.Signal_OnPressed");
             for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame();
             Assert.True(GameManager.BotEnabled);
-            Assert.Equal(2, GameManager.Instance.CurrentTierId); // the served free-kick tier (1 is the shooting race, as the tutorial reads it)
+            Assert.Equal(5, GameManager.Instance.CurrentTierId); // the served free-kick tier, 5, and the shooting race's 1, as the tutorials read them
             string where = "";
             for (int shot = 0; shot < 22 && !where.StartsWith("page RewardPage"); shot++)
             {

@@ -92,7 +92,7 @@ public class OnlineTests
     // The served free-kick tier.
     static TierData Tier()
     {
-        return ConfigurationManager.Instance.tiersData[2];
+        return ConfigurationManager.Instance.tiersData[5];
     }
 
     // A turn nobody shoots: the other player's time runs out (END_TURN TIMEOUT); the game, its keeper, hears the miss and
