@@ -1631,8 +1631,15 @@ public partial class ServerConnection : MonoBehaviour
         ReceiveBagResponse(data);
     }
 
+    // A timed bag paid open: shown on OpenBagPage as a free open's (its slot freed on leaving), its items handed to the page.
     private void ReceivedOpenWaitingTimedBagResponse(bag_response data)
     {
+        TimedBag bag = Manager<TimedBagManager>.Get().currentSelectedBag;
+        if (data.items_won.Count > 0 && bag != null && UIManager.Instance.ActivePageName == "MainPage")
+        {
+            UIOpenBagPage.FromTimedBags = true;
+            UIRoot.Instance.MainPage.GetComponent<UIMainPage>().ShowOpenBagPage(bag);
+        }
         ReceiveBagResponse(data);
     }
 

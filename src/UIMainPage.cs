@@ -163,9 +163,15 @@ public class UIMainPage : MonoBehaviour
 
 	public void GoToOpenBagPage(TimedBag bag)
 	{
+		ServerConnection.Instance.SendOpenReadyTimedBag(bag.slotId + 1);
+		ShowOpenBagPage(bag);
+	}
+
+	// A timed bag opened, free or paid (the server's answer then in hand), shown on OpenBagPage.
+	public void ShowOpenBagPage(TimedBag bag)
+	{
 		UIShopPopup.SelectedBagCategory = bag.data.Category;
 		UIOpenBagPage.prevPage = "MainPage";
-		ServerConnection.Instance.SendOpenReadyTimedBag(bag.slotId + 1);
 		GoToPageInternal("OpenBagPage");
 	}
 

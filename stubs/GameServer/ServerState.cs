@@ -859,10 +859,11 @@ namespace GameServer
             User user = session.User;
             bag_response result = new bag_response();
             TimedBagSlot slot = slotId >= 1 && slotId <= user.TimedBags.Length ? user.TimedBags[slotId - 1] : null;
+            int price = 0;
             if (slot != null && slot.Started.HasValue)
             {
                 int remaining = TimedBag(user, slotId - 1).seconds_remaining;
-                int price = slot.Kind.TimePerPrice > 0 ? (int)Math.Ceiling(remaining * slot.Kind.PricePerTime / (double)slot.Kind.TimePerPrice) : 0;
+                price = slot.Kind.TimePerPrice > 0 ? (int)Math.Ceiling(remaining * slot.Kind.PricePerTime / (double)slot.Kind.TimePerPrice) : 0;
                 if (remaining == 0 || (forProduct && Pay(user, slot.Kind.PriceType, price)))
                 {
                     user.TimedBags[slotId - 1] = null;
@@ -883,6 +884,8 @@ namespace GameServer
                 }
             }
             session.Send(new req { type = forProduct ? req.type_enum.OPEN_TIMED_BAG_FOR_PRODUCT_RESPONSE : req.type_enum.OPEN_TIMED_BAG_FOR_SLOT_RESPONSE, open_timed_bag_for_slot_response_field = forProduct ? null : result, open_timed_bag_for_product_response_field = forProduct ? result : null });
+            if (forProduct && result.items_won.Count > 0) // its price paid: the wallet as it stands, after the items the client adds
+                SendWallet(session, user, slot.Kind.PriceType == "coins" ? -price : 0, slot.Kind.PriceType == "cash" ? -price : 0);
         }
 
         // A bag of the shop or the wheel that the user owns, opened: one of them less, its coins.

@@ -118,6 +118,29 @@ public class EconomyTests
         }
     }
 
+    // Paid open before its time: its price in cash (the server's wallet), the bag on OpenBagPage as a free open's, its slot freed.
+    [Fact]
+    public void Timed_bag_paid_open_while_unlocking_shows_its_items_charges_its_price_and_frees_its_slot()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            ulong cash = PlayerData.Instance.userData.hardCurrency;
+            Steps.Do("UITimedBagItem.Signal_OnBagRelease");
+            Steps.Do("UIInfoTimedBagsPanel.Signal_OnUnlockRelease");
+            Steps.Do("UITimedBagItem.Signal_OnBagRelease");
+            Assert.Equal(1, Manager<TimedBagManager>.Get().CurrentOpeningPrice()); // 2 cash a minute, rounded up
+
+            Assert.Equal("page OpenBagPage, popup none", Steps.Do("UIInfoTimedBagsPanel.Signal_OnPayToOpenFullPriceRelease"));
+            Assert.Equal(cash - 1, PlayerData.Instance.userData.hardCurrency);
+            Steps.Do("UIOpenBagPage.Signal_OnBagTap");
+            Steps.Do("frames:60");
+            Assert.Equal(2, UIRoot.Instance.OpenBagMenu.getTokenList().Count); // its coins and its skill cards
+            Assert.Equal("page MainPage, popup none", Steps.Do("UIOpenBagPage.Signal_OnBackRelease"));
+            Assert.Equal(0, Manager<TimedBagManager>.Get().FullSlotsNumber());
+        }
+    }
+
     [Fact]
     public void Day_bonus_of_a_returning_guest_is_held_back_until_collected_on_the_main_page_once()
     {
