@@ -40,6 +40,9 @@ namespace Host
                 fill.AddComponent<Image>();
                 fill.AddComponent<ImageFillerAnimatorScript>();
             }
+            // A stage's prize, endless matches bought: the prize acquired and acquisition feedback panels' icons, blank art (their size is the icon's).
+            uiRoot.prizeAcquiredPanel.GetComponent<UIPrizeAcquiredPanel>().iconProduct.sprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+            uiRoot.acquisitionFeedbackGo.GetComponent<UIAcquisitionFeedbackPopup>().iconProduct.sprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
         }
 
         // The tutorial's states under the TutorialManager, in their order (the id a state goes on to is its own plus one;

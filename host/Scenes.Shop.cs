@@ -112,7 +112,7 @@ namespace Host
                 }
 
             foreach (var icons in new[] { uiData.softCurrencyIconGos, uiData.hardCurrencyIconGos })
-                if (icons.Count == 0) icons.Add(Prefab<Image>("CurrencyIcon")); // the daily bonus panel's prize
+                while (icons.Count < 6) icons.Add(Prefab<Image>("CurrencyIcon")); // by size, as the sprites: the daily bonus panel's prize, the prize acquired panel's (the 4th)
             // The wheel: its panel's animations, the currency bar, the wheel's item prefab.
             var wheel = uiRoot.wheelPanel.GetComponent<UIWheelPanel>();
             foreach (string clip in new[] { "tier_rot_to_infoes", "tier_rot_to_infoes2" })

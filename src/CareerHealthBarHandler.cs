@@ -227,6 +227,8 @@ public class CareerHealthBarHandler : MonoBehaviour
 	public void Reset()
 	{
 		healthPrev = CareerManager.Instance.Health;
+		if (started)
+			SetupDotsBar(healthPrev);
 	}
 
 	private void Update()

@@ -56,6 +56,7 @@ namespace GameServer
         public readonly List<(int Id, int QuantityId)> Balls = new List<(int, int)>(); // the served balls, whose cards the shop's deals sell
         public readonly List<int> StarterBalls = new List<int>(); // the quantity ids of the balls a new player owns: those open from level 0
         public int GiftAmount; // the coins of a friend's gift (general: giftAmount)
+        public readonly Dictionary<int, (string Id, int Amount)> StagePrizes = new Dictionary<int, (string, int)>(); // a career stage's prize at its first win
 
         private Dictionary<string, JsonElement> valueMap = new Dictionary<string, JsonElement>();
 
@@ -108,6 +109,9 @@ namespace GameServer
                     StarterBalls.Add(Number(row, "quantityId"));
                 Balls.Add((Number(row, "id"), Number(row, "quantityId")));
             }
+            foreach (JsonElement row in Sheet(configuration, "careerStages"))
+                if (Text(row, "specialPrizeID") != string.Empty)
+                    StagePrizes[Number(row, "ID")] = (Text(row, "specialPrizeID"), Number(row, "specialPrizeAmount"));
             foreach (JsonElement row in Sheet(configuration, "general"))
                 GiftAmount = Number(row, "giftAmount");
             foreach (JsonElement row in Sheet(configuration, "dailySpin"))

@@ -27,6 +27,8 @@ namespace GameServer
         public Dictionary<int, string> BackWriting = new Dictionary<int, string>();
         public Dictionary<int, int> CareerStars = new Dictionary<int, int>();
         public int CareerLives = 5;
+        public DateTime NextFreeLife; // while a life is missing: when the next one comes back
+        public DateTime EndlessMatchesEnd; // the endless career matches bought: on until then
         public Dictionary<int, int> Owned = new Dictionary<int, int>();
         public Dictionary<int, int> Upgrades = new Dictionary<int, int>();
         public int DailySpins;
@@ -81,6 +83,9 @@ namespace GameServer
         public int NewGuestTutorialState;
         public int EventId = 1; // the special event on (the client has one at a time): 1 the cup, 2 the weekly competition
         public int EventLength; // seconds from a guest's first login to the special event's end (0: on until the week's end)
+        private const int MaxLives = 5;
+        private static readonly TimeSpan LifeRefill = TimeSpan.FromHours(2); // a career life back (the client's careerRefillLifeTime default)
+        private static readonly TimeSpan EndlessMatches = TimeSpan.FromHours(1); // the stand-in's own length of the endless matches bought: none is served
         private const int EventPrize = 5; // the cash a guest's country wins at the weekly competition's end
 
         public ServerState(int configVersion, Catalog catalog)
@@ -120,6 +125,10 @@ namespace GameServer
                         break;
                     case req.type_enum.CAREER_SP_ENDED:
                         CareerStageEnded(session, request.career_sp_ended_data);
+                        break;
+                    case req.type_enum.CAREER_STATUS: // the client's refill timer run out
+                    case req.type_enum.CAREER_INFINITE_MATCHES: // the endless matches bought, paid at their validation
+                        session.Send(new req { type = req.type_enum.CAREER_STATUS_UPDATED, career_status_update_data = CareerStatus(session.User) });
                         break;
                     case req.type_enum.TUTORIAL_SHOWN:
                         session.User.Tutorial = new tutorial_status { index = request.tutorial_shown_data.state_id, completed_states = request.tutorial_shown_data.completed_states };
@@ -427,7 +436,16 @@ namespace GameServer
 
         private static career_status_data CareerStatus(User user)
         {
-            career_status_data data = new career_status_data { lives = (uint)user.CareerLives, max_lives = 5 };
+            // A lost life comes back after LifeRefill; no time left (-1) while no endless matches are on.
+            DateTime now = DateTime.UtcNow;
+            for (; user.CareerLives < MaxLives && now >= user.NextFreeLife; user.NextFreeLife += LifeRefill)
+                user.CareerLives++;
+            career_status_data data = new career_status_data
+            {
+                lives = (uint)user.CareerLives, max_lives = MaxLives,
+                secs_to_next_free_life = user.CareerLives < MaxLives ? (int)Math.Ceiling((user.NextFreeLife - now).TotalSeconds) : 0,
+                secs_to_infinite_match_end = user.EndlessMatchesEnd > now ? (int)Math.Ceiling((user.EndlessMatchesEnd - now).TotalSeconds) : -1
+            };
             foreach (KeyValuePair<int, int> stage in user.CareerStars.OrderBy(s => s.Key))
                 data.stages.Add(new career_stage { id = stage.Key, status = stage.Value });
             return data;
@@ -635,14 +653,35 @@ namespace GameServer
                 session.Send(new req { type = req.type_enum.CAREER_STATUS_UPDATED, career_status_update_data = CareerStatus(user) });
         }
 
-        // A single player career stage's end: the stars won kept at their best, a lost stage costs a life; the career's new status back.
+        // A single player career stage's end: the stars won kept at their best, the stage's prize paid at its first win, a lost stage
+        // costs a life (none while endless matches are on); the career's new status back.
         private void CareerStageEnded(ClientSession session, career_sp_ended data)
         {
             User user = session.User;
+            CareerStatus(user); // the lives come back first
+            int stars = user.CareerStars.GetValueOrDefault(data.stage_id);
             if (data.player_win > 0)
-                user.CareerStars[data.stage_id] = Math.Max(user.CareerStars.TryGetValue(data.stage_id, out int stars) ? stars : 0, data.player_win);
-            else
-                user.CareerLives = Math.Max(0, user.CareerLives - 1);
+            {
+                user.CareerStars[data.stage_id] = Math.Max(stars, data.player_win);
+                if (stars <= 0 && catalog.StagePrizes.TryGetValue(data.stage_id, out (string Id, int Amount) prize) && (prize.Id == "cash" || prize.Id == "gold"))
+                {
+                    // As the career reads a prize: "cash" the coins, "gold" the cash (UIPrizeAcquiredPanel, which collects it), named in
+                    // the reward as CareerManager names them (HardCurrencyName the coins, SoftCurrencyName the cash: AssignRewardPrize).
+                    bool coins = prize.Id == "cash";
+                    user.Soft += coins ? prize.Amount : 0;
+                    user.Hard += coins ? 0 : prize.Amount;
+                    career_reward reward = new career_reward();
+                    reward.prize.Add(new user_info_update { type = coins ? user_info_update.type_enum.HardCurrencyName : user_info_update.type_enum.SoftCurrencyName, delta_amount = prize.Amount });
+                    session.Send(new req { type = req.type_enum.CAREER_REWARD, career_reward_data = reward });
+                    SendWallet(session, user, coins ? prize.Amount : 0, coins ? 0 : prize.Amount);
+                }
+            }
+            else if (user.EndlessMatchesEnd <= DateTime.UtcNow && user.CareerLives > 0)
+            {
+                if (user.CareerLives == MaxLives)
+                    user.NextFreeLife = DateTime.UtcNow + LifeRefill;
+                user.CareerLives--;
+            }
             session.Send(new req { type = req.type_enum.CAREER_STATUS_UPDATED, career_status_update_data = CareerStatus(user) });
         }
 
@@ -658,16 +697,21 @@ namespace GameServer
                 purchase_id = string.Empty,
                 in_app_purchase_event_id = Guid.NewGuid().ToString()
             };
-            // A paid in-app product named in the store's receipt: its amount to the wallet.
+            // A paid in-app product named in the store's receipt: its amount to the wallet, or the career's endless matches on from now
+            // (the client, told by the product's update, asks for the career's status).
             Product product = catalog.Products.Values.FirstOrDefault(p => p.Currency == "matrix" && (data.receipt ?? "").Contains("." + p.Id + "\""));
             if (paid && product != null)
             {
-                if (product.Type.Contains("cash"))
+                if (product.Type == "type_endless_matches")
+                    session.User.EndlessMatchesEnd = DateTime.UtcNow + EndlessMatches;
+                else if (product.Type.Contains("cash"))
                     session.User.Hard += product.Amount;
                 else
                     session.User.Soft += product.Amount;
                 result.purchase_id = product.Id;
                 result.product_updates.AddRange(Wallet(session.User));
+                if (product.Type == "type_endless_matches")
+                    result.product_updates.Add(new user_info_update { type = user_info_update.type_enum.pq, product_id = product.ProductId, delta_amount = product.Amount, final_amount = product.Amount });
             }
             session.Send(new req { type = req.type_enum.VALIDATE_TRANSACTION_RESPONSE, validate_transaction_response_data = result });
         }

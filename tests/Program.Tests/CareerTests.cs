@@ -30,13 +30,15 @@ public class CareerTests
     }
 
     // The first stage, the crossbar challenge, won by play: three swipes that hit the crossbar give its three stars; on the way
-    // back from the reward page the career shows them and moves on to the next stage, as the server's answer has it.
+    // back from the reward page the career shows them and moves on to the next stage, as the server's answer has it, the stage's
+    // link prize (100 coins, paid by the server at its first win) shown on the way and collected.
     [Fact]
-    public void A_stage_won_through_play_gives_its_stars_and_the_next_stage()
+    public void A_stage_won_through_play_gives_its_stars_its_prize_and_the_next_stage()
     {
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
+            ulong coins = PlayerData.Instance.userData.softCurrency;
             Steps.Do("UIStartPageMenu.Signal_OnPlayCareerRelease");
             Steps.Do("Career3DStageInstance.Signal_OnSelected");
             Assert.Equal("page IngamePage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
@@ -51,7 +53,12 @@ public class CareerTests
             Assert.Equal("page RewardPage, popup none", Steps.Where());
 
             Assert.Equal("page Career3DPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
+            FramesUntil(() => UIRoot.Instance.prizeAcquiredPanel.activeSelf);
+            Assert.Equal("100 " + LocalizationManager.Instance.GetLocaleString("menu_coins"), UIRoot.Instance.prizeAcquiredPanel.GetComponent<UIPrizeAcquiredPanel>().tfPurchase.text);
+            Steps.Do("UIPrizeAcquiredPanel.Signal_OnContinueRelease");
             FramesUntil(() => UICareer3DPage.canTap);
+            Assert.False(UIRoot.Instance.prizeAcquiredPanel.activeSelf);
+            Assert.Equal(coins + 100, PlayerData.Instance.userData.softCurrency); // as the server has it
             Assert.Equal(3, CareerManager.Instance.GetStageData(1).stars);
             Assert.Equal(3, CareerManager.Instance.GetPlayerStars());
             Assert.Equal(2, CareerManager.Instance.GetCurrentStageId());
@@ -60,9 +67,11 @@ public class CareerTests
     }
 
     // The crossbar challenge lost: each shot under the crossbar takes a life; with none left and no star, the player gives up,
-    // and the career is back with no star for the stage and a life less, as the server's answer has it.
+    // and the career is back with no star for the stage and a life less, as the server's answer has it, shown on the bar with the
+    // time to its refill. The bar's buy opens the refill panel: its endless matches, unpaid, give nothing; paid, the server's
+    // validation puts them on, and the bar shows them.
     [Fact]
-    public void A_crossbar_stage_without_lives_is_given_up_and_costs_a_life()
+    public void A_crossbar_stage_without_lives_is_given_up_costs_a_life_and_endless_matches_are_bought()
     {
         using (var boot = new Boot())
         {
@@ -86,6 +95,24 @@ public class CareerTests
             Assert.Equal(0, CareerManager.Instance.GetPlayerStars());
             Assert.Equal(1, CareerManager.Instance.GetCurrentStageId());
             Assert.Equal(4, CareerManager.Instance.Health);
+            CareerHealthBarHandler bar = UIRoot.Instance.careerHealthUI;
+            Steps.Do("frames:60");
+            Assert.False(bar.infiniteMatchesRoot.activeSelf);
+            Assert.Equal(0f, bar.healthBarRoot.transform.Find("Dot5/Fill").GetComponent<UnityEngine.UI.Image>().fillAmount);
+            Assert.Equal(1f, bar.healthBarRoot.transform.Find("Dot4/Fill").GetComponent<UnityEngine.UI.Image>().fillAmount);
+            Assert.InRange(CareerManager.Instance.NextFreeLifeRemainingTime(), 7000f, 7200f);
+
+            Steps.Do("CareerHealthBarHandler.Signal_OnBuyChancesRelease");
+            Assert.True(UIRoot.Instance.careerRefillPanel.activeSelf);
+            Steps.Do("UICareerRefillPanel.Signal_OnBuyEndlessRelease");
+            Assert.False(CareerManager.Instance.IsInfiniteMatchesActive());
+            EconomyTests.BuyPaid("endlessmatch", "UICareerRefillPanel.Signal_OnBuyEndlessRelease");
+            FramesUntil(() => bar.infiniteMatchesRoot.activeSelf); // the server's career status, asked for once the purchase is over
+            Assert.InRange(CareerManager.Instance.CareerInfiniteMatchesElapsedTime(), 3500f, 3600f);
+            Steps.Do("UIAcquisitionFeedbackPopup.Signal_OnContinueRelease"); // the purchase's feedback
+            Assert.False(UIRoot.Instance.acquisitionFeedbackGo.activeSelf);
+            Steps.Do("UICareerRefillPanel.Signal_OnCloseRelease");
+            Assert.False(UIRoot.Instance.careerRefillPanel.activeSelf);
         }
     }
 

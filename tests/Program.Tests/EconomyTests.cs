@@ -73,22 +73,28 @@ public class EconomyTests
             Assert.False(SoccerInApps.Instance.PurchaseIsInProgress);
             Assert.Equal(cash, PlayerData.Instance.userData.hardCurrency);
 
-            // Paid: the app store's answer and the server's record of the transaction the validator will name.
-            JalneLio.Store.MitStoreImplementation.MarkPaid(PluginsUtils.GetBundleIdentifier() + ".cash_pack_5");
-            typeof(UIRoot).Assembly.GetType("JalneLio.Validation.Implementations.SoccerServerInappValidator")
-                .GetField("random", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new System.Random(7));
-            var next = new System.Random(7);
-            ulong high = (ulong)next.Next(), low = (ulong)next.Next();
-            ulong transaction = high << 32 | low;
-            using (var http = new HttpClient())
-                Assert.True(http.PostAsync(PlayerPrefs.GetString("bcd_configuration_data_custom_data") + "/store/paid/" + transaction, null).Result.IsSuccessStatusCode);
-
-            Steps.Do("UIShopCurrencyItem.Signal_OnBuyRelease");
-            for (int i = 0; i < 900 && SoccerInApps.Instance.PurchaseIsInProgress; i++) Boot.Frame(); // the server's validation, on a loaded machine
-            Assert.False(SoccerInApps.Instance.PurchaseIsInProgress);
+            BuyPaid("cash_pack_5", "UIShopCurrencyItem.Signal_OnBuyRelease");
             Assert.True(SoccerInApps.Instance.UserIsPurchaser);
             Assert.Equal(cash + 100, PlayerData.Instance.userData.hardCurrency);
         }
+    }
+
+    // An in-app product bought paid: the app store's answer and the server's record of the transaction the validator will name,
+    // then the buy's tap and the server's validation.
+    internal static void BuyPaid(string product, string tap)
+    {
+        JalneLio.Store.MitStoreImplementation.MarkPaid(PluginsUtils.GetBundleIdentifier() + "." + product);
+        typeof(UIRoot).Assembly.GetType("JalneLio.Validation.Implementations.SoccerServerInappValidator")
+            .GetField("random", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new System.Random(7));
+        var next = new System.Random(7);
+        ulong high = (ulong)next.Next(), low = (ulong)next.Next();
+        ulong transaction = high << 32 | low;
+        using (var http = new HttpClient())
+            Assert.True(http.PostAsync(PlayerPrefs.GetString("bcd_configuration_data_custom_data") + "/store/paid/" + transaction, null).Result.IsSuccessStatusCode);
+
+        Steps.Do(tap);
+        for (int i = 0; i < 900 && SoccerInApps.Instance.PurchaseIsInProgress; i++) Boot.Frame(); // the server's validation, on a loaded machine
+        Assert.False(SoccerInApps.Instance.PurchaseIsInProgress);
     }
 
     [Fact]

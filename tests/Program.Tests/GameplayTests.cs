@@ -73,8 +73,8 @@ public class GameplayTests
         {
             Assert.Null(boot.Failure);
             foreach (string step in new[] { "UIStartPageMenu.Signal_OnPlayCareerRelease", "Career3DStageInstance.Signal_OnSelected", "UITierItem.Signal_OnPressed",
-                "swipe:960,150,960,1200", "frames:300", "swipe:960,150,960,1200", "frames:300", "swipe:960,150,960,1170", "frames:300", "UIRewardPage.Signal_OnContinueRelease", "frames:300" })
-                Steps.Do(step); // the crossbar challenge won: the second stage open
+                "swipe:960,150,960,1200", "frames:300", "swipe:960,150,960,1200", "frames:300", "swipe:960,150,960,1170", "frames:300", "UIRewardPage.Signal_OnContinueRelease", "frames:300", "UIPrizeAcquiredPanel.Signal_OnContinueRelease", "frames:300" })
+                Steps.Do(step); // the crossbar challenge won, its prize collected: the second stage open
             Steps.Do("Career3DStageInstance#2.Signal_OnSelected");
             Assert.Equal("page IngamePage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
             Assert.Equal(GameManager.GameplayTypes.Practice, GameManager.Instance.CurrentGameplay);
