@@ -117,22 +117,28 @@ public class EconomyTests
             Assert.False(SoccerInApps.Instance.PurchaseIsInProgress);
             Assert.Equal(cash, PlayerData.Instance.userData.hardCurrency);
 
-            // Paid: the app store's answer and the server's record of the transaction the validator will name.
-            JalneLio.Store.MitStoreImplementation.MarkPaid(PluginsUtils.GetBundleIdentifier() + ".cash_pack_5");
-            typeof(UIRoot).Assembly.GetType("JalneLio.Validation.Implementations.SoccerServerInappValidator")
-                .GetField("random", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new System.Random(7));
-            var next = new System.Random(7);
-            ulong high = (ulong)next.Next(), low = (ulong)next.Next();
-            ulong transaction = high << 32 | low;
-            using (var http = new HttpClient())
-                Assert.True(http.PostAsync(PlayerPrefs.GetString("bcd_configuration_data_custom_data") + "/store/paid/" + transaction, null).Result.IsSuccessStatusCode);
-
-            Steps.Do("UIShopCurrencyItem.Signal_OnBuyRelease");
-            for (int i = 0; i < 900 && SoccerInApps.Instance.PurchaseIsInProgress; i++) Boot.Frame(); // the server's validation, on a loaded machine
-            Assert.False(SoccerInApps.Instance.PurchaseIsInProgress);
+            BuyPaid("cash_pack_5", "UIShopCurrencyItem.Signal_OnBuyRelease");
             Assert.True(SoccerInApps.Instance.UserIsPurchaser);
             Assert.Equal(cash + 100, PlayerData.Instance.userData.hardCurrency);
         }
+    }
+
+    // An in-app product bought paid: the app store's answer and the server's record of the transaction the validator will name,
+    // then the buy's tap and the server's validation.
+    internal static void BuyPaid(string product, string tap)
+    {
+        JalneLio.Store.MitStoreImplementation.MarkPaid(PluginsUtils.GetBundleIdentifier() + "." + product);
+        typeof(UIRoot).Assembly.GetType("JalneLio.Validation.Implementations.SoccerServerInappValidator")
+            .GetField("random", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new System.Random(7));
+        var next = new System.Random(7);
+        ulong high = (ulong)next.Next(), low = (ulong)next.Next();
+        ulong transaction = high << 32 | low;
+        using (var http = new HttpClient())
+            Assert.True(http.PostAsync(PlayerPrefs.GetString("bcd_configuration_data_custom_data") + "/store/paid/" + transaction, null).Result.IsSuccessStatusCode);
+
+        Steps.Do(tap);
+        for (int i = 0; i < 900 && SoccerInApps.Instance.PurchaseIsInProgress; i++) Boot.Frame(); // the server's validation, on a loaded machine
+        Assert.False(SoccerInApps.Instance.PurchaseIsInProgress);
     }
 
     [Fact]
@@ -157,6 +163,29 @@ public class EconomyTests
             Steps.Do("frames:60");
             Assert.Equal(2, UIRoot.Instance.OpenBagMenu.getTokenList().Count); // its coins and its skill cards
             Assert.Equal(coins + 50, PlayerData.Instance.userData.softCurrency);
+            Assert.Equal("page MainPage, popup none", Steps.Do("UIOpenBagPage.Signal_OnBackRelease"));
+            Assert.Equal(0, Manager<TimedBagManager>.Get().FullSlotsNumber());
+        }
+    }
+
+    // Paid open before its time: its price in cash (the server's wallet), the bag on OpenBagPage as a free open's, its slot freed.
+    [Fact]
+    public void Timed_bag_paid_open_while_unlocking_shows_its_items_charges_its_price_and_frees_its_slot()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            ulong cash = PlayerData.Instance.userData.hardCurrency;
+            Steps.Do("UITimedBagItem.Signal_OnBagRelease");
+            Steps.Do("UIInfoTimedBagsPanel.Signal_OnUnlockRelease");
+            Steps.Do("UITimedBagItem.Signal_OnBagRelease");
+            Assert.Equal(1, Manager<TimedBagManager>.Get().CurrentOpeningPrice()); // 2 cash a minute, rounded up
+
+            Assert.Equal("page OpenBagPage, popup none", Steps.Do("UIInfoTimedBagsPanel.Signal_OnPayToOpenFullPriceRelease"));
+            Assert.Equal(cash - 1, PlayerData.Instance.userData.hardCurrency);
+            Steps.Do("UIOpenBagPage.Signal_OnBagTap");
+            Steps.Do("frames:60");
+            Assert.Equal(2, UIRoot.Instance.OpenBagMenu.getTokenList().Count); // its coins and its skill cards
             Assert.Equal("page MainPage, popup none", Steps.Do("UIOpenBagPage.Signal_OnBackRelease"));
             Assert.Equal(0, Manager<TimedBagManager>.Get().FullSlotsNumber());
         }
