@@ -1443,6 +1443,14 @@ public partial class ServerConnection : MonoBehaviour
         SendRequest(newReq, false, true);
     }
 
+    public void SendAchievementReward(int levelId)
+    {
+        req newReq = new req();
+        newReq.type = req.type_enum.ACHIEVEMENT_REWARD;
+        newReq.achievement_level_id_data = levelId;
+        SendRequest(newReq, false, true);
+    }
+
     public void SpinRequest()
     {
         req newReq = new req();
@@ -1655,7 +1663,7 @@ public partial class ServerConnection : MonoBehaviour
 
     private void RewardAchievementResponseReceived(achievement_reward_result data)
     {
-        AchievementsManager.Instance.AchiServerSynchReq();
+        AchievementsManager.Instance.RewardCollectResponse(data.achievement_level_id, data.success);
     }
 
     private void UpdateStateReceived(session_state data)

@@ -154,12 +154,23 @@ public class AchievementsManager : MonoBehaviour
         {
             OnAchievementRewardCollectRequest(this, new AchievementEventArgs(achievement, Array.IndexOf(achievement.LevelIds, levelId)));
         }
+        ServerConnection.Instance.SendAchievementReward(levelId);
+    }
 
+    // The server's answer: the level's reward paid into its wallet (success), or not (already collected).
+    public void RewardCollectResponse(int levelId, bool success)
+    {
         if (achiLevelsToCollect != null)
         {
             achiLevelsToCollect.Remove(levelId.ToString());
         }
-        achievement.RewardCollectedResponse(levelId, true);
+        for (int i = 0; i < achievements.Count; i++)
+        {
+            if (Array.IndexOf(achievements[i].LevelIds, levelId) >= 0)
+            {
+                achievements[i].RewardCollectedResponse(levelId, success);
+            }
+        }
     }
 
     public void NotifyAchievementLevelUnlocked(Achievement achievement, int level)

@@ -245,5 +245,10 @@ namespace soccer
     [ProtoContract]
     public partial class achievement_reward_result
     {
+        [ProtoMember(1)]
+        public int achievement_level_id { get; set; }
+
+        [ProtoMember(2)]
+        public bool success { get; set; }
     }
 }

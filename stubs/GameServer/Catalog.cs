@@ -57,6 +57,7 @@ namespace GameServer
         public readonly List<int> StarterBalls = new List<int>(); // the quantity ids of the balls a new player owns: those open from level 0
         public int GiftAmount; // the coins of a friend's gift (general: giftAmount)
         public readonly Dictionary<int, (string Id, int Amount)> StagePrizes = new Dictionary<int, (string, int)>(); // a career stage's prize at its first win
+        public readonly Dictionary<int, (bool Cash, int Amount)> AchievementPrizes = new Dictionary<int, (bool, int)>(); // an achievement level's reward, by its level id
 
         private Dictionary<string, JsonElement> valueMap = new Dictionary<string, JsonElement>();
 
@@ -112,6 +113,12 @@ namespace GameServer
             foreach (JsonElement row in Sheet(configuration, "careerStages"))
                 if (Text(row, "specialPrizeID") != string.Empty)
                     StagePrizes[Number(row, "ID")] = (Text(row, "specialPrizeID"), Number(row, "specialPrizeAmount"));
+            foreach (JsonElement row in Sheet(configuration, "achievementsList"))
+            {
+                string[] levels = Text(row, "levelIds").Split(','), prizes = Text(row, "prizes").Split(','), types = Text(row, "prizeTypes").Split(',');
+                for (int i = 0; i < levels.Length && i < prizes.Length; i++) // a level's prize type, or the last given (as the client parses them)
+                    AchievementPrizes[int.Parse(levels[i])] = (types[Math.Min(i, types.Length - 1)].Trim().ToLowerInvariant() == "cash", int.Parse(prizes[i]));
+            }
             foreach (JsonElement row in Sheet(configuration, "general"))
                 GiftAmount = Number(row, "giftAmount");
             foreach (JsonElement row in Sheet(configuration, "dailySpin"))

@@ -42,6 +42,7 @@ namespace GameServer
         public bool EventRewarded;
         public Dictionary<int, int> DealsBought = new Dictionary<int, int>();
         public List<gift_action> Gifts = new List<gift_action>(); // friends' gifts not yet handed to the user
+        public HashSet<int> AchievementsCollected = new HashSet<int>(); // the achievement levels whose reward was paid
     }
 
     public class TimedBagSlot
@@ -191,6 +192,9 @@ namespace GameServer
                     case req.type_enum.OPEN_TIMED_BAG_FOR_PRODUCT:
                         OpenTimedBag(session, request.timed_bag_slot_data, request.type == req.type_enum.OPEN_TIMED_BAG_FOR_PRODUCT);
                         break;
+                    case req.type_enum.ACHIEVEMENT_REWARD:
+                        AchievementReward(session, request.achievement_level_id_data);
+                        break;
                     case req.type_enum.REQ_UPGRADE_GUEST:
                         session.Send(new req { type = req.type_enum.UPGRADE_GUEST_RESPONSE, upgrade_guest_response_data = new upgrade_guest_result { result = upgrade_guest_result.result_enum.RESULT_FAIL } });
                         break;
@@ -331,6 +335,7 @@ namespace GameServer
                     state.equipped_items.Add(new customization_info { slot_id = slot, equipped_items = string.Empty });
             foreach (KeyValuePair<int, string> item in user.BackWriting)
                 state.back_writing.Add(new customization_info { slot_id = item.Key, equipped_items = item.Value });
+            state.achievements.AddRange(user.AchievementsCollected.Select(level => level.ToString())); // done, none to collect
             user.FirstLogin = false;
             session.Send(new req { type = req.type_enum.SESSION_STATE_RESPONSE, session_state_data = state });
             SendWallet(session, user, 0, 0);
@@ -418,6 +423,17 @@ namespace GameServer
                 result.award = new leaderboard_award { type = leaderboard_award.result_type.CASH, amount = EventPrize };
             }
             session.Send(new req { type = req.type_enum.SPECIAL_EVENT_AWARD_RESPONSE, seasonal_leaderboard_result_data = result });
+        }
+
+        // An achievement level's reward (the configuration's prize), paid once: the client adds it to its wallet with the answer.
+        private void AchievementReward(ClientSession session, int level)
+        {
+            bool success = catalog.AchievementPrizes.TryGetValue(level, out (bool Cash, int Amount) prize) && session.User.AchievementsCollected.Add(level);
+            if (success && prize.Cash)
+                session.User.Hard += prize.Amount;
+            else if (success)
+                session.User.Soft += prize.Amount;
+            session.Send(new req { type = req.type_enum.ACHIEVEMENT_REWARD_RESPONSE, achievement_reward_response_data = new achievement_reward_result { achievement_level_id = level, success = success } });
         }
 
         private static int SecondsToWeekEnd()

@@ -141,27 +141,49 @@ public class MetaTests
 
 
     [Fact]
-    public void Achievements_open_from_the_tiers_user_panel_profile_and_list_the_served_achievement()
+    public void Achievement_done_by_a_bot_match_is_collected_from_the_profile_and_kept_by_the_server_over_the_next_start()
     {
-        using (var boot = new Host.Boot())
+        using (var server = new Host.GameServerProcess(Host.Boot.RepoRoot()))
         {
-            Assert.Null(boot.Failure);
-            Assert.Equal("page TiersPage, popup none", Host.Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease"));
-            Host.Steps.Do("UIUserPanel.Signal_OnUserProfileClick");
-            Assert.True(UIRoot.Instance.UserProfilePanel.gameObject.activeSelf);
-            Host.Steps.Do("UIUserProfilePanel.Signal_OnBackRelease:false"); // left by its back, and opened again
-            Assert.False(UIRoot.Instance.UserProfilePanel.gameObject.activeSelf);
-            Host.Steps.Do("UIUserPanel.Signal_OnUserProfileClick");
-            Assert.Equal("page TiersPage, popup AchievementsPanel", Host.Steps.Do("UIUserProfilePanel.Signal_OnAchiRelease"));
-            Assert.Equal(1, AchievementsManager.Instance.GetTotalAchievementsCount(false));
-            Assert.NotEmpty(UIManager.Instance.FrontPopup.GetComponentsInChildren<UIAchievementItem>(true));
+            ulong coins;
+            using (var boot = new Host.Boot(server))
+            {
+                Assert.Null(boot.Failure);
+                // a bot match's end counts for the served achievement: its level is done
+                Host.Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
+                Host.Steps.Do("UITierItem.Signal_OnPressed");
+                for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Host.Boot.Frame();
+                for (int shot = 0; shot < 22 && UIManager.Instance.ActivePageName != "RewardPage"; shot++)
+                {
+                    Host.Steps.Do("swipe:960,150,960,600");
+                    Host.Steps.Do("frames:300");
+                }
+                Assert.Equal("page MainPage, popup none", Host.Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
+                Assert.Equal(1, AchievementsManager.Instance.GetCollectableAchievementsCount(false));
 
-            // a match's end counts for it (as ServerConnectionNew reports it): its level is done, and the collect pays
-            AchievementsManager.Instance.AchievementEvent<match_end>(new Dictionary<string, object>());
-            Assert.Equal(1, AchievementsManager.Instance.GetCollectableAchievementsCount(false));
-            ulong cash = PlayerData.Instance.userData.softCurrency;
-            Host.Steps.Do("UIAchievementItem.Signal_OnCollectRelease");
-            Assert.Equal(cash + 100, PlayerData.Instance.userData.softCurrency);
+                Assert.Equal("page TiersPage, popup none", Host.Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease"));
+                Host.Steps.Do("UIUserPanel.Signal_OnUserProfileClick");
+                Assert.True(UIRoot.Instance.UserProfilePanel.gameObject.activeSelf);
+                Host.Steps.Do("UIUserProfilePanel.Signal_OnBackRelease:false"); // left by its back, and opened again
+                Assert.False(UIRoot.Instance.UserProfilePanel.gameObject.activeSelf);
+                Host.Steps.Do("UIUserPanel.Signal_OnUserProfileClick");
+                Assert.Equal("page TiersPage, popup AchievementsPanel", Host.Steps.Do("UIUserProfilePanel.Signal_OnAchiRelease"));
+                Assert.Equal(1, AchievementsManager.Instance.GetTotalAchievementsCount(false));
+                Assert.NotEmpty(UIManager.Instance.FrontPopup.GetComponentsInChildren<UIAchievementItem>(true));
+                coins = PlayerData.Instance.userData.softCurrency;
+                Host.Steps.Do("UIAchievementItem.Signal_OnCollectRelease"); // paid with the server's answer
+                Assert.Equal(coins + 100, PlayerData.Instance.userData.softCurrency);
+                Assert.Equal(0, AchievementsManager.Instance.GetCollectableAchievementsCount(false));
+            }
+            FreshStart.Reset();
+            using (var again = new Host.Boot(server)) // the same guest: its wallet and its collected level as the server keeps them
+            {
+                Assert.Null(again.Failure);
+                Assert.Equal(coins + 100, PlayerData.Instance.userData.softCurrency);
+                Assert.Equal(new List<string> { "101" }, AchievementsManager.completedAchiesLevels);
+                Assert.Empty(AchievementsManager.achiLevelsToCollect);
+                Assert.Equal(0, AchievementsManager.Instance.GetCollectableAchievementsCount(false));
+            }
         }
     }
 
