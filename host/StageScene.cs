@@ -192,7 +192,8 @@ namespace Host
             gk.fakeBall.gameObject.layer = FakeBallLayer;
             gk.fakeBall.gameObject.SetActive(false);
             gk.GKGraphics = gkGraphics.transform;
-            gk.GKPlaneCenter = goalCenter;
+            gk.GKPlaneCenter = Child(stage, name + "GKPlaneCenter").transform; // its own: PrepareNewShot moves and turns it each shot, the goal's center stays
+            gk.GKPlaneCenter.position = goalCenter.position;
             Saves(gk);
 
             if (tag == "Player")
