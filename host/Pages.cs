@@ -35,6 +35,7 @@ namespace Host
             ("SpecialEventEnterPopup", typeof(UISpecialEventEnterPopup), true),
             ("SpecialEventProgressPage", typeof(UISpecialEventProgressPage), false),
             ("SpecialEventEnterPage", typeof(UISpecialEventEnterPage), false),
+            ("WCProgressPage", typeof(UIWCProgressPage), false),
             ("WCEndRewardPage", typeof(UIWCEndRewardPage), false),
         };
 

@@ -92,7 +92,7 @@ namespace Host
             eventViews.Add(eventView);
 
             // The weekly competition (tag "world_group_phase"): its own badge on the main page, its enter page with the country ranks,
-            // the top contributors popup a country row opens; its progress page is the event's.
+            // the top contributors popup a country row opens.
             var wclBadge = Child<UIWclBadge>(uiRoot.MainPage.transform, "WclBadge");
             var enterPage = uiManager.Find("SpecialEventEnterPage").GetComponent<UISpecialEventEnterPage>();
             enterPage.eventName.gameObject.AddComponent<Outline>();
@@ -106,8 +106,11 @@ namespace Host
             foreach (string clip in rankPanel.prefab.moveAnims) rankPanel.prefab.animation.AddClip(new AnimationClip { name = clip, length = 0.3f }, clip);
             var contributors = uiManager.Find("WclTopContributorsPopup").GetComponent<WclTopContributorsPopup>();
             contributors.prefab = ScrollItem<WclTopContributorItem>("TopContributorItem");
+            contributors.prefab.ranksSprites = new Sprite[3]; // the first three ranks' medals (blank art)
+            for (int i = 0; i < 3; i++) contributors.prefab.ranksSprites[i] = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
             contributors.footer.mainScroller = contributors.controller;
             foreach (var scroller in new UI.SmartScroller.SScrollerController[] { contributors.controller, contributors.footer }) Sizes(scroller);
+            contributors.controller.gameObject.SetActive(true); // its rows show in it
             // Its end reward page: the top three countries, the player's contribution, the prize to collect and the ranks again.
             var endPage = uiManager.Find("WCEndRewardPage").GetComponent<UIWCEndRewardPage>();
             endPage.eventName.gameObject.AddComponent<Outline>();
@@ -126,10 +129,54 @@ namespace Host
             var endRanks = (WclCountryRankPanel)Private(endPage, "rankPanel");
             endRanks.controller = SmartScroller<UI.SmartScroller.SScrollerController>(endRanks.transform);
             endRanks.prefab = rankPanel.prefab;
+            // Its own progress page: the ranks again, the player's points, the info popup it opens by itself the first time.
+            var progressPage = uiManager.Find("WCProgressPage").GetComponent<UIWCProgressPage>();
+            foreach (Component label in new Component[] { progressPage.eventName, progressPage.chooseLabel }) label.gameObject.AddComponent<Outline>();
+            progressPage.endTimer.gameObject.AddComponent<Text>();
+            var progressRanks = (WclCountryRankPanel)Private(progressPage, "rankPanel");
+            progressRanks.controller = SmartScroller<UI.SmartScroller.SScrollerController>(progressRanks.transform);
+            progressRanks.prefab = rankPanel.prefab;
+            var progressInfo = Prefab<UIWCprogressInfo>("WCprogressInfo").GetComponent<UIWCprogressInfo>();
+            Controller((Animator)Private(progressInfo, "anim"), ("PopupStart", "PopupEnter", "entering", true), ("PopupEnter", "PopupStart", "entering", false));
+            typeof(UIWCProgressPage).GetField("progressInfoAutoPopupPrefab", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(progressPage, progressInfo);
+            // The info popup: its two tabs (the event's info, the prizes by country rank) and their buttons; it leaves once its exit ends.
+            var infoPopup = uiManager.Find("wcInfoPopup").GetComponent<UIWCInfoPopup>();
+            Controller((Animator)Private(infoPopup, "anim"), ("PopupStart", "PopupEnter", "entering", true), ("PopupEnter", "PopupStart", "entering", false));
+            var prizes = (PoolingScroller)Private(infoPopup, "scroller");
+            prizes.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(600f, 1000f);
+            ((GameObject)Private(prizes, "scrollerContent")).AddComponent<RectTransform>();
+            typeof(PoolingScroller).GetField("entryPrefab", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(prizes, Prefab<wcPrizeEntry>("wcPrizeEntry").GetComponent<wcPrizeEntry>());
+            var tabs = (List<GameObject>)Private(infoPopup, "tabsList");
+            var tabButtons = (List<ButtonStateSwapper>)Private(infoPopup, "buttons");
+            foreach (Component tab in new Component[] { (Component)Private(infoPopup, "infoTab"), prizes })
+            {
+                tabs.Add(tab.gameObject);
+                tabButtons.Add(Inactive("tab" + tabs.Count, infoPopup.transform).AddComponent<ButtonStateSwapper>());
+            }
             object wclView = System.Activator.CreateInstance(eventViews.GetType().GetGenericArguments()[0]);
-            foreach (var (field, value) in new (string, object)[] { ("tag", "world_group_phase"), ("enterBadge", wclBadge), ("enterPage", enterPage), ("endRewardPage", endPage), ("progressPage", uiManager.Find("SpecialEventProgressPage").GetComponent<UISpecialEventProgressPage>()) })
+            foreach (var (field, value) in new (string, object)[] { ("tag", "world_group_phase"), ("enterBadge", wclBadge), ("enterPage", enterPage), ("endRewardPage", endPage), ("progressPage", progressPage) })
                 wclView.GetType().GetField(field).SetValue(wclView, value);
             eventViews.Add(wclView);
+
+            // The leaderboards' season prize panel: each leaderboard's part (its rank, a medal for the first three, the prize's icon and
+            // amount, the last results' button), the collect; the last results panel it opens, a scroller of the season's ranks.
+            var seasonPrize = uiRoot.competitionPrizePanel.GetComponent<UICompetitionPrizePanel>();
+            seasonPrize.medalsSprites = new Sprite[3];
+            for (int i = 0; i < 3; i++) seasonPrize.medalsSprites[i] = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            foreach (GameObject board in new[] { seasonPrize.worldGo, seasonPrize.leagueGo, seasonPrize.countryGo, seasonPrize.friendsGo })
+            {
+                foreach (string path in new[] { "btLastWeekResults/tfLabel", "tfCompetition", "normal/tfValue", "tfPrizeAmount" }) Path(board.transform, path).AddComponent<Text>();
+                Path(board.transform, "important/rosette").AddComponent<Image>();
+                foreach (string icon in new[] { "icon_cash", "icon_coin" }) Path(board.transform, icon);
+            }
+            seasonPrize.continueBtn.AddComponent<Image>().gameObject.AddComponent<Button>();
+            Controller(seasonPrize.anim, ("PopupStart", "PopupEnter", "entering", true), ("PopupEnter", "PopupStart", "entering", false));
+            var lastResults = uiRoot.leaderboardLastResultsPanel.GetComponent<UILeaderboardLastResults>();
+            lastResults.LeaderboardItemPrefab = leaderboard.itemPrefab;
+            Scroller(lastResults.ScrollSection.transform).onActualItemIdxChanged.AddTarget(lastResults.gameObject, "Signal_OnActualItemChanged");
+            lastResults.ScrollSection.SetActive(true);
+            foreach (Transform parent in new[] { lastResults.playerLeaderboardItemTopParent, lastResults.playerLeaderboardItemParent }) parent.gameObject.AddComponent<RectTransform>();
+            Controller(lastResults.anim, ("PopupStart", "PopupEnter", "entering", true), ("PopupEnter", "PopupStart", "entering", false));
         }
 
         // A smart scroller: its viewport ("parent") and content sized as a scene's layout gives them.
@@ -153,6 +200,14 @@ namespace Host
             var item = Prefab<T>(name).GetComponent<T>();
             ((RectTransform)item.transform).sizeDelta = new Vector2(600f, 100f);
             return item;
+        }
+
+        // The child at a path under a parent ("a/b"), made where missing.
+        static GameObject Path(Transform parent, string path)
+        {
+            foreach (string name in path.Split('/'))
+                parent = parent.Find(name) ?? Inactive(name, parent).transform;
+            return parent.gameObject;
         }
 
         static object Private(object component, string field)

@@ -469,7 +469,8 @@ public class PlayerData
 		using (MemoryStream stream = new MemoryStream())
 		{
 			ProtoBuf.Serializer.Serialize(stream, results);
-			PlayerPrefs.SetString(userData.id + COMPETITION_RESULT_KEY + competitionId, Convert.ToBase64String(stream.ToArray()));
+			// the session state brings the last competition's results with the new competition's id: kept as the last one's
+			PlayerPrefs.SetString(userData.id + COMPETITION_RESULT_KEY + (competitionId - 1), Convert.ToBase64String(stream.ToArray()));
 			PlayerPrefs.Save();
 		}
 	}

@@ -160,6 +160,8 @@ public class AchievementsManager : MonoBehaviour
             achiLevelsToCollect.Remove(levelId.ToString());
         }
         achievement.RewardCollectedResponse(levelId, true);
+        // the server pays it too and keeps it collected (ACHIEVEMENT_REWARD_RESPONSE)
+        ServerConnection.Instance.SendRequest(new soccer.req { type = soccer.req.type_enum.ACHIEVEMENT_REWARD, achievement_reward_request_data = levelId }, false, true);
     }
 
     public void NotifyAchievementLevelUnlocked(Achievement achievement, int level)

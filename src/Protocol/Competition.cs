@@ -78,11 +78,13 @@ namespace soccer
     [ProtoContract]
     public partial class leaderboard_award
     {
+        // The hard currency's award, under the three names the client reads it by (the session state's, the prize panel's, the
+        // competition's end page's); 0, the soft currency's.
         public enum result_type
         {
-            CASH = 0,
+            CASH = 1,
             DELTA_AMOUNT_HARD = 1,
-            cash = 2
+            cash = 1
         }
 
         [ProtoMember(1)]

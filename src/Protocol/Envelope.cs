@@ -143,7 +143,8 @@ namespace soccer
             BUNDLE_STATUS = 109,
             COLLECT_DAILY_BONUS = 110,
             OPEN_TIMED_BAG_FOR_SLOT = 111,
-            GIFT_ACTION = 112
+            GIFT_ACTION = 112,
+            ACHIEVEMENT_REWARD = 113
         }
 
         [ProtoMember(1)]

@@ -26,6 +26,9 @@ namespace soccer
 
         [ProtoMember(87)]
         public List<int> bundle_status_data { get; set; } = new List<int>();
+
+        [ProtoMember(88)]
+        public int achievement_reward_request_data { get; set; } // the achievement level whose reward is collected
     }
 
     [ProtoContract]

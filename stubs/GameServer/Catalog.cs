@@ -44,6 +44,16 @@ namespace GameServer
         public bool Gold;
     }
 
+    // A prize for a rank: a competition's (its event, the country's rank, the player's rank in the country up to Rank) or a leaderboard's (ranks up to Rank).
+    public class RankPrize
+    {
+        public int EventId;
+        public int CountryRank;
+        public int Rank;
+        public string Currency; // "cash" or "coins"
+        public int Amount;
+    }
+
     // The prices and prizes the server charges and gives: read from the configuration file it serves (latest.txt names it).
     public class Catalog
     {
@@ -56,6 +66,9 @@ namespace GameServer
         public readonly List<(int Id, int QuantityId)> Balls = new List<(int, int)>(); // the served balls, whose cards the shop's deals sell
         public readonly List<int> StarterBalls = new List<int>(); // the quantity ids of the balls a new player owns: those open from level 0
         public int GiftAmount; // the coins of a friend's gift (general: giftAmount)
+        public readonly List<RankPrize> CompetitionPrizes = new List<RankPrize>(); // seasonalLeaderboardsPrizes
+        public readonly List<RankPrize> LeaderboardPrizes = new List<RankPrize>(); // leaderboardsPrizesBonus: the world leaderboard's season
+        public readonly Dictionary<int, (string Currency, int Amount)> AchievementPrizes = new Dictionary<int, (string, int)>(); // by achievement level id
 
         private Dictionary<string, JsonElement> valueMap = new Dictionary<string, JsonElement>();
 
@@ -110,6 +123,17 @@ namespace GameServer
             }
             foreach (JsonElement row in Sheet(configuration, "general"))
                 GiftAmount = Number(row, "giftAmount");
+            foreach (JsonElement row in Sheet(configuration, "seasonalLeaderboardsPrizes"))
+                CompetitionPrizes.Add(new RankPrize { EventId = Number(row, "specialEventId"), CountryRank = Number(row, "countryRank"), Rank = Number(row, "playerRank"), Currency = Text(row, "productId"), Amount = Number(row, "productAmount") });
+            foreach (JsonElement row in Sheet(configuration, "leaderboardsPrizesBonus"))
+                LeaderboardPrizes.Add(new RankPrize { Rank = Number(row, "rank"), Currency = Text(row, "productId"), Amount = Number(row, "productAmount") });
+            foreach (JsonElement row in Sheet(configuration, "achievementsList"))
+            {
+                string[] levels = Text(row, "levelIds").Split(','), prizes = Text(row, "prizes").Split(','), types = Text(row, "prizeTypes").Split(',');
+                for (int i = 0; i < levels.Length && i < prizes.Length; i++)
+                    if (int.TryParse(levels[i].Trim(), out int level) && int.TryParse(prizes[i].Trim(), out int prize))
+                        AchievementPrizes[level] = (types[Math.Min(i, types.Length - 1)].Trim().ToLowerInvariant(), prize);
+            }
             foreach (JsonElement row in Sheet(configuration, "dailySpin"))
                 SpinPrizes.Add(new SpinPrize { Type = Text(row, "type"), Amount = Number(row, "amount"), Gold = Text(row, "isGoldSpinPrize").ToLowerInvariant() == "yes" });
         }

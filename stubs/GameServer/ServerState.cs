@@ -38,6 +38,8 @@ namespace GameServer
         public int CupEventAttempts;
         public DateTime EventEnds; // the special event's end for this guest with an event length set
         public bool EventRewarded;
+        public bool SeasonEnded; // the leaderboards' season ended with the special event, its results sent
+        public HashSet<int> AchievementsCollected = new HashSet<int>(); // the achievement levels whose rewards it collected
         public Dictionary<int, int> DealsBought = new Dictionary<int, int>();
         public List<gift_action> Gifts = new List<gift_action>(); // friends' gifts not yet handed to the user
     }
@@ -81,7 +83,6 @@ namespace GameServer
         public int NewGuestTutorialState;
         public int EventId = 1; // the special event on (the client has one at a time): 1 the cup, 2 the weekly competition
         public int EventLength; // seconds from a guest's first login to the special event's end (0: on until the week's end)
-        private const int EventPrize = 5; // the cash a guest's country wins at the weekly competition's end
 
         public ServerState(int configVersion, Catalog catalog)
         {
@@ -192,6 +193,9 @@ namespace GameServer
                         break;
                     case req.type_enum.GET_CUP_EVENT:
                         session.Send(new req { type = req.type_enum.CUP_EVENT_STATUS_UPDATE, cup_event_status_update_data = CupEvent(session.User) });
+                        break;
+                    case req.type_enum.ACHIEVEMENT_REWARD:
+                        CollectAchievement(session, request.achievement_reward_request_data);
                         break;
                     case req.type_enum.SEASONAL_LEADERBOARD_CLAIM_REWARD:
                         ClaimEventReward(session);
@@ -305,8 +309,9 @@ namespace GameServer
                 career_status = CareerStatus(user),
                 shop_card_data = Deals(user),
                 free_coins_bonus = new free_coins_bonus(),
-                competition_id = (uint)(DateTime.UtcNow.DayOfYear / 7 + 1),
-                seconds_to_competition_end = SecondsToWeekEnd(),
+                leaderboard_result_data = SeasonResults(user),
+                competition_id = (uint)(DateTime.UtcNow.DayOfYear / 7 + 1) + (user.SeasonEnded ? 1u : 0u),
+                seconds_to_competition_end = SecondsToSeasonEnd(user),
                 secs_until_next_free_bonus_spin = SecondsToFreeSpin(user),
                 daily_bonus_type = session_state.daily_bonus_enum.SOFT_CURRENCY,
                 daily_bonus_quantity = dailyBonus ? DailyBonus : 0,
@@ -315,6 +320,7 @@ namespace GameServer
             };
             if (catalog.TimedBags.Count > 0)
                 state.user_timed_bags.AddRange(TimedBagsState(user));
+            state.achievements.AddRange(user.AchievementsCollected.Select(level => level.ToString()));
             foreach (KeyValuePair<int, string> item in user.Equipped)
                 state.equipped_items.Add(new customization_info { slot_id = item.Key, equipped_items = item.Value });
             for (int slot = 1; slot <= 3; slot++) // the ball, the striker's and the goalkeeper's slots, which the client fills on a first login
@@ -323,8 +329,8 @@ namespace GameServer
             foreach (KeyValuePair<int, string> item in user.BackWriting)
                 state.back_writing.Add(new customization_info { slot_id = item.Key, equipped_items = item.Value });
             user.FirstLogin = false;
+            SendWallet(session, user, 0, 0); // first: the client takes the session state's prizes off it until they are collected
             session.Send(new req { type = req.type_enum.SESSION_STATE_RESPONSE, session_state_data = state });
-            SendWallet(session, user, 0, 0);
             if (dailyBonus)
                 session.Send(new req { type = req.type_enum.UPDATE_COLLECT_DAILY_BONUS });
             foreach (int ball in catalog.StarterBalls) // the balls' quantities, each as a ball's product
@@ -383,7 +389,7 @@ namespace GameServer
 
         // The special event on (the cup, chapter 1, or the weekly competition, chapter 2, of the served configuration), on until the week's end; played from its first stage once entered, the first entry free.
         // Its attempts count from one, so the badge does not open the enter popup by itself over the first session's pages.
-        // With an event length, it ends that long after the guest's first login: then there is no status (the event's end) and its reward is claimed once.
+        // With an event length, it ends that long after the guest's first login: then there is no status (the event's end) and its prize is claimed once.
         private cup_event_status_data CupEvent(User user)
         {
             if (EventLength > 0 && user.EventEnds == default(DateTime))
@@ -399,16 +405,70 @@ namespace GameServer
             };
         }
 
+        // The ended competition's prize, once: the configuration's for the player's country rank and its rank among the country's players,
+        // to one who contributed (its winnings count for its country); the client adds it to its wallet when the player collects it.
         private void ClaimEventReward(ClientSession session)
         {
+            User user = session.User;
             seasonal_leaderboard_result result = new seasonal_leaderboard_result();
-            if (CupEvent(session.User) == null && !session.User.EventRewarded)
+            if (CupEvent(user) == null && !user.EventRewarded)
             {
-                session.User.EventRewarded = true;
-                session.User.Hard += EventPrize; // the client adds it to its wallet when the player collects it
-                result.award = new leaderboard_award { type = leaderboard_award.result_type.CASH, amount = EventPrize };
+                user.EventRewarded = true;
+                leaderboard_country_entry own = Contribution(user);
+                leaderboard_country_entry country = CountryLeaderboard().FirstOrDefault(c => c.country_code == user.CountryCode);
+                if (own.winnings > 0 && country != null)
+                    result.award = Award(user, catalog.CompetitionPrizes.Where(p => p.EventId == EventId && p.CountryRank == country.rank && own.rank <= p.Rank).OrderBy(p => p.Rank).FirstOrDefault());
             }
             session.Send(new req { type = req.type_enum.SPECIAL_EVENT_AWARD_RESPONSE, seasonal_leaderboard_result_data = result });
+        }
+
+        // A prize paid into the wallet, as the award the client reads (none: no award).
+        private static leaderboard_award Award(User user, RankPrize prize)
+        {
+            if (prize == null || prize.Amount <= 0)
+                return null;
+            bool cash = prize.Currency == "cash";
+            if (cash)
+                user.Hard += prize.Amount;
+            else
+                user.Soft += prize.Amount;
+            leaderboard_award award = new leaderboard_award { amount = prize.Amount };
+            if (cash)
+                award.type = leaderboard_award.result_type.cash;
+            return award;
+        }
+
+        // The leaderboards' season ends with the special event (an event length set): the next session brings, once, the player's world
+        // rank with the configuration's prize for it (paid into the wallet; the client holds it back until the prize panel's collect) and the ranks.
+        private leaderboard_results SeasonResults(User user)
+        {
+            if (EventLength == 0 || user.EventEnds == default(DateTime) || user.EventEnds > DateTime.UtcNow || user.SeasonEnded)
+                return null;
+            user.SeasonEnded = true;
+            List<leaderboard_entry> ranks = Leaderboard(usersById.Values);
+            leaderboard_entry own = ranks.FirstOrDefault(e => e.user_id == user.Id);
+            if (own == null)
+                return null;
+            leaderboard_results results = new leaderboard_results { winnings = user.TotalWinnings };
+            results.leaderboards.Add(new leaderboard_result { type = leaderboard_result.result_type.world, rank = own.rank, award = Award(user, catalog.LeaderboardPrizes.Where(p => own.rank <= p.Rank).OrderBy(p => p.Rank).FirstOrDefault()) });
+            results.leaderboards.Add(new leaderboard_result { type = leaderboard_result.result_type.result_type_world, rank = own.rank, entries = ranks });
+            return results;
+        }
+
+        // The season's end: the special event's with an event length (that long after the guest's first login), else and after it the week's.
+        private int SecondsToSeasonEnd(User user)
+        {
+            if (EventLength == 0 || user.SeasonEnded)
+                return SecondsToWeekEnd();
+            return user.EventEnds == default(DateTime) ? EventLength : Math.Max(0, (int)Math.Ceiling((user.EventEnds - DateTime.UtcNow).TotalSeconds));
+        }
+
+        // An achievement level's reward collected (the client pays it into its own wallet): paid once, the level kept as collected.
+        private void CollectAchievement(ClientSession session, int levelId)
+        {
+            if (catalog.AchievementPrizes.TryGetValue(levelId, out var prize) && session.User.AchievementsCollected.Add(levelId))
+                Award(session.User, new RankPrize { Currency = prize.Currency, Amount = prize.Amount });
+            session.Send(new req { type = req.type_enum.ACHIEVEMENT_REWARD_RESPONSE, achievement_reward_response_data = new achievement_reward_result() });
         }
 
         private static int SecondsToWeekEnd()
@@ -482,10 +542,17 @@ namespace GameServer
             return entries;
         }
 
+        // The player's entry in the competition: its country, its rank among the country's players and its winnings, what it contributed.
+        private leaderboard_country_entry Contribution(User user)
+        {
+            leaderboard_entry own = Leaderboard(usersById.Values.Where(u => u.CountryCode == user.CountryCode)).FirstOrDefault(e => e.user_id == user.Id);
+            return new leaderboard_country_entry { country_code = user.CountryCode, rank = own != null ? own.rank : 0, winnings = user.TotalWinnings };
+        }
+
         private void SeasonalLeaderboard(ClientSession session)
         {
             seasonal_leaderboard_response response = new seasonal_leaderboard_response { country_leaderboard = CountryLeaderboard() };
-            response.user_leaderboard = response.country_leaderboard.FirstOrDefault(c => c.country_code == session.User.CountryCode);
+            response.user_leaderboard = Contribution(session.User);
             session.Send(new req { type = req.type_enum.GET_SEASONAL_LEADERBOARD_RESPONSE, seasonal_leaderboard_response_data = response });
         }
 

@@ -73,7 +73,7 @@ namespace UnityEngine
             if (!File.Exists(path)) return null;
             var b = new AssetBundle { name = Path.GetFileName(path) };
             all.Add(b);
-            // Its assets, one a line: "Type field=value ...", a ScriptableObject of that type with those string fields;
+            // Its assets, one a line: "Type field=value ...", a ScriptableObject of that type with those fields (strings, colors);
             // "GameObject name", a prefab of the bundle, built as registered for it (RegisterPrefab: what the editor put in the bundle).
             foreach (string line in File.ReadAllLines(path))
             {
@@ -87,10 +87,28 @@ namespace UnityEngine
                 if (type == null) continue;
                 var asset = ScriptableObject.CreateInstance(type);
                 asset.name = parts[0];
-                foreach (string field in parts.Skip(1)) type.GetField(field.Split('=')[0])?.SetValue(asset, field.Split('=')[1]);
+                foreach (string field in parts.Skip(1))
+                {
+                    var f = type.GetField(field.Split('=')[0]);
+                    f?.SetValue(asset, Value(field.Split('=')[1], f.FieldType));
+                }
                 b.assets[asset.name] = asset;
             }
             return b;
+        }
+        // A field's value as the bundle file writes it: a string as it is, a color as "r,g,b,a", an array's elements apart by ';'.
+        static object Value(string text, Type type)
+        {
+            if (type.IsArray)
+            {
+                string[] items = text.Split(';');
+                var array = Array.CreateInstance(type.GetElementType(), items.Length);
+                for (int i = 0; i < items.Length; i++) array.SetValue(Value(items[i], type.GetElementType()), i);
+                return array;
+            }
+            if (type != typeof(Color)) return text;
+            float[] c = text.Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            return new Color(c[0], c[1], c[2], c[3]);
         }
         static readonly Dictionary<string, Func<GameObject>> prefabs = new Dictionary<string, Func<GameObject>>();
         public static void RegisterPrefab(string bundleName, string assetName, Func<GameObject> build) { prefabs[bundleName + "/" + assetName] = build; }

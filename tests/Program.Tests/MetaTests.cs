@@ -141,24 +141,38 @@ public class MetaTests
 
 
     [Fact]
-    public void Achievements_open_from_the_tiers_user_panel_profile_and_list_the_served_achievement()
+    public void Achievements_open_from_the_tiers_user_panel_profile_and_a_collected_reward_is_kept_by_the_server_for_the_next_start()
     {
-        using (var boot = new Host.Boot())
+        using (var server = new Host.GameServerProcess(Host.Boot.RepoRoot()))
         {
-            Assert.Null(boot.Failure);
-            Assert.Equal("page TiersPage, popup none", Host.Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease"));
-            Host.Steps.Do("UIUserPanel.Signal_OnUserProfileClick");
-            Assert.True(UIRoot.Instance.UserProfilePanel.gameObject.activeSelf);
-            Assert.Equal("page TiersPage, popup AchievementsPanel", Host.Steps.Do("UIUserProfilePanel.Signal_OnAchiRelease"));
-            Assert.Equal(1, AchievementsManager.Instance.GetTotalAchievementsCount(false));
-            Assert.NotEmpty(UIManager.Instance.FrontPopup.GetComponentsInChildren<UIAchievementItem>(true));
+            ulong coins;
+            using (var boot = new Host.Boot(server))
+            {
+                Assert.Null(boot.Failure);
+                Assert.Equal("page TiersPage, popup none", Host.Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease"));
+                Host.Steps.Do("UIUserPanel.Signal_OnUserProfileClick");
+                Assert.True(UIRoot.Instance.UserProfilePanel.gameObject.activeSelf);
+                Assert.Equal("page TiersPage, popup AchievementsPanel", Host.Steps.Do("UIUserProfilePanel.Signal_OnAchiRelease"));
+                Assert.Equal(1, AchievementsManager.Instance.GetTotalAchievementsCount(false));
+                Assert.NotEmpty(UIManager.Instance.FrontPopup.GetComponentsInChildren<UIAchievementItem>(true));
 
-            // a match's end counts for it (as ServerConnectionNew reports it): its level is done, and the collect pays
-            AchievementsManager.Instance.AchievementEvent<match_end>(new Dictionary<string, object>());
-            Assert.Equal(1, AchievementsManager.Instance.GetCollectableAchievementsCount(false));
-            ulong cash = PlayerData.Instance.userData.softCurrency;
-            Host.Steps.Do("UIAchievementItem.Signal_OnCollectRelease");
-            Assert.Equal(cash + 100, PlayerData.Instance.userData.softCurrency);
+                // a match's end counts for it (as ServerConnectionNew reports it): its level is done, and the collect pays
+                AchievementsManager.Instance.AchievementEvent<match_end>(new Dictionary<string, object>());
+                Assert.Equal(1, AchievementsManager.Instance.GetCollectableAchievementsCount(false));
+                ulong cash = PlayerData.Instance.userData.softCurrency;
+                Host.Steps.Do("UIAchievementItem.Signal_OnCollectRelease");
+                coins = PlayerData.Instance.userData.softCurrency;
+                Assert.Equal(cash + 100, coins);
+            }
+            // the server paid it too and keeps the level collected
+            FreshStart.Reset();
+            using (var again = new Host.Boot(server))
+            {
+                Assert.Null(again.Failure);
+                Assert.Equal(coins, PlayerData.Instance.userData.softCurrency);
+                Assert.Equal(new List<string> { "101" }, AchievementsManager.completedAchiesLevels);
+                Assert.Equal(0, AchievementsManager.Instance.GetCollectableAchievementsCount(false));
+            }
         }
     }
 
@@ -175,6 +189,21 @@ public class MetaTests
         }
     }
 
+    // A free-kick match against the bot, a swipe a turn to its reward page, then the main page: the player is ranked.
+    static void BotMatch()
+    {
+        Host.Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
+        Host.Steps.Do("UITierItem.Signal_OnPressed");
+        for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Host.Boot.Frame();
+        string where = "";
+        for (int shot = 0; shot < 22 && !where.StartsWith("page RewardPage"); shot++)
+        {
+            Host.Steps.Do("swipe:960,150,960,600");
+            where = Host.Steps.Do("frames:300");
+        }
+        Assert.Equal("page MainPage, popup none", Host.Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
+    }
+
     // After a match the player is ranked: the row tapped shows that player's data panel, filled with the server's answer, and closes.
     [Fact]
     public void A_leaderboard_row_after_a_match_shows_that_players_data_from_the_server_and_closes()
@@ -182,16 +211,7 @@ public class MetaTests
         using (var boot = new Host.Boot())
         {
             Assert.Null(boot.Failure);
-            Host.Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
-            Host.Steps.Do("UITierItem.Signal_OnPressed");
-            for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Host.Boot.Frame();
-            string where = "";
-            for (int shot = 0; shot < 22 && !where.StartsWith("page RewardPage"); shot++)
-            {
-                Host.Steps.Do("swipe:960,150,960,600");
-                where = Host.Steps.Do("frames:300");
-            }
-            Assert.Equal("page MainPage, popup none", Host.Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
+            BotMatch();
 
             Host.Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
             Host.Steps.Do("UIUserPanel.Signal_OnLeaderboardsClick");
@@ -205,6 +225,47 @@ public class MetaTests
             Host.Steps.Do("UIUserDataPanel.Signal_OnCloseRelease:false");
             Host.Steps.Do("frames:60");
             Assert.False(panel.gameObject.activeSelf);
+        }
+    }
+
+    // The leaderboards' season ends with the special event: the next start shows the ranked player's prize (the served
+    // configuration's for the world's rank 1, 10 cash, held back until collected), the season's last results, and the collect pays.
+    [Fact]
+    public void Leaderboards_season_ended_with_the_event_shows_its_prize_and_last_results_at_the_next_start_and_the_collect_pays()
+    {
+        using (var server = new Host.GameServerProcess(Host.Boot.RepoRoot(), eventLength: 10))
+        {
+            using (var boot = new Host.Boot(server))
+            {
+                Assert.Null(boot.Failure);
+                BotMatch();
+                Assert.False(UIRoot.Instance.competitionPrizePanel.activeSelf);
+            }
+            FreshStart.Reset();
+            using (var again = new Host.Boot(server))
+            {
+                Assert.Null(again.Failure);
+                Host.Steps.Do("frames:60");
+                var panel = UIRoot.Instance.competitionPrizePanel.GetComponent<UICompetitionPrizePanel>();
+                Assert.True(panel.gameObject.activeSelf);
+                Assert.True(panel.worldGo.activeSelf);
+                Assert.True(panel.worldGo.transform.Find("icon_cash").gameObject.activeSelf);
+                Assert.Equal("10", panel.worldGo.transform.Find("tfPrizeAmount").GetComponent<UnityEngine.UI.Text>().text);
+
+                Host.Steps.Do("UICompetitionPrizePanel.Signal_OnLastWeekResultsRelease:9");
+                var lastResults = UIRoot.Instance.leaderboardLastResultsPanel.GetComponent<UILeaderboardLastResults>();
+                Assert.True(lastResults.gameObject.activeSelf);
+                Assert.False(lastResults.noResultsGo.activeSelf);
+                Assert.Contains(lastResults.GetComponentsInChildren<UILeaderboardItem>(), row => row.gameObject.name == "player_item" || row.gameObject.name.StartsWith("item"));
+                Host.Steps.Do("UILeaderboardLastResults.Signal_OnCloseRelease");
+                Assert.False(lastResults.gameObject.activeSelf);
+
+                ulong cash = PlayerData.Instance.userData.hardCurrency;
+                Host.Steps.Do("UICompetitionPrizePanel.Signal_OnContinueRelease");
+                Assert.Equal(cash + 10, PlayerData.Instance.userData.hardCurrency);
+                Host.Steps.Do("frames:120"); // its exit
+                Assert.False(panel.gameObject.activeSelf);
+            }
         }
     }
 
@@ -239,40 +300,64 @@ public class MetaTests
         }
     }
 
+    // After a bot match the guest is among its country's contributors.
     [Fact]
-    public void Weekly_competition_from_its_badge_ranks_the_countries_and_a_country_row_opens_that_countrys_top_contributors()
+    public void Weekly_competition_from_its_badge_ranks_the_countries_shows_its_info_and_prizes_and_a_country_row_lists_its_top_contributors()
     {
         using (var boot = new Host.Boot(competition: true))
         {
             Assert.Null(boot.Failure);
+            BotMatch();
             Assert.Equal("page SpecialEventEnterPage, popup none", Host.Steps.Do("UIWclBadge.Signal_OnEventTap"));
+            // its info popup: the event's info tab, then the prizes tab (the served prizes of the three first countries), closed
+            Assert.Equal("page SpecialEventEnterPage, popup wcInfoPopup", Host.Steps.Do("UISpecialEventEnterPage.Signal_OnInfoRelease"));
+            var info = UIManager.Instance.FrontPopup;
+            Host.Steps.Do("UIWCInfoPopup.Signal_OnTabRelease:1");
+            Assert.Equal(3, info.GetComponentsInChildren<wcPrizeEntry>().Length);
+            Assert.Equal("page SpecialEventEnterPage, popup none", Host.Steps.Do("UIWCInfoPopup.Signal_OnCloseRelease"));
+
             var competition = Manager<WclManager>.Get();
             string country = competition.GetLeadearboardCountryAt(0).country_code; // the guest's, ranked by the server
             Assert.Equal("page SpecialEventEnterPage, popup WclTopContributorsPopup", Host.Steps.Do("WclCountryRankItem.OnItemClick"));
             Assert.Equal(country, competition.topContributorsData.country_code);
+            // the guest's row (a medal: the country's first) opens its data panel
+            Host.Steps.Do("WclTopContributorItem.Signal_OnFriendRelease");
+            var panel = UIRoot.Instance.userDataPanel.GetComponent<UIUserDataPanel>();
+            Assert.True(panel.gameObject.activeSelf);
+            for (int frame = 0; frame < 300 && panel.userDataHeader.tfName.text == ""; frame++) Host.Boot.Frame();
+            Assert.Equal(PlayerData.Instance.userData.diplay_name, panel.userDataHeader.tfName.text);
+            Host.Steps.Do("UIUserDataPanel.Signal_OnCloseRelease:false");
+            Host.Steps.Do("frames:60");
+            Assert.False(panel.gameObject.activeSelf);
             Host.Steps.Do("WclTopContributorsPopup.OnBackButtonAction");
-            Assert.Equal("page SpecialEventProgressPage, popup none", Host.Steps.Do("UISpecialEventEnterPage.Signal_OnEnterRelease"));
+
+            // its own progress page, whose info shows by itself the first time
+            Assert.Equal("page WCProgressPage, popup none", Host.Steps.Do("UISpecialEventEnterPage.Signal_OnEnterRelease"));
+            Assert.NotNull(Object.FindObjectOfType<UIWCprogressInfo>());
+            Host.Steps.Do("UIWCprogressInfo.Signal_OnCloseRelease");
+            Assert.Null(Object.FindObjectOfType<UIWCprogressInfo>());
+            Assert.Equal("page MainPage, popup none", Host.Steps.Do("UIWCProgressPage.Signal_OnBackRelease"));
         }
     }
 
+    // The competition's prize goes by what the player contributed (its winnings, for its country): a guest who played nothing has none,
+    // and its end reward page shows the ranks without a collect.
     [Fact]
-    public void Weekly_competition_entered_and_ended_by_the_server_pays_its_prize_on_its_end_reward_page_and_goes_back_to_the_main_page()
+    public void Weekly_competition_ended_by_the_server_gives_a_guest_who_contributed_nothing_no_prize_and_its_end_page_goes_back()
     {
         using (var boot = new Host.Boot(competition: true, eventLength: 10))
         {
             Assert.Null(boot.Failure);
-            Host.Steps.Do("UIWclBadge.Signal_OnEventTap");
-            Assert.Equal("page SpecialEventEnterPage, popup YesOrNoPopup", Host.Steps.Do("UISpecialEventEnterPage.Signal_OnEnterRelease")); // less than 10 min to go: entry confirmed
-            Assert.Equal("page SpecialEventProgressPage, popup none", Host.Steps.Do("UIYesOrNoPopup.Signal_OnYesRelease"));
-            Host.Steps.Do("UISpecialEventProgressPage.Signal_OnBackRelease");
             var events = Object.FindObjectOfType(typeof(UIRoot).Assembly.GetType("SpecialEventsManager")); // internal to the game
             for (int i = 0; i < 10 && (bool)events.GetType().GetMethod("HasActiveEvent").Invoke(events, null); i++)
                 Host.Steps.Do("frames:600"); // the competition's clock runs out; the server answers the game's status request with its end
-            Assert.Equal("page WCEndRewardPage, popup none", Host.Steps.Do("UIWclBadge.Signal_OnEventTap"));
             ulong cash = PlayerData.Instance.userData.hardCurrency;
-            Host.Steps.Do("UIWCEndRewardPage.Signal_OnCollectRelease");
-            Assert.Equal(cash + 5, PlayerData.Instance.userData.hardCurrency);
+            Assert.Equal("page WCEndRewardPage, popup none", Host.Steps.Do("UIWclBadge.Signal_OnEventTap"));
+            var page = UIManager.Instance.ActivePage.GetComponent<UIWCEndRewardPage>();
+            Assert.True(page.noContribution.activeSelf);
+            Assert.False(page.rewardContainer.activeSelf);
             Assert.Equal("page MainPage, popup none", Host.Steps.Do("UIWCEndRewardPage.Signal_OnBackRelease"));
+            Assert.Equal(cash, PlayerData.Instance.userData.hardCurrency);
         }
     }
 }

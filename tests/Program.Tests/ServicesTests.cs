@@ -409,6 +409,8 @@ public class ServicesTests : IDisposable
             var achievement = (UIAchievementNotice)UnityEngine.Object.FindObjectsOfType(typeof(UIAchievementNotice), true)[0];
             var special = (UISpecialEventNotice)UnityEngine.Object.FindObjectsOfType(typeof(UISpecialEventNotice), true)[0];
             Assert.True(achievement.gameObject.activeSelf);
+            Assert.Equal("First match", achievement.tfTitle.text); // its texts from the localization
+            Assert.Equal("Play 1 match", achievement.tfDesc.text);
             Assert.False(special.gameObject.activeSelf);
             Host.Steps.Do("frames:300");
             Assert.False(achievement.gameObject.activeSelf);
