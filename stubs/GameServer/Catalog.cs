@@ -44,6 +44,16 @@ namespace GameServer
         public bool Gold;
     }
 
+    // A prize for a rank: a competition's (its event, the country's rank, the player's rank in the country up to Rank) or a leaderboard's (ranks up to Rank).
+    public class RankPrize
+    {
+        public int EventId;
+        public int CountryRank;
+        public int Rank;
+        public string Currency; // "cash" or "coins"
+        public int Amount;
+    }
+
     // The prices and prizes the server charges and gives: read from the configuration file it serves (latest.txt names it).
     public class Catalog
     {
@@ -58,6 +68,8 @@ namespace GameServer
         public int GiftAmount; // the coins of a friend's gift (general: giftAmount)
         public readonly Dictionary<int, (string Id, int Amount)> StagePrizes = new Dictionary<int, (string, int)>(); // a career stage's prize at its first win
         public readonly Dictionary<int, (bool Cash, int Amount)> AchievementPrizes = new Dictionary<int, (bool, int)>(); // an achievement level's reward, by its level id
+        public readonly List<RankPrize> CompetitionPrizes = new List<RankPrize>(); // seasonalLeaderboardsPrizes
+        public readonly List<RankPrize> LeaderboardPrizes = new List<RankPrize>(); // leaderboardsPrizesBonus: the world leaderboard's season
 
         private Dictionary<string, JsonElement> valueMap = new Dictionary<string, JsonElement>();
 
@@ -121,6 +133,10 @@ namespace GameServer
             }
             foreach (JsonElement row in Sheet(configuration, "general"))
                 GiftAmount = Number(row, "giftAmount");
+            foreach (JsonElement row in Sheet(configuration, "seasonalLeaderboardsPrizes"))
+                CompetitionPrizes.Add(new RankPrize { EventId = Number(row, "specialEventId"), CountryRank = Number(row, "countryRank"), Rank = Number(row, "playerRank"), Currency = Text(row, "productId"), Amount = Number(row, "productAmount") });
+            foreach (JsonElement row in Sheet(configuration, "leaderboardsPrizesBonus"))
+                LeaderboardPrizes.Add(new RankPrize { Rank = Number(row, "rank"), Currency = Text(row, "productId"), Amount = Number(row, "productAmount") });
             foreach (JsonElement row in Sheet(configuration, "dailySpin"))
                 SpinPrizes.Add(new SpinPrize { Type = Text(row, "type"), Amount = Number(row, "amount"), Gold = Text(row, "isGoldSpinPrize").ToLowerInvariant() == "yes" });
         }
