@@ -210,6 +210,7 @@ public class FakeServer : MonoBehaviour
         UIRoot.Instance.IngamePage.OpponentHits = botPoints;
         // The bot match's result goes to the game server, which pays the pot to the winner.
         ServerConnection.Instance.SendBotMatchEnded(playerPoints > botPoints ? 1 : 0, playerPoints, botPoints, playerPoints, botPoints, false);
+        ServerConnection.Instance.RemovePendingMatch(ServerConnection.PendingMatch.Bot); // sent: no longer to recover at the next session
         ServerConnection.Instance.OpponentShotOutcome(outcome, 0f);
         ServerConnection.Instance.GameEndedReceived(new game_ended { type = game_ended.type_enum.NORMAL });
         ActivateBot(false);

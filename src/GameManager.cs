@@ -459,6 +459,7 @@ public class GameManager : MonoBehaviour
 			ServerConnection.Instance.SendBotMatchEnded(0, UIRoot.Instance.IngamePage.PlayerHits, UIRoot.Instance.IngamePage.OpponentHits,
 				UIRoot.Instance.IngamePage.PlayerHits, UIRoot.Instance.IngamePage.OpponentHits, true, CurrentTierId,
 				isInCareerMode && CurrentCareerStageData != null ? CurrentCareerStageData.ID : -1);
+			ServerConnection.Instance.RemovePendingMatch(ServerConnection.PendingMatch.Bot);
 		}
 		else
 		{
