@@ -166,9 +166,9 @@ namespace Host
             for (int i = 0; i < 3; i++) seasonPrize.medalsSprites[i] = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
             foreach (GameObject board in new[] { seasonPrize.worldGo, seasonPrize.leagueGo, seasonPrize.countryGo, seasonPrize.friendsGo })
             {
-                foreach (string path in new[] { "btLastWeekResults/tfLabel", "tfCompetition", "normal/tfValue", "tfPrizeAmount" }) Path(board.transform, path).AddComponent<Text>();
-                Path(board.transform, "important/rosette").AddComponent<Image>();
-                foreach (string icon in new[] { "icon_cash", "icon_coin" }) Path(board.transform, icon);
+                foreach (string path in new[] { "btLastWeekResults/tfLabel", "tfCompetition", "normal/tfValue", "tfPrizeAmount" }) Descendant(board.transform, path).AddComponent<Text>();
+                Descendant(board.transform, "important/rosette").AddComponent<Image>();
+                foreach (string icon in new[] { "icon_cash", "icon_coin" }) Descendant(board.transform, icon);
             }
             seasonPrize.continueBtn.AddComponent<Image>().gameObject.AddComponent<Button>();
             Controller(seasonPrize.anim, ("PopupStart", "PopupEnter", "entering", true), ("PopupEnter", "PopupStart", "entering", false));
@@ -201,14 +201,6 @@ namespace Host
             var item = Prefab<T>(name).GetComponent<T>();
             ((RectTransform)item.transform).sizeDelta = new Vector2(600f, 100f);
             return item;
-        }
-
-        // The child at a path under a parent ("a/b"), made where missing.
-        static GameObject Path(Transform parent, string path)
-        {
-            foreach (string name in path.Split('/'))
-                parent = parent.Find(name) ?? Inactive(name, parent).transform;
-            return parent.gameObject;
         }
 
         static object Private(object component, string field)
