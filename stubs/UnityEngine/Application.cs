@@ -18,6 +18,7 @@ namespace UnityEngine
                 if (persistentPath == null)
                 {
                     persistentPath = Path.Combine(Path.GetTempPath(), "Program-" + Environment.ProcessId);
+                    if (Directory.Exists(persistentPath)) Directory.Delete(persistentPath, true); // an earlier process's with the same id: a new player's data
                     Directory.CreateDirectory(persistentPath);
                 }
                 return persistentPath;
