@@ -41,8 +41,8 @@ namespace Host
                 fill.AddComponent<ImageFillerAnimatorScript>();
             }
             // A stage's prize, endless matches bought: the prize acquired and acquisition feedback panels' icons, blank art (their size is the icon's).
-            uiRoot.prizeAcquiredPanel.GetComponent<UIPrizeAcquiredPanel>().iconProduct.sprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
-            uiRoot.acquisitionFeedbackGo.GetComponent<UIAcquisitionFeedbackPopup>().iconProduct.sprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+            uiRoot.prizeAcquiredPanel.GetComponent<UIPrizeAcquiredPanel>().iconProduct.sprite = BlankSprite();
+            uiRoot.acquisitionFeedbackGo.GetComponent<UIAcquisitionFeedbackPopup>().iconProduct.sprite = BlankSprite();
         }
 
         // The tutorial's states under the TutorialManager, in their order (the id a state goes on to is its own plus one;

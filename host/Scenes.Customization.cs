@@ -42,10 +42,7 @@ namespace Host
             var section = balls.BallsSection.AddComponent<Animation>();
             foreach (string clip in new[] { "shop_section_enter", "shop_section_exit" })
                 section.AddClip(new AnimationClip { name = clip, length = 0.3f }, clip);
-            balls.anim.runtimeAnimatorController = new RuntimeAnimatorController
-            {
-                transitions = new[] { ("PopupStart", "PopupEnter", "entering", true), ("PopupEnter", "PopupStart", "entering", false) }
-            };
+            EnterExit(balls.anim);
             Object.DestroyImmediate(balls.newScroller.gameObject);
             var scroller = Rect("BallsScroller", balls.transform, 1080, 1200);
             scroller.gameObject.AddComponent<Canvas>();

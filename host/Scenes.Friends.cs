@@ -16,7 +16,7 @@ namespace Host
             foreach (string title in new[] { "content/SendGifts/tfTitle", "content/RequestGifts/tfTitle", "content/InviteFriends/tfTitle" })
                 Descendant(page.sendSection.transform, title).AddComponent<Text>();
             page.currencyBarPrefab = Prefab<UICurrencyBar>("FriendsCurrencyBar");
-            Controller(page.anim, ("PopupStart", "PopupEnter", "entering", true), ("PopupEnter", "PopupStart", "entering", false));
+            EnterExit(page.anim);
 
             // The play section's friends scroller and its friend item prefab.
             page.ScrollSection.transform.SetParent(page.playSection.transform, false);
@@ -53,7 +53,7 @@ namespace Host
             var couple = send.FriendInviteCouplePrefab.GetComponent<UISendGiftCouple>();
             foreach (UISendGiftItem friend in new[] { couple.SendGiftItem1, couple.SendGiftItem2 })
                 friend.gameObject.SetActive(true);
-            Controller(send.anim, ("PopupStart", "PopupEnter", "entering", true), ("PopupEnter", "PopupStart", "entering", false));
+            EnterExit(send.anim);
 
             // The challenge tiers page: its scroller of the tiers a friend can be challenged in, their item prefab.
             UIChallengeTiersPage challenge = uiManager.Find("ChallengeTiersPage").GetComponent<UIChallengeTiersPage>();

@@ -32,7 +32,7 @@ namespace Host
 
             // The in-game shot speed arrows: slow, medium, fast.
             UIData data = managers.GetComponent<UIData>();
-            for (int i = 0; i < 3; i++) data.IngameSpeedArrows.Add(Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero));
+            for (int i = 0; i < 3; i++) data.IngameSpeedArrows.Add(BlankSprite());
 
             // The pages' animator controllers: the states their code waits on and the parameters that lead there.
             Controller(matchMaking.anim, ("MatchMakingEnter", "MatchMakingFee", "matchMade", true), ("MatchMakingFee", "MatchMakingExit", "feeDone", true));
@@ -72,6 +72,18 @@ namespace Host
         static void Controller(Animator animator, params (string from, string to, string parameter, bool value)[] transitions)
         {
             animator.runtimeAnimatorController = new RuntimeAnimatorController { transitions = transitions };
+        }
+
+        // A popup's animator: "entering" on, its enter; off, its exit back to the start state, where its code sees it leave.
+        static void EnterExit(Animator animator)
+        {
+            Controller(animator, ("PopupStart", "PopupEnter", "entering", true), ("PopupEnter", "PopupStart", "entering", false));
+        }
+
+        // Blank art where the scene's sprite is missing.
+        static Sprite BlankSprite()
+        {
+            return Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
         }
     }
 }

@@ -44,7 +44,7 @@ namespace Host
             levelIcon.AddComponent<Animation>();
             levelIcons.iconSets.Add(new UIIconGroup.IconSet { icons = new List<Image> { levelIcon.AddComponent<Image>() } });
             var cups = (List<UIAchievementItem.IconColorSet>)Private(item, "cupIconColorSets");
-            for (int i = 0; i < 3; i++) cups.Add(new UIAchievementItem.IconColorSet { icon = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero), color = Color.white });
+            for (int i = 0; i < 3; i++) cups.Add(new UIAchievementItem.IconColorSet { icon = BlankSprite(), color = Color.white });
             var statusBar = (Component)Private(item, "StatusBar");
             foreach (string part in new[] { "barBg", "bar" }) Inactive(part, statusBar.transform).AddComponent<Image>();
             ((Component)Private(item, "RewardIcon")).transform.parent.gameObject.AddComponent<LayoutElement>();
@@ -61,7 +61,7 @@ namespace Host
             var leaderboard = uiManager.Find("LeaderboardPopup").GetComponent<UILeaderboardPopup>();
             leaderboard.itemPrefab = Prefab<UILeaderboardItem>("LeaderboardItem");
             leaderboard.itemsContainer.gameObject.SetActive(true);
-            Controller(leaderboard.anim, ("PopupStart", "PopupEnter", "entering", true), ("PopupEnter", "PopupStart", "entering", false)); // its close: the exit, back to the start
+            EnterExit(leaderboard.anim); // its close: the exit, back to the start
 
             // The notices over the pages, one per notice type (a friend online and a challenge sent have none), each hidden until shown.
             var notices = new GameObject[System.Enum.GetValues(typeof(SoccerNotification.NotificationType)).Length];
@@ -108,7 +108,7 @@ namespace Host
             var contributors = uiManager.Find("WclTopContributorsPopup").GetComponent<WclTopContributorsPopup>();
             contributors.prefab = ScrollItem<WclTopContributorItem>("TopContributorItem");
             contributors.prefab.ranksSprites = new Sprite[3]; // the first three ranks' medals (blank art)
-            for (int i = 0; i < 3; i++) contributors.prefab.ranksSprites[i] = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            for (int i = 0; i < 3; i++) contributors.prefab.ranksSprites[i] = BlankSprite();
             contributors.footer.mainScroller = contributors.controller;
             foreach (var scroller in new UI.SmartScroller.SScrollerController[] { contributors.controller, contributors.footer }) Sizes(scroller);
             contributors.controller.gameObject.SetActive(true); // its rows show in it
@@ -138,11 +138,11 @@ namespace Host
             progressRanks.controller = SmartScroller<UI.SmartScroller.SScrollerController>(progressRanks.transform);
             progressRanks.prefab = rankPanel.prefab;
             var progressInfo = Prefab<UIWCprogressInfo>("WCprogressInfo").GetComponent<UIWCprogressInfo>();
-            Controller((Animator)Private(progressInfo, "anim"), ("PopupStart", "PopupEnter", "entering", true), ("PopupEnter", "PopupStart", "entering", false));
+            EnterExit((Animator)Private(progressInfo, "anim"));
             typeof(UIWCProgressPage).GetField("progressInfoAutoPopupPrefab", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(progressPage, progressInfo);
             // The info popup: its two tabs (the event's info, the prizes by country rank) and their buttons; it leaves once its exit ends.
             var infoPopup = uiManager.Find("wcInfoPopup").GetComponent<UIWCInfoPopup>();
-            Controller((Animator)Private(infoPopup, "anim"), ("PopupStart", "PopupEnter", "entering", true), ("PopupEnter", "PopupStart", "entering", false));
+            EnterExit((Animator)Private(infoPopup, "anim"));
             var prizes = (PoolingScroller)Private(infoPopup, "scroller");
             prizes.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(600f, 1000f);
             ((GameObject)Private(prizes, "scrollerContent")).AddComponent<RectTransform>();
@@ -163,7 +163,7 @@ namespace Host
             // amount, the last results' button), the collect; the last results panel it opens, a scroller of the season's ranks.
             var seasonPrize = uiRoot.competitionPrizePanel.GetComponent<UICompetitionPrizePanel>();
             seasonPrize.medalsSprites = new Sprite[3];
-            for (int i = 0; i < 3; i++) seasonPrize.medalsSprites[i] = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            for (int i = 0; i < 3; i++) seasonPrize.medalsSprites[i] = BlankSprite();
             foreach (GameObject board in new[] { seasonPrize.worldGo, seasonPrize.leagueGo, seasonPrize.countryGo, seasonPrize.friendsGo })
             {
                 foreach (string path in new[] { "btLastWeekResults/tfLabel", "tfCompetition", "normal/tfValue", "tfPrizeAmount" }) Descendant(board.transform, path).AddComponent<Text>();
@@ -171,13 +171,13 @@ namespace Host
                 foreach (string icon in new[] { "icon_cash", "icon_coin" }) Descendant(board.transform, icon);
             }
             seasonPrize.continueBtn.AddComponent<Image>().gameObject.AddComponent<Button>();
-            Controller(seasonPrize.anim, ("PopupStart", "PopupEnter", "entering", true), ("PopupEnter", "PopupStart", "entering", false));
+            EnterExit(seasonPrize.anim);
             var lastResults = uiRoot.leaderboardLastResultsPanel.GetComponent<UILeaderboardLastResults>();
             lastResults.LeaderboardItemPrefab = leaderboard.itemPrefab;
             Scroller(lastResults.ScrollSection.transform).onActualItemIdxChanged.AddTarget(lastResults.gameObject, "Signal_OnActualItemChanged");
             lastResults.ScrollSection.SetActive(true);
             foreach (Transform parent in new[] { lastResults.playerLeaderboardItemTopParent, lastResults.playerLeaderboardItemParent }) parent.gameObject.AddComponent<RectTransform>();
-            Controller(lastResults.anim, ("PopupStart", "PopupEnter", "entering", true), ("PopupEnter", "PopupStart", "entering", false));
+            EnterExit(lastResults.anim);
         }
 
         // A smart scroller: its viewport ("parent") and content sized as a scene's layout gives them.

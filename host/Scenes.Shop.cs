@@ -41,7 +41,7 @@ namespace Host
             Object.DestroyImmediate(deals.shopBallItemPrefab.gameObject);
             var ballItem = deals.shopBallItemPrefab = ShopPrefab<UIShopBallItem>("ShopBallItem").GetComponent<UIShopBallItem>();
             typeof(UIShopBallItem).GetField("soldOutPanel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ballItem, Rect("soldOutPanel", ballItem.transform, 300, 300));
-            ballItem.ballBGs = new[] { Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero), Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero), Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero) };
+            ballItem.ballBGs = new[] { BlankSprite(), BlankSprite(), BlankSprite() };
             var expAnim = ballItem.gameObject.AddComponent<Animation>();
             expAnim.clip = new AnimationClip { name = "token_increase_exp_text", length = 0.3f };
             expAnim.AddClip(expAnim.clip, expAnim.clip.name);
@@ -78,7 +78,7 @@ namespace Host
                 data.itemsCotent = new List<GameObject>();
                 for (int i = 0; i < 3; i++)
                 {
-                    data.itemsUIData.Add(Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero));
+                    data.itemsUIData.Add(BlankSprite());
                     data.itemsCotent.Add(Rect("Item" + (i + 1), data.transform, 300, 300).gameObject);
                 }
                 return data.gameObject;
@@ -106,7 +106,7 @@ namespace Host
             foreach (var (icons, kind) in new[] { (uiData.timedBagsIcons, "bag"), (uiData.softCurrencyIcons, "coins"), (uiData.hardCurrencyIcons, "cash"), (uiData.SkillsIcons, "skill") })
                 while (icons.Count < 6)
                 {
-                    Sprite icon = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+                    Sprite icon = BlankSprite();
                     icon.name = "icon_" + kind + "_" + (icons.Count + 1); // the wheel reads a prize's count from its icon's name
                     icons.Add(icon);
                 }

@@ -10,7 +10,7 @@ namespace Host
             // The leaderboard rows' medals for the first three ranks (blank art).
             var row = uiManager.Find("LeaderboardPopup").GetComponent<UILeaderboardPopup>().itemPrefab.GetComponent<UILeaderboardItem>();
             row.ranksSprites = new Sprite[3];
-            for (int i = 0; i < 3; i++) row.ranksSprites[i] = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+            for (int i = 0; i < 3; i++) row.ranksSprites[i] = BlankSprite();
 
             var panel = uiRoot.userDataPanel.GetComponent<UIUserDataPanel>();
             // Its header and content wired deeper (their labels), active under the panel as in its prefab, so they wake when it shows.
