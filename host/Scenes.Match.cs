@@ -85,5 +85,12 @@ namespace Host
         {
             return Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
         }
+
+        static Sprite[] BlankSprites(int count)
+        {
+            var sprites = new Sprite[count];
+            for (int i = 0; i < count; i++) sprites[i] = BlankSprite();
+            return sprites;
+        }
     }
 }

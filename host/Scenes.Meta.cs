@@ -107,8 +107,7 @@ namespace Host
             foreach (string clip in rankPanel.prefab.moveAnims) rankPanel.prefab.animation.AddClip(new AnimationClip { name = clip, length = 0.3f }, clip);
             var contributors = uiManager.Find("WclTopContributorsPopup").GetComponent<WclTopContributorsPopup>();
             contributors.prefab = ScrollItem<WclTopContributorItem>("TopContributorItem");
-            contributors.prefab.ranksSprites = new Sprite[3]; // the first three ranks' medals (blank art)
-            for (int i = 0; i < 3; i++) contributors.prefab.ranksSprites[i] = BlankSprite();
+            contributors.prefab.ranksSprites = BlankSprites(3); // the first three ranks' medals
             contributors.footer.mainScroller = contributors.controller;
             foreach (var scroller in new UI.SmartScroller.SScrollerController[] { contributors.controller, contributors.footer }) Sizes(scroller);
             contributors.controller.gameObject.SetActive(true); // its rows show in it
@@ -162,8 +161,7 @@ namespace Host
             // The leaderboards' season prize panel: each leaderboard's part (its rank, a medal for the first three, the prize's icon and
             // amount, the last results' button), the collect; the last results panel it opens, a scroller of the season's ranks.
             var seasonPrize = uiRoot.competitionPrizePanel.GetComponent<UICompetitionPrizePanel>();
-            seasonPrize.medalsSprites = new Sprite[3];
-            for (int i = 0; i < 3; i++) seasonPrize.medalsSprites[i] = BlankSprite();
+            seasonPrize.medalsSprites = BlankSprites(3);
             foreach (GameObject board in new[] { seasonPrize.worldGo, seasonPrize.leagueGo, seasonPrize.countryGo, seasonPrize.friendsGo })
             {
                 foreach (string path in new[] { "btLastWeekResults/tfLabel", "tfCompetition", "normal/tfValue", "tfPrizeAmount" }) Descendant(board.transform, path).AddComponent<Text>();

@@ -41,7 +41,7 @@ namespace Host
             Object.DestroyImmediate(deals.shopBallItemPrefab.gameObject);
             var ballItem = deals.shopBallItemPrefab = ShopPrefab<UIShopBallItem>("ShopBallItem").GetComponent<UIShopBallItem>();
             typeof(UIShopBallItem).GetField("soldOutPanel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ballItem, Rect("soldOutPanel", ballItem.transform, 300, 300));
-            ballItem.ballBGs = new[] { BlankSprite(), BlankSprite(), BlankSprite() };
+            ballItem.ballBGs = BlankSprites(3);
             var expAnim = ballItem.gameObject.AddComponent<Animation>();
             expAnim.clip = new AnimationClip { name = "token_increase_exp_text", length = 0.3f };
             expAnim.AddClip(expAnim.clip, expAnim.clip.name);

@@ -9,8 +9,7 @@ namespace Host
         {
             // The leaderboard rows' medals for the first three ranks (blank art).
             var row = uiManager.Find("LeaderboardPopup").GetComponent<UILeaderboardPopup>().itemPrefab.GetComponent<UILeaderboardItem>();
-            row.ranksSprites = new Sprite[3];
-            for (int i = 0; i < 3; i++) row.ranksSprites[i] = BlankSprite();
+            row.ranksSprites = BlankSprites(3);
 
             var panel = uiRoot.userDataPanel.GetComponent<UIUserDataPanel>();
             // Its header and content wired deeper (their labels), active under the panel as in its prefab, so they wake when it shows.
