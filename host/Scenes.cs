@@ -165,6 +165,7 @@ namespace Host
             uiRoot.MatchMakingPage.currencyBarPrefab = uiRoot.RewardPage.currencyBarPrefab = currencyBar;
             uiRoot.MatchMakingPage.userPanelPrefab = userPanel;
             Wire(uiRoot, 1);
+            uiRoot.DebugPage.gameObject.SetActive(true); // saved switched on: its Start destroys it, as the build does not enable debugging
 
             Inactive("BallReferee", managers.transform).tag = "BallReferee";
 

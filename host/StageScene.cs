@@ -117,6 +117,11 @@ namespace Host
             level.OpponentGoalkeeper = other.GetComponent<GoalkeeperBehaviour>().GKGraphics.gameObject;
 
             stage.SetActive(true);
+            // The gameplay's manager and the player's side stand beside the stage's graphics, which StageGraphicManager switches off
+            // between matches: a match's quit and start reach them then (their inputs off, the crowd's sounds faded).
+            var gameplayRoot = new GameObject("Gameplay");
+            foreach (string part in new[] { "GameplayManager", "Player" })
+                stage.transform.Find(part).SetParent(gameplayRoot.transform, true);
             return stage;
         }
 

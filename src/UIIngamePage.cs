@@ -82,6 +82,8 @@ public class UIIngamePage : MonoBehaviour
 	public GameObject miniGamesShotsGroup;
 
 	bool countdownActive;
+	float countdownEnd;
+	GameObject countdownRoot;
 	int shotCountShown;
 	readonly List<int> availableFeints = new List<int>();
 	Coroutine generalNoticeCoroutine;
@@ -93,9 +95,10 @@ public class UIIngamePage : MonoBehaviour
 		OpponentHits = 0;
 		PlayerHitsForBest = 0;
 		OpponentHitsForBest = 0;
-		countdownActive = false;
 		HideNotices();
 		UpdateTexts();
+		if (countdownActive)
+			StartCoroutine(Countdown());
 	}
 
 	// The countdown's coroutine stops with the page: a match left in its countdown (the shooting race's end) must not hold the
@@ -152,23 +155,31 @@ public class UIIngamePage : MonoBehaviour
 
 	public void ShowTimeCountdown()
 	{
-		StartCoroutine(Countdown(countdownSeconds, countdownGo));
+		StartCountdown(countdownSeconds, countdownGo);
 	}
 
 	public void ShowTimeCountdownForExtraTime(double startTime)
 	{
 		float remaining = countdownSeconds - (float)(PlayerData.Instance.currentServerUnixTimestamp - startTime) / 1000f;
-		StartCoroutine(Countdown(Mathf.Max(0f, remaining), extraTimeNoticeGo));
+		StartCountdown(Mathf.Max(0f, remaining), extraTimeNoticeGo);
 	}
 
-	IEnumerator Countdown(float seconds, GameObject countdownRoot)
+	// Run now while the page shows, else from its showing: a match's start asks for its countdown before going to this page.
+	void StartCountdown(float seconds, GameObject root)
 	{
 		countdownActive = true;
+		countdownEnd = Time.realtimeSinceStartup + seconds;
+		countdownRoot = root;
+		if (gameObject.activeInHierarchy)
+			StartCoroutine(Countdown());
+	}
+
+	IEnumerator Countdown()
+	{
 		SetActive(countdownRoot, true);
-		float endTime = Time.realtimeSinceStartup + seconds;
-		while (Time.realtimeSinceStartup < endTime)
+		while (Time.realtimeSinceStartup < countdownEnd)
 		{
-			SetText(tfCountdown, Mathf.CeilToInt(endTime - Time.realtimeSinceStartup).ToString());
+			SetText(tfCountdown, Mathf.CeilToInt(countdownEnd - Time.realtimeSinceStartup).ToString());
 			yield return null;
 		}
 		SetActive(countdownGo, false);

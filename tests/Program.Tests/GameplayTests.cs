@@ -60,17 +60,30 @@ public class GameplayTests
         }
     }
 
-    // The shooting race against the bot: shots at the targets until its clock (TurnManager) ends the match.
+    // The shooting race against the bot: opened by its countdown, shots at the targets until its clock (TurnManager) ends the match.
     [Fact]
     public void A_shooting_race_against_the_bot_ends_by_its_clock()
     {
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
-            Steps.Do("UIStartPageMenu.Signal_OnPlayShootingRaceRelease");
-            Steps.Do("UITierItem.Signal_OnPressed");
-            for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame();
+            var log = new System.IO.StringWriter(); // the tier's press and the match's start log no fault
+            System.IO.TextWriter stderr = Console.Error;
+            Console.SetError(log);
+            try
+            {
+                Steps.Do("UIStartPageMenu.Signal_OnPlayShootingRaceRelease");
+                Steps.Do("UITierItem.Signal_OnPressed");
+                for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame();
+            }
+            finally { Console.SetError(stderr); }
+            Assert.DoesNotContain("[Error]", log.ToString());
             Assert.Equal(GameManager.GameplayTypes.TargetRace, GameManager.Instance.CurrentGameplay);
+            UIIngamePage page = UIRoot.Instance.IngamePage; // the match opens on its countdown, 3-2-1, which holds the keeper's inputs
+            Assert.True(page.IsCountdownActive() && page.countdownGo.activeSelf);
+            Assert.Equal("3", page.tfCountdown.text);
+            for (int frame = 0; frame < 600 && page.IsCountdownActive(); frame++) Boot.Frame();
+            Assert.False(page.countdownGo.activeSelf);
             string where = "";
             for (int shot = 0; shot < 15 && !where.StartsWith("page RewardPage"); shot++)
             {
@@ -90,7 +103,7 @@ public class GameplayTests
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
-            foreach (string step in new[] { "UIStartPageMenu.Signal_OnPlayCareerRelease", "Career3DStageInstance.Signal_OnSelected", "UITierItem.Signal_OnPressed",
+            foreach (string step in new[] { "UIStartPageMenu.Signal_OnPlayCareerRelease", "Career3DStageInstance.Signal_OnSelected", "UITierItem.Signal_OnPressed", "frames:180",
                 "swipe:960,150,960,1200", "frames:300", "swipe:960,150,960,1200", "frames:300", "swipe:960,150,960,1170", "frames:300", "UIRewardPage.Signal_OnContinueRelease", "frames:300", "UIPrizeAcquiredPanel.Signal_OnContinueRelease", "frames:300" })
                 Steps.Do(step); // the crossbar challenge won, its prize collected: the second stage open
             Steps.Do("Career3DStageInstance#2.Signal_OnSelected");
@@ -140,7 +153,7 @@ public class GameplayTests
         for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame();
         var state = Manager<GameplayManager>.Get().GetStateData();
         state.playerShots.ballAccuracy = 10;
-        Assert.True(HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled, 600));
+        Assert.True(HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled && !UIRoot.Instance.IngamePage.IsCountdownActive(), 600));
         return state;
     }
 
@@ -161,7 +174,7 @@ public class GameplayTests
         int shots = 0;
         for (; shots < most && UIManager.Instance.ActivePageName == "IngamePage"; shots++)
         {
-            if (!HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled, 1500)) break;
+            if (!HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled && !UIRoot.Instance.IngamePage.IsCountdownActive(), 1500)) break;
             shoot();
             Assert.True(HeadlessLoop.RunUntil(() => state.ballPhysics.physicsEnabled, 300));
             started();
@@ -233,7 +246,7 @@ public class GameplayTests
             var shots = new System.Collections.Generic.List<Vector3>();
             foreach (var (x, inches) in new[] { (-2f, 0.6f), (2f, 1.6f), (0.5f, 2.6f) })
             {
-                Assert.True(HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled, 600));
+                Assert.True(HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled && !UIRoot.Instance.IngamePage.IsCountdownActive(), 600));
                 SwipeAt(state, state.goalCenter.position + new Vector3(x, 0f, 0f), inches);
                 shots.Add(state.playerShots.lastShot.target);
             }

@@ -120,7 +120,7 @@ public class OnlineTests
             opponent.Send(new req { type = req.type_enum.END_TURN, turn_end_data = new turn_end { type = turn_end.turn_end_type.TIMEOUT } });
             Frames(() => ServerConnection.Instance.TurnEnded, 3000);
             opponent.Next(req.type_enum.TURN_START);
-            Frames(() => GameManager.Instance.PlayerAttackerDefenderRole == GameManager.AttackerDefenderRoleType.Attacker && !ServerConnection.Instance.TurnEnded, 3000);
+            Frames(() => GameManager.Instance.PlayerAttackerDefenderRole == GameManager.AttackerDefenderRoleType.Attacker && !ServerConnection.Instance.TurnEnded && !UIRoot.Instance.IngamePage.IsCountdownActive(), 3000);
 
             Steps.Do("swipe:960,150,960,600");
             Frames(() => opponent.Poll(req.type_enum.SHOT_TAKEN) != null, 3000);
@@ -201,7 +201,7 @@ public class OnlineTests
             bool over = false;
             for (int turn = 0; turn < 24 && !over; turn++)
             {
-                Frames(() => !ServerConnection.Instance.TurnEnded, 3000);
+                Frames(() => !ServerConnection.Instance.TurnEnded && !UIRoot.Instance.IngamePage.IsCountdownActive(), 3000);
                 if (GameManager.Instance.PlayerAttackerDefenderRole == GameManager.AttackerDefenderRoleType.Attacker)
                 {
                     Steps.Do("swipe:960,150,960,600");
