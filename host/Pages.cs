@@ -37,6 +37,7 @@ namespace Host
             ("SpecialEventEnterPage", typeof(UISpecialEventEnterPage), false),
             ("WCProgressPage", typeof(UIWCProgressPage), false),
             ("WCEndRewardPage", typeof(UIWCEndRewardPage), false),
+            ("WCBufferRewardPage", typeof(UIWCBufferRewardPage), false),
         };
 
         static void Pages(Transform uiManager, UIRoot uiRoot)

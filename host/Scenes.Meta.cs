@@ -129,6 +129,11 @@ namespace Host
             var endRanks = (WclCountryRankPanel)Private(endPage, "rankPanel");
             endRanks.controller = SmartScroller<UI.SmartScroller.SScrollerController>(endRanks.transform);
             endRanks.prefab = rankPanel.prefab;
+            // Its buffer reward page, between its UI end and its session's end: the player's contribution while the results wait.
+            var bufferPage = uiManager.Find("WCBufferRewardPage").GetComponent<UIWCBufferRewardPage>();
+            bufferPage.eventName.gameObject.AddComponent<Outline>();
+            bufferPage.currencyBarPrefab = endPage.currencyBarPrefab;
+            bufferPage.inAndOutAnimation.gameObject.AddComponent<RectTransform>();
             // Its own progress page: the ranks again, the player's points, the info popup it opens by itself the first time.
             var progressPage = uiManager.Find("WCProgressPage").GetComponent<UIWCProgressPage>();
             foreach (Component label in new Component[] { progressPage.eventName, progressPage.chooseLabel }) label.gameObject.AddComponent<Outline>();
@@ -154,7 +159,7 @@ namespace Host
                 tabButtons.Add(Inactive("tab" + tabs.Count, infoPopup.transform).AddComponent<ButtonStateSwapper>());
             }
             object wclView = System.Activator.CreateInstance(eventViews.GetType().GetGenericArguments()[0]);
-            foreach (var (field, value) in new (string, object)[] { ("tag", "world_group_phase"), ("enterBadge", wclBadge), ("enterPage", enterPage), ("endRewardPage", endPage), ("progressPage", progressPage) })
+            foreach (var (field, value) in new (string, object)[] { ("tag", "world_group_phase"), ("enterBadge", wclBadge), ("enterPage", enterPage), ("endRewardPage", endPage), ("bufferRewardPage", bufferPage), ("progressPage", progressPage) })
                 wclView.GetType().GetField(field).SetValue(wclView, value);
             eventViews.Add(wclView);
 

@@ -50,7 +50,7 @@ namespace GameServer
                 state.EventId = 2; // the weekly competition is the special event on, in place of the cup
             int lengthAt = Array.IndexOf(args, "--event-length");
             if (lengthAt > 0 && lengthAt + 1 < args.Length)
-                state.EventLength = int.Parse(args[lengthAt + 1]); // the special event ends this many seconds after a guest's first login
+                state.EventLength = int.Parse(args[lengthAt + 1]); // the special event's play ends this many seconds after a guest's first login, its session a little later
 
             FileServer files = new FileServer(httpPort, contentDir, state);
             files.Start();

@@ -84,7 +84,7 @@ namespace GameServer
         // The tutorial state a new guest starts at (0: none, the tutorial left out).
         public int NewGuestTutorialState;
         public int EventId = 1; // the special event on (the client has one at a time): 1 the cup, 2 the weekly competition
-        public int EventLength; // seconds from a guest's first login to the special event's end (0: on until the week's end)
+        public int EventLength; // seconds from a guest's first login to the special event's UI end, its play's end (0: on until the week's end)
         private const int MaxLives = 5;
         private static readonly TimeSpan LifeRefill = TimeSpan.FromHours(2); // a career life back (the client's careerRefillLifeTime default)
         private static readonly TimeSpan EndlessMatches = TimeSpan.FromHours(1); // the stand-in's own length of the endless matches bought: none is served
@@ -398,18 +398,21 @@ namespace GameServer
 
         // The special event on (the cup, chapter 1, or the weekly competition, chapter 2, of the served configuration), on until the week's end; played from its first stage once entered, the first entry free.
         // Its attempts count from one, so the badge does not open the enter popup by itself over the first session's pages.
-        // With an event length, it ends that long after the guest's first login: then there is no status (the event's end) and its prize is claimed once.
+        // With an event length, its play (its UI end, which a fixed-length event such as the competition shows) ends that long after the guest's
+        // first login, and its session ResultsWait seconds later (the competition's results' wait): then there is no status (the event's end)
+        // and its prize is claimed once.
+        private const int ResultsWait = 5;
         private cup_event_status_data CupEvent(User user)
         {
             if (EventLength > 0 && user.EventEnds == default(DateTime))
                 user.EventEnds = DateTime.UtcNow.AddSeconds(EventLength);
             int left = EventLength > 0 ? (int)Math.Ceiling((user.EventEnds - DateTime.UtcNow).TotalSeconds) : SecondsToWeekEnd();
-            if (left <= 0)
+            if (left + ResultsWait <= 0)
                 return null;
             return new cup_event_status_data
             {
                 current_chapter_id = EventId, is_playing = user.CupEventStage > 0, current_stage_id = user.CupEventStage, max_stage_id = user.CupEventStage, lives = 3,
-                secs_to_coming_soon = -1, secs_to_start = -1, secs_to_end = left, secs_to_end_session = left, secs_to_ui_end = left, secs_to_last_continue = left,
+                secs_to_coming_soon = -1, secs_to_start = -1, secs_to_end = left, secs_to_end_session = left + ResultsWait, secs_to_ui_end = left, secs_to_last_continue = left + ResultsWait,
                 free_ticket_available = user.CupEventAttempts == 0, attempt_count = user.CupEventAttempts + 1
             };
         }

@@ -365,4 +365,18 @@ public class MetaTests
             Assert.Equal(cash, PlayerData.Instance.userData.hardCurrency);
         }
     }
+
+    // Past the competition's fixed length (its UI end) and before its session's end, the badge opens the buffer reward page.
+    [Fact]
+    public void Weekly_competition_past_its_fixed_length_shows_its_buffer_reward_page_until_its_results()
+    {
+        using (var boot = new Host.Boot(competition: true, eventLength: 10))
+        {
+            Assert.Null(boot.Failure);
+            Host.Steps.Do("frames:720");
+            Assert.Equal("page WCBufferRewardPage, popup none", Host.Steps.Do("UIWclBadge.Signal_OnEventTap"));
+            Assert.True(UIManager.Instance.ActivePage.GetComponent<UIWCBufferRewardPage>().noContribution.activeSelf);
+            Assert.Equal("page MainPage, popup none", Host.Steps.Do("UIWCBufferRewardPage.Signal_OnBackRelease"));
+        }
+    }
 }
