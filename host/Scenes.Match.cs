@@ -29,6 +29,8 @@ namespace Host
             foreach (Image logo in new[] { matchMaking.officialKitLogoPlayer, matchMaking.officialKitLogoOpponent })
                 logo.transform.SetParent(Inactive(logo.name + "Frame", matchMaking.transform).transform, false);
             Inactive("flag", matchMaking.tierImageCareer.transform);
+            // The thunder bar shows or hides its frame (BallBonus switches the slider's parent), not the in-game page.
+            uiRoot.IngamePage.thunderProgress.transform.SetParent(Inactive("ThunderBar", uiRoot.IngamePage.transform).transform, false);
 
             // The in-game shot speed arrows: slow, medium, fast.
             UIData data = managers.GetComponent<UIData>();

@@ -171,6 +171,7 @@ namespace Host
             striker.AddComponent<LookAtShotPos>();
             Child(striker, "EsclamationMark").AddComponent<ParticleSystem>();
             Child(striker, "RedBlueIndicator").AddComponent<ParticleSystem>();
+            Child(striker, "HeadJoint").transform.localPosition = new Vector3(0f, 1.7f, 0f); // the rig's head, over which the red/blue indicator shows
             var shots = side.AddComponent<PlayerShots>();
             shots.striker = striker.transform;
             shots.playerId = tag == "Player" ? 0 : 1;

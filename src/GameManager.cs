@@ -344,8 +344,8 @@ public class GameManager : MonoBehaviour
 		}
 
 		SetupForOffgame(false);
+		GoToIngamePage(); // shown first: a mini game's start runs its countdown on the page
 		Manager<GameplayManager>.Get().StartGame(gameType, flags, tierData);
-		GoToIngamePage();
 	}
 
 	public void StartMultiplayerGameplayConfirm(GameplayTypes gameplay, bool isStartingPlayer)

@@ -173,6 +173,8 @@ public class UIIngamePage : MonoBehaviour
 		}
 		SetActive(countdownGo, false);
 		countdownActive = false;
+		// The match clock, stopped while a mini game's countdown shows, runs from its end.
+		Manager<GameplayManager>.Get().UnPauseMatchTime();
 	}
 
 	public void ShowExtraTimeNotice()
@@ -259,6 +261,12 @@ public class UIIngamePage : MonoBehaviour
 	public void OnPenaltyShotMiss(bool isPlayer)
 	{
 		MarkShot(isPlayer, false);
+		// The keeper's mini game: each of the striker's shots kept out is the player's hit, which its stars count.
+		if (!isPlayer && Manager<GameplayManager>.Get().GetStateData().gameType == GameplayManager.GameType.MiniGame)
+		{
+			PlayerHits++;
+			UpdateTexts();
+		}
 	}
 
 	void MarkShot(bool isPlayer, bool goal)

@@ -1185,7 +1185,7 @@ namespace Soccer.Player
 			if ((this.nextShotTimer <= this.chooseTargetDelay) && (this.chooseTargetDelay >= 0f))
 			{
 				this.PrepareTarget(data);
-				if ((data.gameType == GameplayManager.GameType.Targets) || ((data.gameType == GameplayManager.GameType.MiniGame) && (data.miniGameType == GameplayManager.MiniGameType.Goalkeeper)))
+				if ((data.gameType == GameplayManager.GameType.Targets) || ((data.gameType == GameplayManager.GameType.MiniGame) && (data.miniGameType == GameplayManager.MiniGameType.TargetShoting)))
 				{
 					if ((this.lastPrepareData.selectedTarget is Bullseye) && (((Bullseye) this.lastPrepareData.selectedTarget).speed > 0f))
 					{
@@ -1197,7 +1197,7 @@ namespace Soccer.Player
 					this.PrepareShot(data);
 				}
 				bool willHit;
-				if ((data.gameType == GameplayManager.GameType.Targets) || ((data.gameType == GameplayManager.GameType.MiniGame) && (data.miniGameType == GameplayManager.MiniGameType.Goalkeeper)))
+				if ((data.gameType == GameplayManager.GameType.Targets) || ((data.gameType == GameplayManager.GameType.MiniGame) && (data.miniGameType == GameplayManager.MiniGameType.TargetShoting)))
 				{
 					willHit = this.lastPrepareData.willHit;
 				}
@@ -1215,7 +1215,7 @@ namespace Soccer.Player
 		{
 			this.forceShoot = true;
 			bool willHit;
-			if ((data.gameType == GameplayManager.GameType.Targets) || ((data.gameType == GameplayManager.GameType.MiniGame) && (data.miniGameType == GameplayManager.MiniGameType.Goalkeeper)))
+			if ((data.gameType == GameplayManager.GameType.Targets) || ((data.gameType == GameplayManager.GameType.MiniGame) && (data.miniGameType == GameplayManager.MiniGameType.TargetShoting)))
 			{
 				willHit = this.lastPrepareData.willHit;
 			}
