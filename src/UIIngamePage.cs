@@ -261,8 +261,9 @@ public class UIIngamePage : MonoBehaviour
 	public void OnPenaltyShotMiss(bool isPlayer)
 	{
 		MarkShot(isPlayer, false);
-		// The keeper's mini game: each of the striker's shots kept out is the player's hit, which its stars count.
-		if (!isPlayer && Manager<GameplayManager>.Get().GetStateData().gameType == GameplayManager.GameType.MiniGame)
+		// The keeper's mini game: each of the striker's shots saved is the player's hit, which its stars count.
+		GameplayManager.StateData data = Manager<GameplayManager>.Get().GetStateData();
+		if (!isPlayer && data.gameType == GameplayManager.GameType.MiniGame && data.otherBallPhysics.gkCollided)
 		{
 			PlayerHits++;
 			UpdateTexts();
