@@ -184,6 +184,8 @@ public class UIIngamePage : MonoBehaviour
 		}
 		SetActive(countdownGo, false);
 		countdownActive = false;
+		// The match clock, stopped while a mini game's countdown shows, runs from its end.
+		Manager<GameplayManager>.Get().UnPauseMatchTime();
 	}
 
 	public void ShowExtraTimeNotice()
@@ -270,6 +272,13 @@ public class UIIngamePage : MonoBehaviour
 	public void OnPenaltyShotMiss(bool isPlayer)
 	{
 		MarkShot(isPlayer, false);
+		// The keeper's mini game: each of the striker's shots saved is the player's hit, which its stars count.
+		GameplayManager.StateData data = Manager<GameplayManager>.Get().GetStateData();
+		if (!isPlayer && data.gameType == GameplayManager.GameType.MiniGame && data.otherBallPhysics.gkCollided)
+		{
+			PlayerHits++;
+			UpdateTexts();
+		}
 	}
 
 	void MarkShot(bool isPlayer, bool goal)
