@@ -62,6 +62,15 @@ namespace Host
             leaderboard.itemPrefab = Prefab<UILeaderboardItem>("LeaderboardItem");
             leaderboard.itemsContainer.gameObject.SetActive(true);
             EnterExit(leaderboard.anim); // its close: the exit, back to the start
+            // Its category tabs and info button; the info panel's close; a friend row's challenge and friend buttons.
+            foreach (UILeaderboardPopup.LeaderboardCategories category in System.Enum.GetValues(typeof(UILeaderboardPopup.LeaderboardCategories)))
+                Inactive("tab" + category, leaderboard.transform).AddComponent<Image>().gameObject.AddComponent<Button>().onClick.AddListener(() => leaderboard.Signal_OnCategoryRelease(category));
+            Inactive("btInfo", leaderboard.transform).AddComponent<Image>().gameObject.AddComponent<Button>().onClick.AddListener(leaderboard.Signal_OnInfoRelease);
+            var boardInfo = uiRoot.leaderboardInfoPanel.GetComponent<UILeaderboardInfoPanel>();
+            Inactive("btClose", boardInfo.transform).AddComponent<Image>().gameObject.AddComponent<Button>().onClick.AddListener(boardInfo.Signal_OnCloseRelease);
+            var row = leaderboard.itemPrefab.GetComponent<UILeaderboardItem>();
+            row.btChallenge.onClick.AddListener(row.Signal_OnChallengeRelease);
+            row.avatarGo.AddComponent<Image>().gameObject.AddComponent<Button>().onClick.AddListener(row.Signal_OnFriendRelease);
 
             // The notices over the pages, one per notice type (a friend online and a challenge sent have none), each hidden until shown.
             var notices = new GameObject[System.Enum.GetValues(typeof(SoccerNotification.NotificationType)).Length];

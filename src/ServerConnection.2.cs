@@ -732,11 +732,12 @@ public partial class ServerConnection : MonoBehaviour
         SendRequest(newReq, false, false);
     }
 
-    public void GetLeaderboardRequest()
+    public void GetLeaderboardRequest(UILeaderboardPopup.LeaderboardCategories category = UILeaderboardPopup.LeaderboardCategories.World)
     {
         req newReq = new req();
         newReq.type = req.type_enum.GET_LEADERBOARD_INFO;
         newReq.user_info_request_data = PlayerData.Instance.userData.id;
+        newReq.leaderboard_category_data = (int)category;
         SendRequest(newReq, false, false);
     }
 

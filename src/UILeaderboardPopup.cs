@@ -1,4 +1,4 @@
-// The leaderboards popup: the category shown (friends, world, country, league) and its entries from the server, whose friends' online status it keeps current; its close leaves by its exit animation.
+// The leaderboards popup: the category shown (friends, world, country, league), switched by its tabs, and its entries from the server, whose friends' online status it keeps current; its info button shows the category's info panel; its close leaves by its exit animation.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -29,7 +29,22 @@ public class UILeaderboardPopup : MonoBehaviour
 		anim.SetBool("entering", true);
 		exiting = false;
 		NoEnterAnim = false;
-		ServerConnection.Instance.GetLeaderboardRequest();
+		ServerConnection.Instance.GetLeaderboardRequest(category);
+	}
+
+	// A category's tab: that category's entries from the server.
+	public void Signal_OnCategoryRelease(LeaderboardCategories newCategory)
+	{
+		GameAudioManager.Instance.PlaySound("click");
+		category = newCategory;
+		ServerConnection.Instance.GetLeaderboardRequest(category);
+	}
+
+	// Its info button: the info panel of the category shown.
+	public void Signal_OnInfoRelease()
+	{
+		GameAudioManager.Instance.PlaySound("click");
+		UIRoot.Instance.ShowLeaderboardInfoPanel(category);
 	}
 
 	// Its close button: the exit animation, then the popup goes.
@@ -54,7 +69,7 @@ public class UILeaderboardPopup : MonoBehaviour
 	// The server's answer (ServerConnection sends it to the front popup): one item per entry, the player's own marked.
 	public void OnLeaderboardReceived(List<soccer.leaderboard_entry> entries)
 	{
-		Debug.Log("Leaderboard: " + entries.Count + " entries");
+		Debug.Log("Leaderboard: " + category + ", " + entries.Count + " entries");
 		foreach (UILeaderboardItem old in itemsContainer.GetComponentsInChildren<UILeaderboardItem>(true))
 			Destroy(old.gameObject);
 		foreach (soccer.leaderboard_entry entry in entries)

@@ -29,6 +29,9 @@ namespace soccer
 
         [ProtoMember(88)]
         public int achievement_level_id_data { get; set; }
+
+        [ProtoMember(89)]
+        public int leaderboard_category_data { get; set; } // the leaderboard asked for: UILeaderboardPopup.LeaderboardCategories
     }
 
     [ProtoContract]

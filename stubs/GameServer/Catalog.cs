@@ -70,6 +70,7 @@ namespace GameServer
         public readonly Dictionary<int, (bool Cash, int Amount)> AchievementPrizes = new Dictionary<int, (bool, int)>(); // an achievement level's reward, by its level id
         public readonly List<RankPrize> CompetitionPrizes = new List<RankPrize>(); // seasonalLeaderboardsPrizes
         public readonly List<RankPrize> LeaderboardPrizes = new List<RankPrize>(); // leaderboardsPrizesBonus: the world leaderboard's season
+        public readonly List<(int FromLevel, int Id)> Leagues = new List<(int, int)>(); // leagues: a league from its first level on
 
         private Dictionary<string, JsonElement> valueMap = new Dictionary<string, JsonElement>();
 
@@ -137,8 +138,16 @@ namespace GameServer
                 CompetitionPrizes.Add(new RankPrize { EventId = Number(row, "specialEventId"), CountryRank = Number(row, "countryRank"), Rank = Number(row, "playerRank"), Currency = Text(row, "productId"), Amount = Number(row, "productAmount") });
             foreach (JsonElement row in Sheet(configuration, "leaderboardsPrizesBonus"))
                 LeaderboardPrizes.Add(new RankPrize { Rank = Number(row, "rank"), Currency = Text(row, "productId"), Amount = Number(row, "productAmount") });
+            foreach (JsonElement row in Sheet(configuration, "leagues"))
+                Leagues.Add((Number(row, "fromLevel"), Number(row, "id")));
             foreach (JsonElement row in Sheet(configuration, "dailySpin"))
                 SpinPrizes.Add(new SpinPrize { Type = Text(row, "type"), Amount = Number(row, "amount"), Gold = Text(row, "isGoldSpinPrize").ToLowerInvariant() == "yes" });
+        }
+
+        // A level's league: the one of the highest first level up to it (0 below all), as the client reads it.
+        public int LeagueOf(int level)
+        {
+            return Leagues.Where(l => l.FromLevel <= level).OrderByDescending(l => l.FromLevel).Select(l => l.Id).FirstOrDefault();
         }
 
         // The product of the given kind (type_coins, type_cash...) that a prize of coins or cash is counted in.

@@ -144,7 +144,7 @@ namespace GameServer
                         UserInfo(session, request.user_info_request_data);
                         break;
                     case req.type_enum.GET_LEADERBOARD_INFO:
-                        session.Send(new req { type = req.type_enum.GET_LEADERBOARD_RESPONSE, get_leaderboard_response_data = Leaderboard(usersById.Values) });
+                        session.Send(new req { type = req.type_enum.GET_LEADERBOARD_RESPONSE, get_leaderboard_response_data = CategoryLeaderboard(session.User, request.leaderboard_category_data) });
                         break;
                     case req.type_enum.FRIENDS_REQUEST:
                         Friends(session);
@@ -551,6 +551,24 @@ namespace GameServer
             uint rank = 1;
             foreach (User user in users.Where(u => u.GamesPlayed > 0).OrderByDescending(u => u.TotalWinnings))
                 entries.Add(new leaderboard_entry { user_id = user.Id, facebook_id = string.Empty, display_name = user.DisplayName, country_code = user.CountryCode, level = user.Level, rank = rank++, winnings = user.TotalWinnings });
+            return entries;
+        }
+
+        // The leaderboard of the category the popup asks for (UILeaderboardPopup.LeaderboardCategories: 0 friends, 1 world, 2 country,
+        // 3 league), ranked by winnings: friends, the user and, for a Facebook user, the other Facebook users (its friends here), who
+        // show unranked (rank 0) before their first game; country, the players of the user's country; league, those of its league.
+        private List<leaderboard_entry> CategoryLeaderboard(User user, int category)
+        {
+            if (category == 2)
+                return Leaderboard(usersById.Values.Where(u => u.CountryCode == user.CountryCode));
+            if (category == 3)
+                return Leaderboard(usersById.Values.Where(u => catalog.LeagueOf(u.Level) == catalog.LeagueOf(user.Level)));
+            if (category != 0)
+                return Leaderboard(usersById.Values);
+            List<User> friends = usersById.Values.Where(u => u == user || user.FacebookId != null && u.FacebookId != null).ToList();
+            List<leaderboard_entry> entries = Leaderboard(friends);
+            foreach (User unranked in friends.Where(u => u.GamesPlayed == 0))
+                entries.Add(new leaderboard_entry { user_id = unranked.Id, facebook_id = unranked.FacebookId ?? string.Empty, display_name = unranked.DisplayName, country_code = unranked.CountryCode, level = unranked.Level, winnings = unranked.TotalWinnings });
             return entries;
         }
 
