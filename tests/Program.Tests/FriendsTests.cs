@@ -228,4 +228,31 @@ public class FriendsTests : IDisposable
             Assert.Null(friend.Poll(req.type_enum.GIFT_BROADCAST));
         }
     }
+    // The leaderboard's Friends tab lists the friend online; its row's challenge opens the challenge tiers page, whose back brings
+    // the leaderboard again; a tier's challenge from the row reaches the friend.
+    [Fact]
+    public void ALeaderboardFriendsRowChallengesTheFriendAndTheChallengePagesBackReturnsToTheLeaderboard()
+    {
+        using (var server = new GameServerProcess(Boot.RepoRoot()))
+        using (var friend = new OnlineTests.Player(server.Port))
+        using (var boot = new Boot(server))
+        {
+            Assert.Null(boot.Failure);
+            string friendId = SignIn(friend, "Friend");
+            SignInTheGame();
+            Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
+            Steps.Do("UIUserPanel.Signal_OnLeaderboardsClick");
+            Steps.Do("UILeaderboardPopup.Signal_OnCategoryRelease:Friends");
+            UILeaderboardItem[] rows = UnityEngine.Object.FindObjectsOfType<UILeaderboardItem>();
+            int n = Array.FindIndex(rows, r => r.leaderboardEntry.user_id == friendId);
+            Assert.Equal(2, rows.Length);
+            Assert.True(rows[n].btChallenge.gameObject.activeInHierarchy && rows[n].onlineStatusGroup.activeSelf);
+            string row = "UILeaderboardItem#" + (n + 1);
+            Assert.Equal("page ChallengeTiersPage, popup none", Steps.Do(row + ".Signal_OnChallengeRelease"));
+            Assert.Equal("page MainPage, popup LeaderboardPopup", Steps.Do("UIChallengeTiersPage.Signal_OnBackRelease"));
+            Steps.Do(row + ".Signal_OnChallengeRelease");
+            Assert.Equal("page MainPage, popup LeaderboardPopup", Steps.Do("UITierItem.Signal_OnPressed"));
+            Assert.Equal(PlayerData.Instance.userData.id, friend.Next(req.type_enum.MATCH_REQUEST).match_request_data.opponent_id);
+        }
+    }
 }

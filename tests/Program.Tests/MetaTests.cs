@@ -365,4 +365,29 @@ public class MetaTests
             Assert.Equal(cash, PlayerData.Instance.userData.hardCurrency);
         }
     }
+    // The leaderboard's tabs: each category its own answer (before any match the guest is unranked in the world and its country, and
+    // listed in its friends'); the info button shows the category's info panel, closed by its close.
+    [Fact]
+    public void Leaderboard_categories_each_show_their_own_ranks_and_the_info_panel_of_the_category_shown()
+    {
+        using (var boot = new Host.Boot())
+        {
+            Assert.Null(boot.Failure);
+            Host.Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
+            Host.Steps.Do("UIUserPanel.Signal_OnLeaderboardsClick");
+            var popup = UIManager.Instance.FrontPopup.GetComponent<UILeaderboardPopup>();
+            Host.Steps.Do("UILeaderboardPopup.Signal_OnCategoryRelease:Friends");
+            UILeaderboardItem own = Assert.Single(popup.itemsContainer.GetComponentsInChildren<UILeaderboardItem>());
+            Assert.Equal(PlayerData.Instance.userData.id, own.leaderboardEntry.user_id);
+            Assert.Equal(0u, own.leaderboardEntry.rank);
+            Host.Steps.Do("UILeaderboardPopup.Signal_OnCategoryRelease:Country");
+            Assert.Empty(popup.itemsContainer.GetComponentsInChildren<UILeaderboardItem>());
+            Assert.Equal("page TiersPage, popup LeaderboardPopup", Host.Steps.Do("UILeaderboardPopup.Signal_OnInfoRelease"));
+            var info = UIRoot.Instance.leaderboardInfoPanel.GetComponent<UILeaderboardInfoPanel>();
+            Assert.True(info.countryInfoGo.activeInHierarchy);
+            Assert.False(info.friendsInfoGo.activeSelf);
+            Host.Steps.Do("UILeaderboardInfoPanel.Signal_OnCloseRelease");
+            Assert.False(info.gameObject.activeSelf);
+        }
+    }
 }
