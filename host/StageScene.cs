@@ -35,7 +35,15 @@ namespace Host
             goalCenter.position = new Vector3(0f, 0f, -20f);
             Transform fieldCenter = Child(stage, "FieldCenter").transform;
             Child(stage, "PenaltyPoint", "PenaltyPoint");
-            Child(Child(stage, "FireRing", "FireRing"), "ShadowPlane");
+            var fireRing = Child(stage, "FireRing", "FireRing");
+            Child(fireRing, "ShadowPlane");
+            // The ring's hole, a trigger that a ball passing through meets (BallPhysics reads its parent's tag), and its flames.
+            var ringHole = Child(fireRing, "Ring");
+            ringHole.layer = NoFeedbackLayer;
+            var hole = ringHole.AddComponent<SphereCollider>();
+            hole.isTrigger = true;
+            hole.radius = 0.5f;
+            Child(ringHole, "Flames").AddComponent<ParticleSystem>();
 
             var sun = Child(stage, "Sun", "SunLight");
             sun.AddComponent<LightingManager>().light = sun.AddComponent<Light>();
@@ -275,6 +283,7 @@ namespace Host
                 if (animated) go.AddComponent<Animation>();
                 TargetBase target = angle ? go.AddComponent<GoalAngle>() : animated ? (TargetBase)go.AddComponent<AnimatedBullseye>() : go.AddComponent<Bullseye>();
                 typeField.SetValue(target, type);
+                if (target is MovableTargetBase movable) movable.MovementRail = Child(go, "MovementRail").transform; // the rail a moving target runs on
                 targets.allTargets[i] = target;
 
                 var broken = Child(prefabs, "Broken" + type).AddComponent<BrokenTarget>();

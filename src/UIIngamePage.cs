@@ -87,6 +87,22 @@ public class UIIngamePage : MonoBehaviour
 	Coroutine generalNoticeCoroutine;
 	Coroutine pointsNoticeCoroutine;
 
+	void Start()
+	{
+		UIRoot.Instance.PlayerScoreChanged += OnPlayerScoreChanged;
+	}
+
+	// A target the player's ball hits (BallPhysics tells UIRoot): in a minigame, played alone, the page counts it (its stars go by
+	// the hits); a match's points come from its server.
+	void OnPlayerScoreChanged(TargetHit hitTarget)
+	{
+		if (GameManager.Instance.CurrentGameplay != GameManager.GameplayTypes.MiniGame)
+			return;
+		PlayerHits++;
+		UpdateTexts();
+		ShowPlayerPointsNotice(1, 0, hitTarget);
+	}
+
 	private void Signal_OnShow(UIPage page)
 	{
 		PlayerHits = 0;
@@ -173,6 +189,7 @@ public class UIIngamePage : MonoBehaviour
 		}
 		SetActive(countdownGo, false);
 		countdownActive = false;
+		Manager<Soccer.GameplayManager>.Get().UnPauseMatchTime(); // the clock a minigame's start stops runs from the countdown's end
 	}
 
 	public void ShowExtraTimeNotice()

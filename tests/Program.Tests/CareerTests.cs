@@ -43,6 +43,7 @@ public class CareerTests
             Steps.Do("Career3DStageInstance.Signal_OnSelected");
             Assert.Equal("page IngamePage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
             Assert.Equal(GameManager.GameplayTypes.MiniGame, GameManager.Instance.CurrentGameplay);
+            Steps.Do("frames:200"); // the start's countdown, which holds the shots
             foreach (string swipe in new[] { "swipe:960,150,960,1200", "swipe:960,150,960,1200", "swipe:960,150,960,1170" })
             {
                 Steps.Do(swipe);
@@ -79,6 +80,7 @@ public class CareerTests
             Steps.Do("UIStartPageMenu.Signal_OnPlayCareerRelease");
             Steps.Do("Career3DStageInstance.Signal_OnSelected");
             Steps.Do("UITierItem.Signal_OnPressed");
+            Steps.Do("frames:200");
             for (int shot = 0; shot < 3; shot++)
             {
                 Steps.Do("swipe:960,150,960,600");
