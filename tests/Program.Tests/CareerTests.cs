@@ -67,6 +67,36 @@ public class CareerTests
         }
     }
 
+    // The third stage, target shooting, open once the crossbar is won and the practice stage played (left: a star); its tier
+    // panel tells its rules; played, the fire ring and the wind show; its 60 s run out with no target hit, the continue panel's
+    // give up ends it lost, back to the career on the same stage.
+    [Fact]
+    public void The_target_shooting_stage_opens_after_practice_and_runs_out_of_time_through_the_continue_panel()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            foreach (string step in ("UIStartPageMenu.Signal_OnPlayCareerRelease Career3DStageInstance.Signal_OnSelected UITierItem.Signal_OnPressed frames:200 "
+                + "swipe:960,150,960,1200 frames:300 swipe:960,150,960,1200 frames:300 swipe:960,150,960,1170 frames:300 UIRewardPage.Signal_OnContinueRelease "
+                + "frames:300 UIPrizeAcquiredPanel.Signal_OnContinueRelease frames:300 Career3DStageInstance#2.Signal_OnSelected UITierItem.Signal_OnPressed "
+                + "UIIngamePage.Signal_OnPauseRelease UIQuitConfirmPopup.Signal_BtQuitRelease frames:300 Career3DStageInstance#3.Signal_OnSelected").Split(' '))
+                Steps.Do(step);
+            Assert.Equal(3, CareerManager.Instance.GetCurrentStageId());
+            Assert.Equal("60 seconds, wind, moving targets", UIRoot.Instance.careerTierPanel.GetComponent<UICareerTierPanel>().tierItem.tfRulesDescr.text);
+
+            Steps.Do("UITierItem.Signal_OnPressed");
+            Assert.True(Manager<Soccer.GameplayManager>.Get().GetStateData().fireRing.gameObject.activeSelf);
+            Assert.True(UIRoot.Instance.IngamePage.windGroup.activeSelf);
+            Assert.Equal("page IngamePage, popup none", Steps.Do("until:UIContinuePlayPanel"));
+            Assert.Equal(0, UIRoot.Instance.IngamePage.PlayerHits);
+            Steps.Do("UIContinuePlayPanel.Signal_OnGiveUpRelease");
+            FramesUntil(() => UIManager.Instance.ActivePageName == "RewardPage");
+            Assert.False(ServerConnection.Instance.CurrentEndGameStatus.GetGameWon());
+            Assert.Equal("page Career3DPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
+            Assert.Equal(3, CareerManager.Instance.GetCurrentStageId());
+        }
+    }
+
     // The crossbar challenge lost: each shot under the crossbar takes a life; with none left and no star, the player gives up,
     // and the career is back with no star for the stage and a life less, as the server's answer has it, shown on the bar with the
     // time to its refill. The bar's buy opens the refill panel: its endless matches, unpaid, give nothing; paid, the server's
