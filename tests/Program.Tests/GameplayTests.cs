@@ -90,7 +90,7 @@ public class GameplayTests
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
-            foreach (string step in new[] { "UIStartPageMenu.Signal_OnPlayCareerRelease", "Career3DStageInstance.Signal_OnSelected", "UITierItem.Signal_OnPressed",
+            foreach (string step in new[] { "UIStartPageMenu.Signal_OnPlayCareerRelease", "Career3DStageInstance.Signal_OnSelected", "UITierItem.Signal_OnPressed", "frames:200",
                 "swipe:960,150,960,1200", "frames:300", "swipe:960,150,960,1200", "frames:300", "swipe:960,150,960,1170", "frames:300", "UIRewardPage.Signal_OnContinueRelease", "frames:300", "UIPrizeAcquiredPanel.Signal_OnContinueRelease", "frames:300" })
                 Steps.Do(step); // the crossbar challenge won, its prize collected: the second stage open
             Steps.Do("Career3DStageInstance#2.Signal_OnSelected");
