@@ -89,6 +89,22 @@ public class UIIngamePage : MonoBehaviour
 	Coroutine generalNoticeCoroutine;
 	Coroutine pointsNoticeCoroutine;
 
+	void Start()
+	{
+		UIRoot.Instance.PlayerScoreChanged += OnPlayerScoreChanged;
+	}
+
+	// A target the player's ball hits (BallPhysics tells UIRoot): in a minigame, played alone, the page counts it (its stars go by
+	// the hits); a match's points come from its server.
+	void OnPlayerScoreChanged(TargetHit hitTarget)
+	{
+		if (GameManager.Instance.CurrentGameplay != GameManager.GameplayTypes.MiniGame)
+			return;
+		PlayerHits++;
+		UpdateTexts();
+		ShowPlayerPointsNotice(1, 0, hitTarget);
+	}
+
 	private void Signal_OnShow(UIPage page)
 	{
 		PlayerHits = 0;
