@@ -1,4 +1,5 @@
 using Host;
+using Soccer;
 using UnityEngine;
 using Xunit;
 
@@ -95,6 +96,81 @@ public class CareerTests
             Assert.Equal("page Career3DPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
             Assert.Equal(3, CareerManager.Instance.GetCurrentStageId());
         }
+    }
+
+    // Target shooting and the keeper won by play, in turn: shots at the targets on the goal (2 or 3 hits, each a star) end it won;
+    // the keeper's stage then opens, whose dives save the AI striker's shots (each save a star); each to RewardPage and Career3DPage.
+    [Fact]
+    public void The_target_shooting_and_keeper_stages_are_won_by_play_in_turn()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            foreach (string step in ("UIStartPageMenu.Signal_OnPlayCareerRelease Career3DStageInstance.Signal_OnSelected UITierItem.Signal_OnPressed frames:200 "
+                + "swipe:960,150,960,1200 frames:300 swipe:960,150,960,1200 frames:300 swipe:960,150,960,1170 frames:300 UIRewardPage.Signal_OnContinueRelease "
+                + "frames:300 UIPrizeAcquiredPanel.Signal_OnContinueRelease frames:300 Career3DStageInstance#2.Signal_OnSelected UITierItem.Signal_OnPressed "
+                + "UIIngamePage.Signal_OnPauseRelease UIQuitConfirmPopup.Signal_BtQuitRelease frames:300 Career3DStageInstance#3.Signal_OnSelected UITierItem.Signal_OnPressed").Split(' '))
+                Steps.Do(step);
+            var state = Manager<GameplayManager>.Get().GetStateData();
+            for (int shot = 0; shot < 20 && UIManager.Instance.ActivePageName == "IngamePage"; shot++)
+            {
+                if (!HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled && !UIRoot.Instance.IngamePage.IsCountdownActive(), 1500)) break;
+                var target = state.targetsManager.GetActiveTargets().Find(t => Mathf.Abs(t.transform.position.z - state.goalCenter.position.z) < 1f);
+                if (target == null) continue;
+                GameplayTests.SwipeAt(state, target.transform.position, 0.3f + target.transform.position.y);
+                HeadlessLoop.RunUntil(() => !state.ballPhysics.physicsEnabled, 900);
+            }
+            FramesUntil(() => UIManager.Instance.ActivePageName == "RewardPage");
+            Assert.True(UIRoot.Instance.IngamePage.PlayerHits > 0);
+            Assert.Equal("page Career3DPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
+            FramesUntil(() => UICareer3DPage.canTap);
+
+            Assert.Equal(4, CareerManager.Instance.GetCurrentStageId());
+            Steps.Do("Career3DStageInstance#4.Signal_OnSelected");
+            Assert.Equal("Shots: 5", UIRoot.Instance.careerTierPanel.GetComponent<UICareerTierPanel>().tierItem.tfRulesDescr.text);
+            Steps.Do("UITierItem.Signal_OnPressed");
+            Assert.Equal(GameplayManager.MiniGameType.Goalkeeper, state.miniGameType);
+            for (int shot = 0; shot < 5 && UIManager.Instance.ActivePageName == "IngamePage"; shot++)
+            {
+                HeadlessLoop.RunUntil(() => state.otherBallPhysics.physicsEnabled || UIManager.Instance.ActivePageName != "IngamePage", 2000);
+                if (!state.otherBallPhysics.physicsEnabled) break;
+                Dive(state);
+                HeadlessLoop.RunUntil(() => !state.otherBallPhysics.physicsEnabled, 600);
+            }
+            FramesUntil(() => UIManager.Instance.ActivePageName == "RewardPage");
+            Assert.True(UIRoot.Instance.IngamePage.PlayerHits > 0);
+            Assert.True(ServerConnection.Instance.CurrentEndGameStatus.GetGameWon());
+            Assert.Equal("page Career3DPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
+        }
+    }
+
+    // The keeper's dive at the shot in flight, as a player times it: the swipe ends when the ball is due at the keeper's plane in
+    // about 0.3 s; from the middle of the screen towards the ball's side (as computePlungeTarget meets its ends on that plane),
+    // steep upward for a high ball, flat or downward for a low one.
+    static void Dive(GameplayManager.StateData state)
+    {
+        var gk = state.goalkeeper;
+        float extra = (float)typeof(Soccer.Goalkeeper.GoalkeeperBehaviour).GetField("extraTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(gk);
+        HeadlessLoop.RunUntil(() => gk.ballETA - TimeManager.time - extra <= 0.4f, 600); // the touch ends 0.1 s after it begins (GoalkeeperInputs cuts it)
+        Camera cam = state.cameraManager.cam;
+        Plane plane = gk.GKPlane;
+        System.Func<Vector2, Vector3> onPlane = p => { Ray ray = cam.ScreenPointToRay(p); plane.Raycast(ray, out float d); return ray.GetPoint(d); };
+        Vector3 elevate = Vector3.up * 1.2f;
+        Vector3 perfect = gk.GKGraphics.InverseTransformPoint(gk.perfectPlungeTarget) - elevate;
+        bool high = perfect.y > 0.45f, low = perfect.y < -0.45f || state.otherPlayerShots.lastShot.finalTarget.y < 0.36f;
+        Vector2 from = new Vector2(Screen.width / 2f, Screen.height * 0.4f), to = from;
+        float best = float.MaxValue;
+        for (float deg = -180f; deg < 180f; deg += 5f)
+        {
+            Vector2 dir = new Vector2(Mathf.Cos(deg * Mathf.Deg2Rad), Mathf.Sin(deg * Mathf.Deg2Rad));
+            float gesture = Vector2.Angle(dir, Vector2.right * Mathf.Sign(dir.x)) * Mathf.Sign(dir.y);
+            if ((high && gesture < 45f) || (low && gesture > 20f)) continue;
+            Vector3 touch = gk.GKGraphics.InverseTransformPoint(gk.GKGraphics.position + elevate + (onPlane(from + dir * 200f) - onPlane(from)).normalized * 3f) - elevate;
+            if (Mathf.Abs(perfect.x) > 0.3f && touch.x * perfect.x <= 0f) continue;
+            float angle = Vector3.Angle(touch, perfect);
+            if (angle < best) { best = angle; to = from + dir * 400f; }
+        }
+        Steps.Do(System.FormattableString.Invariant($"swipe:{from.x},{from.y},{to.x},{to.y}"));
     }
 
     // The crossbar challenge lost: each shot under the crossbar takes a life; with none left and no star, the player gives up,

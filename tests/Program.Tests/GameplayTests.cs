@@ -117,7 +117,7 @@ public class GameplayTests
     }
 
     // A finger swipe up from the ball towards a point, one touch sample a frame: its direction aims, its length (inches) lifts the ball.
-    static void SwipeAt(GameplayManager.StateData state, Vector3 aim, float inches)
+    internal static void SwipeAt(GameplayManager.StateData state, Vector3 aim, float inches)
     {
         Camera cam = state.cameraManager.cam;
         Vector2 start = cam.WorldToScreenPoint(state.ballPhysics.transform.position);
