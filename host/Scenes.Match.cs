@@ -38,8 +38,6 @@ namespace Host
             // The minigames' clock: the seconds left and the bar that empties with them.
             Inactive("tfTime", uiRoot.IngamePage.miniGamesTimeGroup.transform).AddComponent<Text>();
             Inactive("TimeFilled", uiRoot.IngamePage.miniGamesTimeGroup.transform).AddComponent<Image>();
-            // The thunder bar in its group, which a ball's bonus switched off hides (the fire ring's minigame).
-            uiRoot.IngamePage.thunderProgress.transform.SetParent(Inactive("ThunderGroup", uiRoot.IngamePage.transform).transform, false);
 
             // The pages' animator controllers: the states their code waits on and the parameters that lead there.
             Controller(matchMaking.anim, ("MatchMakingEnter", "MatchMakingFee", "matchMade", true), ("MatchMakingFee", "MatchMakingExit", "feeDone", true));

@@ -732,7 +732,7 @@ public partial class ServerConnection : MonoBehaviour
         SendRequest(newReq, false, false);
     }
 
-    public void GetLeaderboardRequest(UILeaderboardPopup.LeaderboardCategories category = UILeaderboardPopup.LeaderboardCategories.World)
+    public void GetLeaderboardRequest(UILeaderboardPopup.LeaderboardCategories category)
     {
         req newReq = new req();
         newReq.type = req.type_enum.GET_LEADERBOARD_INFO;

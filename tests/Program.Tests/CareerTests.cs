@@ -8,6 +8,12 @@ public class CareerTests
 {
     public CareerTests() { FreshStart.Reset(); }
 
+    // The crossbar won (its prize collected) and the practice stage left: the target-shooting stage's tier panel.
+    const string ToTargetShooting = "UIStartPageMenu.Signal_OnPlayCareerRelease Career3DStageInstance.Signal_OnSelected UITierItem.Signal_OnPressed frames:200 "
+        + "swipe:960,150,960,1200 frames:300 swipe:960,150,960,1200 frames:300 swipe:960,150,960,1170 frames:300 UIRewardPage.Signal_OnContinueRelease "
+        + "frames:300 UIPrizeAcquiredPanel.Signal_OnContinueRelease frames:300 Career3DStageInstance#2.Signal_OnSelected UITierItem.Signal_OnPressed "
+        + "UIIngamePage.Signal_OnPauseRelease UIQuitConfirmPopup.Signal_BtQuitRelease frames:300 Career3DStageInstance#3.Signal_OnSelected";
+
     static void FramesUntil(System.Func<bool> done)
     {
         for (int frame = 0; frame < 600 && !done(); frame++) Boot.Frame();
@@ -77,10 +83,7 @@ public class CareerTests
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
-            foreach (string step in ("UIStartPageMenu.Signal_OnPlayCareerRelease Career3DStageInstance.Signal_OnSelected UITierItem.Signal_OnPressed frames:200 "
-                + "swipe:960,150,960,1200 frames:300 swipe:960,150,960,1200 frames:300 swipe:960,150,960,1170 frames:300 UIRewardPage.Signal_OnContinueRelease "
-                + "frames:300 UIPrizeAcquiredPanel.Signal_OnContinueRelease frames:300 Career3DStageInstance#2.Signal_OnSelected UITierItem.Signal_OnPressed "
-                + "UIIngamePage.Signal_OnPauseRelease UIQuitConfirmPopup.Signal_BtQuitRelease frames:300 Career3DStageInstance#3.Signal_OnSelected").Split(' '))
+            foreach (string step in ToTargetShooting.Split(' '))
                 Steps.Do(step);
             Assert.Equal(3, CareerManager.Instance.GetCurrentStageId());
             Assert.Equal("60 seconds, wind, moving targets", UIRoot.Instance.careerTierPanel.GetComponent<UICareerTierPanel>().tierItem.tfRulesDescr.text);
@@ -106,11 +109,9 @@ public class CareerTests
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
-            foreach (string step in ("UIStartPageMenu.Signal_OnPlayCareerRelease Career3DStageInstance.Signal_OnSelected UITierItem.Signal_OnPressed frames:200 "
-                + "swipe:960,150,960,1200 frames:300 swipe:960,150,960,1200 frames:300 swipe:960,150,960,1170 frames:300 UIRewardPage.Signal_OnContinueRelease "
-                + "frames:300 UIPrizeAcquiredPanel.Signal_OnContinueRelease frames:300 Career3DStageInstance#2.Signal_OnSelected UITierItem.Signal_OnPressed "
-                + "UIIngamePage.Signal_OnPauseRelease UIQuitConfirmPopup.Signal_BtQuitRelease frames:300 Career3DStageInstance#3.Signal_OnSelected UITierItem.Signal_OnPressed").Split(' '))
+            foreach (string step in ToTargetShooting.Split(' '))
                 Steps.Do(step);
+            Steps.Do("UITierItem.Signal_OnPressed");
             var state = Manager<GameplayManager>.Get().GetStateData();
             for (int shot = 0; shot < 20 && UIManager.Instance.ActivePageName == "IngamePage"; shot++)
             {
