@@ -70,7 +70,7 @@ namespace Host
             WallPlayers(wallGO);
             wallManager.goalCenter = goalCenter;
             var targets = managerGO.AddComponent<TargetsManager>();
-            TargetPrefabs(managerGO, targets);
+            TargetPrefabs(managerGO, targets, goalCenter);
             var sounds = managerGO.AddComponent<GameplaySounds>();
             sounds.supportersSound = new AudioClip { name = "supporters" };
             sounds.randomCrowdSounds = new AudioClip[0];
@@ -271,7 +271,7 @@ namespace Host
         }
 
         // One target and one broken target to clone for each target type, kept switched off as prefabs are.
-        static void TargetPrefabs(GameObject managerGO, TargetsManager targets)
+        static void TargetPrefabs(GameObject managerGO, TargetsManager targets, Transform goalCenter)
         {
             var prefabs = Child(managerGO, "TargetPrefabs");
             prefabs.SetActive(false);
@@ -287,6 +287,16 @@ namespace Host
                 var go = Child(prefabs, type.ToString(), angle ? "AngleTarget" : animated ? "AnimatedTarget" : "Target");
                 go.AddComponent<MeshRenderer>();
                 if (animated) go.AddComponent<Animation>();
+                if (angle) // at its top corner (PlayerAI aims the top left one at the goal's +x side), a trigger 0.6 m into the goal where TargetsManager puts its centre
+                {
+                    float side = type == TargetType.TopLeftAngle ? 1f : -1f, w = GoalkeeperUtils.kGKCellWidth * (int)GKCellColumn.Count * 0.5f;
+                    go.layer = NoFeedbackLayer;
+                    go.transform.position = goalCenter.TransformPoint(new Vector3(side * w, GoalkeeperUtils.kGKCellHeight * (int)GKCellRow.Count, 0f));
+                    var corner = go.AddComponent<BoxCollider>();
+                    corner.isTrigger = true;
+                    corner.center = new Vector3(-side * 0.3f, -0.3f, 0f);
+                    corner.size = new Vector3(0.6f, 0.6f, 0.2f);
+                }
                 TargetBase target = angle ? go.AddComponent<GoalAngle>() : animated ? (TargetBase)go.AddComponent<AnimatedBullseye>() : go.AddComponent<Bullseye>();
                 typeField.SetValue(target, type);
                 if (target is MovableTargetBase movable) movable.MovementRail = Child(go, "MovementRail").transform; // the rail a moving target runs on

@@ -113,12 +113,14 @@ public class CareerTests
                 Steps.Do(step);
             Steps.Do("UITierItem.Signal_OnPressed");
             var state = Manager<GameplayManager>.Get().GetStateData();
-            for (int shot = 0; shot < 20 && UIManager.Instance.ActivePageName == "IngamePage"; shot++)
+            while (UIManager.Instance.ActivePageName == "IngamePage") // till 3 hits, or its time out with 1 or 2
             {
                 if (!HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled && !UIRoot.Instance.IngamePage.IsCountdownActive(), 1500)) break;
                 var target = state.targetsManager.GetActiveTargets().Find(t => Mathf.Abs(t.transform.position.z - state.goalCenter.position.z) < 1f);
-                if (target == null) continue;
-                GameplayTests.SwipeAt(state, target.transform.position, 0.3f + target.transform.position.y);
+                if (target == null) { HeadlessLoop.Run(60); continue; }
+                // a corner target's centre is 0.3 m into the goal from its corner
+                Vector3 aim = target.transform.position + (target.targetType == Soccer.Targets.TargetType.TopLeftAngle ? new Vector3(-0.3f, -0.3f, 0f) : target.targetType == Soccer.Targets.TargetType.TopRightAngle ? new Vector3(0.3f, -0.3f, 0f) : Vector3.zero);
+                GameplayTests.SwipeAt(state, aim, 0.3f + aim.y);
                 HeadlessLoop.RunUntil(() => !state.ballPhysics.physicsEnabled, 900);
             }
             FramesUntil(() => UIManager.Instance.ActivePageName == "RewardPage");
