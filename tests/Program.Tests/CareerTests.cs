@@ -118,8 +118,8 @@ public class CareerTests
                 if (!HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled && !UIRoot.Instance.IngamePage.IsCountdownActive(), 1500)) break;
                 var target = state.targetsManager.GetActiveTargets().Find(t => Mathf.Abs(t.transform.position.z - state.goalCenter.position.z) < 1f);
                 if (target == null) { HeadlessLoop.Run(60); continue; }
-                // a corner target's centre is 0.3 m into the goal from its corner
-                Vector3 aim = target.transform.position + (target.targetType == Soccer.Targets.TargetType.TopLeftAngle ? new Vector3(-0.3f, -0.3f, 0f) : target.targetType == Soccer.Targets.TargetType.TopRightAngle ? new Vector3(0.3f, -0.3f, 0f) : Vector3.zero);
+                // a corner target's centre is its trigger's, inside the goal from its corner
+                Vector3 aim = target is Soccer.Targets.GoalAngle ? target.GetComponent<Collider>().bounds.center : target.transform.position;
                 GameplayTests.SwipeAt(state, aim, 0.3f + aim.y);
                 HeadlessLoop.RunUntil(() => !state.ballPhysics.physicsEnabled, 900);
             }
