@@ -100,6 +100,21 @@ namespace Host
             foreach (var (field, value) in new (string, object)[] { ("tag", "cup"), ("enterPopup", enter), ("progressPage", uiManager.Find("SpecialEventProgressPage").GetComponent<UISpecialEventProgressPage>()) })
                 eventView.GetType().GetField(field).SetValue(eventView, value);
             eventViews.Add(eventView);
+            // The cup's progress page: its play button (the event's match, from its tiers); its progress panel and the matchmaking's, a
+            // mark for each stage and life of the served event (three each).
+            var cupProgress = uiManager.Find("SpecialEventProgressPage").GetComponent<UISpecialEventProgressPage>();
+            Inactive("btPlay", cupProgress.transform).AddComponent<Image>().gameObject.AddComponent<Button>().onClick.AddListener(cupProgress.Signal_OnPlayRelease);
+            foreach (UISpecialEventProgressPanel panel in new[] { cupProgress.specialEventProgressPanel, uiRoot.MatchMakingPage.specialProgressPanel })
+            {
+                panel.stageMarks = new SpecialEventProgressUI[3];
+                panel.lifeMarks = new SpecialEventProgressUI[3];
+                for (int i = 0; i < 3; i++)
+                {
+                    panel.stageMarks[i] = Child<SpecialEventProgressUI>(panel.transform, "stage" + i);
+                    panel.lifeMarks[i] = Child<SpecialEventProgressUI>(panel.transform, "life" + i);
+                }
+            }
+            EnterExit(uiRoot.CupPresentationPanel.anim); // the cup's presentation, once the event is completed: its close, the exit
 
             // The weekly competition (tag "world_group_phase"): its own badge on the main page, its enter page with the country ranks,
             // the top contributors popup a country row opens.

@@ -253,6 +253,10 @@ public class GameManager : MonoBehaviour
 		if (UIBackgroundController.Instance != null && pageName != "IngamePage")
 			UIBackgroundController.Instance.State = GetBackgroundState(pageName);
 
+		// The special event's mode, set by its progress page's play, ends with the way back to the main page (the tiers page's back too).
+		if (pageName == "MainPage")
+			isInSpecialEventMode = false;
+
 		if (pageName == "MainPage" && PlayerData.Instance.dataPlayerReady)
 		{
 			if (CompetitionAwardResultList != null && CompetitionAwardResultList.Count > 0)

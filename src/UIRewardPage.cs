@@ -98,6 +98,14 @@ public class UIRewardPage : MonoBehaviour
 	public void ForceClose()
 	{
 		string pageName = GameManager.isInCareerMode ? "Career3DPage" : "MainPage";
+		ActiveEventState activeEvent = Manager<SpecialEventsManager>.Get().GetActiveEvent(false);
+		if (!GameManager.isInCareerMode && GameManager.isInSpecialEventMode && activeEvent != null && activeEvent.IsInOngoingState(true) && activeEvent.IsPlaying())
+		{
+			// An event match: back to the event's progress page while the player is in it (its state as the server moved it).
+			string progressPage = Manager<CustomViewManager>.Get().GetSpecialEventProgressPageName(activeEvent.thisEvent.customEventTag);
+			if (!string.IsNullOrEmpty(progressPage))
+				pageName = progressPage;
+		}
 		if (GameManager.isInCareerMode)
 		{
 			// Back to the career: it shows what the stage just played won (Career3DManager.UpdateCareerUpdateData, read when the page shows FromReward).

@@ -41,6 +41,23 @@ public class UISpecialEventProgressPage : MonoBehaviour
 	{
 	}
 
+	// The event's match: the tiers page lists the event's tiers (IsFromSp), of their gameplay; the mode is set once that page has shown,
+	// as its show leaves it, so that the matchmaking and the match read it.
+	public void Signal_OnPlayRelease()
+	{
+		if (!UIRoot.IsInputValid || !UIRoot.InputsEnabled)
+			return;
+
+		GameAudioManager.Instance.PlaySound("click");
+		TierData tier;
+		if (activeEvent.allowedTierIds.Count > 0 && ConfigurationManager.Instance.tiersData.TryGetValue(activeEvent.allowedTierIds[0], out tier))
+			GameManager.Instance.GameplayTypeForOffgame = tier.gameplayType;
+		UITiersPage.IsFromSp = true;
+		Manager<UIManager>.Get().GoToPage("TiersPage");
+		GameManager.Instance.OnChangingToPage("TiersPage");
+		GameManager.isInSpecialEventMode = true;
+	}
+
 	public void Signal_OnBackRelease()
 	{
 		if (!UIRoot.IsInputValid || !UIRoot.InputsEnabled)

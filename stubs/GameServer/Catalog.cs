@@ -71,6 +71,9 @@ namespace GameServer
         public readonly List<RankPrize> CompetitionPrizes = new List<RankPrize>(); // seasonalLeaderboardsPrizes
         public readonly List<RankPrize> LeaderboardPrizes = new List<RankPrize>(); // leaderboardsPrizesBonus: the world leaderboard's season
         public readonly List<(int FromLevel, int Id)> Leagues = new List<(int, int)>(); // leagues: a league from its first level on
+        public readonly Dictionary<int, List<(int Id, string RewardId)>> EventStages = new Dictionary<int, List<(int, string)>>(); // a special event's stages in their order (cupEventsStagesList)
+        public readonly Dictionary<int, int> EventLives = new Dictionary<int, int>(); // a special event's lives (cupEventsList: numberOfLifes)
+        public readonly Dictionary<string, int> EventPrizes = new Dictionary<string, int>(); // a stage's reward, its coins (cupEventsLoopPrizes)
 
         private Dictionary<string, JsonElement> valueMap = new Dictionary<string, JsonElement>();
 
@@ -142,6 +145,17 @@ namespace GameServer
                 Leagues.Add((Number(row, "fromLevel"), Number(row, "id")));
             foreach (JsonElement row in Sheet(configuration, "dailySpin"))
                 SpinPrizes.Add(new SpinPrize { Type = Text(row, "type"), Amount = Number(row, "amount"), Gold = Text(row, "isGoldSpinPrize").ToLowerInvariant() == "yes" });
+            foreach (JsonElement row in Sheet(configuration, "cupEventsList"))
+                EventLives[Number(row, "id")] = Number(row, "numberOfLifes");
+            foreach (JsonElement row in Sheet(configuration, "cupEventsStagesList").OrderBy(r => Number(r, "position")))
+            {
+                if (!EventStages.ContainsKey(Number(row, "chapterId")))
+                    EventStages[Number(row, "chapterId")] = new List<(int, string)>();
+                EventStages[Number(row, "chapterId")].Add((Number(row, "id"), Text(row, "rewardId")));
+            }
+            foreach (JsonElement row in Sheet(configuration, "cupEventsLoopPrizes"))
+                if (Text(row, "prizeId") != string.Empty && !EventPrizes.ContainsKey(Text(row, "rewardId")))
+                    EventPrizes[Text(row, "rewardId")] = Number(row, "coins");
         }
 
         // A level's league: the one of the highest first level up to it (0 below all), as the client reads it.

@@ -37,6 +37,7 @@ namespace GameServer
         public TimedBagSlot[] TimedBags = new TimedBagSlot[4];
         public tutorial_status Tutorial = new tutorial_status(); // the state shown last and the states done, as the client sent them
         public int CupEventStage;
+        public int CupEventLives;
         public int CupEventAttempts;
         public DateTime EventEnds; // the special event's end for this guest with an event length set
         public bool EventRewarded;
@@ -199,7 +200,8 @@ namespace GameServer
                         session.Send(new req { type = req.type_enum.UPGRADE_GUEST_RESPONSE, upgrade_guest_response_data = new upgrade_guest_result { result = upgrade_guest_result.result_enum.RESULT_FAIL } });
                         break;
                     case req.type_enum.MARK_CUP_EVENT:
-                        session.User.CupEventStage = 1;
+                        session.User.CupEventStage = EventStages().Select(s => s.Id).FirstOrDefault();
+                        session.User.CupEventLives = catalog.EventLives.GetValueOrDefault(EventId);
                         session.User.CupEventAttempts++;
                         session.Send(new req { type = req.type_enum.CUP_EVENT_STATUS_UPDATE, cup_event_status_update_data = CupEvent(session.User) });
                         break;
@@ -411,10 +413,52 @@ namespace GameServer
                 return null;
             return new cup_event_status_data
             {
-                current_chapter_id = EventId, is_playing = user.CupEventStage > 0, current_stage_id = user.CupEventStage, max_stage_id = user.CupEventStage, lives = 3,
+                current_chapter_id = EventId, is_playing = CupEventPlaying(user), current_stage_id = user.CupEventStage, max_stage_id = user.CupEventStage, lives = (uint)user.CupEventLives,
                 secs_to_coming_soon = -1, secs_to_start = -1, secs_to_end = left, secs_to_end_session = left + ResultsWait, secs_to_ui_end = left, secs_to_last_continue = left + ResultsWait,
-                free_ticket_available = user.CupEventAttempts == 0, attempt_count = user.CupEventAttempts + 1
+                free_ticket_available = user.CupEventAttempts == 0, attempt_count = user.CupEventAttempts + 1, allowed_tier_ids = { 5 } // its matches: on the first free-kick tier
             };
+        }
+
+        private List<(int Id, string RewardId)> EventStages()
+        {
+            return catalog.EventStages.TryGetValue(EventId, out List<(int, string)> stages) ? stages : new List<(int, string)>();
+        }
+
+        // Playing the event: entered, a life left and a stage of the served event to play (past its last one, it is completed).
+        private bool CupEventPlaying(User user)
+        {
+            return user.CupEventLives > 0 && EventStages().Any(s => s.Id == user.CupEventStage);
+        }
+
+        // An event match's end, told by its stage (the queue's or the bot match end's, as the client sends it; the served event's stage ids
+        // are apart from the career's): won, the event's next stage, whose prize (its reward's coins) is paid on reaching it with
+        // SPECIAL_EVENT_REWARD, which the client adds to its wallet, or past its last one, the event completed; lost, a life less, the last
+        // one ending its play. Its new state goes back. False for a stage that is not the one the player is at.
+        private bool CupEventMatchEnded(ClientSession session, int stage, bool won)
+        {
+            User user = session.User;
+            List<(int Id, string RewardId)> stages = EventStages();
+            int at = stages.FindIndex(s => s.Id == stage);
+            if (at < 0 || stage != user.CupEventStage || !CupEventPlaying(user))
+                return false;
+            if (!won)
+                user.CupEventLives--;
+            else if (at + 1 == stages.Count)
+                user.CupEventStage = stages.Max(s => s.Id) + 1; // no stage of the event's, which the client reads as completed
+            else
+            {
+                user.CupEventStage = stages[at + 1].Id;
+                Product coins = catalog.OfType("type_coins");
+                if (catalog.EventPrizes.TryGetValue(stages[at + 1].RewardId, out int prize) && prize > 0 && coins != null)
+                {
+                    user.Soft += prize;
+                    bag_response reward = new bag_response();
+                    reward.items_won.Add(new item_won { items_id = coins.ProductId, quantity = prize });
+                    session.Send(new req { type = req.type_enum.SPECIAL_EVENT_REWARD, bag_response_data = reward });
+                }
+            }
+            session.Send(new req { type = req.type_enum.CUP_EVENT_STATUS_UPDATE, cup_event_status_update_data = CupEvent(user) });
+            return true;
         }
 
         // The ended competition's prize, once: the configuration's for the player's country rank and its rank among the country's players,
@@ -691,6 +735,8 @@ namespace GameServer
                 match.End(session);
                 Record(match.Opponent(session).User, true, 0);
                 Record(session.User, false, 0);
+                CupEventMatchEnded(match.Opponent(session), match.Requests[1 - match.IndexOf(session)].last_career_stage, true);
+                CupEventMatchEnded(session, match.Requests[match.IndexOf(session)].last_career_stage, false);
             }
             match.Players[0].Match = null;
             match.Players[1].Match = null;
@@ -702,6 +748,7 @@ namespace GameServer
             for (int i = 0; i < 2; i++)
             {
                 Record(match.Players[i].User, match.Points[i] > match.Points[1 - i], match.Points[i]);
+                CupEventMatchEnded(match.Players[i], match.Requests[i].last_career_stage, match.Points[i] > match.Points[1 - i]);
                 match.Players[i].Match = null;
             }
         }
@@ -730,6 +777,8 @@ namespace GameServer
             botMatchTier.Remove(data.match_id);
             User user = session.User;
             bool victory = !data.quit_requested && data.player_wins > 0;
+            if (CupEventMatchEnded(session, data.career_stage, victory))
+                data.career_stage = -1; // the event's stage, not a career one
             Record(user, victory, data.player_shots);
             int won = 0;
             if (victory)

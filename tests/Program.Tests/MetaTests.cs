@@ -285,7 +285,7 @@ public class MetaTests
             var events = Object.FindObjectOfType(typeof(UIRoot).Assembly.GetType("SpecialEventsManager")); // internal to the game
             var cupEvent = (ActiveEventState)events.GetType().GetMethod("GetActiveEvent").Invoke(events, new object[] { false });
             Assert.True(cupEvent.IsPlaying());
-            Assert.Equal(1, cupEvent.currentProgress.currentStageId);
+            Assert.Equal(cupEvent.thisEvent.stages[0].stageId, cupEvent.currentProgress.currentStageId);
             Assert.Equal("page MainPage, popup none", Host.Steps.Do("UISpecialEventProgressPage.Signal_OnBackRelease"));
         }
     }
