@@ -39,6 +39,9 @@ namespace Host
             Inactive("tfTime", uiRoot.IngamePage.miniGamesTimeGroup.transform).AddComponent<Text>();
             Inactive("TimeFilled", uiRoot.IngamePage.miniGamesTimeGroup.transform).AddComponent<Image>();
 
+            // The reward page's rematch button, its listener the page's.
+            uiRoot.RewardPage.btRematch.onClick.AddListener(uiRoot.RewardPage.Signal_OnRematchRelease);
+
             // The pages' animator controllers: the states their code waits on and the parameters that lead there.
             Controller(matchMaking.anim, ("MatchMakingEnter", "MatchMakingFee", "matchMade", true), ("MatchMakingFee", "MatchMakingExit", "feeDone", true));
             Controller(uiRoot.TiersPage.anim, ("TiersPageStart", "TiersPageEnter", "entering", true), ("TiersPageEnter", "TiersPageStart", "entering", false));

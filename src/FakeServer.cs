@@ -42,6 +42,8 @@ public class FakeServer : MonoBehaviour
 
     private int turnTimeout;
 
+    private bool rematch; // the bot accepted a rematch: the next bot match is against it again
+
     private void Awake()
     {
         Instance = this;
@@ -98,6 +100,11 @@ public class FakeServer : MonoBehaviour
         switch (r.type)
         {
             case req.type_enum.ENTER_GAME_QUEUE:
+                if (r.enter_game_queue_request_data.is_rematch)
+                {
+                    AcceptRematch(r, isBot);
+                    break;
+                }
                 ActivateBot(true);
                 StartCoroutine(StartBotMatch(r.enter_game_queue_request_data));
                 break;
@@ -116,11 +123,22 @@ public class FakeServer : MonoBehaviour
         }
     }
 
+    // The player asks the bot for a rematch: the bot accepts, the client is back in its matching state, and the game server starts a
+    // new bot match in the same tier as any other (its BOT_MATCH_START_RESPONSE brings the match's queue here, then GAME_STARTING,
+    // which meets the rematch asked).
+    private void AcceptRematch(req r, bool isBot)
+    {
+        rematch = true;
+        ServerConnection.Instance.CurrentState = ClientState.Matching;
+        r.enter_game_queue_request_data.game_type = enter_game_queue_request.game_type_enum.BOT;
+        ServerConnection.Instance.SendRequest(r, isBot, true);
+    }
+
     private IEnumerator StartBotMatch(enter_game_queue_request request)
     {
         TierData tier = ConfigurationManager.Instance.tiersData[GameManager.Instance.CurrentTierId] as TierData;
         turnTimeout = tier != null ? tier.turnTimeout : 0;
-        botId = Guid.NewGuid().ToString();
+        botId = rematch ? TurnManager.Instance.OpponentId : Guid.NewGuid().ToString();
         playerShotsScored = 0;
         botShotsScored = 0;
         turnsPlayed = 0;
@@ -130,8 +148,9 @@ public class FakeServer : MonoBehaviour
         starting.match_id = Guid.NewGuid().ToString();
         starting.user_id = 0;
         starting.opponent_id = botId;
-        starting.opponent_display_name = botData.name;
-        starting.opponent_level = GetRandomBotLevel(true, 1);
+        starting.opponent_display_name = rematch ? TurnManager.Instance.OpponentName : botData.name;
+        starting.opponent_level = rematch ? TurnManager.Instance.OpponentLevel : GetRandomBotLevel(true, 1);
+        rematch = false;
         starting.opponent_client_version = ServerConnection.CLIENT_VERSION.ToString();
         starting.opponent_customization = botData.aspect != null ? botData.aspect : new player_customization();
         starting.opponent_back_writing = botData.writing != null ? botData.writing : new player_customization();

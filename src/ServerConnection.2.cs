@@ -716,6 +716,32 @@ public partial class ServerConnection : MonoBehaviour
         isInExtraTime = false;
     }
 
+    // The reward page's rematch: the last opponent asked for a match in the same tier; once both have asked, the next GAME_STARTING
+    // is the rematch (GameStartingReceived). After a bot match FakeServer takes it, as the bot's server.
+    public void SendRematchRequest()
+    {
+        rematchNegotiationRequested = true;
+
+        soccer.enter_game_queue_request egqr = new soccer.enter_game_queue_request();
+        egqr.tier_id = GameManager.Instance.CurrentTierId;
+        egqr.opponent_id = TurnManager.Instance.OpponentId;
+        egqr.is_rematch = true;
+        egqr.game_type = enter_game_queue_request.game_type_enum.MULTIPLAYER;
+        egqr.last_career_stage = -1;
+
+        player_customization playerC = new player_customization();
+        Manager<PlayerCustomizationDataHolder>.Get().FillInPlayerCustomization(ref playerC);
+        egqr.player_customization = playerC;
+        player_customization playerBackWriting = new player_customization();
+        Manager<PlayerCustomizationDataHolder>.Get().FillInPlayerBackwriting(ref playerBackWriting);
+        egqr.player_back_writing = playerBackWriting;
+
+        req newReq = new req();
+        newReq.type = req.type_enum.ENTER_GAME_QUEUE;
+        newReq.enter_game_queue_request_data = egqr;
+        SendRequest(newReq, false, false);
+    }
+
     public void GetUserInfo()
     {
         req newReq = new req();

@@ -14,6 +14,7 @@ public class UIRewardPage : MonoBehaviour
 	public GameObject rematchRequestedGo;
 	public GameObject rematchRefusedGo;
 	public Button btContinue;
+	public Button btRematch;
 	public GameObject currencyBarPrefab;
 	public RectTransform currencyBarPlaceholder;
 
@@ -36,6 +37,9 @@ public class UIRewardPage : MonoBehaviour
 		rematchRequestedGo.SetActive(false);
 		rematchRefusedGo.SetActive(false);
 		btContinue.interactable = true;
+		// A rematch is asked after a match against a player or the bot, not after the career's stages, an event's or the tutorial's.
+		btRematch.gameObject.SetActive(!GameManager.isInCareerMode && !GameManager.isInSpecialEventMode && !Manager<TutorialManager>.Get().IsInTutorial());
+		btRematch.interactable = true;
 		bool chatOff = !ChatManager.CHAT_ENABLED;
 		chatMenu.Setup(chatOff);
 		chatMenu.SetChatButtonActive(!chatOff);
@@ -69,12 +73,26 @@ public class UIRewardPage : MonoBehaviour
 	public void OnRematchOpponentRequested()
 	{
 		rematchRequestedGo.SetActive(true);
+		Debug.Log("RewardPage: the opponent asks for a rematch");
 	}
 
 	public void OnRematchOpponentRefused()
 	{
 		rematchRequestedGo.SetActive(false);
 		rematchRefusedGo.SetActive(true);
+		Debug.Log("RewardPage: the opponent refused the rematch");
+	}
+
+	// The rematch button: the last opponent asked for a rematch in the same tier (or the opponent's ask accepted); the bot stops chatting.
+	public void Signal_OnRematchRelease()
+	{
+		if (!UIRoot.IsInputValid || !btRematch.interactable)
+			return;
+
+		GameAudioManager.Instance.PlaySound("click");
+		btRematch.interactable = false;
+		ServerConnection.Instance.SendRematchRequest();
+		Manager<ChatManager>.Get().NotifyPlayerRematchRequested();
 	}
 
 	public void GoToOpenBagPage(TimedBag bag)
@@ -92,6 +110,8 @@ public class UIRewardPage : MonoBehaviour
 			return;
 
 		GameAudioManager.Instance.PlaySound("click");
+		if (btRematch.gameObject.activeSelf)
+			ServerConnection.Instance.DeclineRematchRequest(); // leaving the page declines a rematch, as quitting the game on it does
 		ForceClose();
 	}
 

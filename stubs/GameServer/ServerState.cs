@@ -617,7 +617,7 @@ namespace GameServer
             {
                 session.Send(new req { type = req.type_enum.ENTER_GAME_QUEUE_RESPONSE, enter_game_queue_response_data = new enter_game_queue_result { result = enter_game_queue_result.result_enum.SUCCESS } });
                 LeaveQueue(session);
-                string key = data.is_challenge && data.opponent_id != null
+                string key = (data.is_challenge || data.is_rematch) && data.opponent_id != null
                     ? string.Join("|", new[] { session.User.Id, data.opponent_id }.OrderBy(id => id, StringComparer.Ordinal))
                     : "tier " + data.tier_id;
                 if (waiting.TryGetValue(key, out ClientSession other) && other.User != session.User)
@@ -633,8 +633,10 @@ namespace GameServer
                 {
                     waiting[key] = session;
                     queued[session] = data;
-                    if (data.is_challenge)
-                        return; // a friend's challenge waits for the friend (the client gives up after its own wait)
+                    if (data.is_rematch)
+                        AskRematch(session, data);
+                    if (data.is_challenge || data.is_rematch)
+                        return; // a friend's challenge waits for the friend (the client gives up after its own wait), a rematch for the opponent's
                     // Left alone in the queue for a while: a bot match instead.
                     botTimers[session] = new Timer(s =>
                     {
@@ -1063,8 +1065,38 @@ namespace GameServer
                 challenger.Send(new req { type = req.type_enum.MATCH_REQUEST, match_request_data = new match_request { opponent_id = session.User.Id, opponent_name = session.User.DisplayName, tier_id = data.tier_id } });
         }
 
+        // A rematch asked from the reward page (ENTER_GAME_QUEUE, is_rematch, naming the last opponent) goes to the opponent while it is
+        // online (MATCH_REQUEST, is_rematch), else it is declined at once; the opponent's own ask pairs them in that tier (EnterGameQueue).
+        private void AskRematch(ClientSession session, enter_game_queue_request data)
+        {
+            if (online.TryGetValue(data.opponent_id, out ClientSession opponent))
+            {
+                opponent.Send(new req { type = req.type_enum.MATCH_REQUEST, match_request_data = new match_request { opponent_id = session.User.Id, opponent_name = session.User.DisplayName, tier_id = data.tier_id, is_rematch = true } });
+                return;
+            }
+            LeaveQueue(session);
+            session.Send(new req { type = req.type_enum.MATCH_REQUEST_DECLINED, match_request_declined_data = new match_request_declined { opponent_id = data.opponent_id, is_rematch = true } });
+        }
+
+        // The reward page left (its decline names no one): a rematch asked between the player and its last opponent, by either, is off,
+        // and the opponent hears it refused (MATCH_REQUEST_DECLINED, is_rematch).
+        private void DeclineRematch(ClientSession session)
+        {
+            if (session.LastMatch == null)
+                return;
+            User opponent = session.LastMatch.Opponent(session).User;
+            string key = string.Join("|", new[] { session.User.Id, opponent.Id }.OrderBy(id => id, StringComparer.Ordinal));
+            if (!waiting.TryGetValue(key, out ClientSession asker) || !queued[asker].is_rematch)
+                return;
+            LeaveQueue(asker);
+            if (online.TryGetValue(opponent.Id, out ClientSession other))
+                other.Send(new req { type = req.type_enum.MATCH_REQUEST_DECLINED, match_request_declined_data = new match_request_declined { opponent_id = session.User.Id, is_rematch = true } });
+        }
+
         private void DeclineMatch(ClientSession session, decline_match_request data)
         {
+            if (data != null && data.opponent_id == null)
+                DeclineRematch(session);
             if (data != null && data.opponent_id != null)
                 challenges.Remove((data.opponent_id, session.User.Id));
             if (data != null && data.opponent_id != null && online.TryGetValue(data.opponent_id, out ClientSession opponent))
