@@ -67,11 +67,12 @@ namespace Host
             }
         }
 
-        // Frames until an active component of the type shows (what another player's doing brings, as a friend's challenge notice).
+        // Frames until an active component of the type shows (what another player's doing brings, as a friend's challenge notice),
+        // or of one of the types given apart by commas (the ends that the play decides, as a mini game won or not).
         static void Until(string typeName)
         {
-            Type type = ComponentType(typeName);
-            for (int frame = 0; UnityEngine.Object.FindObjectsOfType(type, false).Length == 0; frame++)
+            Type[] types = typeName.Split(',').Select(ComponentType).ToArray();
+            for (int frame = 0; types.All(type => UnityEngine.Object.FindObjectsOfType(type, false).Length == 0); frame++)
             {
                 if (frame == UntilLimit) throw new StepFailed("no active " + typeName + " within " + UntilLimit + " frames");
                 Boot.Frame();

@@ -1275,6 +1275,10 @@ public partial class ServerConnection : MonoBehaviour
         isInExtraTime = true;
         isTimeOut = false;
         StartTurnTimer();
+        // The player waiting to shoot gets its inputs back, which the extra time's window took (a shot in flight gets them as it ends).
+        GameplayManager.StateData state = Manager<GameplayManager>.Get().GetStateData();
+        if (!state.ballPhysics.physicsEnabled)
+            state.playerInputs.EnableInputs();
     }
 
     private void TimeOutReceived(time_out data)
@@ -1666,22 +1670,15 @@ public partial class ServerConnection : MonoBehaviour
         AchievementsManager.Instance.RewardCollectResponse(data.achievement_level_id, data.success);
     }
 
-    private void UpdateStateReceived(session_state data)
+    // An online shooting race's targets, as its server places them (TargetsManager.OnStartGame: SpawningLogic.ServerSide).
+    private void UpdateStateReceived(List<target> data)
     {
-        if (data.server_timestamp > 0)
-            PlayerData.Instance.SyncClientAndServerTime(data.server_timestamp);
-        if (data.free_coins_bonus != null)
-            ReceiveFreeCoinsResponse(data.free_coins_bonus);
-        if (data.shop_card_data != null)
-            Manager<DealsManager>.Get().SetupDeals(data.shop_card_data);
-        if (data.career_status != null)
-            CareerManager.Instance.CareerStatusUpdateReceived(data.career_status);
-        if (data.user_timed_bags.Count > 0)
-            Manager<TimedBagManager>.Get().Initialize(data.user_timed_bags);
+        Manager<Soccer.Targets.TargetsManager>.Get().UpdateState(data);
     }
 
-    private void UpdateClientStateReceived(session_state data)
+    // The targets of the client that spawns them, for the other (SpawningLogic.ClientSideSlave).
+    private void UpdateClientStateReceived(List<target> data)
     {
-        UpdateStateReceived(data);
+        Manager<Soccer.Targets.TargetsManager>.Get().UpdateClientState(data);
     }
 }

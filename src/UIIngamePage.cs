@@ -92,13 +92,16 @@ public class UIIngamePage : MonoBehaviour
 	void Start()
 	{
 		UIRoot.Instance.PlayerScoreChanged += OnPlayerScoreChanged;
+		UIRoot.Instance.OpponentScoreChanged += OnBotScoreChanged;
 	}
 
 	// A target the player's ball hits (BallPhysics tells UIRoot): in a minigame, played alone, the page counts it (its stars go by
-	// the hits); a match's points come from its server.
+	// the hits), and in a shooting race (against the bot FakeServer.EndMatch ends it by the page's hits; online the server's
+	// MATCH_ENDED gives the final points); a free-kick match's points come from its server.
 	void OnPlayerScoreChanged(TargetHit hitTarget)
 	{
-		if (GameManager.Instance.CurrentGameplay != GameManager.GameplayTypes.MiniGame)
+		GameManager.GameplayTypes gameplay = GameManager.Instance.CurrentGameplay;
+		if (gameplay != GameManager.GameplayTypes.MiniGame && gameplay != GameManager.GameplayTypes.TargetRace)
 			return;
 		PlayerHits++;
 		UpdateTexts();
@@ -267,6 +270,13 @@ public class UIIngamePage : MonoBehaviour
 			StopCoroutine(pointsNoticeCoroutine);
 		if (tfPlayerPointsNotice != null)
 			tfPlayerPointsNotice.gameObject.SetActive(false);
+	}
+
+	// A target the bot's ball hits (BallPhysics tells UIRoot of the AI's ball only): the bot's hit in a shooting race against it.
+	void OnBotScoreChanged(TargetBase target, TargetPart part)
+	{
+		if (GameManager.Instance.CurrentGameplay == GameManager.GameplayTypes.TargetRace)
+			OnOpponentScoreChanged(target.targetType, OpponentHits + 1, 1);
 	}
 
 	public void OnOpponentScoreChanged(TargetType targetType, int totalPoints, int shotPoints)

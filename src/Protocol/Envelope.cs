@@ -367,10 +367,10 @@ namespace soccer
         public achievement_reward_result achievement_reward_response_data { get; set; }
 
         [ProtoMember(74)]
-        public session_state update_state_data { get; set; }
+        public List<target> update_state_data { get; set; } = new List<target>(); // the server's targets of a shooting race (TargetsManager.UpdateState)
 
         [ProtoMember(75)]
-        public session_state update_client_state_data { get; set; }
+        public List<target> update_client_state_data { get; set; } = new List<target>(); // the master client's targets (TargetsManager.UpdateClientState)
 
         [ProtoMember(76)]
         public cup_event_status_data cup_event_status_update_data { get; set; }

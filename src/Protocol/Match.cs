@@ -471,7 +471,10 @@ namespace soccer
 
         public enum type_enum
         {
-            BallHelp = 0
+            BallHelp = 0,
+            Bullseye = 0, // as Soccer.Targets.TargetType, which Soccer.ConvertTargetType casts them to
+            TopLeftAngle = 3,
+            TopRightAngle = 4
         }
 
         [ProtoMember(1)]

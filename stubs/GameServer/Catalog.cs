@@ -62,6 +62,7 @@ namespace GameServer
         public readonly List<TimedBagKind> TimedBags = new List<TimedBagKind>();
         public readonly List<SpinPrize> SpinPrizes = new List<SpinPrize>();
         public readonly Dictionary<int, int> TierFees = new Dictionary<int, int>();
+        public readonly Dictionary<int, int> RaceDurations = new Dictionary<int, int>(); // a shooting race tier's clock (ms): its matchDuration
         public readonly Dictionary<int, int> SkillsByQuantityId = new Dictionary<int, int>(); // a skill's cards product: the skill
         public readonly List<(int Id, int QuantityId)> Balls = new List<(int, int)>(); // the served balls, whose cards the shop's deals sell
         public readonly List<int> StarterBalls = new List<int>(); // the quantity ids of the balls a new player owns: those open from level 0
@@ -117,6 +118,8 @@ namespace GameServer
                 });
             foreach (JsonElement row in Sheet(configuration, "playerMatchesList"))
                 TierFees[Number(row, "id")] = Number(row, "price");
+            foreach (JsonElement row in Sheet(configuration, "playerMatchesList").Where(r => Text(r, "tierGameplay") == "TargetRace"))
+                RaceDurations[Number(row, "id")] = Number(row, "matchDuration");
             foreach (JsonElement row in Sheet(configuration, "ballsList"))
             {
                 if (Number(row, "quantityId") > 0 && Number(row, "level") == 0)

@@ -232,6 +232,10 @@ namespace GameServer
                         if (session.Match != null)
                             session.Match.Opponent(session).Send(new req { type = req.type_enum.GOALKEEPER_OUTCOME, goalkeeper_outcome_data = request.goalkeeper_outcome_data, rtt_data = request.rtt_data });
                         break;
+                    case req.type_enum.SHOT_OUTCOME: // a shooting race's target hit
+                        if (session.Match != null && request.shot_outcome_data != null)
+                            session.Match.ShotOutcome(session, request.shot_outcome_data, request.rtt_data);
+                        break;
                     case req.type_enum.END_TURN:
                         if (session.Match != null && session.Match.TurnEnded(session, request.turn_end_data, request.rtt_data))
                             EndMatch(session.Match);
@@ -625,6 +629,7 @@ namespace GameServer
                     enter_game_queue_request otherRequest = queued[other];
                     LeaveQueue(other);
                     Match match = new Match(other, otherRequest, session, data);
+                    match.RaceDuration = catalog.RaceDurations.TryGetValue(data.tier_id, out int race) ? race : 0;
                     other.Match = other.LastMatch = match;
                     session.Match = session.LastMatch = match;
                     match.Start(random, TimeUp);
@@ -676,7 +681,7 @@ namespace GameServer
         {
             lock (gate)
             {
-                if (!match.Over && match.TargetRace)
+                if (!match.Over && match.TargetRace && match.ClockEnded())
                     EndMatch(match);
             }
         }

@@ -61,8 +61,10 @@ public class GameplayTests
     }
 
     // The shooting race against the bot: opened by its countdown, shots at the targets until its clock (TurnManager) ends the match.
+    // Each target hit counts for its side on the in-game page as it happens, the player's ball's and the bot's, and the race's
+    // end goes by those hits: its result, and the page's score kept to RewardPage.
     [Fact]
-    public void A_shooting_race_against_the_bot_ends_by_its_clock()
+    public void A_shooting_race_against_the_bot_counts_both_sides_hits_and_ends_by_its_clock()
     {
         using (var boot = new Boot())
         {
@@ -84,14 +86,28 @@ public class GameplayTests
             Assert.Equal("3", page.tfCountdown.text);
             for (int frame = 0; frame < 600 && page.IsCountdownActive(); frame++) Boot.Frame();
             Assert.False(page.countdownGo.activeSelf);
-            string where = "";
-            for (int shot = 0; shot < 15 && !where.StartsWith("page RewardPage"); shot++)
+            var state = Manager<GameplayManager>.Get().GetStateData();
+            int playerHits = 0, botHits = 0;
+            while (UIManager.Instance.ActivePageName == "IngamePage")
             {
-                Steps.Do("swipe:960,150,960,600");
-                where = Steps.Do("frames:200");
+                if (!HeadlessLoop.RunUntil(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled || UIManager.Instance.ActivePageName != "IngamePage", 1500)) break;
+                var target = state.targetsManager.GetActiveTargets().Find(t => Mathf.Abs(t.transform.position.z - state.goalCenter.position.z) < 1f);
+                if (target == null || UIManager.Instance.ActivePageName != "IngamePage") { HeadlessLoop.Run(30); continue; }
+                Vector3 aim = target is Soccer.Targets.GoalAngle ? target.GetComponent<Collider>().bounds.center : target.transform.position;
+                SwipeAt(state, aim, 0.3f + aim.y);
+                HeadlessLoop.RunUntil(() => !state.ballPhysics.physicsEnabled, 900);
+                if (UIManager.Instance.ActivePageName != "IngamePage") break;
+                Assert.Equal(playerHits + (state.ballPhysics.hasHitTarget ? 1 : 0), page.PlayerHits);
+                playerHits = page.PlayerHits;
+                botHits = page.OpponentHits;
             }
-            Assert.StartsWith("page RewardPage", where);
+            Assert.Equal("page RewardPage, popup none", Steps.Do("frames:1"));
             Assert.True(TurnManager.Instance.MatchDuration > 0 && TurnManager.Instance.TogheterTime <= 0f);
+            Assert.True(playerHits > 0 && botHits > 0, playerHits + " - " + botHits);
+            Assert.True(page.PlayerHits >= playerHits && page.OpponentHits >= botHits);
+            EndGameResult result = ServerConnection.Instance.CurrentEndGameStatus;
+            Assert.Equal(page.PlayerHits > page.OpponentHits ? soccer.end_game_status.won : page.PlayerHits < page.OpponentHits ? soccer.end_game_status.lost
+                : soccer.end_game_status.draw, result.status);
         }
     }
 

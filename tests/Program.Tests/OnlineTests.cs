@@ -138,6 +138,59 @@ public class OnlineTests
         }
     }
 
+    // An online shooting race (the served tier 1) between the game and a second player: the server places its targets on both
+    // games at its start (UPDATE_STATE), which the game shows; the game's hit on one counts on its page and reaches the other as
+    // its opponent's points, the hit one replaced on both; the other's hit (its SHOT_OUTCOME) counts on the game's page.
+    [Fact]
+    public void OnlineShootingRaceShowsTheServersTargetsAndCountsEachPlayersHitsOnBothPages()
+    {
+        using (var server = new GameServerProcess(Boot.RepoRoot()))
+        using (var boot = new Boot(server))
+        using (var opponent = new Player(server.Port))
+        {
+            Assert.Null(boot.Failure);
+            Steps.Do("UIStartPageMenu.Signal_OnPlayShootingRaceRelease");
+            opponent.Send(new req { type = req.type_enum.ENTER_GAME_QUEUE, enter_game_queue_request_data = new enter_game_queue_request { tier_id = 1, game_type = enter_game_queue_request.game_type_enum.MULTIPLAYER } });
+            opponent.Next(req.type_enum.ENTER_GAME_QUEUE_RESPONSE);
+            Steps.Do("UITierItem.Signal_OnPressed");
+            opponent.Next(req.type_enum.GAME_STARTING);
+            Frames(() => UIMatchMakingPage.StageToLoad != "" && StageGraphicManager.Instance.IsLoaded, 3000);
+            opponent.Send(new req { type = req.type_enum.start_game });
+            req sent = null;
+            Frames(() => (sent = opponent.Poll(req.type_enum.UPDATE_STATE)) != null, 3000);
+            var targets = sent.update_state_data;
+            var state = Manager<Soccer.GameplayManager>.Get().GetStateData();
+            UIIngamePage page = UIRoot.Instance.IngamePage;
+            Frames(() => UIManager.Instance.ActivePageName == "IngamePage" && !page.IsCountdownActive() && state.playerInputs.inputsEnabled, 3000);
+            Assert.Equal(GameManager.GameplayTypes.TargetRace, GameManager.Instance.CurrentGameplay);
+            Func<System.Collections.Generic.IEnumerable<int>, string> ids = list => string.Join(",", System.Linq.Enumerable.OrderBy(list, id => id));
+            Func<string> shown = () => ids(state.targetsManager.GetActiveTargets().ConvertAll(t => t.uniqueId));
+            Assert.Equal(ids(targets.ConvertAll(t => t.id)), shown());
+
+            for (int shot = 0; shot < 8 && page.PlayerHits == 0; shot++) // shots at a bullseye till one hits
+            {
+                Frames(() => state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled, 600);
+                Vector3 aim = state.targetsManager.GetActiveTargets().Find(t => t is Soccer.Targets.Bullseye).transform.position;
+                GameplayTests.SwipeAt(state, aim, 0.3f + aim.y);
+                Frames(() => !state.ballPhysics.physicsEnabled, 900);
+            }
+            Assert.Equal(1, page.PlayerHits);
+            Frames(() => (sent = opponent.Poll(req.type_enum.SHOT_OUTCOME)) != null);
+            shot_outcome heard = sent.shot_outcome_data;
+            Assert.Equal(1, heard.total_points);
+            Frames(() => (sent = opponent.Poll(req.type_enum.UPDATE_STATE)) != null);
+            var next = sent.update_state_data;
+            Assert.Equal(targets.Count, next.Count);
+            Assert.DoesNotContain(next, t => t.id == heard.target_id);
+            Frames(() => shown() == ids(next.ConvertAll(t => t.id)));
+
+            opponent.Send(new req { type = req.type_enum.SHOT_OUTCOME, shot_outcome_data = new shot_outcome { type = shot_outcome.type_enum.SHOT_RESOLVED, scoring_player_id = opponent.UserId, target_id = next[0].id } });
+            Frames(() => page.OpponentHits == 1);
+            Assert.Equal("1", page.tfOpponentHits.text);
+            Assert.Equal(1, page.PlayerHits);
+        }
+    }
+
     // The server lost mid-session (the host's server:stop): a request (a timed bag's unlock) meets the network error. Its retry,
     // the server still gone, meets it again on the login page (a connection that fails, as at a start that can't reach its
     // server); with the server back the retry logs in again. Lost once more (a tier's request): its practice offline leaves the
