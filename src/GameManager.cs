@@ -478,6 +478,7 @@ public class GameManager : MonoBehaviour
 			req quitData = new req();
 			quitData.type = req.type_enum.REQ_QUIT_MATCH;
 			ServerConnection.Instance.SendRequest(quitData, BotEnabled, true);
+			ServerConnection.Instance.StopStartTurnReceivedDelayedCoroutine(); // a turn's start under way: the match it starts is left
 		}
 	}
 

@@ -207,12 +207,14 @@ namespace GameServer
                 respawn.Dispose();
             if (leaver != null)
             {
-                // The opponent wins by forfeit; a player who quits a started match has lost it, ended as any other (its result, then the end).
+                // The opponent wins by forfeit (its result, then the forfeit's end); a player who quits a started match has lost it, ended as
+                // any other (its result, then the end).
                 int quitter = IndexOf(leaver);
                 if (clock != null)
                 {
                     leaver.Send(new req { type = req.type_enum.SHOT_OUTCOME, shot_outcome_data = new shot_outcome { type = shot_outcome.type_enum.MATCH_ENDED, winner_id = Opponent(leaver).User.Id, final_player_points = Points[quitter], final_opponent_points = Points[1 - quitter] } });
                     leaver.Send(new req { type = req.type_enum.GAME_ENDED, game_ended_data = new game_ended { type = game_ended.type_enum.NORMAL } });
+                    Opponent(leaver).Send(new req { type = req.type_enum.SHOT_OUTCOME, shot_outcome_data = new shot_outcome { type = shot_outcome.type_enum.MATCH_ENDED, winner_id = Opponent(leaver).User.Id, final_player_points = Points[1 - quitter], final_opponent_points = Points[quitter] } });
                 }
                 Opponent(leaver).Send(new req { type = req.type_enum.GAME_ENDED, game_ended_data = new game_ended { type = game_ended.type_enum.FORFAIT } });
                 return;

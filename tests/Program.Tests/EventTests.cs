@@ -39,6 +39,7 @@ public class EventTests
             opponent.Send(new req { type = req.type_enum.REQ_QUIT_MATCH });
             Steps.Do("until:UIFeedbackMessage");
             Assert.Equal("page RewardPage, popup none", Steps.Do("UIFeedbackMessage.Signal_OnCloseRelease"));
+            Assert.True(ServerConnection.Instance.CurrentEndGameStatus.GetGameWon()); // the forfeit's result, won
             Assert.Equal("page SpecialEventProgressPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
 
             Assert.Equal(cupEvent.thisEvent.stages[1].stageId, cupEvent.currentProgress.currentStageId);
