@@ -14,6 +14,7 @@ namespace Host
             Add<UIFader>(managers);
             Wire(Inactive("UILoader", managers.transform).AddComponent<UILoader>(), 1); // it switches its own object off until a loading starts
             Career3D(managers);
+            managers.GetComponent<UIData>().DefaultAvatarSprite = BlankSprite(); // a friend's avatar until its own comes (none is served)
             Tutorials(managers, uiRoot);
             UITierItem careerTier = uiRoot.careerTierPanel.GetComponent<UICareerTierPanel>().tierItem;
             careerTier.btnsEnabled = true; // no scroller picks it: its buttons are on
@@ -26,6 +27,13 @@ namespace Host
             {
                 career.friendsAboveUi[i] = Child<UICareerFriend>(career.transform, "FriendAbove" + i);
                 career.friendsBellowUi[i] = Child<UICareerFriend>(career.transform, "FriendBelow" + i);
+            }
+            // A chapter's last stage won a first time: its two texts animated on the fullscreen panel, each animator on its text.
+            foreach (var (animator, text) in new[] { (career.stageTextAnimator, career.stageText), (career.completedTextAnimator, career.completedText) })
+            {
+                animator.transform.SetParent(career.FullscreenPanel.transform, false);
+                animator.gameObject.SetActive(true);
+                animator.text = text;
             }
 
             // The career's health bar: a dot for each of the lives the server gives at most.
@@ -101,6 +109,10 @@ namespace Host
             var stageInstance = stage.AddComponent<Career3DStageInstance>();
             stageInstance.stateChanger = states;
             Wire(stageInstance, 1);
+            // The stage's friends group makes a label for each friend there (its avatar and plus), tapped on the map.
+            var friendLabel = Prefab<UIFriendLabel>("FriendLabel");
+            ((Click3DController)Wire(friendLabel.AddComponent<Click3DController>(), 0)).Caller = friendLabel;
+            stageInstance.friendsGroup.labelPrefab = friendLabel.GetComponent<UIFriendLabel>();
 
             var manager = root.AddComponent<Career3DManager>();
             manager.quantizedDragMovementHandler = Add<QuantizedDragMovementHandler>(root);

@@ -209,7 +209,8 @@ public class FakeServer : MonoBehaviour
         UIRoot.Instance.IngamePage.PlayerHits = playerPoints;
         UIRoot.Instance.IngamePage.OpponentHits = botPoints;
         // The bot match's result goes to the game server, which pays the pot to the winner.
-        ServerConnection.Instance.SendBotMatchEnded(playerPoints > botPoints ? 1 : 0, playerPoints, botPoints, playerPoints, botPoints, false);
+        ServerConnection.Instance.SendBotMatchEnded(playerPoints > botPoints ? 1 : 0, playerPoints, botPoints, playerPoints, botPoints, false,
+            careerStage: GameManager.isInCareerMode ? GameManager.Instance.CurrentCareerStageData.ID : -1); // a career match stage's, for its new status
         ServerConnection.Instance.RemovePendingMatch(ServerConnection.PendingMatch.Bot); // sent: no longer to recover at the next session
         ServerConnection.Instance.OpponentShotOutcome(outcome, 0f);
         ServerConnection.Instance.GameEndedReceived(new game_ended { type = game_ended.type_enum.NORMAL });

@@ -446,14 +446,6 @@ public class GameManager : MonoBehaviour
 				ServerConnection.Instance.SendCareerSPEnded(0, CurrentCareerStageData.ID);
 				ServerConnection.Instance.RemovePendingMatch(ServerConnection.PendingMatch.Minigame);
 			}
-			// A career practice stage has no score to win: left, it counts as played (a star, as the server is told), and the career
-			// shows it as a won stage's reward does, the next stage open.
-			if (CurrentGameplay == GameplayTypes.Practice && isInCareerMode && CurrentCareerStageData != null)
-			{
-				ServerConnection.Instance.SendCareerSPEnded(1, CurrentCareerStageData.ID);
-				Manager<Career3DManager>.Get().UpdateCareerUpdateData(CurrentCareerStageData, true, 1);
-				UICareer3DPage.FromReward = true;
-			}
 
 			if (Manager<GameplayManager>.Get().IsGameStarted())
 				Manager<GameplayManager>.Get().QuitGame(true);

@@ -67,6 +67,7 @@ namespace GameServer
         public readonly List<int> StarterBalls = new List<int>(); // the quantity ids of the balls a new player owns: those open from level 0
         public int GiftAmount; // the coins of a friend's gift (general: giftAmount)
         public readonly Dictionary<int, (string Id, int Amount)> StagePrizes = new Dictionary<int, (string, int)>(); // a career stage's prize at its first win
+        public readonly List<(int Id, int[] Stars)> CareerStages = new List<(int, int[])>(); // the career stages in their served order, with their starsValues
         public readonly Dictionary<int, (bool Cash, int Amount)> AchievementPrizes = new Dictionary<int, (bool, int)>(); // an achievement level's reward, by its level id
         public readonly List<RankPrize> CompetitionPrizes = new List<RankPrize>(); // seasonalLeaderboardsPrizes
         public readonly List<RankPrize> LeaderboardPrizes = new List<RankPrize>(); // leaderboardsPrizesBonus: the world leaderboard's season
@@ -123,6 +124,7 @@ namespace GameServer
                     StarterBalls.Add(Number(row, "quantityId"));
                 Balls.Add((Number(row, "id"), Number(row, "quantityId")));
             }
+            CareerStages.AddRange(Sheet(configuration, "careerStages").Select(row => (Number(row, "ID"), Text(row, "starsValues").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(v => int.Parse(v.Trim())).ToArray())));
             foreach (JsonElement row in Sheet(configuration, "careerStages"))
                 if (Text(row, "specialPrizeID") != string.Empty)
                     StagePrizes[Number(row, "ID")] = (Text(row, "specialPrizeID"), Number(row, "specialPrizeAmount"));

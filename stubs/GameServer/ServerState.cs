@@ -127,6 +127,9 @@ namespace GameServer
                     case req.type_enum.CAREER_SP_ENDED:
                         CareerStageEnded(session, request.career_sp_ended_data);
                         break;
+                    case req.type_enum.CAREER_FRIENDS_PROGRESS_REQUEST:
+                        FriendsCareerProgress(session);
+                        break;
                     case req.type_enum.CAREER_STATUS: // the client's refill timer run out
                     case req.type_enum.CAREER_INFINITE_MATCHES: // the endless matches bought, paid at their validation
                         session.Send(new req { type = req.type_enum.CAREER_STATUS_UPDATED, career_status_update_data = CareerStatus(session.User) });
@@ -160,6 +163,9 @@ namespace GameServer
                         break;
                     case req.type_enum.ENTER_GAME_QUEUE:
                         EnterGameQueue(session, request.enter_game_queue_request_data);
+                        break;
+                    case req.type_enum.LEAVE_GAME_QUEUE: // matchmaking's back: no pairing, no bot match
+                        LeaveQueue(session);
                         break;
                     case req.type_enum.start_game:
                         if (session.Match != null && !session.Match.Over)
@@ -349,6 +355,16 @@ namespace GameServer
             if (user.FacebookId != null)
                 foreach (ClientSession friend in online.Values.Where(s => s != session && s.User.FacebookId != null))
                     friend.Send(new req { type = req.type_enum.FRIEND_ONLINE, friend_online_data = new friend_online { user_id = user.Id, display_name = user.DisplayName } });
+        }
+
+        // A Facebook user's friends' career progress: each one's furthest stage, the first served stage it has not won (the last when all are).
+        private void FriendsCareerProgress(ClientSession session)
+        {
+            career_friends_progress progress = new career_friends_progress();
+            if (session.User.FacebookId != null)
+                foreach (User friend in usersById.Values.Where(u => u.FacebookId != null && u != session.User))
+                    progress.progress.Add(new friend_progress { user_id = friend.Id, stage = catalog.CareerStages.Select(s => s.Id).Where(id => !friend.CareerStars.ContainsKey(id)).DefaultIfEmpty(catalog.CareerStages.LastOrDefault().Id).First() });
+            session.Send(new req { type = req.type_enum.CAREER_FRIENDS_PROGRESS, career_friends_progress_data = progress });
         }
 
         // A Facebook user's friends, each online or not (a friend can be challenged while online); then the friends' gifts not yet handed on.
@@ -691,6 +707,8 @@ namespace GameServer
                 match.End(session);
                 Record(match.Opponent(session).User, true, 0);
                 Record(session.User, false, 0);
+                CareerMatchEnded(match, match.Opponent(session), true);
+                CareerMatchEnded(match, session, false);
             }
             match.Players[0].Match = null;
             match.Players[1].Match = null;
@@ -702,8 +720,24 @@ namespace GameServer
             for (int i = 0; i < 2; i++)
             {
                 Record(match.Players[i].User, match.Points[i] > match.Points[1 - i], match.Points[i]);
+                CareerMatchEnded(match, match.Players[i], match.Points[i] > match.Points[1 - i]);
                 match.Players[i].Match = null;
             }
+        }
+
+        // An online match's end for a player who queued from a career stage (ENTER_GAME_QUEUE's last_career_stage): as a career bot match's.
+        private void CareerMatchEnded(Match match, ClientSession player, bool won)
+        {
+            int stage = match.Requests[match.IndexOf(player)].last_career_stage;
+            if (catalog.CareerStages.Exists(s => s.Id == stage))
+                CareerStageEnded(player, new career_sp_ended { stage_id = stage, player_win = won ? MatchStars(stage, match.Points[1 - match.IndexOf(player)]) : 0 });
+        }
+
+        // A career match won: its stars by the goals conceded, as the stage's starsValues rank a free-kick match (GameplayManager.checkStars).
+        private int MatchStars(int stage, int conceded)
+        {
+            int[] most = catalog.CareerStages.Find(s => s.Id == stage).Stars ?? new int[0];
+            return most.Length > 2 && conceded <= most[2] ? 3 : most.Length > 1 && conceded <= most[1] ? 2 : 1;
         }
 
         private static void Record(User user, bool won, int goals)
@@ -737,13 +771,11 @@ namespace GameServer
                 won = Math.Max(0, data.pot);
                 user.Soft += won;
                 user.TotalWinnings += (ulong)won;
-                if (data.career_stage > -1)
-                    user.CareerStars[data.career_stage] = Math.Max(user.CareerStars.TryGetValue(data.career_stage, out int stars) ? stars : 0, 1);
             }
             session.Send(new req { type = req.type_enum.BOT_MATCH_REWARD_RESPONSE, bot_match_reward_data = new bot_match_reward { timed_bag_info = victory ? WinTimedBag(user, tier) : null } });
             SendWallet(session, user, won, 0);
-            if (data.career_stage > -1)
-                session.Send(new req { type = req.type_enum.CAREER_STATUS_UPDATED, career_status_update_data = CareerStatus(user) });
+            if (data.career_stage > -1) // a career match stage: won, its stars; lost, a life, as a single player stage's end
+                CareerStageEnded(session, new career_sp_ended { stage_id = data.career_stage, player_win = victory ? MatchStars(data.career_stage, data.opponent_points) : 0 });
         }
 
         // A single player career stage's end: the stars won kept at their best, the stage's prize paid at its first win, a lost stage

@@ -8,11 +8,10 @@ public class CareerTests
 {
     public CareerTests() { FreshStart.Reset(); }
 
-    // The crossbar won (its prize collected) and the practice stage left: the target-shooting stage's tier panel.
+    // The crossbar won (its prize collected): the target-shooting stage's tier panel.
     const string ToTargetShooting = "UIStartPageMenu.Signal_OnPlayCareerRelease Career3DStageInstance.Signal_OnSelected UITierItem.Signal_OnPressed frames:200 "
         + "swipe:960,150,960,1200 frames:300 swipe:960,150,960,1200 frames:300 swipe:960,150,960,1170 frames:300 UIRewardPage.Signal_OnContinueRelease "
-        + "frames:300 UIPrizeAcquiredPanel.Signal_OnContinueRelease frames:300 Career3DStageInstance#2.Signal_OnSelected UITierItem.Signal_OnPressed "
-        + "UIIngamePage.Signal_OnPauseRelease UIQuitConfirmPopup.Signal_BtQuitRelease frames:300 Career3DStageInstance#3.Signal_OnSelected";
+        + "frames:300 UIPrizeAcquiredPanel.Signal_OnContinueRelease frames:300 Career3DStageInstance#2.Signal_OnSelected";
 
     static void FramesUntil(System.Func<bool> done)
     {
@@ -74,18 +73,18 @@ public class CareerTests
         }
     }
 
-    // The third stage, target shooting, open once the crossbar is won and the practice stage played (left: a star); its tier
-    // panel tells its rules; played, the fire ring and the wind show; its 60 s run out with no target hit, the continue panel's
-    // give up ends it lost, back to the career on the same stage.
+    // The second stage, target shooting, open once the crossbar is won; its tier panel tells its rules; played, the fire ring
+    // and the wind show; its 60 s run out with no target hit, the continue panel's give up ends it lost, back to the career on
+    // the same stage.
     [Fact]
-    public void The_target_shooting_stage_opens_after_practice_and_runs_out_of_time_through_the_continue_panel()
+    public void The_target_shooting_stage_opens_after_the_crossbar_and_runs_out_of_time_through_the_continue_panel()
     {
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
             foreach (string step in ToTargetShooting.Split(' '))
                 Steps.Do(step);
-            Assert.Equal(3, CareerManager.Instance.GetCurrentStageId());
+            Assert.Equal(2, CareerManager.Instance.GetCurrentStageId());
             Assert.Equal("60 seconds, wind, moving targets", UIRoot.Instance.careerTierPanel.GetComponent<UICareerTierPanel>().tierItem.tfRulesDescr.text);
 
             Steps.Do("UITierItem.Signal_OnPressed");
@@ -97,16 +96,20 @@ public class CareerTests
             FramesUntil(() => UIManager.Instance.ActivePageName == "RewardPage");
             Assert.False(ServerConnection.Instance.CurrentEndGameStatus.GetGameWon());
             Assert.Equal("page Career3DPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
-            Assert.Equal(3, CareerManager.Instance.GetCurrentStageId());
+            Assert.Equal(2, CareerManager.Instance.GetCurrentStageId());
         }
     }
 
     // Target shooting and the keeper won by play, in turn: shots at the targets on the goal (2 or 3 hits, each a star) end it won;
     // the keeper's stage then opens, whose dives save the AI striker's shots (each save a star); each to RewardPage and Career3DPage.
+    // Then the match stage, free-kick matches against the bot (alone in its tier's queue: shots at the top corners, dives at the
+    // bot's) till one is won, the career as the server's status has it after each: lost, a life less; won, the stage's star.
     [Fact]
-    public void The_target_shooting_and_keeper_stages_are_won_by_play_in_turn()
+    public void The_target_shooting_keeper_and_match_stages_are_played_in_turn()
     {
-        using (var boot = new Boot())
+        int stars, lives = 5;
+        using var server = new GameServerProcess(Boot.RepoRoot());
+        using (var boot = new Boot(server))
         {
             Assert.Null(boot.Failure);
             foreach (string step in ToTargetShooting.Split(' '))
@@ -128,8 +131,8 @@ public class CareerTests
             Assert.Equal("page Career3DPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
             FramesUntil(() => UICareer3DPage.canTap);
 
-            Assert.Equal(4, CareerManager.Instance.GetCurrentStageId());
-            Steps.Do("Career3DStageInstance#4.Signal_OnSelected");
+            Assert.Equal(3, CareerManager.Instance.GetCurrentStageId());
+            Steps.Do("Career3DStageInstance#3.Signal_OnSelected");
             Assert.Equal("Shots: 5", UIRoot.Instance.careerTierPanel.GetComponent<UICareerTierPanel>().tierItem.tfRulesDescr.text);
             Steps.Do("UITierItem.Signal_OnPressed");
             Assert.Equal(GameplayManager.MiniGameType.Goalkeeper, state.miniGameType);
@@ -144,6 +147,85 @@ public class CareerTests
             Assert.True(UIRoot.Instance.IngamePage.PlayerHits > 0);
             Assert.True(ServerConnection.Instance.CurrentEndGameStatus.GetGameWon());
             Assert.Equal("page Career3DPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
+            FramesUntil(() => UICareer3DPage.canTap);
+
+            Assert.Equal(4, CareerManager.Instance.GetCurrentStageId());
+            for (; CareerManager.Instance.GetStageData(4).stars < 1 && lives > 1; lives--) // till won
+            {
+                Steps.Do("Career3DStageInstance#4.Signal_OnSelected");
+                Assert.Equal("The match", UIRoot.Instance.careerTierPanel.GetComponent<UICareerTierPanel>().tierItem.tfTitle.text);
+                Assert.Equal("page MatchMakingPage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
+                for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame(); // alone in the queue: the bot
+                Assert.True(GameManager.BotEnabled);
+                for (int turn = 0; turn < 40 && UIManager.Instance.ActivePageName == "IngamePage"; turn++) // each turn's shot at a top corner, or dive
+                {
+                    if (!HeadlessLoop.RunUntil(() => UIManager.Instance.ActivePageName != "IngamePage" || state.otherBallPhysics.physicsEnabled || GameManager.Instance.PlayerAttackerDefenderRole == GameManager.AttackerDefenderRoleType.Attacker
+                        && state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled && !UIRoot.Instance.IngamePage.IsCountdownActive(), 3000)) break;
+                    if (state.otherBallPhysics.physicsEnabled) Dive(state);
+                    else if (UIManager.Instance.ActivePageName == "IngamePage") GameplayTests.SwipeAt(state, state.goalCenter.position + new Vector3(turn % 4 < 2 ? 2.6f : -2.6f, 1.9f, 0f), 2.2f);
+                    HeadlessLoop.RunUntil(() => !state.ballPhysics.physicsEnabled && !state.otherBallPhysics.physicsEnabled, 900);
+                }
+                FramesUntil(() => UIManager.Instance.ActivePageName == "RewardPage");
+                bool won = ServerConnection.Instance.CurrentEndGameStatus.GetGameWon();
+                Assert.Equal("page Career3DPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
+                FramesUntil(() => UICareer3DPage.canTap);
+                Assert.Equal(won ? GameManager.Instance.CurrentCareerStageData.starsWon : -1, CareerManager.Instance.GetStageData(4).stars);
+                Assert.Equal(won ? lives : lives - 1, CareerManager.Instance.Health); // as the server's career status has it
+                if (won) break;
+            }
+            stars = CareerManager.Instance.GetStageData(4).stars;
+            Assert.True(stars > 0);
+            Assert.Null(CareerManager.Instance.GetNextStage(CareerManager.Instance.GetStageData(4))); // the served career's last
+        }
+        FreshStart.Reset();
+        using (var again = new Boot(server)) // the next start: the career as the server keeps it
+        {
+            Assert.Equal("page Career3DPage, popup none", Steps.Do("UIStartPageMenu.Signal_OnPlayCareerRelease"));
+            Assert.Equal(stars, CareerManager.Instance.GetStageData(4).stars);
+            Assert.Equal(lives, CareerManager.Instance.Health);
+        }
+    }
+
+    // A Facebook friend on the career map: the friend (a client signed in with its own Facebook token) has won the first stage;
+    // the game's guest signs in with Facebook and opens the career, whose request for the friends' progress the server answers
+    // with each friend's furthest stage: the friend's label stands on the second stage, above the guest's own; tapped once, its
+    // group opens, twice, the friend's data panel shows, closed.
+    [Fact]
+    public void A_facebook_friend_shows_on_the_career_stage_it_reached()
+    {
+        string data = Application.persistentDataPath; // the Facebook user the game signs in as, kept apart from the other tests' player data
+        Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Program-career-" + System.Guid.NewGuid().ToString("N"));
+        try
+        {
+            using (var boot = new Boot())
+            using (var friend = new OnlineTests.Player(Steps.Server.Port))
+            {
+                Assert.Null(boot.Failure);
+                friend.Send(new soccer.req { type = soccer.req.type_enum.CREATE_SESSION, create_session_data = new soccer.create_session { realm = soccer.create_session.realm_enum.FACEBOOK, authentication_token = "200000000000001|Friend", client_version = ServerConnection.CLIENT_VERSION } });
+                string friendId = friend.Next(soccer.req.type_enum.SESSION_STATE_RESPONSE).session_state_data.user_id;
+                friend.Send(new soccer.req { type = soccer.req.type_enum.CAREER_SP_ENDED, career_sp_ended_data = new soccer.career_sp_ended { stage_id = 1, player_win = 3 } });
+                friend.Next(soccer.req.type_enum.CAREER_STATUS_UPDATED);
+
+                Steps.Do("UIStartPageMenu.Signal_LoginFacebook");
+                Assert.Equal("page Career3DPage, popup none", Steps.Do("UIStartPageMenu.Signal_OnPlayCareerRelease"));
+                Assert.Equal(new[] { 2 }, CareerManager.Instance.friendsProgressData.Keys);
+                UIFriendLabel label = Object.FindObjectOfType<UIFriendLabel>();
+                Assert.Same(Object.FindObjectsOfType<Career3DStageInstance>()[1].friendsGroup, label.GetComponentInParent<UIFriendsGroup>());
+                Steps.Do("UIFriendLabel.OnShowCurrentPlayer");
+                Assert.False(UIRoot.Instance.userDataPanel.activeSelf);
+                Steps.Do("UIFriendLabel.OnShowCurrentPlayer");
+                Steps.Do("frames:120");
+                Assert.Equal("Friend", UIRoot.Instance.userDataPanel.GetComponent<UIUserDataPanel>().userDataHeader.tfName.text);
+                Steps.Do("UIUserDataPanel.Signal_OnCloseRelease:false");
+                Steps.Do("frames:60");
+                Assert.False(UIRoot.Instance.userDataPanel.activeSelf);
+            }
+        }
+        finally
+        {
+            HeadlessLoop.Reset();
+            System.IO.Directory.Delete(Application.persistentDataPath, true);
+            Application.persistentDataPath = data;
         }
     }
 

@@ -95,27 +95,6 @@ public class GameplayTests
         }
     }
 
-    // Practice: the served career's second stage is a practice tier, open once the crossbar challenge is won; shots alone,
-    // left through the quit confirmation back to the career.
-    [Fact]
-    public void Practice_is_played_alone_and_left_through_the_quit_confirmation()
-    {
-        using (var boot = new Boot())
-        {
-            Assert.Null(boot.Failure);
-            foreach (string step in new[] { "UIStartPageMenu.Signal_OnPlayCareerRelease", "Career3DStageInstance.Signal_OnSelected", "UITierItem.Signal_OnPressed", "frames:180",
-                "swipe:960,150,960,1200", "frames:300", "swipe:960,150,960,1200", "frames:300", "swipe:960,150,960,1170", "frames:300", "UIRewardPage.Signal_OnContinueRelease", "frames:300", "UIPrizeAcquiredPanel.Signal_OnContinueRelease", "frames:300" })
-                Steps.Do(step); // the crossbar challenge won, its prize collected: the second stage open
-            Steps.Do("Career3DStageInstance#2.Signal_OnSelected");
-            Assert.Equal("page IngamePage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
-            Assert.Equal(GameManager.GameplayTypes.Practice, GameManager.Instance.CurrentGameplay);
-            Assert.False(GameManager.BotEnabled);
-            Steps.Do("swipe:960,150,960,600");
-            Assert.Equal("page IngamePage, popup QuitConfirmPopup", Steps.Do("UIIngamePage.Signal_OnPauseRelease"));
-            Assert.Equal("page Career3DPage, popup none", Steps.Do("UIQuitConfirmPopup.Signal_BtQuitRelease"));
-        }
-    }
-
     // A finger swipe up from the ball towards a point, one touch sample a frame: its direction aims, its length (inches) lifts the ball.
     internal static void SwipeAt(GameplayManager.StateData state, Vector3 aim, float inches)
     {

@@ -171,6 +171,36 @@ public class OnlineTests
         }
     }
 
+    // Matchmaking's back leaves the tier's queue: another player entering that tier is not paired with the one who left and gets
+    // its own bot match once alone for a while; the one who left gets none, nor pays its fee (its next start's wallet as before).
+    [Fact]
+    public void AQueueLeftByMatchmakingsBackPairsNoOneAndCostsNoFee()
+    {
+        using (var server = new GameServerProcess(Boot.RepoRoot()))
+        {
+            ulong coins;
+            using (var boot = new Boot(server))
+            using (var other = new Player(server.Port))
+            {
+                Assert.Null(boot.Failure);
+                coins = PlayerData.Instance.userData.softCurrency;
+                Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
+                Steps.Do("UITierItem.Signal_OnPressed");
+                Assert.Equal("page TiersPage, popup none", Steps.Do("UIMatchMakingPage.Signal_OnBackRelease"));
+                other.Send(new req { type = req.type_enum.ENTER_GAME_QUEUE, enter_game_queue_request_data = new enter_game_queue_request { tier_id = Tier().id, game_type = enter_game_queue_request.game_type_enum.MULTIPLAYER } });
+                req next = null;
+                Frames(() => (next = other.Poll(req.type_enum.GAME_STARTING, req.type_enum.BOT_MATCH_START_RESPONSE)) != null, 1000);
+                Assert.Equal(req.type_enum.BOT_MATCH_START_RESPONSE, next.type);
+            }
+            FreshStart.Reset();
+            using (var again = new Boot(server))
+            {
+                Assert.Null(again.Failure);
+                Assert.Equal(coins, PlayerData.Instance.userData.softCurrency);
+            }
+        }
+    }
+
     // Two players of one tier paired by the server stand-in; both load the stage and ask to start (start_game); then turns
     // by turns, the game's shots by swipes, to the end the server gives and the reward page, where the two chat.
     [Fact]
