@@ -1,4 +1,5 @@
 using Host;
+using soccer;
 using Soccer;
 using UnityEngine;
 using Xunit;
@@ -102,8 +103,8 @@ public class CareerTests
 
     // Target shooting and the keeper won by play, in turn: shots at the targets on the goal (2 or 3 hits, each a star) end it won;
     // the keeper's stage then opens, whose dives save the AI striker's shots (each save a star); each to RewardPage and Career3DPage.
-    // Then the match stage, free-kick matches against the bot (alone in its tier's queue: shots at the top corners, dives at the
-    // bot's) till one is won, the career as the server's status has it after each: lost, a life less; won, the stage's star.
+    // Then the match stage: alone in its tier's queue, a bot match, quit: lost, a life less; against a player who quits: won, the
+    // stage's stars and the next stage open, the career as the server's status has it, and at the next start.
     [Fact]
     public void The_target_shooting_keeper_and_match_stages_are_played_in_turn()
     {
@@ -150,32 +151,39 @@ public class CareerTests
             FramesUntil(() => UICareer3DPage.canTap);
 
             Assert.Equal(4, CareerManager.Instance.GetCurrentStageId());
-            for (; CareerManager.Instance.GetStageData(4).stars < 1 && lives > 1; lives--) // till won
+            Steps.Do("Career3DStageInstance#4.Signal_OnSelected");
+            Assert.Equal("The match", UIRoot.Instance.careerTierPanel.GetComponent<UICareerTierPanel>().tierItem.tfTitle.text);
+            Assert.Equal("page MatchMakingPage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
+            for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame(); // alone in the queue: the bot
+            Assert.True(GameManager.BotEnabled);
+            Steps.Do("UIIngamePage.Signal_OnPauseRelease");
+            Steps.Do("UIQuitConfirmPopup.Signal_BtQuitRelease");
+            Steps.Do("until:UIRewardPage");
+            Assert.Equal("page Career3DPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
+            FramesUntil(() => UICareer3DPage.canTap);
+            Assert.True(CareerManager.Instance.GetStageData(4).stars < 1);
+            Assert.Equal(--lives, CareerManager.Instance.Health); // lost: a life less, as the server's career status has it
+
+            using (var opponent = new OnlineTests.Player(server.Port)) // a player queued in the stage's tier: paired, then it quits
             {
+                opponent.Send(new req { type = req.type_enum.ENTER_GAME_QUEUE, enter_game_queue_request_data = new enter_game_queue_request { tier_id = 5, game_type = enter_game_queue_request.game_type_enum.MULTIPLAYER } });
+                opponent.Next(req.type_enum.ENTER_GAME_QUEUE_RESPONSE);
                 Steps.Do("Career3DStageInstance#4.Signal_OnSelected");
-                Assert.Equal("The match", UIRoot.Instance.careerTierPanel.GetComponent<UICareerTierPanel>().tierItem.tfTitle.text);
-                Assert.Equal("page MatchMakingPage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
-                for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame(); // alone in the queue: the bot
-                Assert.True(GameManager.BotEnabled);
-                for (int turn = 0; turn < 40 && UIManager.Instance.ActivePageName == "IngamePage"; turn++) // each turn's shot at a top corner, or dive
-                {
-                    if (!HeadlessLoop.RunUntil(() => UIManager.Instance.ActivePageName != "IngamePage" || state.otherBallPhysics.physicsEnabled || GameManager.Instance.PlayerAttackerDefenderRole == GameManager.AttackerDefenderRoleType.Attacker
-                        && state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled && !UIRoot.Instance.IngamePage.IsCountdownActive(), 3000)) break;
-                    if (state.otherBallPhysics.physicsEnabled) Dive(state);
-                    else if (UIManager.Instance.ActivePageName == "IngamePage") GameplayTests.SwipeAt(state, state.goalCenter.position + new Vector3(turn % 4 < 2 ? 2.6f : -2.6f, 1.9f, 0f), 2.2f);
-                    HeadlessLoop.RunUntil(() => !state.ballPhysics.physicsEnabled && !state.otherBallPhysics.physicsEnabled, 900);
-                }
-                FramesUntil(() => UIManager.Instance.ActivePageName == "RewardPage");
-                bool won = ServerConnection.Instance.CurrentEndGameStatus.GetGameWon();
-                Assert.Equal("page Career3DPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
-                FramesUntil(() => UICareer3DPage.canTap);
-                Assert.Equal(won ? GameManager.Instance.CurrentCareerStageData.starsWon : -1, CareerManager.Instance.GetStageData(4).stars);
-                Assert.Equal(won ? lives : lives - 1, CareerManager.Instance.Health); // as the server's career status has it
-                if (won) break;
+                Steps.Do("UITierItem.Signal_OnPressed");
+                opponent.Next(req.type_enum.GAME_STARTING);
+                opponent.Send(new req { type = req.type_enum.start_game });
+                for (int frame = 0; frame < 3000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame();
+                opponent.Send(new req { type = req.type_enum.REQ_QUIT_MATCH });
+                Steps.Do("until:UIFeedbackMessage");
+                Assert.Equal("page RewardPage, popup none", Steps.Do("UIFeedbackMessage.Signal_OnCloseRelease"));
             }
+            Assert.True(ServerConnection.Instance.CurrentEndGameStatus.GetGameWon());
+            Assert.Equal("page Career3DPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
+            FramesUntil(() => UICareer3DPage.canTap);
             stars = CareerManager.Instance.GetStageData(4).stars;
             Assert.True(stars > 0);
-            Assert.Null(CareerManager.Instance.GetNextStage(CareerManager.Instance.GetStageData(4))); // the served career's last
+            Assert.Equal(lives, CareerManager.Instance.Health);
+            Assert.Equal(5, CareerManager.Instance.GetCurrentStageId()); // the next stage open
         }
         FreshStart.Reset();
         using (var again = new Boot(server)) // the next start: the career as the server keeps it
