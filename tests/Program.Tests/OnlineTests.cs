@@ -17,7 +17,7 @@ public class OnlineTests
 {
     public OnlineTests() { FreshStart.Reset(); }
 
-    static void Frames(Func<bool> done, int limit = 600)
+    internal static void Frames(Func<bool> done, int limit = 600)
     {
         bool reached = done();
         for (int frame = 0; frame < limit && !reached; frame++)

@@ -9,12 +9,6 @@ public class RematchTests
 {
     public RematchTests() { FreshStart.Reset(); }
 
-    static void FramesUntil(System.Func<bool> done)
-    {
-        for (int frame = 0; frame < 1000 && !done(); frame++) Boot.Frame();
-        Assert.True(done());
-    }
-
     // The game and the other player paired in the served free-kick tier; the game quits the match: its reward page.
     static void PlayAndQuit(OnlineTests.Player opponent)
     {
@@ -70,7 +64,7 @@ public class RematchTests
             PlayAndQuit(opponent);
             string me = PlayerData.Instance.userData.id;
             opponent.Send(new req { type = req.type_enum.ENTER_GAME_QUEUE, enter_game_queue_request_data = new enter_game_queue_request { tier_id = 5, opponent_id = me, is_rematch = true, game_type = enter_game_queue_request.game_type_enum.MULTIPLAYER } });
-            FramesUntil(() => UIRoot.Instance.RewardPage.rematchRequestedGo.activeSelf);
+            OnlineTests.Frames(() => UIRoot.Instance.RewardPage.rematchRequestedGo.activeSelf);
             Steps.Do("UIRewardPage.Signal_OnRematchRelease");
             game_starting starting = opponent.Next(req.type_enum.GAME_STARTING).game_starting_data;
             Assert.Equal(me, starting.opponent_id);
@@ -98,7 +92,7 @@ public class RematchTests
             Assert.Equal(PlayerData.Instance.userData.id, ask.opponent_id);
             Assert.Equal(5, ask.tier_id);
             opponent.Send(new req { type = req.type_enum.DECLINE_MATCH_REQUEST, decline_match_request_data = new decline_match_request() });
-            FramesUntil(() => UIRoot.Instance.RewardPage.rematchRefusedGo.activeSelf);
+            OnlineTests.Frames(() => UIRoot.Instance.RewardPage.rematchRefusedGo.activeSelf);
             Assert.False(UIRoot.Instance.RewardPage.btRematch.interactable);
             Assert.Equal("page MainPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
         }
