@@ -14,6 +14,8 @@ public class FakeServer : MonoBehaviour
 
     private const float kBotSecondsPerPoint = 6f;
 
+    private const int kExtraTime = 10; // a tied race's extra time (s), after its window and countdown, as the game server plays it online
+
     public BotData botData = new BotData();
 
     [NonSerialized]
@@ -21,6 +23,10 @@ public class FakeServer : MonoBehaviour
 
     [NonSerialized]
     public bool isExtraTime;
+
+    private double extraTimeStart; // a tied race's extra time: when it starts (server time, ms)
+
+    private bool extraTimeStarted;
 
     private bool botActive;
 
@@ -53,7 +59,7 @@ public class FakeServer : MonoBehaviour
     {
         StopAllCoroutines();
         botActive = false;
-        isExtraTime = false;
+        isExtraTime = extraTimeStarted = false;
         playerShotsScored = 0;
         botId = string.Empty;
     }
@@ -142,7 +148,7 @@ public class FakeServer : MonoBehaviour
         playerShotsScored = 0;
         botShotsScored = 0;
         turnsPlayed = 0;
-        isExtraTime = false;
+        isExtraTime = extraTimeStarted = false;
 
         game_starting starting = new game_starting();
         starting.match_id = Guid.NewGuid().ToString();
@@ -205,8 +211,18 @@ public class FakeServer : MonoBehaviour
         ServerConnection.Instance.StartTurnReceived(start, 0f, isBot);
     }
 
+    // The race's clock at 0 (TurnManager calls this each frame while it stands there). Tied, the extra time: its window and countdown
+    // change nothing, its start runs the clock again for its length, and the clock's next end decides the race.
     public void EndMatch()
     {
+        if (isExtraTime && !extraTimeStarted)
+        {
+            if (PlayerData.Instance.currentServerUnixTimestamp < extraTimeStart)
+                return;
+            extraTimeStarted = true;
+            TurnManager.Instance.ExtendTime(kExtraTime);
+            return;
+        }
         EndMatch(UIRoot.Instance.IngamePage.PlayerHits, UIRoot.Instance.IngamePage.OpponentHits, true);
     }
 
@@ -219,7 +235,8 @@ public class FakeServer : MonoBehaviour
         {
             isExtraTime = true;
             outcome.type = shot_outcome.type_enum.EXTRA_TIME_WINDOW;
-            outcome.extra_time_start = (long)PlayerData.Instance.currentServerUnixTimestamp + kCountdown;
+            extraTimeStart = PlayerData.Instance.currentServerUnixTimestamp + 2 * kCountdown; // its notice, then its countdown
+            outcome.extra_time_start = (long)extraTimeStart;
             ServerConnection.Instance.OpponentShotOutcome(outcome, 0f);
             return;
         }

@@ -62,6 +62,7 @@ namespace GameServer
         public readonly List<TimedBagKind> TimedBags = new List<TimedBagKind>();
         public readonly List<SpinPrize> SpinPrizes = new List<SpinPrize>();
         public readonly Dictionary<int, int> TierFees = new Dictionary<int, int>();
+        public readonly Dictionary<int, int> TierPrizes = new Dictionary<int, int>(); // a tier's prize less its taxes, as the client counts it (TierData.GetTierPrizeWithTaxes)
         public readonly Dictionary<int, int> RaceDurations = new Dictionary<int, int>(); // a shooting race tier's clock (ms): its matchDuration
         public readonly Dictionary<int, int> SkillsByQuantityId = new Dictionary<int, int>(); // a skill's cards product: the skill
         public readonly List<(int Id, int QuantityId)> Balls = new List<(int, int)>(); // the served balls, whose cards the shop's deals sell
@@ -69,6 +70,7 @@ namespace GameServer
         public int GiftAmount; // the coins of a friend's gift (general: giftAmount)
         public readonly Dictionary<int, (string Id, int Amount)> StagePrizes = new Dictionary<int, (string, int)>(); // a career stage's prize at its first win
         public readonly List<(int Id, int[] Stars)> CareerStages = new List<(int, int[])>(); // the career stages in their served order, with their starsValues
+        public readonly Dictionary<int, (int Fee, int Prize)> StageStakes = new Dictionary<int, (int, int)>(); // a career stage's match: its entryFee and winPrize
         public readonly Dictionary<int, (bool Cash, int Amount)> AchievementPrizes = new Dictionary<int, (bool, int)>(); // an achievement level's reward, by its level id
         public readonly List<RankPrize> CompetitionPrizes = new List<RankPrize>(); // seasonalLeaderboardsPrizes
         public readonly List<RankPrize> LeaderboardPrizes = new List<RankPrize>(); // leaderboardsPrizesBonus: the world leaderboard's season
@@ -121,7 +123,10 @@ namespace GameServer
                     PricePerTime = Number(row, "pricePerTime"), TimePerPrice = Number(row, "timePerPrice"), Coins = Number(row, "coinsPrizeDesc"), Cash = Number(row, "cashPrizeDesc"), Cards = Number(row, "cardsPrizeDesc")
                 });
             foreach (JsonElement row in Sheet(configuration, "playerMatchesList"))
+            {
                 TierFees[Number(row, "id")] = Number(row, "price");
+                TierPrizes[Number(row, "id")] = Number(row, "prize") - (int)(Number(row, "prize") / 100.0f * Number(row, "taxes"));
+            }
             foreach (JsonElement row in Sheet(configuration, "playerMatchesList").Where(r => Text(r, "tierGameplay") == "TargetRace"))
                 RaceDurations[Number(row, "id")] = Number(row, "matchDuration");
             foreach (JsonElement row in Sheet(configuration, "ballsList"))
@@ -131,6 +136,8 @@ namespace GameServer
                 Balls.Add((Number(row, "id"), Number(row, "quantityId")));
             }
             CareerStages.AddRange(Sheet(configuration, "careerStages").Select(row => (Number(row, "ID"), Text(row, "starsValues").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(v => int.Parse(v.Trim())).ToArray())));
+            foreach (JsonElement row in Sheet(configuration, "careerStages"))
+                StageStakes[Number(row, "ID")] = (Number(row, "entryFee"), Number(row, "winPrize"));
             foreach (JsonElement row in Sheet(configuration, "careerStages"))
                 if (Text(row, "specialPrizeID") != string.Empty)
                     StagePrizes[Number(row, "ID")] = (Text(row, "specialPrizeID"), Number(row, "specialPrizeAmount"));

@@ -26,6 +26,7 @@ namespace GameServer
         public readonly ClientSession[] Players = new ClientSession[2];
         public readonly enter_game_queue_request[] Requests = new enter_game_queue_request[2];
         public readonly int[] Points = new int[2];
+        public readonly timed_bag_info[] Bags = new timed_bag_info[2]; // a player's timed bag won, sent with its GAME_ENDED
         public int RaceDuration; // a shooting race's clock (its tier's), 0 for free kicks
         public bool TargetRace { get { return RaceDuration > 0; } }
         private readonly List<target> targets = new List<target>();
@@ -213,17 +214,17 @@ namespace GameServer
                 if (clock != null)
                 {
                     leaver.Send(new req { type = req.type_enum.SHOT_OUTCOME, shot_outcome_data = new shot_outcome { type = shot_outcome.type_enum.MATCH_ENDED, winner_id = Opponent(leaver).User.Id, final_player_points = Points[quitter], final_opponent_points = Points[1 - quitter] } });
-                    leaver.Send(new req { type = req.type_enum.GAME_ENDED, game_ended_data = new game_ended { type = game_ended.type_enum.NORMAL } });
+                    leaver.Send(new req { type = req.type_enum.GAME_ENDED, game_ended_data = new game_ended { type = game_ended.type_enum.NORMAL, timed_bag_info = Bags[quitter] } });
                     Opponent(leaver).Send(new req { type = req.type_enum.SHOT_OUTCOME, shot_outcome_data = new shot_outcome { type = shot_outcome.type_enum.MATCH_ENDED, winner_id = Opponent(leaver).User.Id, final_player_points = Points[1 - quitter], final_opponent_points = Points[quitter] } });
                 }
-                Opponent(leaver).Send(new req { type = req.type_enum.GAME_ENDED, game_ended_data = new game_ended { type = game_ended.type_enum.FORFAIT } });
+                Opponent(leaver).Send(new req { type = req.type_enum.GAME_ENDED, game_ended_data = new game_ended { type = game_ended.type_enum.FORFAIT, timed_bag_info = Bags[1 - quitter] } });
                 return;
             }
             string winner = Points[0] > Points[1] ? Players[0].User.Id : Points[1] > Points[0] ? Players[1].User.Id : "draw";
             for (int i = 0; i < 2; i++)
             {
                 Players[i].Send(new req { type = req.type_enum.SHOT_OUTCOME, shot_outcome_data = new shot_outcome { type = shot_outcome.type_enum.MATCH_ENDED, winner_id = winner, final_player_points = Points[i], final_opponent_points = Points[1 - i] } });
-                Players[i].Send(new req { type = req.type_enum.GAME_ENDED, game_ended_data = new game_ended { type = game_ended.type_enum.NORMAL } });
+                Players[i].Send(new req { type = req.type_enum.GAME_ENDED, game_ended_data = new game_ended { type = game_ended.type_enum.NORMAL, timed_bag_info = Bags[i] } });
             }
         }
     }

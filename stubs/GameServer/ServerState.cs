@@ -689,6 +689,8 @@ namespace GameServer
                     enter_game_queue_request otherRequest = queued[other];
                     LeaveQueue(other);
                     Match match = new Match(other, otherRequest, session, data);
+                    Pay(other.User, "coins", Stakes(otherRequest).Fee); // the entry fees, as the clients spend them
+                    Pay(session.User, "coins", Stakes(data).Fee);
                     match.RaceDuration = catalog.RaceDurations.TryGetValue(data.tier_id, out int race) ? race : 0;
                     other.Match = other.LastMatch = match;
                     session.Match = session.LastMatch = match;
@@ -722,13 +724,39 @@ namespace GameServer
             string matchId = Guid.NewGuid().ToString();
             botMatchTier[matchId] = data.tier_id;
             User user = session.User;
-            Pay(user, "coins", catalog.TierFees.TryGetValue(data.tier_id, out int fee) ? fee : 0); // the entry fee, as the client spends it
+            Pay(user, "coins", Stakes(data).Fee); // the entry fee, as the client spends it
             float winRate = user.GamesPlayed > 0 ? (float)user.GamesWon / user.GamesPlayed : 0.5f;
             string difficulty = winRate > 0.75f ? "hard" : winRate < 0.25f ? "easy" : "medium";
             if (user.Tutorial.index > 0 && user.GamesWon == 0)
                 difficulty = "very_easy"; // one in the tutorial, until its first win: its free-kick match gives the bag the timed bags tutorial opens
             bot_match_start start = new bot_match_start { match_id = matchId, type = difficulty, weather_condition = "sunny", position_pattern = random.Next(0, 2), motivation = "queue" };
             session.Send(new req { type = req.type_enum.BOT_MATCH_START_RESPONSE, bot_match_start_data = start, stat_data = random.Next(100000, 999999).ToString() });
+        }
+
+        // A match's entry fee and prize as the client counts them (UIMatchMakingPage): a career stage's when the player queued from one,
+        // else its tier's price and prize less its taxes.
+        private (int Fee, int Prize) Stakes(enter_game_queue_request data)
+        {
+            if (catalog.StageStakes.TryGetValue(data.last_career_stage, out (int Fee, int Prize) stage))
+                return stage;
+            return (catalog.TierFees.GetValueOrDefault(data.tier_id), catalog.TierPrizes.GetValueOrDefault(data.tier_id));
+        }
+
+        // An online match ended, its winner (-1 at a draw) paid as a bot match's: its tier's timed bag in its GAME_ENDED, the prize of
+        // its stakes; then both players hear their wallets.
+        private void EndAndPay(Match match, int winner, ClientSession leaver)
+        {
+            int prize = winner >= 0 ? Stakes(match.Requests[winner]).Prize : 0;
+            if (winner >= 0)
+                match.Bags[winner] = WinTimedBag(match.Players[winner].User, match.Requests[winner].tier_id);
+            match.End(leaver);
+            if (winner >= 0)
+            {
+                match.Players[winner].User.Soft += prize;
+                match.Players[winner].User.TotalWinnings += (ulong)prize;
+            }
+            for (int i = 0; i < 2; i++)
+                SendWallet(match.Players[i], match.Players[i].User, i == winner ? prize : 0, 0);
         }
 
         private void LeaveQueue(ClientSession session)
@@ -755,7 +783,7 @@ namespace GameServer
                 return;
             if (!match.Over)
             {
-                match.End(session);
+                EndAndPay(match, 1 - match.IndexOf(session), session);
                 Record(match.Opponent(session).User, true, 0);
                 Record(session.User, false, 0);
                 CupEventMatchEnded(match.Opponent(session), match.Requests[1 - match.IndexOf(session)].last_career_stage, true);
@@ -769,7 +797,7 @@ namespace GameServer
 
         private void EndMatch(Match match)
         {
-            match.End(null);
+            EndAndPay(match, match.Points[0] > match.Points[1] ? 0 : match.Points[1] > match.Points[0] ? 1 : -1, null);
             for (int i = 0; i < 2; i++)
             {
                 Record(match.Players[i].User, match.Points[i] > match.Points[1 - i], match.Points[i]);

@@ -104,11 +104,13 @@ public class CareerTests
     // Target shooting and the keeper won by play, in turn: shots at the targets on the goal (2 or 3 hits, each a star) end it won;
     // the keeper's stage then opens, whose dives save the AI striker's shots (each save a star); each to RewardPage and Career3DPage.
     // Then the match stage: alone in its tier's queue, a bot match, quit: lost, a life less; against a player who quits: won, the
-    // stage's stars and the next stage open, the career as the server's status has it, and at the next start.
+    // stage's stars and the next stage open, the career as the server's status has it, and at the next start. Its coins as the
+    // client counts them: the stage's fee (none) for either match, its prize for the won one.
     [Fact]
     public void The_target_shooting_keeper_and_match_stages_are_played_in_turn()
     {
         int stars, lives = 5;
+        ulong coins;
         using var server = new GameServerProcess(Boot.RepoRoot());
         using (var boot = new Boot(server))
         {
@@ -153,6 +155,8 @@ public class CareerTests
             Assert.Equal(4, CareerManager.Instance.GetCurrentStageId());
             Steps.Do("Career3DStageInstance#4.Signal_OnSelected");
             Assert.Equal("The match", UIRoot.Instance.careerTierPanel.GetComponent<UICareerTierPanel>().tierItem.tfTitle.text);
+            CareerStageData stage = CareerManager.Instance.GetStageData(4);
+            coins = PlayerData.Instance.userData.softCurrency - (ulong)stage.entryFee;
             Assert.Equal("page MatchMakingPage, popup none", Steps.Do("UITierItem.Signal_OnPressed"));
             for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame(); // alone in the queue: the bot
             Assert.True(GameManager.BotEnabled);
@@ -163,6 +167,7 @@ public class CareerTests
             FramesUntil(() => UICareer3DPage.canTap);
             Assert.True(CareerManager.Instance.GetStageData(4).stars < 1);
             Assert.Equal(--lives, CareerManager.Instance.Health); // lost: a life less, as the server's career status has it
+            Assert.Equal(coins, PlayerData.Instance.userData.softCurrency);
 
             using (var opponent = new OnlineTests.Player(server.Port)) // a player queued in the stage's tier: paired, then it quits
             {
@@ -184,6 +189,8 @@ public class CareerTests
             Assert.True(stars > 0);
             Assert.Equal(lives, CareerManager.Instance.Health);
             Assert.Equal(5, CareerManager.Instance.GetCurrentStageId()); // the next stage open
+            coins += (ulong)(stage.winPrize - stage.entryFee);
+            Assert.Equal(coins, PlayerData.Instance.userData.softCurrency);
         }
         FreshStart.Reset();
         using (var again = new Boot(server)) // the next start: the career as the server keeps it
@@ -191,6 +198,7 @@ public class CareerTests
             Assert.Equal("page Career3DPage, popup none", Steps.Do("UIStartPageMenu.Signal_OnPlayCareerRelease"));
             Assert.Equal(stars, CareerManager.Instance.GetStageData(4).stars);
             Assert.Equal(lives, CareerManager.Instance.Health);
+            Assert.Equal(coins, PlayerData.Instance.userData.softCurrency);
         }
     }
 

@@ -9,8 +9,9 @@ public class EventTests
     public EventTests() { FreshStart.Reset(); }
 
     // An event match from the cup's progress page, on the event's tier only, against a second player who quits once it has
-    // started: won by forfeit, the server moves the event a stage on (the queue's stage), pays that stage's prize, and the reward
-    // page's continue goes back to the progress page, whose panel shows the stage passed; a lost one costs a life.
+    // started: won by forfeit, the server moves the event a stage on (the queue's stage), pays the match's and that stage's
+    // prizes, and the reward page's continue goes back to the progress page, whose panel shows the stage passed; a lost one
+    // costs a life.
     [Fact]
     public void A_cup_event_match_won_moves_the_event_a_stage_on()
     {
@@ -44,7 +45,8 @@ public class EventTests
 
             Assert.Equal(cupEvent.thisEvent.stages[1].stageId, cupEvent.currentProgress.currentStageId);
             Assert.Equal(3u, cupEvent.currentProgress.lifesRemaining);
-            Assert.Equal(coins + 100, PlayerData.Instance.userData.softCurrency); // the second stage's prize (cupEventsLoopPrizes)
+            ulong prize = (ulong)GameManager.Instance.CurrentTierData.GetTierPrizeWithTaxes(); // the match's, as any winner's
+            Assert.Equal(coins + prize + 100, PlayerData.Instance.userData.softCurrency); // and the second stage's prize (cupEventsLoopPrizes)
             var panel = Object.FindObjectOfType<UISpecialEventProgressPage>().specialEventProgressPanel;
             Assert.True(panel.stageMarks[0].active.gameObject.activeSelf);
             Assert.False(panel.stageMarks[1].active.gameObject.activeSelf);

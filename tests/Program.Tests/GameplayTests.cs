@@ -111,6 +111,37 @@ public class GameplayTests
         }
     }
 
+    // A shooting race against the bot tied at its clock's end (the player, idle, counted as many hits as the bot): the extra time's
+    // notice and countdown, the race still on; then the clock runs again for the extra time, the player shoots in it, and the
+    // clock's next end decides the race by the hits.
+    [Fact]
+    public void A_shooting_race_against_the_bot_tied_at_its_clock_plays_its_extra_time()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            var state = ShootingRace();
+            UIIngamePage page = UIRoot.Instance.IngamePage;
+            for (int frame = 0; frame < 9000 && !page.extraTimeNoticeGo.activeSelf; frame++)
+            {
+                if (TurnManager.Instance.RemainingTime < 1f) page.PlayerHits = page.OpponentHits;
+                Boot.Frame();
+            }
+            Assert.True(page.extraTimeNoticeGo.activeSelf && ServerConnection.Instance.IsExtraTime);
+            OnlineTests.Frames(() => TurnManager.Instance.RemainingTime > 0f && state.playerInputs.inputsEnabled && !state.ballPhysics.physicsEnabled, 3000); // its start, 6 s on
+            Assert.Equal("IngamePage", UIManager.Instance.ActivePageName);
+            Assert.False(page.extraTimeNoticeGo.activeSelf);
+            var target = state.targetsManager.GetActiveTargets().Find(t => Mathf.Abs(t.transform.position.z - state.goalCenter.position.z) < 1f);
+            Vector3 aim = target is Soccer.Targets.GoalAngle ? target.GetComponent<Collider>().bounds.center : target.transform.position;
+            SwipeAt(state, aim, 0.3f + aim.y);
+            Assert.True(HeadlessLoop.RunUntil(() => state.ballPhysics.physicsEnabled, 300));
+            Assert.Equal("page RewardPage, popup none", Steps.Do("until:UIRewardPage"));
+            Assert.True(TurnManager.Instance.TogheterTime <= 0f);
+            Assert.Equal(page.PlayerHits > page.OpponentHits ? soccer.end_game_status.won : page.PlayerHits < page.OpponentHits ? soccer.end_game_status.lost
+                : soccer.end_game_status.draw, ServerConnection.Instance.CurrentEndGameStatus.status);
+        }
+    }
+
     // A finger swipe up from the ball towards a point, one touch sample a frame: its direction aims, its length (inches) lifts the ball.
     internal static void SwipeAt(GameplayManager.StateData state, Vector3 aim, float inches)
     {

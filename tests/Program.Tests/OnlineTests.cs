@@ -255,17 +255,21 @@ public class OnlineTests
     }
 
     // Two players of one tier paired by the server stand-in; both load the stage and ask to start (start_game); then turns
-    // by turns, the game's shots by swipes, to the end the server gives and the reward page, where the two chat.
+    // by turns, the game's shots by swipes, to the end the server gives and the reward page, where the two chat. The game wins
+    // (the other never scores): the prize less its fee and the tier's timed bag, the other's fee lost, and so at the next start.
     [Fact]
     public void OnlineMatchPairsTwoPlayersOfATierAndPlaysOverTheServer()
     {
-        using (var server = new GameServerProcess(Boot.RepoRoot()))
+        ulong coins;
+        using var server = new GameServerProcess(Boot.RepoRoot());
         using (var boot = new Boot(server))
         using (var opponent = new Player(server.Port))
         {
             Assert.Null(boot.Failure);
             TierData tier = Tier();
             Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
+            coins = PlayerData.Instance.userData.softCurrency;
+            int bags = Manager<TimedBagManager>.Get().FullSlotsNumber();
             opponent.Send(new req { type = req.type_enum.ENTER_GAME_QUEUE, enter_game_queue_request_data = new enter_game_queue_request { tier_id = tier.id, game_type = enter_game_queue_request.game_type_enum.MULTIPLAYER } });
             opponent.Next(req.type_enum.ENTER_GAME_QUEUE_RESPONSE);
             Steps.Do("UITierItem.Signal_OnPressed");
@@ -287,8 +291,9 @@ public class OnlineTests
                 Frames(() => !ServerConnection.Instance.TurnEnded && !UIRoot.Instance.IngamePage.IsCountdownActive(), 3000);
                 if (GameManager.Instance.PlayerAttackerDefenderRole == GameManager.AttackerDefenderRoleType.Attacker)
                 {
-                    Steps.Do("swipe:960,150,960,600");
+                    Steps.Do("swipe:960,150,930,600");
                     Frames(() => opponent.Poll(req.type_enum.SHOT_TAKEN) != null, 3000);
+                    opponent.Send(new req { type = req.type_enum.GOALKEEPER_OUTCOME, goalkeeper_outcome_data = new goalkeeper_outcome { animation_id = -1, timestamp = float.MaxValue } });
                 }
                 opponent.Send(new req { type = req.type_enum.END_TURN, turn_end_data = new turn_end { type = turn_end.turn_end_type.NO_SCORE } });
                 Frames(() => ServerConnection.Instance.TurnEnded, 3000);
@@ -298,6 +303,13 @@ public class OnlineTests
             }
             Assert.True(over);
             Frames(() => UIManager.Instance.ActivePageName == "RewardPage", 3000);
+            Assert.True(ServerConnection.Instance.CurrentEndGameStatus.GetGameWon());
+            user_info_update lost;
+            do lost = opponent.Next(req.type_enum.USER_INFO_UPDATE).user_info_update_data; while (lost.type != user_info_update.type_enum.soft_currency);
+            Assert.Equal((int)coins - tier.entryFee, lost.final_amount); // a new guest, as the game's
+            coins = coins - (ulong)tier.entryFee + (ulong)tier.GetTierPrizeWithTaxes();
+            Frames(() => PlayerData.Instance.userData.softCurrency == coins);
+            Assert.Equal(bags + 1, Manager<TimedBagManager>.Get().FullSlotsNumber());
 
             // The chat of the result page: a balloon tapped reaches the other player, whose answer shows in the opponent's balloon.
             Steps.Do("UIChatMenu.OnChatShowClick");
@@ -310,5 +322,8 @@ public class OnlineTests
             Frames(() => answer.text == LocalizationManager.Instance.GetLocaleString("chat_fk_2"));
             Assert.Equal("page MainPage, popup none", Steps.Do("UIRewardPage.Signal_OnContinueRelease"));
         }
+        FreshStart.Reset();
+        using (new Boot(server))
+            Assert.Equal(coins, PlayerData.Instance.userData.softCurrency);
     }
 }
