@@ -6,6 +6,11 @@ static class FreshStart
 {
     internal static void Reset()
     {
+        if (ServerConnection.Instance != null) // the last test's match left unended is no pending match of this one's device
+        {
+            ServerConnection.Instance.RemovePendingMatch(ServerConnection.PendingMatch.Bot);
+            ServerConnection.Instance.RemovePendingMatch(ServerConnection.PendingMatch.Minigame);
+        }
         HeadlessLoop.Reset();
         PlayerData.Instance.userData.id = null;
         PlayerData.Instance.loginData = new PlayerData.LoginData(); // not offline
