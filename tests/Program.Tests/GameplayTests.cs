@@ -95,9 +95,10 @@ public class GameplayTests
                 if (target == null || UIManager.Instance.ActivePageName != "IngamePage") { HeadlessLoop.Run(30); continue; }
                 Vector3 aim = target is Soccer.Targets.GoalAngle ? target.GetComponent<Collider>().bounds.center : target.transform.position;
                 SwipeAt(state, aim, 0.3f + aim.y);
+                bool shot = state.ballPhysics.physicsEnabled; // a swipe as the clock runs out, or after it, launches no ball
                 HeadlessLoop.RunUntil(() => !state.ballPhysics.physicsEnabled, 900);
                 if (UIManager.Instance.ActivePageName != "IngamePage") break;
-                Assert.Equal(playerHits + (state.ballPhysics.hasHitTarget ? 1 : 0), page.PlayerHits);
+                if (shot) Assert.Equal(playerHits + (state.ballPhysics.hasHitTarget ? 1 : 0), page.PlayerHits);
                 playerHits = page.PlayerHits;
                 botHits = page.OpponentHits;
             }
