@@ -1184,7 +1184,9 @@ public class Achievement
                         last = i;
                         if (i < original.Length)
                         {
-                            matchValues.Add(original.Substring(levelStart, i - levelStart).Trim(new char[] { ' ', '\n', '\r', '\t', '(', ')' }));
+                            string group = original.Substring(levelStart, i - levelStart);
+                            int close = group.LastIndexOf(')');
+                            matchValues.Add((group.Substring(0, close) + " " + group.Substring(close + 1)).Trim(new char[] { ' ', '\n', '\r', '\t', '(', ')' }));
                         }
                         else
                         {
@@ -1371,7 +1373,7 @@ public class Achievement
 
         private ComputationCondition BuildComputationCondition(string original)
         {
-            Regex gltRgx = new Regex(@"[(>=)(<=)><(==)=(!=)]");
+            Regex gltRgx = new Regex(@"(>=|<=|==|!=|>|<|=)");
 
             Match m = gltRgx.Match(original);
 
@@ -1406,7 +1408,7 @@ public class Achievement
 
                 condition.leftVariable = original.Substring(0, m.Index).Trim();
                 condition.rightVariable =
-                    original.Substring(m.Index + m.Length + 1).Trim();
+                    original.Substring(m.Index + m.Length).Trim();
             }
 
             return condition;
