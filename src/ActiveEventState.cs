@@ -316,7 +316,7 @@ public class ActiveEventState
 		if(previousProgress == null) {
 			previousProgress = new ActiveEventProgress(currentProgress);
 		} else {
-			previousProgress.SetData(currentProgress);
+			previousProgress = new ActiveEventProgress(currentProgress);
 		}
 	}
 
