@@ -419,7 +419,10 @@ public abstract class AssetBundleDownloadsManager : MonoBehaviour
 				packState.AddSmallError();
 				retryTime = Time.time + 1.0f; // Try again in 1 seconds
 				
-				packOnDownloading = -1;
+				if (packOnDownloading == assetBundlePacksByName[packState.packageName])
+				{
+					packOnDownloading = -1;
+				}
 				packState.downloadOp = null;
 				return;
 			}
