@@ -24,6 +24,7 @@ public class AudioManager : MonoBehaviour
 
     private List<AudioSource> m_aAmbients;
     private List<AudioSource> m_kDelayedSoundsList;
+    private List<float> m_kDelayedFadeTimes;
     private List<AudioSource> m_k3DSoundsList;
     private List<AudioSource> m_kOtherSources;
 
@@ -85,6 +86,7 @@ public class AudioManager : MonoBehaviour
 
         m_aAmbients = new List<AudioSource>();
         m_kDelayedSoundsList = new List<AudioSource>();
+        m_kDelayedFadeTimes = new List<float>();
 
         m_aSources = new AudioSource[AUDIO_SOURCES];
 
@@ -125,7 +127,7 @@ public class AudioManager : MonoBehaviour
 
             if (clip != null)
             {
-                m_kSoundsHash.Add(clip.name, clip);
+                m_kSoundsHash[clip.name] = clip;
             }
             else
             {
@@ -142,7 +144,10 @@ public class AudioManager : MonoBehaviour
         {
             AudioClip clip = SceneAudioClips[i];
 
-            m_kSoundsHash.Remove(clip.name);
+            if (clip != null)
+            {
+                m_kSoundsHash.Remove(clip.name);
+            }
         }
 
         SceneAudioClips.Clear();
@@ -153,7 +158,7 @@ public class AudioManager : MonoBehaviour
 
             if (aNewClips[i] != null)
             {
-                m_kSoundsHash.Add(aNewClips[i].name, aNewClips[i]);
+                m_kSoundsHash[aNewClips[i].name] = aNewClips[i];
             }
         }
     }
@@ -410,7 +415,13 @@ public class AudioManager : MonoBehaviour
 
     public virtual void PlaySoundWithFade(string strSoundName, float fFadeTime)
     {
-        m_kDelayedSoundsList.Add(PlaySoundInternal(strSoundName, 1, false, false, 0));
+        AudioSource pSource = PlaySoundInternal(strSoundName, 1, false, false, 0);
+
+        if (pSource != null)
+        {
+            m_kDelayedSoundsList.Add(pSource);
+            m_kDelayedFadeTimes.Add(fFadeTime);
+        }
     }
 
     public virtual void PlaySoundDelayed(string strSoundName, float fDelay)
@@ -676,7 +687,9 @@ public class AudioManager : MonoBehaviour
         MusicsEnabled = false;
         PlayerPrefs.SetInt("MusicsEnabled", 0);
         PlayerPrefs.Save();
+        string strLastMusic = m_strLastMusic;
         StopMusic();
+        m_strLastMusic = strLastMusic;
     }
 
     public void EnableMusics()
@@ -794,17 +807,23 @@ public class AudioManager : MonoBehaviour
         {
             m_pMusic.mute = false;
 
-            m_pMusic.time = m_fLastMusicOffset;
-            m_pMusic.Play();
+            if (m_strLastMusic != string.Empty)
+            {
+                m_pMusic.time = m_fLastMusicOffset;
+                m_pMusic.Play();
+            }
         }
 
         AudioListener.volume = 1f;
 
         WorldAmbientSound[] aSounds = FindObjectsOfType<WorldAmbientSound>();
 
-        foreach (WorldAmbientSound kSound in aSounds)
+        if (SoundsEnabled)
         {
-            kSound.gameObject.GetComponent<AudioSource>().mute = false;
+            foreach (WorldAmbientSound kSound in aSounds)
+            {
+                kSound.gameObject.GetComponent<AudioSource>().mute = false;
+            }
         }
     }
 
@@ -876,12 +895,13 @@ public class AudioManager : MonoBehaviour
                 {
                     AudioSource kSource = m_kDelayedSoundsList[i];
 
-                    kSource.volume -= 0.005f;
+                    kSource.volume -= Time.deltaTime / m_kDelayedFadeTimes[i];
 
                     if (kSource.volume <= 0f)
                     {
                         kSource.Stop();
                         m_kDelayedSoundsList.RemoveAt(i);
+                        m_kDelayedFadeTimes.RemoveAt(i);
                         --iCount;
                     }
                 }
