@@ -96,7 +96,7 @@ public class BallsManager : Manager<BallsManager>, AssetBundleDownloadsManager.I
 
     public void UpdateBallQuantityByQuantityId(int ID, int quantity)
     {
-        BallObj _ball = GetBallByQuantityId(ID);
+        BallObj _ball = IsBallQuantityId(ID) ? GetBallByQuantityId(ID) : null;
         if (_ball != null)
         {
             if ( quantity == 1 || (quantity > 0 && _ball.Level == 0))
@@ -109,6 +109,7 @@ public class BallsManager : Manager<BallsManager>, AssetBundleDownloadsManager.I
         {
             var strId = "[BALLS ] UpdateBallQuantity failed --> BALL not found " + ID;
             Debug.Log(RichTextTag.AddRichTextTags(strId, RichTextTag.Color(Color.red)));
+            return;
         }
 
         _ball.updateSkillValues();
@@ -440,7 +441,7 @@ public class BallsManager : Manager<BallsManager>, AssetBundleDownloadsManager.I
                 }
                 else
                 {
-                    float value = (data.levels[j] * data.values[j]);
+                    float value = ((j == 0 ? data.levels[j] : data.levels[j] - data.levels[j - 1]) * data.values[j]);
                     aggregatedValue += value;
                 }
             }
