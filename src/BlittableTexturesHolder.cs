@@ -63,6 +63,9 @@ public class BlittableTexturesHolder : MonoBehaviour
             else
                 tintGroup = tintGroups[0];
 
+            if (tintGroup == null)
+                continue;
+
             allBlittableTextures[i].blitMaterial.SetTexture("_Texture", allBlittableTextures[i].source);
             allBlittableTextures[i].blitMaterial.SetTexture("_ChannelMask", allBlittableTextures[i].mask);
             allBlittableTextures[i].blitMaterial.SetColor("_Tint1", tintGroup.tint1);
