@@ -56,6 +56,7 @@ public class CameraShake : MonoBehaviour
     {
         noiseOffset = Vector2.zero;
         noiseVelocity = Vector2.zero;
+        noiseTarget = Vector2.zero;
         noiseStartTime = 0f;
         noiseDirTimer = 0f;
         noiseDuration = 0f;
