@@ -164,13 +164,17 @@ public class Career3DManager : Manager<Career3DManager>, IConnectionStateListene
     }
 
     IEnumerator WaitAssetBundlesCoroutine() {
-        while (TiersAndStadiumsDownloadsManager.Get().GetState() != AssetBundleDownloadsManager.DownloadManagerState.Idle) {
+        while (!loadingAborted && TiersAndStadiumsDownloadsManager.Get().GetState() != AssetBundleDownloadsManager.DownloadManagerState.Idle) {
             Manager<UILoader>.Get().SetProgressBar(true, TiersAndStadiumsDownloadsManager.Get().GetMandatoryPercentage());
             yield return new WaitForEndOfFrame();
         }
 
         Manager<UILoader>.Get().SetProgressBar(false, 0.0f);
         UIFader.Instance.loading = false;
+        if (loadingAborted) {
+            yield break;
+        }
+
         UIRoot.Instance.Career3DPage.ShowCareer();
     }
 
@@ -291,7 +295,8 @@ public class Career3DManager : Manager<Career3DManager>, IConnectionStateListene
         playerLabelAnimationCount = true;
 
         Career3DStageInstance stageInstance = career3DStageHandler.GetInGameStage(CareerManager.Instance.GetCurrentStageId());
-        Career3DStageInstance previousStageInstance = career3DStageHandler.GetInGameStage(CareerManager.Instance.GetPreviousStageId(stageInstance.GetId()));
+        Career3DStageInstance previousStageInstance = stageInstance != null
+            ? career3DStageHandler.GetInGameStage(CareerManager.Instance.GetPreviousStageId(stageInstance.GetId())) : null;
 
         bool linkPrizeIsActivated = CareerManager.Instance.GetStageData(progressAnimationData.stageWonId).specialPrizeType == CareerManager.CareerPrizeTypes.link;
 
@@ -840,7 +845,7 @@ public class Career3DManager : Manager<Career3DManager>, IConnectionStateListene
         foreach (var kvp in worldMap) {
             StadiumPersonalization.StadiumConfiguration stadiumConfiguration = Manager<StadiumPersonalization>.Get().GetStadiumConfiguration(kvp.Value.configurationId);
             if ((!updateWeather && PlayerPrefs.HasKey("Stadium" + stadiumConfiguration.id + "LastWeather"))
-                || !WeatherManager.Instance.CareeWPS.ContainsKey(kvp.Value.ID)) {
+                || WeatherManager.Instance.CareeWPS == null || !WeatherManager.Instance.CareeWPS.ContainsKey(kvp.Value.ID)) {
                 if (PlayerPrefs.HasKey("Stadium" + stadiumConfiguration.id + "LastWeather")) {
                     string lastWeatherType = PlayerPrefs.GetString("Stadium" + stadiumConfiguration.id + "LastWeather");
                     stadiumConfiguration.weatherCondition = WeatherManager.WeatherFromString(lastWeatherType);
