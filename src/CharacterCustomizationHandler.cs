@@ -596,6 +596,7 @@ public class CharacterCustomizationHandler : MonoBehaviour
 		for(int i = 0; i < equippedItems.Count; i++)
 			tmpSavedState.equippedItems.Add(equippedItems[i]);
 		
+		if(writeInstances != null)
 		for(int i = 0; i < writeInstances.Count; i++)
 			tmpSavedState.writeInstances.Add(writeInstances[i]);
 	}
@@ -1892,8 +1893,9 @@ public class CharacterCustomizationHandler : MonoBehaviour
         bool newRenderTexture = false;
         if (rendTexToBlitOn == null) //create a render texture out of that diffuse
         {
-            int imgWidth = data.blitTexture.width;
-            int imgHeight = data.blitTexture.height;
+            Texture sizeSource = (data.blitTexture != null) ? (Texture)data.blitTexture : previousTexture;
+            int imgWidth = (sizeSource != null) ? sizeSource.width : data.renderTextureMinSquare;
+            int imgHeight = (sizeSource != null) ? sizeSource.height : data.renderTextureMinSquare;
             if (data.renderTextureMinSquare > imgWidth && data.renderTextureMinSquare > imgHeight)
                 imgWidth = imgHeight = data.renderTextureMinSquare;
 
@@ -1902,7 +1904,8 @@ public class CharacterCustomizationHandler : MonoBehaviour
             rendTexToBlitOn = Manager<RenderTextureGenerator>.Get().GenerateRenderTexture(imgWidth, this.renderTextureGeneratorGroups[generatorGroupId]);
             newRenderTexture = true;
 
-            rendTexToBlitOn.wrapMode = data.blitTexture.wrapMode;
+            if (sizeSource != null)
+                rendTexToBlitOn.wrapMode = sizeSource.wrapMode;
             rendTexToBlitOn.useMipMap = true;
             rendTexToBlitOn.autoGenerateMips = true;
             rendTexToBlitOn.anisoLevel = 2;
