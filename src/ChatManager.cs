@@ -122,7 +122,7 @@ public class ChatManager : Manager<ChatManager> {
         List<string> list = new List<string>();
 
         for(int i = 0; i < names.Length; i++){
-            if (names[i].Contains(cat.ToString())){
+            if (Array.Exists(Enum.GetNames(typeof(ChatCategories)), n => (ChatCategories)Enum.Parse(typeof(ChatCategories), n) == cat && names[i].Contains(n))){
                 list.Add(names[i]);
             }
         }
