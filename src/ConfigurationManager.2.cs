@@ -933,7 +933,7 @@ public partial class ConfigurationManager : MonoBehaviour
 
     public Dictionary<int, List<WeatherManager.StadiumWP>> ParseStadiumWeatherConfiguration()
     {
-        if (!latestConfiguration.ContainsKey("stadiumConfig"))
+        if (!latestConfiguration.ContainsKey("weatherCareer"))
             return null;
 
         List<object> list = latestConfiguration["weatherCareer"] as List<object>;
