@@ -138,6 +138,7 @@ public class CrossbarChallengeManager : Manager<CrossbarChallengeManager>
 			GameUtils.DestroyChildrenRecursive(CrossbarChallengeSet.transform, true);
 			
 			Destroy(CrossbarChallengeSet);
+			CrossbarChallengeSet = null;
 		}
 		if (hitEffectInstance != null) {
 			GameUtils.DestroyChildrenRecursive(hitEffectInstance.transform, true);
