@@ -315,7 +315,7 @@ public class Cup3D : MonoBehaviour {
 						playedEffects[i] = true;
 
 					} else if(effects[i].effectType == EffectTpye.Shake && !playedEffects[i]) {
-						Manager<Soccer.GameplayManager>.Get().GetStateData().cameraManager.shake.RandomShake(effects[i].shakeStrength, effects[i].shakeFrequency, effects[i].startAt - effects[i].endAt);
+						Manager<Soccer.GameplayManager>.Get().GetStateData().cameraManager.shake.RandomShake(effects[i].shakeStrength, effects[i].shakeFrequency, effects[i].endAt - effects[i].startAt);
 						playedEffects[i] = true;
 
 					} else if(effects[i].effectType == EffectTpye.Sound && !playedEffects[i]) {
@@ -367,7 +367,7 @@ public class Cup3D : MonoBehaviour {
 					} else {
 						Animation a = child.GetComponent<Animation>();
 						if(a == null) {
-							effects[i].anim = null;
+							effects[i].doesNotExsist = true;
 						} else {
 							effects[i].anim = a;
 						}
