@@ -38,7 +38,7 @@ namespace Data
                     ret.Int = Int32.Parse(val.Value);
                     break;
                 case "real" :
-                    ret.Float = Single.Parse(val.Value);
+                    ret.Float = Single.Parse(val.Value, System.Globalization.CultureInfo.InvariantCulture);
                     break;
                 case "true":
                     ret.Bool = true;
