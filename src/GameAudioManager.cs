@@ -23,6 +23,8 @@ public class GameAudioManager : AudioManager
 
     private int prevExultRnd = -1;
 
+    private Coroutine volumeFadeRoutine = null;
+
     #endregion
 
     #region Unity calls
@@ -59,7 +61,17 @@ public class GameAudioManager : AudioManager
             return;
         }
 
-        StartCoroutine(LowerVolumeTask(0.25f));
+        StartVolumeFade(LowerVolumeTask(0.25f));
+    }
+
+    private void StartVolumeFade(IEnumerator task)
+    {
+        if (volumeFadeRoutine != null)
+        {
+            StopCoroutine(volumeFadeRoutine);
+        }
+
+        volumeFadeRoutine = StartCoroutine(task);
     }
 
     private IEnumerator LowerVolumeTask(float fVolumeToReach = 0.25f)
@@ -68,7 +80,8 @@ public class GameAudioManager : AudioManager
 
         while (fCurrent != fVolumeToReach)
         {
-            fCurrent = Mathf.Lerp(fCurrent, fVolumeToReach, Time.deltaTime * 3);
+            float fNext = Mathf.Lerp(fCurrent, fVolumeToReach, Time.deltaTime * 3);
+            fCurrent = (fNext == fCurrent && Time.deltaTime > 0f) ? fVolumeToReach : fNext;
             SetMusicVolume(fCurrent);
             yield return new WaitForEndOfFrame();
         }
@@ -81,7 +94,7 @@ public class GameAudioManager : AudioManager
             return;
         }
 
-        StartCoroutine(RestoreMusicVolumeTask(1f));
+        StartVolumeFade(RestoreMusicVolumeTask(1f));
     }
 
     private IEnumerator RestoreMusicVolumeTask(float volumeToReach)
@@ -91,7 +104,8 @@ public class GameAudioManager : AudioManager
 
         while (fCurrent != fVolumeToReach)
         {
-            fCurrent = Mathf.Lerp(fCurrent, fVolumeToReach, Time.deltaTime * 2.9f);
+            float fNext = Mathf.Lerp(fCurrent, fVolumeToReach, Time.deltaTime * 2.9f);
+            fCurrent = (fNext == fCurrent && Time.deltaTime > 0f) ? fVolumeToReach : fNext;
             SetMusicVolume(fCurrent);
             yield return new WaitForEndOfFrame();
         }
@@ -235,12 +249,12 @@ public class GameAudioManager : AudioManager
 
     public void FadeMusicVolume(float volumeTo)
     {
-        StartCoroutine(LowerVolumeTask(volumeTo));
+        StartVolumeFade(LowerVolumeTask(volumeTo));
     }
 
     public void RestoreMusicVolumeFade(float volume)
     {
-        StartCoroutine(RestoreMusicVolumeTask(volume));
+        StartVolumeFade(RestoreMusicVolumeTask(volume));
     }
 
 }
