@@ -189,6 +189,9 @@ public class GoalNetPhysics : MonoBehaviour
           return;
       }
 
+      if(count >= 24)
+        return;
+
       this[count++] = (short)index;
     }
 
@@ -882,7 +885,11 @@ public class GoalNetPhysics : MonoBehaviour
             }
 
             if(!found)
+            {
+              if(trisFoundCount == trisFound.Length)
+                Array.Resize(ref trisFound, trisFoundCount * 2);
               trisFound[trisFoundCount++] = triIndex;
+            }
           }
         }
       }
