@@ -143,7 +143,7 @@ public static class ListExtensions
 
         for(int i = n - 1; i > 0; i--)
         {
-            int k = rng.Next(0, i);
+            int k = rng.Next(0, i + 1);
             
             T value = list[i];
             list[i] = list[k];
