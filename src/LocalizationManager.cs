@@ -105,7 +105,7 @@ public class LocalizationManager : MonoBehaviour
 			if (LanguageIsDefined((systemLangId)))
 			{
 				// If the System language has changed from when it was saved
-				if(savedLangId.Equals("system") && currentLangId != systemLangId)
+				if(savedLangId.Equals("system") && currentLangId != systemLangId.Replace('_', '-'))
 				{
 					ChangeLanguage("system");
 				}
