@@ -60,7 +60,7 @@ public class LocalizedText : Text
     
     public void SetText(string newText)
     {
-		this.oldLocalizationId = this.localizationId;
+		this.oldLocalizationId = null;
         this.localizationId = null;
         this.text = newText; 
         this.SetAllDirty();
