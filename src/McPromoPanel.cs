@@ -222,7 +222,10 @@ public class McPromoPanel : MonoBehaviour, McPromoPanelInterface
 		}
 
 		timerVisible = SoccerPromotions.Instance.GetBadgeHasVisibleTimerForPromo(promoSystemId, offerId);
-		tfTimer.gameObject.SetActive(timerVisible);
+		if (tfTimer != null)
+		{
+			tfTimer.gameObject.SetActive(timerVisible);
+		}
 		if (tfTimerLabel != null)
 		{
 			tfTimerLabel.gameObject.SetActive(timerVisible);
