@@ -207,6 +207,7 @@ public class QuantizedDragMovementHandler : MonoBehaviour
         bezier = new Bezier();
 
         keyPositionThatChangedType = new List<int>();
+        draggingFinger = -1;
     }
 
 
@@ -551,7 +552,7 @@ public class QuantizedDragMovementHandler : MonoBehaviour
         if(isAnimating)
         {
             isAnimating = false;
-            OnAnimationEnded?.Invoke(this, new OnAnimationEndedEventArgs(animationId, false));
+            OnAnimationEnded?.Invoke(this, new OnAnimationEndedEventArgs(this.animationId, false));
         }
 
         if(isAnimation)
@@ -619,12 +620,23 @@ public class QuantizedDragMovementHandler : MonoBehaviour
 
     private void CheckDragEnd()
     {
-        if(this.draggingFinger >= Input.touchCount || Input.GetTouch(this.draggingFinger).phase == TouchPhase.Ended || Input.GetTouch(this.draggingFinger).phase == TouchPhase.Canceled)
+        int touchIdx = GetTouchIndex(this.draggingFinger);
+        if(touchIdx < 0 || Input.GetTouch(touchIdx).phase == TouchPhase.Ended || Input.GetTouch(touchIdx).phase == TouchPhase.Canceled)
         {
             normalizedInputData.Remove(this.draggingFinger);
 
             DragEnd();
+            this.draggingFinger = -1;
         }
+    }
+
+    private int GetTouchIndex(int fingerId)
+    {
+        for (int i = 0; i < Input.touchCount; i++)
+        {
+            if (Input.GetTouch(i).fingerId == fingerId) return i;
+        }
+        return -1;
     }
 
     private void DragBegin()
@@ -713,7 +725,7 @@ public class QuantizedDragMovementHandler : MonoBehaviour
         }
         else
         {
-            OnDragEnded?.Invoke(this, null);
+            StartIdleState(currentDragPosition);
         }
     }
 
@@ -734,8 +746,9 @@ public class QuantizedDragMovementHandler : MonoBehaviour
 
         if (currentState == State.Dragging)
         {
-            if (draggingFinger < Input.touchCount)
-                inputPositionQueue.Add(new Tuple<Vector3, float>(Input.GetTouch(draggingFinger).position * oodpi, TimeManager.time));
+            int dragTouchIdx = GetTouchIndex(draggingFinger);
+            if (dragTouchIdx >= 0)
+                inputPositionQueue.Add(new Tuple<Vector3, float>(Input.GetTouch(dragTouchIdx).position * oodpi, TimeManager.time));
 
             if (inputPositionQueue.Count > samplings) inputPositionQueue.RemoveAt(0);
 
@@ -749,11 +762,11 @@ public class QuantizedDragMovementHandler : MonoBehaviour
             }
 
             float multiplier = 1.0f;
-            if (currentDragPosition < minExpDrag && minExpDrag - minDrag != 0)
+            if (currentDragPosition < minExpDrag && speed < 0 && minExpDrag - minDrag != 0)
             {
                 multiplier = (currentDragPosition - minDrag) / (minExpDrag - minDrag);
             }
-            else if (currentDragPosition > maxExpDrag && maxDrag - maxExpDrag != 0)
+            else if (currentDragPosition > maxExpDrag && speed > 0 && maxDrag - maxExpDrag != 0)
             {
                 multiplier = 1.0f - ((currentDragPosition - maxExpDrag) / (maxDrag - maxExpDrag));
             }
@@ -904,7 +917,7 @@ public class QuantizedDragMovementHandler : MonoBehaviour
         int idx = -1;
         float curDist, bestDist = float.PositiveInfinity;
 
-        for (int i = 1; i < allKeyPositions.Length; i++)
+        for (int i = 0; i < allKeyPositions.Length; i++)
         {
             if (!allKeyPositions[i].enabled && !includeNotEnabled) continue;
 

@@ -36,6 +36,29 @@ public class CareerTests
         }
     }
 
+    // A swipe on the career map of a new guest (one chapter open, nowhere to move to): the drag ends with the finger, and the
+    // next swipe is a new drag.
+    [Fact]
+    public void A_swipe_on_the_career_map_ends_its_drag_with_the_finger()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            Steps.Do("UIStartPageMenu.Signal_OnPlayCareerRelease");
+            FramesUntil(() => UICareer3DPage.canTap);
+            var drag = Manager<Career3DManager>.Get().quantizedDragMovementHandler;
+            int drags = 0;
+            drag.OnDragBegin += (sender, e) => drags++;
+            foreach (string swipe in new[] { "swipe:960,300,960,900", "swipe:960,900,960,300" })
+            {
+                Steps.Do(swipe);
+                Steps.Do("frames:90");
+                Assert.Equal(QuantizedDragMovementHandler.State.Still, drag.GetState());
+            }
+            Assert.Equal(2, drags);
+        }
+    }
+
     // The first stage, the crossbar challenge, won by play: three swipes that hit the crossbar give its three stars; on the way
     // back from the reward page the career shows them and moves on to the next stage, as the server's answer has it, the stage's
     // link prize (100 coins, paid by the server at its first win) shown on the way and collected.
