@@ -32,6 +32,7 @@ public class RandomCardEquipTokenAnim : MonoBehaviour
 
 
 	private bool animating;
+	private bool stopped;
 
 
 	void Start ()
@@ -42,12 +43,13 @@ public class RandomCardEquipTokenAnim : MonoBehaviour
 	{
 		StopAllCoroutines ();
 		animating = false;
+		stopped = true;
 
 	}
 
 	void Update()
 	{
-		if (!animating) {
+		if (!animating && !stopped) {
 			StartCoroutine (AnimateRandomCardParticlesWithTwoGlows ());
 		}
 	}
