@@ -344,6 +344,7 @@ public class ScrollerController : MonoBehaviour, IBeginDragHandler, IEndDragHand
       this.scrollerContentRectTransform.sizeDelta.y;
     RectTransform scrollRT = this.scrollRect.GetComponent<RectTransform>();
     for (int i = 0; i < this.scrollTotItems; ++i) {
+      if (i >= this.items.Length) break;
       Transform itemTransform = this.items[i].transform;
       Vector3 inTransfLocalPos;
       if (horizontal) {
@@ -368,7 +369,7 @@ public class ScrollerController : MonoBehaviour, IBeginDragHandler, IEndDragHand
       itemPosPercentageIn = Mathf.Clamp01(itemPosPercentageIn);
       float scaleOut = (1f - this.itemsScaleOut) * (1f - itemPosPercentageIn) + this.itemsScaleOut;
       
-      float signal = Mathf.Sign(-itemLocalPos.x);
+      float signal = Mathf.Sign(horizontal ? -itemLocalPos.x : -itemLocalPos.y);
       if (horizontal) {
         itemTransform.localPosition = inTransfLocalPos + new Vector3((1-scaleOut) * this.itemSize * signal * .5f, 0, 0);  
       } else {
