@@ -801,7 +801,7 @@ public partial class ServerConnection : MonoBehaviour
         req newReq = new req();
         newReq.type = req.type_enum.CHAT_MESSAGE;
         chat_message chat = new chat_message();
-        chat.user_id_to = PlayerData.Instance.userData.id;
+        chat.user_id_to = TurnManager.Instance.OpponentId;
         chat.message_category = (int)eCategory;
         chat.message_type = (int)eChat;
         newReq.chat_message_data = chat;
