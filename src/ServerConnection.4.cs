@@ -684,7 +684,7 @@ public partial class ServerConnection : MonoBehaviour
 		}
 		waitTimeForTurn = waitTime;
 		
-        if(GameManager.BotEnabled)
+        if(GameManager.BotEnabled && data != null)
         {
             waitTimeForTurn = minWaitTime;
             turnTime = data.turn_timeout / 1000f;
@@ -753,7 +753,7 @@ public partial class ServerConnection : MonoBehaviour
 		bool bSwitchRoles = data != null && data.swap_roles;
         bool newPos = (currentTurn %2 ==0);
 
-		if(!GameManager.BotEnabled)
+		if(!GameManager.BotEnabled && data != null)
 		{
 			uiMng.ActivePage.GetComponent<UIIngamePage>().PlayerHits = data.player_points;
 			uiMng.ActivePage.GetComponent<UIIngamePage>().OpponentHits = data.opponent_points;
@@ -770,7 +770,7 @@ public partial class ServerConnection : MonoBehaviour
 			GameManager.Instance.KeepRoles(newPos);	
 		}
 
-		if(data.walls != null)
+		if(data != null && data.walls != null)
 		{
 			WallData newData = new WallData();
 			newData.spawnTime = data.walls.spawn_time;
