@@ -388,6 +388,16 @@ public partial class ServerConnection : MonoBehaviour
             EndTurnTimer();
         }
         base.StopAllCoroutines();
+        if (currentUrl != null)
+        {
+            UrlRequest pending = new UrlRequest();
+            pending.type = UrlRequest.RequestType.Image;
+            pending.imageUrl = currentUrl;
+            pending.imageCallback = currentCallback;
+            pending.imageFailedCallback = currentFailedCallback;
+            urlsQueue.Insert(0, pending);
+            StartCoroutine(ProcessUrlsQueue());
+        }
         ping_coroutine = StartCoroutine(ComputeRTTLoop());
     }
 

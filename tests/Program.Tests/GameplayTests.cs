@@ -60,6 +60,28 @@ public class GameplayTests
         }
     }
 
+    // A bot match ended by the game (as a friend's challenge accepted mid-match ends it) while a picture downloads: that picture
+    // and one asked for afterwards still arrive.
+    [Fact]
+    public void Pictures_asked_for_as_a_bot_match_ends_still_arrive()
+    {
+        using (var boot = new Boot())
+        {
+            Assert.Null(boot.Failure);
+            Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
+            Steps.Do("UITierItem.Signal_OnPressed");
+            for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame();
+            Assert.Equal(ClientState.Playing, ServerConnection.Instance.CurrentState);
+            string first = "http://127.0.0.1:" + Steps.Server.HttpPort + "/latest.txt", second = first + "?again";
+            var arrived = new System.Collections.Generic.List<string>();
+            ServerConnection.Instance.RequestImage(first, (texture, url) => arrived.Add(url), url => arrived.Add(url));
+            GameManager.Instance.EndGameplay(false);
+            ServerConnection.Instance.RequestImage(second, (texture, url) => arrived.Add(url), url => arrived.Add(url));
+            for (int frame = 0; frame < 600 && arrived.Count < 2; frame++) Boot.Frame();
+            Assert.Equal(new[] { first, second }, arrived);
+        }
+    }
+
     // The shooting race against the bot: opened by its countdown, shots at the targets until its clock (TurnManager) ends the match.
     // Each target hit counts for its side on the in-game page as it happens, the player's ball's and the bot's, and the race's
     // end goes by those hits: its result, and the page's score kept to RewardPage.
