@@ -91,6 +91,7 @@ public class ShootingRaceTutorial : InGameTutorial
 
         data.playerShots.striker.localScale = Vector3.one * 0.9f;
 
+        data.playerInputs.touchEvent -= OnSwipeState;
         data.playerInputs.touchEvent += OnSwipeState;
     }
 
