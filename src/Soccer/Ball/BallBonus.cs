@@ -59,7 +59,10 @@ namespace Soccer.Ball
                 AssetsGPUPreloader.PreloadObject( thunderEffect.gameObject );
             }
 
-            thunderIconParticle.gameObject.SetActive( false );
+            if( thunderIconParticle != null )
+            {
+                thunderIconParticle.gameObject.SetActive( false );
+            }
         }
 
         public void Disable()
@@ -140,7 +143,7 @@ namespace Soccer.Ball
             {
                 if( isPlayer )
                 {
-                    thunderIconParticle.Play();
+                    if( thunderIconParticle != null ) thunderIconParticle.Play();
                     thunderIcon.sprite = thunderIconOn;
                     GetComponent<BallSounds>().PlayThunderStart();
                     GetComponent<BallSounds>().PlayThunderLoop();
@@ -152,7 +155,7 @@ namespace Soccer.Ball
             {
                 if( isPlayer )
                 {
-                    thunderIconParticle.Stop();
+                    if( thunderIconParticle != null ) thunderIconParticle.Stop();
                     thunderIcon.sprite = thunderIconOff;
                     GetComponent<BallSounds>().StopThunderLoop();
                 }
@@ -240,7 +243,7 @@ namespace Soccer.Ball
 
             if( isPlayer )
             {
-                thunderIconParticle.Emit( 1 );
+                if( thunderIconParticle != null ) thunderIconParticle.Emit( 1 );
             }
             SetThunderProgress( ( int )( thunderBonus ? 0f : thunderNextProgress + progress ) );
         }
