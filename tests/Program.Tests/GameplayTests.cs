@@ -42,6 +42,8 @@ public class GameplayTests
                 where = Steps.Do("frames:300");
             }
             Assert.StartsWith("page RewardPage", where);
+            Soccer.Player.PlayerStats stats = Manager<GameplayManager>.Get().GetStateData().ballPhysics.playerStats;
+            Assert.Equal(stats.shots, stats.continuousTargetMissCount); // each shot's end counted once (no targets in free kicks)
             TierData tier = GameManager.Instance.CurrentTierData;
             bool won = ServerConnection.Instance.CurrentEndGameStatus.GetGameWon();
             Assert.Equal(won, UIRoot.Instance.IngamePage.PlayerHits > UIRoot.Instance.IngamePage.OpponentHits);

@@ -1611,7 +1611,7 @@ namespace Soccer.Ball
                     normalFinalTime = 0.74f;
                 }
 
-                if (time > endShotTime + normalFinalTime)
+                if (time > endShotTime + normalFinalTime && physicsEnabled)
                 {
                     Manager<CrossbarChallengeManager>.Get().OnShotEnd();
 
