@@ -241,7 +241,7 @@ namespace Soccer.Ball
                     case BallPhysics.ColliderType.Net:
                         if (physics.firstNetHit)
                         {
-                            var possibleIndexes = new int[lastNetSoundId < 0 ? net.Length : net.Length - 1];
+                            var possibleIndexes = new int[lastNetSoundId < 0 || net.Length == 1 ? net.Length : net.Length - 1];
                             for(int i = 0, n = 0; i < net.Length; i++) 
                             {
                                 if(i != lastNetSoundId)
@@ -326,7 +326,14 @@ namespace Soccer.Ball
                         if(GetComponent<BallBonus>().thunderBonus)
                         {
                             audioSource.volume = .7f;
+                            if (clip != null)
+                            {
+                                audioSource.clip = clip;
+                                GameAudioManager.Instance.Play3DSound(audioSource);
+                            }
                             PlayThunderImpact();
+                            hasHitATarget = true;
+                            return;
                         }
 
                         hasHitATarget = true;
