@@ -42,7 +42,7 @@ namespace Soccer
 
         void OnEnable()
         {
-            if (Manager<CrowdManager>.Get().crowdEnabled)
+            if (Manager<CrowdManager>.Get() != null && Manager<CrowdManager>.Get().crowdEnabled)
             {
                 SitDown();
                 if (transformShaker != null)
