@@ -38,9 +38,22 @@ namespace soccer
                     if (Manager<PlayerCustomizationDataHolder>.Get().OpponentDataReady())
                     {
                         List<int> characterItems = Manager<PlayerCustomizationDataHolder>.Get().GetOpponentDataList(AllCustomizationHandlerSlots[i].slotId);
-                        if (characterItems != null)
+                        List<string> writingItems = Manager<PlayerCustomizationDataHolder>.Get().GetOpponentWritingList(AllCustomizationHandlerSlots[i].slotId);
+                        if (writingItems != null)
+                        {
+                            Manager<CharacterCustomizationManager>.Get().FilterStringsForWriting(ref writingItems);
+                        }
+                        if (characterItems != null && writingItems != null)
+                        {
+                            AllCustomizationHandlerSlots[i].customizationHandler.SetEquippedItemsAndWriteInstances(characterItems, writingItems);
+                        }
+                        else if (characterItems != null)
                         {
                             AllCustomizationHandlerSlots[i].customizationHandler.SetEquippedItems(characterItems);
+                        }
+                        else if (writingItems != null)
+                        {
+                            AllCustomizationHandlerSlots[i].customizationHandler.SetWriteInstances(writingItems);
                         }
                     }
                 }
