@@ -1148,7 +1148,7 @@ namespace Soccer.Player
 		protected void PrepareShot(GameplayManager.StateData data)
 		{
 			Vector3 shotTarget;
-			this.GetShotTarget(this.lastPrepareData.selectedTarget, this.lastPrepareData.targetPos, this.lastPrepareData.willHit, this.lastPrepareData.willHitCenter, this.lastPrepareData.lateralForce, this.shotPower, data, out shotTarget);
+			this.GetShotTarget(this.lastPrepareData.selectedTarget, this.lastPrepareData.targetPos, this.lastPrepareData.willHit, this.lastPrepareData.willHitCenter, this.shotPower, this.lastPrepareData.lateralForce, data, out shotTarget);
 			this.lastShotData = new PlayerAI.ShotData();
 			this.lastShotData.selectedTarget = this.lastPrepareData.selectedTarget;
 			this.lastShotData.targetPos = shotTarget;
