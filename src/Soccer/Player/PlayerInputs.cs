@@ -331,7 +331,7 @@ namespace Soccer.Player
                 endPosition = lastTouchEnd,
                 duration = touchDuration,
                 length = lastTouchLength,
-                speed = speedMean,
+                speed = speedMean / samplesCount,
                 lateralInput = lateralInput / samplesCount
             };
 
