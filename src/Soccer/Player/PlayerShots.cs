@@ -509,7 +509,8 @@ namespace Soccer.Player
 
 			this.animId = animId;
 
-			bool hasToLookAtTarget = (!isPlayer || Soccer.shotAnimationsPenalty[animId].fakeLook) && Soccer.shotAnimationsPenalty[animId].lookAtTarget;
+			int lookId = Mathf.Min(animId, Soccer.shotAnimationsPenalty.Length - 1);
+			bool hasToLookAtTarget = (!isPlayer || Soccer.shotAnimationsPenalty[lookId].fakeLook) && Soccer.shotAnimationsPenalty[lookId].lookAtTarget;
 
 			if (hasToLookAtTarget)
 			{
@@ -524,7 +525,7 @@ namespace Soccer.Player
 
 				bool redBlueCase = data.gameType == GameplayManager.GameType.MiniGame && data.miniGameType == GameplayManager.MiniGameType.Goalkeeper && UnityEngine.Random.Range(0, 1f) > 0.5f && data.miniGameData.redBlueConfig.blueChance < 1 && data.miniGameData.redBlueConfig.useRedBlue;
 
-				striker.GetComponent<LookAtShotPos>().reversed = Soccer.shotAnimationsPenalty[animId].fakeLook || redBlueCase;
+				striker.GetComponent<LookAtShotPos>().reversed = Soccer.shotAnimationsPenalty[lookId].fakeLook || redBlueCase;
 			}
 
 			lastShot.isSpecial = animId > 1;
@@ -619,7 +620,7 @@ namespace Soccer.Player
 			}
 			else
 			{
-                float impactTime    = Soccer.shotAnimations[animId].impactTime;
+                float impactTime    = Soccer.shotAnimations[Mathf.Min(animId, Soccer.shotAnimations.Length - 1)].impactTime;
 				float t = impactTime / (impactTime + extraDelay - startTime);
 				
 				if (t < 1.2f && t > 0)
@@ -1112,7 +1113,7 @@ namespace Soccer.Player
 			float strength, float lateralInput, int ballPower, out Vector3 lateralForce, out float exitAngle, out bool directShot, out Vector3 shotTarget, out Vector3 finalTarget)
 		{
 			bool isPenaltyShot = data.gameType == GameplayManager.GameType.PenaltyKicks || (data.gameType == GameplayManager.GameType.MiniGame && data.miniGameData.minigameType == GameplayManager.MiniGameType.Goalkeeper);
-			Soccer.ShotAnim shotToPlayer = (isPenaltyShot ? Soccer.shotAnimationsPenalty[animId] : Soccer.shotAnimations[animId]);
+			Soccer.ShotAnim shotToPlayer = (isPenaltyShot ? Soccer.shotAnimationsPenalty[Mathf.Min(animId, Soccer.shotAnimationsPenalty.Length - 1)] : Soccer.shotAnimations[Mathf.Min(animId, Soccer.shotAnimations.Length - 1)]);
 			
 			Vector3 ballPos	= start;
 			Vector3 direzEndToBalTar = target;
@@ -1575,7 +1576,7 @@ namespace Soccer.Player
 				foreach(GameObject g in objs)
 				{
 					ShootPositionsGroup pos = g.GetComponent<ShootPositionsGroup>();
-					if(pos.gameType != stateData.gameType)
+					if(pos.gameType != stateData.gameType && !(pos.gameType == GameplayManager.GameType.PenaltyKicks && stateData.gameType == GameplayManager.GameType.MiniGame && stateData.miniGameType == GameplayManager.MiniGameType.Goalkeeper))
 						continue;
 
 					ShootPosition tmp = pos.head;
