@@ -293,7 +293,7 @@ namespace soccer
 			{
 				if (AllCustomizationHandlerSlots[i].slotId == slotId)
 				{
-					List<string> texts = Manager<PlayerCustomizationDataHolder>.Get().GetWritingList(slotId);
+					List<string> texts = Manager<PlayerCustomizationDataHolder>.Get().GetWritingList(slotId) ?? new List<string>();
 					if (texts.Count > instance)
 					{
 						texts[instance] = value;
@@ -323,6 +323,10 @@ namespace soccer
 				if (AllCustomizationHandlerSlots[i].slotId == slotId)
 				{
 					List<string> texts = Manager<PlayerCustomizationDataHolder>.Get().GetWritingList(slotId);
+					if (texts == null)
+					{
+						break;
+					}
 					if (texts.Count > instance)
 					{
 						if ((texts[instance] == null) || (texts[instance].ToLower().Equals("player")))
