@@ -118,7 +118,7 @@ namespace Soccer{
             int prevQuantity = 0;
             if( level > 0 )
             {
-                prevQuantity = _levelArray[Mathf.Clamp( Level - 1, 0, _levelArray.Length - 1 )];
+                prevQuantity = _levelArray[Mathf.Clamp( level - 1, 0, _levelArray.Length - 1 )];
             }
 
             return nextQuantity - prevQuantity;
