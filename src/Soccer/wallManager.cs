@@ -377,7 +377,7 @@ namespace Soccer
                                 }
                                 onBallTowardsTarget = Manager<TargetsManager>.Get().GetActiveTargets()[0].transform.position + new Vector3(rnd, 0, 0);
 
-                                wallConfig.Clear();
+                                wallConfig = new List<int[]>();
                                 wallConfig.Add(new int[] { 0, 0, 1, 0, 0 });
                             }
 
@@ -389,7 +389,7 @@ namespace Soccer
                         else
                         {
                             
-                            wallConfig.Clear();
+                            wallConfig = new List<int[]>();
                             wallConfig.Add(new int[] { 0, 0, 1, 0, 0 });
                             float wallDistance = 2.74f;
                             Vector3 onBallTowardsTarget = new Vector3(UnityEngine.Random.Range(-1f, 1f), 0, -20);
