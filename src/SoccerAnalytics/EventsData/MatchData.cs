@@ -54,7 +54,7 @@ namespace SoccerAnalytics.EventsData
 
         private bool ShotIsInsideGoalArea(PlayerShots.ShotData shotData)
         {
-            var isInsideWidth = Mathf.Abs(shotData.finalTarget.x) <= 7.32f;
+            var isInsideWidth = Mathf.Abs(shotData.finalTarget.x) <= 7.32f * 0.5f;
             var isBelowHeight = shotData.finalTarget.y <= 2.44f;
             Log("ShotIsInsideGoalArea - isInsideWidth: " + isInsideWidth + " - isBelowHeight: " + isBelowHeight);
             return isInsideWidth && isBelowHeight;
