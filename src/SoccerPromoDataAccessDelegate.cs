@@ -104,7 +104,7 @@ public class SoccerPromoDataAccessDelegate : PromoDataAccess
 			}
 			string abTestId = keysEnumerator.Current;
 			string abTestGroupValue = propertyInfo[abTestId] as string;
-			return GetGroupForAbTest(abTestGroupValue);
+			return GetGroupForAbTest(abTestId);
 		}
 		else 
 		{
