@@ -218,7 +218,10 @@ public class SoccerPromotions : PromoSystemManager
 
         SoccerPom.Instance.OnPromoActivated(promoSystemId, promoId);
 
-        UIPromoSmallBadgeStateManager.Instance.OnPromoActivation(promoId);
+        if (UIPromoSmallBadgeStateManager.Instance != null)
+        {
+            UIPromoSmallBadgeStateManager.Instance.OnPromoActivation(promoId);
+        }
     }
 
     protected override void OnPromoDeactivated(string promoSystemId, string promoId)
