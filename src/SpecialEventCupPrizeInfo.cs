@@ -141,11 +141,11 @@ public class SpecialEventCupPrizeInfo : MonoBehaviour
             }
         }
 
-        TokenCombination correctTokens = tokensCombinations[Mathf.Min(tokensCombinations.Length - 1, specialCount - 1)];
+        TokenCombination correctTokens = tokensCombinations[Mathf.Max(0, Mathf.Min(tokensCombinations.Length - 1, specialCount - 1))];
 
         foreach (TokenCombination tc in tokensCombinations)
         {
-            if (tc.tokens.Count != correctTokens.tokens.Count)
+            if (specialCount == 0 || tc.tokens.Count != correctTokens.tokens.Count)
             {
                 tc.parent.gameObject.SetActive(false);
             }
