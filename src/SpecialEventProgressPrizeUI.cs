@@ -137,11 +137,11 @@ public class SpecialEventProgressPrizeUI : SpecialEventProgressUI
         }
 
         TokenCombination[] tokens = showCup ? tokensCombinations : tokensCombinationsWithoutCup;
-        TokenCombination correctTokens = tokens[Mathf.Min(tokens.Length - 1, specialCount - 1)];
+        TokenCombination correctTokens = tokens[Mathf.Max(0, Mathf.Min(tokens.Length - 1, specialCount - 1))];
 
         foreach (TokenCombination tc in tokens)
         {
-            if (tc.tokens.Count != correctTokens.tokens.Count)
+            if (specialCount == 0 || tc.tokens.Count != correctTokens.tokens.Count)
             {
                 foreach (UICardContainerElements card in tc.tokens)
                 {
