@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 
@@ -83,7 +84,7 @@ public static class StringExtensions
         float val;
         for (int i = 0; i < tokens.Length; ++i)
         {
-            if (Single.TryParse(tokens[i].Trim(), out val))
+            if (Single.TryParse(tokens[i].Trim(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out val))
                 floats.Add(val);
         }
         return floats;
