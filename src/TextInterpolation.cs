@@ -25,6 +25,7 @@ public class TextInterpolation : MonoBehaviour
     private List<string> textPool;
     private List<float> durationsPool;
     private bool animating;
+    private System.Action queuedCallback;
 
     private int alignment;
 
@@ -56,6 +57,7 @@ public class TextInterpolation : MonoBehaviour
             durationsPool.Clear();
             StopAllCoroutines();
             animating = false;
+            queuedCallback = null;
         }
 
         textPool.Add(endText);
@@ -64,6 +66,8 @@ public class TextInterpolation : MonoBehaviour
 
         if (!animating)
             StartCoroutine(AnimateText(callback));
+        else
+            queuedCallback += callback;
     }
 
     /// <summary>
@@ -138,8 +142,14 @@ public class TextInterpolation : MonoBehaviour
                 AnimEvent(iPool + 1 < textPool.Count ? AnimState.Next : AnimState.End);
         }
 
+        System.Action queued = queuedCallback;
+        queuedCallback = null;
+
         if (callback != null)
             callback();
+
+        if (queued != null)
+            queued();
 
         textPool.Clear();
         durationsPool.Clear();
