@@ -79,6 +79,8 @@ public class TextToTexture : MonoBehaviour
 
         this.textMesh.text = request.text;
 
+        this.textMesh.gameObject.SetActive( true );
+
         float maxFontSize = 1.0f;
 
         if( request.textDefinition.fontSizes != null && request.textDefinition.fontSizes.Count > 0 )
