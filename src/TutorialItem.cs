@@ -162,7 +162,7 @@ public class TutorialItem : MonoBehaviour, ITutorialAffectedItem
 
     void Update()
     {
-        if(!IsConnected)
+        if(!IsConnected && ServerConnection.Instance.IsConnected() && !PlayerData.Instance.loginData.offlineMode)
         {
             SetUsable(usable, lockGfxActive);
         }
