@@ -111,7 +111,7 @@ namespace UI.SmartScroller
 
         public void SetDirty()
         {
-            parentSize = parent.sizeDelta;
+            parentSize = new Vector2(parent.rect.width, parent.rect.height);
             if (itemPrefab != null)
             {
                 childSize = ((RectTransform) itemPrefab.transform).sizeDelta;
@@ -338,7 +338,7 @@ namespace UI.SmartScroller
                 }
 
                 //lerp change Y position of the itemToMove + add Y offset based on how many item we are moving passing by
-                float currentY = initialItemY + Mathf.Lerp(0, maxDeltaIndex * childSize.y, t / duration);
+                float currentY = initialItemY + Mathf.Lerp(0, (delta > 0 ? 1 : -1) * maxDeltaIndex * childSize.y, t / duration);
                 itemToMove.transform.anchoredPosition = new Vector2(itemToMove.transform.anchoredPosition.x, currentY);
 
                 //reset the content position because we are still going to update it based on what the itemToMove is and we should decouple it from the content y pos
