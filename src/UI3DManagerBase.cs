@@ -486,10 +486,18 @@ public abstract class UI3DManagerBase : MonoBehaviour
 
 		if(animationSet.Count > 0)
 		{
+			bool removedFromPlay = false;
+
 			for(int i = 0; i < animationSet.Count; i++)
 			{
-				FinalizeAnimation(animationSet[i].First);
+				var skipped = animationSet[i].First;
+				if(animationsInPlay.RemoveAll(a => a.First == skipped) > 0)
+					removedFromPlay = true;
+				FinalizeAnimation(skipped);
 			}
+
+			if(removedFromPlay && animationsInPlay.Count == 0)
+				ActualAnimationSetEnded();
 		
 			return true;
 		}
