@@ -513,7 +513,7 @@ public class UIBallsPanel : MonoBehaviour, AssetBundleDownloadsManager.IListener
         }
 
         GameAudioManager.Instance.PlaySound("menu_panel");
-        UIManager.Instance.ActivePage.SendMessage("OnStartRemoveShopPopup", SendMessageOptions.DontRequireReceiver);
+        UIManager.Instance.ActivePage.SendMessage("OnStartRemoveBallsPanel", SendMessageOptions.DontRequireReceiver);
         startRemoveMsgSent = true;
 
         exiting = true;
