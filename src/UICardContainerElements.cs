@@ -19,7 +19,10 @@ public class UICardContainerElements : MonoBehaviour
     private void Awake()
     {
         lightEffect = GetComponent<UILightEffect>();
-        lightEffect.SetLightActive(false);
+        if (lightEffect != null)
+        {
+            lightEffect.SetLightActive(false);
+        }
         cardParticles2.gameObject.SetActive(false);
 
         if (questionMarkTf.gameObject.activeInHierarchy)
@@ -115,7 +118,10 @@ public class UICardContainerElements : MonoBehaviour
     
     public void StopLightAnimation()
     {
-        lightEffect.OnDestroy();
+        if (lightEffect != null)
+        {
+            lightEffect.OnDestroy();
+        }
     }
 
     public void StartAutoLightAnimation()
