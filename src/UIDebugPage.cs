@@ -499,12 +499,12 @@ public class UIDebugPage : MonoBehaviour
     {
         UpdateFPS();
 
-        if ( !PosMiddleRaw.gameObject.activeInHierarchy != RawRttEnabled )
+        if ( PosMiddleRaw.gameObject.activeInHierarchy != RawRttEnabled )
         {
             PosMiddleRaw.gameObject.SetActive( RawRttEnabled );
         }
 
-        if ( !PosMiddle.gameObject.activeInHierarchy != LerpRttEnabled )
+        if ( PosMiddle.gameObject.activeInHierarchy != LerpRttEnabled )
         {
             PosMiddle.gameObject.SetActive( LerpRttEnabled );
         }
