@@ -26,7 +26,7 @@ public class UIIconGroup : MonoBehaviour {
 
     public void Initialize()
     {
-        allIcons = this.GetComponentsInChildren<Image>();
+        allIcons = this.GetComponentsInChildren<Image>(true);
         initialized = true;
     }
 
