@@ -122,7 +122,7 @@ public class UILightEffect : MonoBehaviour {
         lightEffectContainer.anchoredPosition = lightContainerStartPosition;//Reset to 0 position
         lightCanvasGroup.alpha = 0.8f;
         while (time <= lightAnimationDuration) {//Light animation tween
-            float newX = DALTETECEasing.EaseOutCubic(time, lightContainerStartPosition.x, lightContainerStartPosition.x + endPositionOffset, lightAnimationDuration);//Calculate next tween value
+            float newX = DALTETECEasing.EaseOutCubic(time, lightContainerStartPosition.x, endPositionOffset, lightAnimationDuration);//Calculate next tween value
             lightEffectContainer.anchoredPosition = new Vector2(newX, lightEffectContainer.anchoredPosition.y);//Apply next tween value
             time += Time.deltaTime;
             yield return null;
