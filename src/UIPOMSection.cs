@@ -93,7 +93,8 @@ public class UIPOMSection : UIScrollableArea
         }
 
 		myRectTransform.sizeDelta = new Vector2(myRectTransform.sizeDelta.x, sectionIsVisible ? contentTransform.sizeDelta.y + headerTransform.sizeDelta.y - 24f: 0);
-		SetupDividers();
+		if (pomBundleDataPrefab != null)
+			SetupDividers();
     }
 
     public override bool OnInstantiate(int phase)
@@ -207,7 +208,7 @@ public class UIPOMSection : UIScrollableArea
         foreach (UIPOMItem pomItem in allPOMItems)
         {
 			pomItem.OnAnimationEnded -= PomItemInstance_OnAnimationEnded;
-            Destroy( pomItem );
+            Destroy( pomItem.gameObject );
         }
 
         allPOMItems.Clear();
@@ -216,13 +217,13 @@ public class UIPOMSection : UIScrollableArea
         if (headerBackground != null)
         {
             GameUtils.DestroyChildrenRecursive(headerBackground, true);
-            Destroy(headerBackground);
+            Destroy(headerBackground.gameObject);
         }
 
         if (contentBackground != null)
         {
             GameUtils.DestroyChildrenRecursive(contentBackground, true);
-            Destroy(contentBackground);
+            Destroy(contentBackground.gameObject);
         }
 
     }
