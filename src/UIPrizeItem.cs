@@ -120,7 +120,7 @@ public class UIPrizeItem : MonoBehaviour
 				}
 				else
 				{
-					var skill = SkillsManager.Instance.GetSkill(portalID);
+					var skill = SkillsManager.Instance.GetSkillByQuantityId(portalID);
 					if (skill != null)
 					{
 						Setup(skill.SkillData, int.Parse(bundleProductAmount));
@@ -334,10 +334,14 @@ public class UIPrizeItem : MonoBehaviour
 		
 		icon.sprite = ticketSprite;
 
-		iconOutline.gameObject.SetActive(false);
+		if (iconOutline != null)
+			iconOutline.gameObject.SetActive(false);
 		
-		tfLabel.gameObject.SetActive(true);
-		tfLabel.text = "x " + amount;
+		if (tfLabel != null)
+		{
+			tfLabel.gameObject.SetActive(true);
+			tfLabel.text = "x " + amount;
+		}
 	}
 	
 	public void Free()
