@@ -596,7 +596,7 @@ public class UIRoyaleScroller : MonoBehaviour
 
         AnimationDef adef = new AnimationDef();
         adef.initialPosition = myScrollerContentLayout.anchoredPosition.y;
-        adef.finalPosition = myScrollerContentLayout.anchoredPosition.y + 1.0f;
+        adef.finalPosition = 0f;
         adef.animationStartTime = Time.time;
         adef.animationduration = 1.0f;
         currentAnimation = adef;
