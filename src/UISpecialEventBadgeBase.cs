@@ -241,6 +241,12 @@ public abstract class UISpecialEventBadgeBase : MonoBehaviour, ISpecialEventStat
 	
 	private void OnDestroy ()
 	{
+		if (activeEvent != null) {
+			activeEvent.OnEventStateUpdated -= OnEventUpdate;
+		}
+		if (visibleEvent != null) {
+			visibleEvent.OnVisibleEventStateUpdated -= OnVisibleEventUpdate;
+		}
 		if (activeEvent != null && Manager<SpecialEventsManager>.Get () != null) {
 			Manager<SpecialEventsManager>.Get ().RemoveEventRamData (activeEvent.thisEventId, this);
 		}
@@ -327,6 +333,8 @@ public abstract class UISpecialEventBadgeBase : MonoBehaviour, ISpecialEventStat
 				anim.Play ("hidding");
 				anim.Update (0.0f);
 			}
+			activeEvent.OnEventStateUpdated -= OnEventUpdate;
+			registered = false;
 			activeEvent = null;
 		} else {
 			if (!countdown.gameObject.activeSelf && !activeEvent.IsCompleted())
