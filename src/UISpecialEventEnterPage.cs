@@ -292,6 +292,7 @@ public class UISpecialEventEnterPage : MonoBehaviour
             }
             rankPanel.gameObject.SetActive(false);
             rankPanel.gameObject.SetActive(true);
+            loading.gameObject.SetActive(false);
             waitingForServerUpdate = false;
         }
     }
@@ -333,6 +334,7 @@ public class UISpecialEventEnterPage : MonoBehaviour
             if (SoccerAnalyticsEvents.Instance != null) {
                 SoccerAnalyticsEvents.Instance.OnCupEventStart_Free();
             }
+            entryClicked = true;
             if (!activeEvent.freeTicketAvalable) {
                 PlayerData.Instance.GetProductInfo(data.productId).quantity--;
             }
@@ -375,6 +377,9 @@ public class UISpecialEventEnterPage : MonoBehaviour
             return;
 
         if (!UIRoot.InputsEnabled)
+            return;
+
+        if (entryClicked)
             return;
 
         ActiveEventState eventState = Manager<SpecialEventsManager>.Get().GetActiveEvent(false);
@@ -477,6 +482,7 @@ public class UISpecialEventEnterPage : MonoBehaviour
 
     }
 
+#if UNITY_EDITOR
     void OnGUI()
     {
         if (GUI.Button(new Rect(10, 10, 150, 100), "I am a button"))
@@ -487,6 +493,7 @@ public class UISpecialEventEnterPage : MonoBehaviour
             }
         }
     }
+#endif
 
     
 

@@ -345,6 +345,26 @@ public class MetaTests
         }
     }
 
+    // A second tap on the enter button before the server's answer enters no second time.
+    [Fact]
+    public void Weekly_competition_entered_by_two_quick_taps_is_entered_once()
+    {
+        using (var boot = new Host.Boot(competition: true))
+        {
+            Assert.Null(boot.Failure);
+            Assert.Equal("page SpecialEventEnterPage, popup none", Host.Steps.Do("UIWclBadge.Signal_OnEventTap"));
+            var events = Object.FindObjectOfType(typeof(UIRoot).Assembly.GetType("SpecialEventsManager")); // internal to the game
+            var competition = (ActiveEventState)events.GetType().GetMethod("GetActiveEvent").Invoke(events, new object[] { false });
+            int attempts = competition.attemptCount;
+            var page = UIManager.Instance.ActivePage.GetComponent<UISpecialEventEnterPage>();
+            page.Signal_OnEnterRelease();
+            Host.Boot.Frame();
+            page.Signal_OnEnterRelease();
+            Assert.Equal("page WCProgressPage, popup none", Host.Steps.Do("frames:60"));
+            Assert.Equal(attempts + 1, competition.attemptCount);
+        }
+    }
+
     // The competition's prize goes by what the player contributed (its winnings, for its country): a guest who played nothing has none,
     // and its end reward page shows the ranks without a collect.
     [Fact]
