@@ -130,7 +130,7 @@ public class UISpinAndWinWheel : MonoBehaviour {
 	}
 	
 	private void UpdateActualItem() {
-		int newCurIdx = (int)((360 - rotValue) / angleStep);
+		int newCurIdx = (int)((360 - rotValue) / angleStep) % totItems;
 		if (newCurIdx != currentIdx) {
 			onActualItemIdxChanged.Invoke(newCurIdx);
 			currentIdx = newCurIdx;
@@ -172,7 +172,7 @@ public class UISpinAndWinWheel : MonoBehaviour {
 					lerpToResultStarted = true;
 					wheelPanel.OnWheelLerpToResultStarted();
 				}
-				rotValue = Mathf.MoveTowards(rotValue, rotValueStop, TimeManager.deltaTime*25.0f);
+				rotValue = Mathf.MoveTowardsAngle(rotValue, rotValueStop, TimeManager.deltaTime*25.0f);
 				if (rotValue == rotValueStop) {
 					rotating = false;
 					UpdateActualItem();

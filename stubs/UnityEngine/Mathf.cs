@@ -52,6 +52,12 @@ namespace UnityEngine
             if (Abs(target - current) <= maxDelta) return target;
             return current + Sign(target - current) * maxDelta;
         }
+        public static float MoveTowardsAngle(float current, float target, float maxDelta)
+        {
+            float delta = Repeat(target - current + 180f, 360f) - 180f;
+            if (Abs(delta) <= maxDelta) return target;
+            return current + Sign(delta) * maxDelta;
+        }
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
         {
             return SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
