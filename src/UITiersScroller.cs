@@ -96,7 +96,10 @@ public class UITiersScroller : MonoBehaviour
                 }
                 else
                 {
-                    if (IsFromSp && td.id == Manager<SpecialEventsManager>.Get().GetActiveEvent().allowedTierIds[0])
+                    if (IsFromSp && Manager<SpecialEventsManager>.Get().HasActiveEvent()
+                        && Manager<SpecialEventsManager>.Get().GetActiveEvent().allowedTierIds != null
+                        && Manager<SpecialEventsManager>.Get().GetActiveEvent().allowedTierIds.Count > 0
+                        && td.id == Manager<SpecialEventsManager>.Get().GetActiveEvent().allowedTierIds[0])
                     {
                         forceToTierIdIdx = i;
                     }
@@ -136,7 +139,7 @@ public class UITiersScroller : MonoBehaviour
             int idxForInitialize = 0;
             if (forceToTierIdIdx >= 0)
             {
-                idxForInitialize = 0;
+                idxForInitialize = forceToTierIdIdx;
             }
             else
             {
