@@ -614,6 +614,7 @@ public class UIUserDataHeader : MonoBehaviour, ISpecialEventStateListener {
 
 
             time += Time.deltaTime;
+            yield return null;
         }
         closeButtonCanvasGroup.alpha = 1f;
         closeButtonCanvasGroup.interactable = true;
@@ -647,6 +648,7 @@ public class UIUserDataHeader : MonoBehaviour, ISpecialEventStateListener {
 
 
             time += Time.deltaTime;
+            yield return null;
         }
         closeButtonCanvasGroup.alpha = 0f;
         bgClickableCanvasGroup.alpha = 0f;
