@@ -766,7 +766,7 @@ public class UIWCEndRewardPage : MonoBehaviour, ISpecialEventStateListener {
 
 	private void Update()
 	{
-		if (leaderboardsRequestOngoingTimer > 0.0f) {
+		if (leaderboardsRequestOngoingTimer >= 0.0f) {
 			leaderboardsRequestOngoingTimer += Time.deltaTime;
 			if( leaderboardsRequestOngoingTimer > 6.0f )
 			{
