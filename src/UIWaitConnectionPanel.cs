@@ -154,9 +154,10 @@ public class UIWaitConnectionPanel : MonoBehaviour
     {
         tfWaitConnectionTitle.text = connectToFacebookFailedTxt;
 
-        if (Enum.IsDefined(typeof(create_session.realm_enum), ServerConnection.realmID))
+        string savedRealm = PlayerPrefs.GetString(ServerConnection.realmID);
+        if (Enum.IsDefined(typeof(create_session.realm_enum), savedRealm))
         {
-            create_session.realm_enum realmDefault = (create_session.realm_enum)Enum.Parse(typeof(create_session.realm_enum), ServerConnection.realmID);
+            create_session.realm_enum realmDefault = (create_session.realm_enum)Enum.Parse(typeof(create_session.realm_enum), savedRealm);
 
             if (realmDefault == create_session.realm_enum.facebook)
             {
