@@ -1041,8 +1041,10 @@ public class UIWheelPanel : MonoBehaviour, SoccerInAppsPricesRefreshListener {
     achievementData.Add("importantPrize", wantedSpinPrize.importantPrize);
     achievementData.Add("isBag", wantedSpinPrize.isBag);
     achievementData.Add("type", wantedSpinPrize.type);
-    achievementData.Add("bagCategory", (int) wantedSpinPrize.spinAndWinBagReward.bagCategory);
-    achievementData.Add("isTimed", wantedSpinPrize.spinAndWinBagReward.IsTimed);
+    if (wantedSpinPrize.spinAndWinBagReward != null) {
+      achievementData.Add("bagCategory", (int) wantedSpinPrize.spinAndWinBagReward.bagCategory);
+      achievementData.Add("isTimed", wantedSpinPrize.spinAndWinBagReward.IsTimed);
+    }
     AchievementsManager.Instance.AchievementEvent<GamePB.spin>(achievementData);
   }
 
@@ -1329,7 +1331,7 @@ public class UIWheelPanel : MonoBehaviour, SoccerInAppsPricesRefreshListener {
         }
       }
 
-      if (category >= maxCat) {
+      if (category > maxCat) {
         break;
       }
     }
