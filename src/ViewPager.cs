@@ -46,6 +46,7 @@ public class ViewPager : MonoBehaviour {
 
     public void Setup(List<object> pagesData, int initialPage = 0, bool createPagesAtStartupIfPossible = false, int averageSpeedBufferLenth = 5) {
         if (pagesData == null || pagesData.Count == 0) {
+            canMove = false;
             return;
         }
 
