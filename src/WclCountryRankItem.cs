@@ -69,6 +69,14 @@ public class WclCountryRankItem : SScrollItem
         }
     }
 
+    private void OnDestroy()
+    {
+        if (Manager<WclManager>.Get() != null)
+        {
+            Manager<WclManager>.Get().OnUserScoredPoints -= OnUserScoredPoints;
+        }
+    }
+
     private void AnimateToValue(int value)
     {
         points.AnimateIntegerCounter(value, 0f);
