@@ -291,6 +291,12 @@ public class UIWCProgressPage : UISpecialEventProgressPage {
             Signal_OnBackRelease();
         }
 
+        if (activeEvent != null)
+        {
+            activeEvent.OnEventStateUpdated -= OnEventUpdate;
+            activeEvent.OnEventEnd -= OnEventEnd;
+        }
+        registered = false;
         activeEvent = null;
     }
 
