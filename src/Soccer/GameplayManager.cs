@@ -1616,7 +1616,7 @@ namespace Soccer {
                 StadiumPersonalization.StadiumConfiguration stConf = Manager<StadiumPersonalization>.Get().GetStadiumConfiguration(playedId);
                 WeatherManager.Instance.SetWeatherType(stConf.weatherCondition);
             } else if (Manager<SpecialEventsManager>.Get().HasActiveEvent() && GameManager.isInSpecialEventMode
-                    && WeatherManager.Instance.CareeWPS.ContainsKey(Manager<SpecialEventsManager>.Get().GetActiveEvent().thisEventId)) {
+                    && WeatherManager.Instance.CareeWPS != null && WeatherManager.Instance.CareeWPS.ContainsKey(Manager<SpecialEventsManager>.Get().GetActiveEvent().thisEventId)) {
                 var e = Manager<SpecialEventsManager>.Get().GetActiveEvent();
                 WeatherManager.Instance.SetWeatherType(WeatherManager.Instance.GetWeatherTypeFromRandomList(WeatherManager.Instance.CareeWPS[e.thisEventId]));
             } else {
