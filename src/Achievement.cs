@@ -949,7 +949,7 @@ public class Achievement
                 else
                 {
                     float right;
-                    if (float.TryParse(condition.rightVariable, out right))
+                    if (float.TryParse(condition.rightVariable, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out right))
                     {
                         return VerifyVariables<float>(left, right, condition.condition);
                     }

@@ -1118,7 +1118,7 @@ public class CharacterCustomizationManager : Manager<CharacterCustomizationManag
 					string[] splitLevelAndChance = splitChances[i].Split(':');
 					if(splitLevelAndChance.Length >= 2 
 					   && int.TryParse(splitLevelAndChance[0], out level)
-					   && float.TryParse(splitLevelAndChance[1], out chance))
+					   && float.TryParse(splitLevelAndChance[1], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out chance))
 					{
 						cit.chanceTempChanges[level] = chance;
 					}
@@ -1133,13 +1133,13 @@ public class CharacterCustomizationManager : Manager<CharacterCustomizationManag
 					int level;
 					float chance;
 					string[] splitLevelAndChance = splitChances[i].Split(':');
-					if(splitLevelAndChance.Length == 1 && float.TryParse(splitLevelAndChance[0], out chance))
+					if(splitLevelAndChance.Length == 1 && float.TryParse(splitLevelAndChance[0], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out chance))
 					{
 						cit.botEquipChance = chance;
 					}
 					else if(splitLevelAndChance.Length >= 2
 					   && int.TryParse(splitLevelAndChance[0], out level)
-					   && float.TryParse(splitLevelAndChance[1], out chance))
+					   && float.TryParse(splitLevelAndChance[1], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out chance))
 					{
 						cit.botEquipChanceByLevel[level] = chance;
 					}

@@ -1268,7 +1268,7 @@ public partial class ConfigurationManager : MonoBehaviour
                 float[] floatValues = new float[strValues.Length];
 
                 for (int i = 0; i < count; i++)
-                    floatValues[i] = float.Parse(strValues[i]);
+                    floatValues[i] = float.Parse(strValues[i], System.Globalization.CultureInfo.InvariantCulture);
 
                 return floatValues;
             }
@@ -1342,9 +1342,9 @@ public partial class ConfigurationManager : MonoBehaviour
 
             if (values.Length > 2)
             {
-                float.TryParse(values[0], out result.x);
-                float.TryParse(values[1], out result.y);
-                float.TryParse(values[2], out result.z);
+                float.TryParse(values[0], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out result.x);
+                float.TryParse(values[1], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out result.y);
+                float.TryParse(values[2], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out result.z);
 
                 return result;
             }
@@ -1369,16 +1369,16 @@ public partial class ConfigurationManager : MonoBehaviour
 
             if (values.Length > 3)
             {
-                float.TryParse(values[0], out result.x);
-                float.TryParse(values[1], out result.y);
-                float.TryParse(values[2], out result.z);
-                float.TryParse(values[3], out result.w);
+                float.TryParse(values[0], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out result.x);
+                float.TryParse(values[1], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out result.y);
+                float.TryParse(values[2], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out result.z);
+                float.TryParse(values[3], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out result.w);
 
                 return result;
             }
             else if (values.Length > 0)
             {
-                if (float.TryParse(values[0], out result.x))
+                if (float.TryParse(values[0], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out result.x))
                 {
                     result.y = result.z = result.w = result.x;
                     return result;
@@ -1405,8 +1405,8 @@ public partial class ConfigurationManager : MonoBehaviour
 
             if (values.Length > 1)
             {
-                float.TryParse(values[0], out result.x);
-                float.TryParse(values[1], out result.y);
+                float.TryParse(values[0], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out result.x);
+                float.TryParse(values[1], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out result.y);
                 return result;
             }
             else
@@ -1432,8 +1432,8 @@ public partial class ConfigurationManager : MonoBehaviour
             if (hexValues.Length >= 3)
             {
                 if (hexValues.Length == 3)
-                    return new Color(float.Parse(hexValues[0]) / 255, float.Parse(hexValues[1]) / 255, float.Parse(hexValues[2]) / 255, 1f);
-                else return new Color(float.Parse(hexValues[0]) / 255, float.Parse(hexValues[1]) / 255, float.Parse(hexValues[2]) / 255, float.Parse(hexValues[3]) / 255);
+                    return new Color(float.Parse(hexValues[0], System.Globalization.CultureInfo.InvariantCulture) / 255, float.Parse(hexValues[1], System.Globalization.CultureInfo.InvariantCulture) / 255, float.Parse(hexValues[2], System.Globalization.CultureInfo.InvariantCulture) / 255, 1f);
+                else return new Color(float.Parse(hexValues[0], System.Globalization.CultureInfo.InvariantCulture) / 255, float.Parse(hexValues[1], System.Globalization.CultureInfo.InvariantCulture) / 255, float.Parse(hexValues[2], System.Globalization.CultureInfo.InvariantCulture) / 255, float.Parse(hexValues[3], System.Globalization.CultureInfo.InvariantCulture) / 255);
             }
 
             colorString = colorString.ToUpper();
@@ -1561,7 +1561,7 @@ public partial class ConfigurationManager : MonoBehaviour
         float[] floatTempArr = new float[tempArr.Length];
         for (int i = 0; i < tempArr.Length; i++)
         {
-            float.TryParse(tempArr[i], out floatTempArr[i]);
+            float.TryParse(tempArr[i], System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out floatTempArr[i]);
         }
 
         return floatTempArr;
