@@ -887,15 +887,15 @@ namespace Soccer.Ball
                 velocity += (gravity + constAccel) * timestep;
 
                 Vector3 currPos = transform.position;
-                Vector3 fandangle = currPos - prevStatePos;
+                Vector3 direction = currPos - prevStatePos;
 
                 
-                float magnitude = fandangle.magnitude;
+                float magnitude = direction.magnitude;
                 if (magnitude > Mathf.Epsilon)
                 {
-                    fandangle *= 1.0f / magnitude;
+                    direction *= 1.0f / magnitude;
 
-                    RaycastHit[] hits = Physics .SphereCastAll(prevStatePos, radius, fandangle, magnitude, (int)collisionsMask, QueryTriggerInteraction.Collide);
+                    RaycastHit[] hits = Physics .SphereCastAll(prevStatePos, radius, direction, magnitude, (int)collisionsMask, QueryTriggerInteraction.Collide);
 
                     bool validHit = false;
                     if(hits != null && hits.Length > 0 && hits[0].point != Vector3.zero)
@@ -915,13 +915,13 @@ namespace Soccer.Ball
                         if (nearHitsCount > 0)
                         {
                             RaycastHit hit;
-                            Ray ray = new Ray(currPos, fandangle);
+                            Ray ray = new Ray(currPos, direction);
                             for (int i = 0; i < nearHitsCount; ++i)
                             {
                                 if (nearHits[i].isTrigger)
                                     continue;
                                 
-                                ray.origin = nearHits[i].ClosestPointOnBounds(currPos) - fandangle * 0.01f;                                                                
+                                ray.origin = nearHits[i].ClosestPointOnBounds(currPos) - direction * 0.01f;                                                                
 
                                 if (nearHits[i].Raycast(ray, out hit, radius))
                                 {
