@@ -1084,11 +1084,10 @@ namespace Soccer.Goalkeeper
 					float accelerationYHalfed = 0.5f * acceleration.y;
 					float sqrRoot = Mathf.Sqrt(velocityYSquare - (4 * accelerationYHalfed * -2.314f)); // NaN issue
 
-					float velocityJogginger = acceleration.y;
 					float gkPlaneDistMod = 0.4f / ball.GetVelocity().z;
 
-					float newTimePositive = ((-velocity.y + sqrRoot) / (velocityJogginger)) - gkPlaneDistMod;
-					float newTimeNegative = ((-velocity.y - sqrRoot) / (velocityJogginger)) - gkPlaneDistMod;
+					float newTimePositive = ((-velocity.y + sqrRoot) / (acceleration.y)) - gkPlaneDistMod;
+					float newTimeNegative = ((-velocity.y - sqrRoot) / (acceleration.y)) - gkPlaneDistMod;
 
 					waitTime = Mathf.Max(newTimePositive, newTimeNegative) - (t - delay); // Second part translate old value acceptable to new one.
 
