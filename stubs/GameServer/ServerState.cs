@@ -26,7 +26,7 @@ namespace GameServer
         public Dictionary<int, string> Equipped = new Dictionary<int, string>();
         public Dictionary<int, string> BackWriting = new Dictionary<int, string>();
         public Dictionary<int, int> CareerStars = new Dictionary<int, int>();
-        public int CareerLives = 5;
+        public int CareerLives = ServerState.MaxLives;
         public DateTime NextFreeLife; // while a life is missing: when the next one comes back
         public DateTime EndlessMatchesEnd; // the endless career matches bought: on until then
         public Dictionary<int, int> Owned = new Dictionary<int, int>();
@@ -86,7 +86,7 @@ namespace GameServer
         public int NewGuestTutorialState;
         public int EventId = 1; // the special event on (the client has one at a time): 1 the cup, 2 the weekly competition
         public int EventLength; // seconds from a guest's first login to the special event's UI end, its play's end (0: on until the week's end)
-        private const int MaxLives = 5;
+        internal const int MaxLives = 5;
         private static readonly TimeSpan LifeRefill = TimeSpan.FromHours(2); // a career life back (the client's careerRefillLifeTime default)
         private static readonly TimeSpan EndlessMatches = TimeSpan.FromHours(1); // the stand-in's own length of the endless matches bought: none is served
 
