@@ -70,9 +70,7 @@ public class GameplayTests
         using (var boot = new Boot())
         {
             Assert.Null(boot.Failure);
-            Steps.Do("UIStartPageMenu.Signal_OnPlayFreeKicksRelease");
-            Steps.Do("UITierItem.Signal_OnPressed");
-            for (int frame = 0; frame < 4000 && UIManager.Instance.ActivePageName != "IngamePage"; frame++) Boot.Frame();
+            FreeKicksAgainstTheBot(false);
             Assert.Equal(ClientState.Playing, ServerConnection.Instance.CurrentState);
             string first = "http://127.0.0.1:" + Steps.Server.HttpPort + "/latest.txt", second = first + "?again";
             var arrived = new System.Collections.Generic.List<string>();
