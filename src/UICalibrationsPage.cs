@@ -53,7 +53,7 @@ public class UICalibrationsPage : MonoBehaviour
 
 	protected float lastBackboardBouncinessValue = backboardDefaultValue;
 	protected PhysicMaterial backboardMaterial;
-	protected GameObject powerBar;
+	public GameObject powerBar;
 
 	void Awake(){
 		FindReferences();
